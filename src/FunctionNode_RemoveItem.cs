@@ -1,0 +1,35 @@
+/*
+ * Takes the inspector-set item out of the inventory of the avatar wired into receive, if the item
+ * is there, then continues to the single next node.
+ */
+using System.Collections;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using UnityEngine;
+using XNode;
+
+[NodeTint( "#2213CC")]
+[CreateNodeMenu("Function/아이템 제거", 700)]
+public class FunctionNode_RemoveItem : ConversationNode {
+    [Input(ShowBackingValue.Unconnected, ConnectionType.Override, TypeConstraint.Strict)] public ConversationEmpty from;
+    [Output] public ConversationEmpty to;
+    [Input( connectionType = XNode.Node.ConnectionType.Multiple, typeConstraint = TypeConstraint.Strict)]
+    public UnitAvatar receive;
+    public ItemEntity item;
+
+    public override ConversationNode MoveNext() {
+        ConversationNode nextNode = GetOutputPort("to").Connection.node as ConversationNode;
+        return nextNode; //할 것 없다.
+    }
+
+    public override IEnumerator DoSomething() {
+        yield return base.DoSomething();
+
+        UnitAvatar rece = GetInputValue("receive", receive);
+
+        // HasItem returns the grid index and x/y cell of the item, which ForceRemoveItem then
+        // uses. The whole check runs inside a GridInventory.Permission scope that is disposed when
+        // the statement ends. If the item is absent, nothing changes.
+        using (new GridInventory.Permission(rece.Inventory)) if (rece.Inventory.HasItem(item, out sbyte gridIndex, out sbyte x, out sbyte y)) rece.Inventory.ForceRemoveItem(gridIndex, x, y);
+    }
+}

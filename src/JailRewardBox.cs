@@ -1,0 +1,8 @@
+using FMODUnity;
+using Mirror;
+using UnityEngine;
+using UnityEngine.Pool;
+
+public class JailRewardBox : AreaProp
+{
+}

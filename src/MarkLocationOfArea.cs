@@ -1,0 +1,6 @@
+using UnityEngine;
+using Mirror;
+
+public class MarkLocationOfArea : Interactable
+{ 
+}

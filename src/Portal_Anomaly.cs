@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members; attaching it only marks an object with this type.
+/// </summary>
+public class Portal_Anomaly : MonoBehaviour
+{
+}
