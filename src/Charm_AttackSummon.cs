@@ -7,7 +7,7 @@
  */
 using System.Collections.Generic;
 using Heathen.Steamworks;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

@@ -7,7 +7,7 @@
  * sub-icon.
  */
 using Heathen.Steamworks;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

@@ -7,7 +7,7 @@
  */
 using Mirror;
 using UnityEngine;
-using Loc;
+using static Loc;
 
 public class Charm_BurnExplosion : Charm_Basic
 {

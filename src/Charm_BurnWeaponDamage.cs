@@ -6,7 +6,7 @@
  * debuff, because each added debuff resets durationTimer.
  */
 using UnityEngine;
-using Loc;
+using static Loc;
 
 public class Charm_BurnWeaponDamage : Charm_Basic
 {

@@ -6,7 +6,7 @@
  * up.
  */
 using Mirror;
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_CarrotCharm : Charm_Basic

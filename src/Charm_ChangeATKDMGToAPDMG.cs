@@ -3,7 +3,7 @@
  * level's value from WeaponDamageBonus and adds it to MagicDamageBonus, and disable reverses both.
  * A level change reverses the old value and then applies the new one.
  */
-using Loc;
+using static Loc;
 
 public class Charm_ChangeATKDMGToAPDMG : Charm_Basic
 {

@@ -4,7 +4,7 @@
  * invulnerability and removes this charm from the inventory, so the rescue cannot repeat.
  */
 using UnityEngine;
-using Loc;
+using static Loc;
 
 public class Charm_Chintamani : Charm_Basic
 {

@@ -8,7 +8,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Loc;
+using static Loc;
 
 public class Charm_CompanionCloud : Charm_StatusInstance
 {

@@ -6,7 +6,7 @@
  * while a weapon is recorded. Damage scales with the owner's custom stat chosen by
  * effectElemental, while damageElementalType sets the bullet's own element.
  */
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_CreateBulletOnSweep : Charm_Basic

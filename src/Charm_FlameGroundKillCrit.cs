@@ -5,7 +5,7 @@
  * in addedCritical. Each change first subtracts the old bonus and then adds the new one, so the
  * stat never holds two copies of it.
  */
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 using Object = UnityEngine.Object;

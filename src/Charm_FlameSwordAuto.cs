@@ -3,7 +3,7 @@
  * the FLAMESWORD combo at a per-level interval. Restoration only progresses while sword mode is
  * enabled and the swords are not full.
  */
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

@@ -5,7 +5,7 @@
  */
 using System;
 using Cysharp.Threading.Tasks;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

@@ -2,7 +2,7 @@
  * Adds 1 to the FLAMESWORDRETURN custom stat while enabled and removes it on disable. Because it
  * is a count, several sources stack and each removes only its own share.
  */
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

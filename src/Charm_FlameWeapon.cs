@@ -5,7 +5,7 @@
  * swing handler.
  */
 using System;
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

@@ -6,7 +6,7 @@
  * clears everything and reapplies the bonus at the new level's value.
  */
 using System.Collections.Generic;
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_FollowerAttackSpeed : Charm_StatusInstance

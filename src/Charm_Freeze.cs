@@ -4,7 +4,7 @@
  * rolls against the percent for the current level.
  */
 using System.Collections.Generic;
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_Freeze : Charm_StatusInstance

@@ -5,7 +5,7 @@
  * HandleAttack will not roll again until that timer passes its check, so at most one slash spawns
  * per interval. The slash visual is sent to clients through a Mirror ClientRpc.
  */
-using Loc;
+using static Loc;
 using Mirror;
 using UnityEngine;
 

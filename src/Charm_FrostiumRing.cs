@@ -4,7 +4,7 @@
  * stays attached for the whole connection, so it checks IsEffectEnabled itself, and OnUpdate
  * counts the cooldown down.
  */
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_FrostiumRing : Charm_Basic

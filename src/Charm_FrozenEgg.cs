@@ -3,7 +3,7 @@
  * effect is enabled. The bonus is a flat percent per level added straight onto the damage
  * instance.
  */
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_FrozenEgg : Charm_StatusInstance

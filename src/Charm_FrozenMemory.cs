@@ -5,7 +5,7 @@
  * disabling drops the cap to the first table entry. The debuff listener lasts for the whole
  * connection, so it checks IsEffectEnabled itself.
  */
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_FrozenMemory : Charm_Basic

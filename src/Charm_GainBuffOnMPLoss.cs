@@ -3,7 +3,7 @@
  * resets the count, flashes the HUD and applies buffPrefab. The HUD shows the running count as
  * "count/required".
  */
-using Loc;
+using static Loc;
 using UnityEngine;
 
 public class Charm_GainBuffOnMPLoss : Charm_Basic

@@ -12,7 +12,7 @@ public class FSMTransitionMetadata
     public bool transitionOnEnd;
     public FSMTransitionCriteria transitionCriteria;
 
-    public FSMTransitionMetadata(string from, string to, FSMTransitionCriteria criteria, bool activateOnEnd)
+    public FSMTransitionMetadata(string from, string to, FSMTransitionCriteria criteria, bool activateOnEnd = false)
     {
         fromState = from;
         toState = to;

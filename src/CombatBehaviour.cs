@@ -1,0 +1,9 @@
+using Mirror;
+
+/// <summary>
+/// Base of everything on the network that can be hit: units, breakable props, spawners.
+/// </summary>
+public abstract class CombatBehaviour : NetworkBehaviour
+{
+    public abstract EApplyDamageResult ApplyDamage(DamageInstance instance);
+}

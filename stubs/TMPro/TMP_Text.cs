@@ -1,0 +1,10 @@
+// Stand-in for TextMeshPro's TMP_Text: a text component that holds its text (no rendering).
+using UnityEngine;
+
+namespace TMPro
+{
+    public class TMP_Text : MonoBehaviour
+    {
+        public string text { get; set; } = "";
+    }
+}
