@@ -51,7 +51,9 @@ public static class KeywordDatabase
     }
 
     /// <summary>
-    /// The constant's value; 0 with an error for an unknown key.
+    /// The constant's value; 0 with an error for an unknown key. fromSession is meant to read the
+    /// running session's copy first (DungeonManager.constValueDictionary); that read is added once
+    /// DungeonManager.cs is in the build.
     /// </summary>
     public static int GetConstValue(string key, bool fromSession = false)
     {

@@ -16,6 +16,7 @@ public static class SocialIDDatabase
         {
             SocialIDEntity socialID = DatabaseFile.Create<SocialIDEntity>(e);
             socialID.aName = new LocalizedString((string)e.Attribute("nameKey") ?? socialID.name);
+            socialID.personality = DatabaseFile.Enum(e, "personality", EPersonality.Rational);
             socialID.avatarPrefab = DatabaseFile.Prefab(e, "prefab");
             socialID.startingMoney = (int?)e.Attribute("startingMoney") ?? 0;
             socialID.overridePeacrfulAIType = (bool?)e.Attribute("overridePeacefulAIType") ?? false;

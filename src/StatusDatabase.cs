@@ -3,7 +3,7 @@ using System.Xml.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Status kinds by id, read from Resources/Data/Statuses.xml.
+/// Status kinds by id, read from Resources/Data/Statuses.xml, and the factory of StatusInstance.
 /// </summary>
 public static class StatusDatabase
 {
@@ -27,5 +27,32 @@ public static class StatusDatabase
     public static void Destroy()
     {
         statuses.Clear();
+    }
+
+    /// <summary>
+    /// A status from "ID" (the entity's own value) or "ID/value", e.g. "FINAL_DAMAGE/15"; null
+    /// (with a warning) for an unknown id.
+    /// </summary>
+    public static StatusInstance CreateStatusEntity(string statusString)
+    {
+        int slash = statusString.IndexOf('/');
+        if (slash < 0)
+        {
+            StatusEntity entity = statuses.GetValueOrDefault(statusString);
+            return entity ? new StatusInstance(entity, entity.value) : Unknown(statusString);
+        }
+        return CreateStatusEntity(statusString.Substring(0, slash), int.Parse(statusString.Substring(slash + 1)));
+    }
+
+    public static StatusInstance CreateStatusEntity(string id, int value)
+    {
+        StatusEntity entity = statuses.GetValueOrDefault(id);
+        return entity ? new StatusInstance(entity, value) : Unknown(id);
+    }
+
+    private static StatusInstance Unknown(string id)
+    {
+        Debug.LogWarning($"Status {id} not found");
+        return null;
     }
 }

@@ -1,0 +1,97 @@
+using Mirror;
+using UnityEngine;
+
+/// <summary>
+/// The game's network manager. Starting the session as host puts the profile's race in the run
+/// (CurrentRun "CurrentGame", the first race for a new run) and spawns the player prefab for each
+/// connection. A disconnection the player did not ask for (requestSelfLeave unset) sends the
+/// player back to the title. RestartGame begins a new run of the same or another race.
+/// </summary>
+public class BratavexNetworkManager : NetworkManager
+{
+    /// <summary>The race of a run that has none yet.</summary>
+    public int defaultRace = 0;
+    /// <summary>Shown while a client connects to another host.</summary>
+    public GameObject connectingScreen;
+
+    /// <summary>Set before stopping on purpose, so the disconnection does not count as a lost connection.</summary>
+    [System.NonSerialized]
+    public bool requestSelfLeave;
+
+    public override void OnStartServer()
+    {
+        base.OnStartServer();
+        if (SaveManager.CurrentRun != null && SaveManager.CurrentRun.GetInt("CurrentGame", -1) < 0)
+        {
+            SaveManager.CurrentRun.SetInt("CurrentGame", defaultRace);
+        }
+        // The run is loaded next: DungeonManager.LoadDungeon (G20), once DungeonManager.cs is in the build.
+    }
+
+    public override void OnClientConnect()
+    {
+        if (connectingScreen) connectingScreen.SetActive(false);
+        base.OnClientConnect();
+    }
+
+    public override void OnClientDisconnect()
+    {
+        base.OnClientDisconnect();
+        if (connectingScreen) connectingScreen.SetActive(false);
+        if (!requestSelfLeave)
+        {
+            Debug.LogWarning("Disconnected from the session.");
+            GoToTitleScene();
+        }
+    }
+
+    public override void OnStopClient()
+    {
+        base.OnStopClient();
+        requestSelfLeave = false;
+    }
+
+    public void ShowConnectingScreen()
+    {
+        if (connectingScreen) connectingScreen.SetActive(true);
+    }
+
+    /// <summary>Leaves the session if one still runs and opens the title's profile selection.</summary>
+    public void GoToTitleScene()
+    {
+        if (NetworkServer.active || NetworkClient.active)
+        {
+            requestSelfLeave = true;
+            if (NetworkServer.active) StopHost();
+            else StopClient();
+        }
+        UI_SaveProfilePanel title = UIManager.Instance ? UIManager.Instance.GetElement<UI_SaveProfilePanel>() : null;
+        if (title) title.Open();
+    }
+
+    /// <summary>
+    /// Host only: ends the run and begins a new one (a new seed) in raceID's lobby, or the current
+    /// race's when raceID is negative. countDeath adds the ended run to the profile's DeathCount.
+    /// </summary>
+    public void RestartGame(bool countDeath = true, int raceID = -1)
+    {
+        if (!NetworkServer.active) return;
+        if (raceID < 0) raceID = SaveManager.CurrentRun.GetInt("CurrentGame", defaultRace);
+        if (countDeath) SaveManager.Current.SetInt("DeathCount", SaveManager.Current.GetInt("DeathCount", 0) + 1);
+
+        SaveManager.CreateNewTMP(OptionsBinding.Instance.Options.GetString("SelectedProfile", SaveManager.defaultSlotName));
+        SaveManager.CurrentRun.SetInt("CurrentGame", raceID);
+        SaveManager.Save();
+
+        requestSelfLeave = true;
+        StopHost();
+        StartHost();
+    }
+
+    /// <summary>One-way delay in seconds of a client's connection: the host's own connection has none.</summary>
+    public static float CalculateLatency(NetworkConnectionToClient conn)
+    {
+        // Every connection in this process is the host's own (Mirror stand-in); a remote one would give rtt / 2.
+        return 0f;
+    }
+}

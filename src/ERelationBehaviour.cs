@@ -1,0 +1,9 @@
+/// <summary>
+/// How one faction acts toward another: it helps, ignores or attacks it.
+/// </summary>
+public enum ERelationBehaviour
+{
+    Friendly,
+    Neutral,
+    Hostile,
+}

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using Mirror;
+using UnityEngine;
+
+/// <summary>
+/// The part of the player that comes from the owner's own save and is synced to everyone: the
+/// sapphire count, the starting weapon, the main-quest progress and the story chapter. The owning
+/// client loads them from SaveManager.Current when its player starts. It also holds the owner's
+/// movement input and running state, which the avatar reads, and the owner's choices when a run
+/// ends (readyToLeave, goToEachOtherSessionOnGameOver_Local).
+/// </summary>
+public class PlayerLocalDataStorage : NetworkBehaviour
+{
+    [Header("Save")]
+    [SyncVar] public int sapphire;
+    [SyncVar] public int defaultWeapon;
+    [SyncVar] public int mainQuestProgress;
+    [SyncVar(hook = nameof(HookChapterChanged))] public int chapter;
+    public event Action<int> OnChapterChangedClientside;
+
+    /// <summary>Sapphires spent in the current run; paid from the saved count when the run is settled.</summary>
+    public int sapphireUseInRun;
+    public int adaptiveItemDropBonus;
+
+    [Header("Input")]
+    [SyncVar] public Vector2 currentInput;
+    [SyncVar] public bool isInputReceived;
+    [SyncVar] public bool isRunning;
+    public Vector3 runningVelocity;
+    /// <summary>Time moved so far towards starting a run; running begins when it is long enough.</summary>
+    public float runningCountdown;
+
+    [Header("Leave")]
+    [SyncVar] public bool readyToLeave;
+    public bool goToEachOtherSessionOnGameOver_Local;
+
+    public int Networksapphire
+    {
+        get { return sapphire; }
+        set { sapphire = value; }
+    }
+
+    public int NetworkdefaultWeapon
+    {
+        get { return defaultWeapon; }
+        set { defaultWeapon = value; }
+    }
+
+    public int Networkchapter
+    {
+        get { return chapter; }
+        set
+        {
+            int old = chapter;
+            chapter = value;
+            if (old != value) HookChapterChanged(old, value);
+        }
+    }
+
+    void HookChapterChanged(int oldValue, int newValue)
+    {
+        OnChapterChangedClientside?.Invoke(newValue);
+    }
+
+    public override void OnStartLocalPlayer()
+    {
+        base.OnStartLocalPlayer();
+        if (SaveManager.Current == null) return;
+        CmdLoad(SaveManager.Current.GetInt("Sapphire", 0), SaveManager.Current.GetInt("StartingWeaponID", 0), CalculateMainQuestProgress(SaveManager.Current));
+    }
+
+    [Command]
+    void CmdLoad(int savedSapphire, int weaponID, int progress)
+    {
+        Networksapphire = savedSapphire;
+        NetworkdefaultWeapon = weaponID;
+        mainQuestProgress = progress;
+    }
+
+    /// <summary>The sapphires the player can spend now: saved, plus gained in the run, minus spent in it.</summary>
+    public int GetSapphire()
+    {
+        PlayerSpawner spawner = GetComponent<PlayerSpawner>();
+        return sapphire + (spawner ? spawner.sapphireInRun : 0) - sapphireUseInRun;
+    }
+
+    public void StopRun(bool keepVelocity)
+    {
+        isRunning = false;
+        if (!keepVelocity) runningVelocity = Vector3.zero;
+    }
+
+    public void StopRunningCountdown()
+    {
+        runningCountdown = 0f;
+    }
+
+    /// <summary>Recomputes the main-quest progress from the owner's save and syncs it.</summary>
+    public void UpdateMainQuestProgress()
+    {
+        if (isOwned && SaveManager.Current != null)
+        {
+            CmdSetMainQuestProgress(CalculateMainQuestProgress(SaveManager.Current));
+        }
+    }
+
+    [Command]
+    void CmdSetMainQuestProgress(int progress)
+    {
+        mainQuestProgress = progress;
+    }
+
+    public void ChangeChapter(int chapter)
+    {
+        CmdChangeChapter(chapter);
+    }
+
+    [Command]
+    void CmdChangeChapter(int chapter)
+    {
+        Networkchapter = chapter;
+    }
+
+    /// <summary>The main-quest nodes the owner's save is on.</summary>
+    public List<MainQuestNodeEntity> GetCurrentMainQuestNode()
+    {
+        return QuestDatabase.GetCurrentMainQuestNode(SaveManager.Current);
+    }
+
+    static int CalculateMainQuestProgress(SaveData save)
+    {
+        // myChapter counts the hero meetings in the deep cave (1, 3, 5), each one more once the tree was told.
+        int myChapter = 0;
+        for (int meet = 3; meet >= 1 && myChapter == 0; meet--)
+        {
+            if (save.GetBool("DestinySwitch_DeepCave_Hero_Meet_" + meet))
+            {
+                myChapter = meet * 2 - (save.GetBool("DestinySwitch_DeepCave_Hero_Meet_" + meet + "_TreeTalk") ? 0 : 1);
+            }
+        }
+        return CalculateMainQuestProgress(save.GetBool("DestinySwitch_PrologueClear"), save.GetBool("DestinySwitch_Chapter2Clear"),
+            save.GetBool("DestinySwitch_Chapter1Clear"), save.GetBool("DestinySwitch_Chapter2Complete"),
+            save.GetBool("DestinySwitch_Chapter1Complete"), save.GetBool("DestinySwitch_Chapter3Begin"), myChapter);
+    }
+
+    /// <summary>
+    /// The story as one number: 0 before the prologue is cleared, 1 after it, 2 when chapter 1 is
+    /// cleared and 3 when it is completed in town, 4 and 5 the same for chapter 2, then 5 plus
+    /// myChapter from chapter 3 on (up to 11). Even values from 2 to 10 mean a cleared step still
+    /// to be completed in town.
+    /// </summary>
+    public static int CalculateMainQuestProgress(bool prologueClear, bool chapter2Clear, bool chapter1Clear, bool chapter2Complete, bool chapter1Complete, bool chapter3Begin, int myChapter)
+    {
+        if (chapter3Begin) return 5 + Mathf.Clamp(myChapter, 0, 6);
+        if (chapter2Complete) return 5;
+        if (chapter2Clear) return 4;
+        if (chapter1Complete) return 3;
+        if (chapter1Clear) return 2;
+        return prologueClear ? 1 : 0;
+    }
+}

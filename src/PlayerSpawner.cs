@@ -1,0 +1,131 @@
+using System.Collections.Generic;
+using HeathenEngineering.SteamworksIntegration;
+using Mirror;
+using UnityEngine;
+
+/// <summary>
+/// The root of the player prefab, which the network manager spawns for each connection; the
+/// player's other components (PlayerAvatar, PlayerLocalDataStorage, ...) sit beside it. Every
+/// spawned player is in MultiplayerList, in spawn order. The server gives each player the lowest
+/// free index (currentPlayerIdx) and marks the host's own player (isHost). It also holds the
+/// player's per-run counters: sapphires gained in the run and the item-drop bonuses granted.
+/// On the owner's side it tells the server its Steam user (steamID) and connects the HUD elements
+/// (IUIPlayerSettable) to the player's object while it lives.
+/// </summary>
+public class PlayerSpawner : NetworkBehaviour
+{
+    public static readonly List<PlayerSpawner> MultiplayerList = new List<PlayerSpawner>();
+
+    [SyncVar] public int currentPlayerIdx = -1;
+    [SyncVar] public bool isHost;
+    [SyncVar] public ulong steamID;
+
+    [Header("Run")]
+    [SyncVar] public int sapphireInRun;
+    [SyncVar] public int additionalAdaptiveItemDropBonus;
+    /// <summary>Set while the player's screen is in a fade action (a move between floors).</summary>
+    [SyncVar] public bool isActionFadeScreen;
+    /// <summary>On game over, this player goes back to its own session instead of staying.</summary>
+    [SyncVar] public bool gotoMySessionOnGameOver;
+
+    [Header("Sapphire Bonus")]
+    public List<string> sapphireBonusCategoryList = new List<string>();
+    public int sapphireBonusValue;
+
+    /// <summary>Ids of the charms this player has unlocked.</summary>
+    public readonly SyncList<int> unlockedCharms = new SyncList<int>();
+
+    public int NetworksapphireInRun
+    {
+        get { return sapphireInRun; }
+        set { sapphireInRun = value; }
+    }
+
+    public int NetworkadditionalAdaptiveItemDropBonus
+    {
+        get { return additionalAdaptiveItemDropBonus; }
+        set { additionalAdaptiveItemDropBonus = value; }
+    }
+
+    public PlayerLocalDataStorage LocalDataStorage
+    {
+        get { return GetComponent<PlayerLocalDataStorage>(); }
+    }
+
+    public override void OnStartServer()
+    {
+        base.OnStartServer();
+        isHost = connectionToClient != null && ReferenceEquals(connectionToClient, NetworkServer.localConnection);
+        int idx = 0;
+        while (MultiplayerList.Exists(other => other != this && other.currentPlayerIdx == idx))
+        {
+            idx++;
+        }
+        currentPlayerIdx = idx;
+        Register();
+    }
+
+    public override void OnStartClient()
+    {
+        base.OnStartClient();
+        Register();
+    }
+
+    public override void OnStartLocalPlayer()
+    {
+        base.OnStartLocalPlayer();
+        CmdSetSteamID(UserData.Me.id);
+        foreach (IUIPlayerSettable element in PlayerUIElements())
+        {
+            element.Connect(gameObject);
+        }
+    }
+
+    public override void OnStopLocalPlayer()
+    {
+        base.OnStopLocalPlayer();
+        foreach (IUIPlayerSettable element in PlayerUIElements())
+        {
+            element.Disconnect();
+        }
+    }
+
+    static IUIPlayerSettable[] PlayerUIElements()
+    {
+        return UIManager.Instance ? UIManager.Instance.GetComponentsInChildren<IUIPlayerSettable>(true) : new IUIPlayerSettable[0];
+    }
+
+    [Command]
+    void CmdSetSteamID(ulong id)
+    {
+        steamID = id;
+    }
+
+    public override void OnStopServer()
+    {
+        base.OnStopServer();
+        MultiplayerList.Remove(this);
+    }
+
+    public override void OnStopClient()
+    {
+        base.OnStopClient();
+        if (!NetworkServer.active)
+        {
+            MultiplayerList.Remove(this);
+        }
+    }
+
+    private void OnDestroy()
+    {
+        MultiplayerList.Remove(this);
+    }
+
+    void Register()
+    {
+        if (!MultiplayerList.Contains(this))
+        {
+            MultiplayerList.Add(this);
+        }
+    }
+}

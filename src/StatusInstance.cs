@@ -1,0 +1,78 @@
+/// <summary>
+/// One status put on a unit: its StatusEntity's stat keyword raised by Value while applied.
+/// MAX_HP raises max HP (the current HP keeps its ratio if the entity says so, or when the
+/// status is applied on load rather than at run time), MAX_MP raises max MP, and any other
+/// keyword is added to the unit's custom stat of that name. Apply and remove are idempotent.
+/// </summary>
+public class StatusInstance
+{
+    private readonly StatusEntity entity;
+    private UnitAvatar target;
+    private bool applied;
+
+    public StatusInstance(StatusEntity entity, int value)
+    {
+        this.entity = entity;
+        Value = value;
+    }
+
+    public int Value { get; private set; }
+
+    public void SetTarget(UnitAvatar unit)
+    {
+        target = unit;
+    }
+
+    /// <summary>Takes the status off its target and forgets it.</summary>
+    public void ClearTarget()
+    {
+        RemoveStatus();
+        target = null;
+    }
+
+    /// <summary>Changes the value, re-applying the status if it was applied.</summary>
+    public void SetValue(int value)
+    {
+        bool wasApplied = applied;
+        RemoveStatus();
+        Value = value;
+        if (wasApplied)
+        {
+            ApplyStatus(true);
+        }
+    }
+
+    public void ApplyStatus(bool fromRuntime)
+    {
+        if (!applied && target)
+        {
+            applied = true;
+            Change(Value, !fromRuntime || entity.keepHpRatio);
+        }
+    }
+
+    public void RemoveStatus()
+    {
+        if (applied && target)
+        {
+            applied = false;
+            Change(-Value, true);
+        }
+    }
+
+    private void Change(int value, bool keepHpRatio)
+    {
+        switch (entity.statKeyword)
+        {
+            case "MAX_HP":
+                target.AddMaxHp(value, keepHpRatio);
+                break;
+            case "MAX_MP":
+                target.AddMaxMp(value);
+                break;
+            default:
+                target.AddCustomStatUnsafe(entity.statKeyword, value);
+                break;
+        }
+    }
+}

@@ -1,0 +1,1013 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Mirror;
+using UnityEngine;
+
+/// <summary>
+/// A living unit on the network, the base of the player and of every monster and NPC. It holds HP
+/// and MP, takes hits through ApplyDamage (invulnerability, evasion, critical, reduction, stagger,
+/// death), belongs to a faction that decides whom it may hit, keeps named custom stats, buffs and
+/// debuffs, the effect-HUD entries shown for it, money, a leader and followers, and a battle
+/// counter. It moves through its TopdownRigidbody: Move gives a direction walked at
+/// moveSpeed * moveSpeedMultiplier while it CanMove, Aim turns AimedPosition toward a point.
+/// Subclasses add their animation transitions through SetAnimationTransition and stop their
+/// actions in CancelCurrentAction / OnRpcCancelCurrentAction.
+/// </summary>
+public class UnitAvatar : CombatBehaviour
+{
+    public enum EEmoji
+    {
+        Surprise,
+        ComicSweat,
+    }
+
+    /// <summary>One effect-HUD entry of the unit: its kind, and the value, fill and flashes shown.</summary>
+    public class EffectHUDState
+    {
+        public string hudID;
+        public string value = "";
+        public float fillAmount = 1f;
+        public int flashCount;
+    }
+
+    private static readonly List<UnitAvatar> allUnits = new List<UnitAvatar>();
+
+    /// <summary>Every unit alive in the world (not yet destroyed).</summary>
+    public static IReadOnlyList<UnitAvatar> AllUnits => allUnits;
+
+    [Header("Unit")]
+    public EMonsterType monsterType = EMonsterType.Normal;
+    public string followerDamageId;
+    public Sprite miniFaceChipSprite;
+    public GameObject moveFxPrefab;
+    public bool initializeTransitionOnStart = true;
+    public bool hideCorpseAfterDead;
+    public bool showHPBarWhenDamaged = true;
+    public bool isForcedChaosDamage;
+    public int RandomID;
+    public ESpeechBubbleType speechBubbleType;
+    /// <summary>The solid stencil sprite, whose colour the weapon's stencil takes.</summary>
+    public SpriteRenderer stencilSolidColor;
+
+    [Header("HP / MP")]
+    [SyncVar(hook = nameof(HookHp))] public float hp;
+    [SyncVar] public float maxHp = 100f;
+    [SyncVar] public int mp;
+    [SyncVar] public int maxMp;
+    public int reservedMp;
+    [SyncVar] public int attack = 10;
+    [SyncVar] public int money;
+    private float addedMaxHp;
+    private float addedMaxHpPercent;
+
+    [Header("Combat")]
+    [SyncVar] public string faction = "Monster";
+    public EPersonality attackableTargetSelector = EPersonality.Rational;
+    /// <summary>A counter: the unit can be targeted while it is above 0.</summary>
+    [SyncVar] public sbyte canBeTarget = 1;
+    [SyncVar] private bool isDead;
+    /// <summary>Seconds of invulnerability after a revive.</summary>
+    public float invincibleTime = 1f;
+    public float additionalPerfectGuardTime;
+    public int staggerResist;
+    public EMonsterAttackPhase attackPhase;
+    public bool hitStuck;
+    public int currentHitStuckLevel;
+    /// <summary>How many battles the unit is in (StartBattle / StopBattle).</summary>
+    public int isInBattle;
+
+    [Header("Movement")]
+    public float moveSpeed = 5f;
+    public float runSpeedMultiplier = 1.5f;
+    [SyncVar] public float moveSpeedMultiplier = 1f;
+    /// <summary>A counter: movement by input is blocked while it is above 0.</summary>
+    [SyncVar] public sbyte blockMoveByInput;
+    public bool CanMove = true;
+    /// <summary>Whether this side moves the transform (the server).</summary>
+    public bool transformAuthority = true;
+    /// <summary>With useSteeringAim, the share of the way to the aimed point turned each Aim.</summary>
+    public float steeringSpeed = 1f;
+    public bool useSteeringAim = true;
+    public bool lookAtAimedDir = true;
+
+    [Header("Leader")]
+    [SyncVar] public UnitAvatar Leader;
+    public readonly List<UnitAvatar> followers = new List<UnitAvatar>();
+
+    public Action<DamageInstance> OnDie;
+    public Action OnRevive;
+    public Action<DamageInstance> OnDamagedServerside;
+    public Action<DamageInstance> OnCalculateDamage;
+    public Action<DamageInstance> OnEvade;
+    public Action<DamageInstance> OnParry;
+    public Action<float> OnHpChangedServerside;
+    public Action<int> OnMpUsedServerside;
+    /// <summary>Raised on the attacker before a hit on target is worked out.</summary>
+    public Action<UnitAvatar, DamageInstance> OnAttackUnitBeforeOperation;
+    /// <summary>Raised on a leader before its follower's hit: (follower, target, hit).</summary>
+    public Action<UnitAvatar, UnitAvatar, DamageInstance> OnAttackUnitBeforeOperation_AsLeader;
+    /// <summary>Raised on the attacker after its hit landed: (victim, hit).</summary>
+    public Action<UnitAvatar, DamageInstance> OnAttackUnit;
+    /// <summary>Raised on a leader after its follower's hit landed: (victim, follower, hit).</summary>
+    public Action<UnitAvatar, UnitAvatar, DamageInstance> OnAttackUnitAsLeader;
+    public Action<UnitAvatar, DamageInstance> OnKillUnit;
+    public Action<CharacterBuff> OnAddedBuff;
+    public Action<CharacterBuff> OnRemovedBuff;
+    /// <summary>Raised on the attacker when its debuff lands: (debuff, its ID).</summary>
+    public Action<CharacterDebuff, string> OnAddedDebuffOnTarget;
+    public Action<UnitAvatar> OnFollowerAddedServerside;
+    public Action<UnitAvatar> OnFollowerRemovedServerside;
+    public Action<Vector3, bool> OnSetPositionServerside;
+    public Action<Vector3, bool> OnSetPositionClientside;
+    public Action OnEndSpawnerBattle;
+
+    private readonly Dictionary<string, int> customStats = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+    private readonly List<CharacterBuff> buffs = new List<CharacterBuff>();
+    private readonly List<StatusInstance> orphanedStatuses = new List<StatusInstance>();
+    private readonly Dictionary<string, float> shields = new Dictionary<string, float>();
+    private readonly Dictionary<string, EffectHUDState> effectHUDs = new Dictionary<string, EffectHUDState>();
+    private readonly HashSet<EDodgeInvincibleType> dodgeInvincibles = new HashSet<EDodgeInvincibleType>();
+    private const float EmojiTime = 1.5f;
+    private float emojiTimeLeft;
+    private int invulnerableCount;
+    private bool lifeInvincible;
+    private float reviveInvulnerableTime;
+    private float superArmor;
+    private float hitStuckTime;
+    private Vector2 moveInput;
+    private Vector3 runningVelocity;
+    private Vector3 attackDashVelocity;
+    private float attackDashTime;
+    private float attackDashElapsed;
+    private Vector3 attackMoveVelocity;
+
+    public TopdownRigidbody TopdownRigidbody { get; private set; }
+    public TopdownActor TopdownActor { get; private set; }
+
+    #region Weaver output
+    public float Networkhp
+    {
+        get => hp;
+        set
+        {
+            float old = hp;
+            hp = value;
+            if (old != value)
+            {
+                HookHp(old, value);
+            }
+        }
+    }
+
+    public float NetworkmaxHp { get => maxHp; set => maxHp = value; }
+    public int Networkattack { get => attack; set => attack = value; }
+    public string Networkfaction { get => faction; set => faction = value; }
+    public sbyte NetworkcanBeTarget { get => canBeTarget; set => canBeTarget = value; }
+    public float NetworkmoveSpeedMultiplier { get => moveSpeedMultiplier; set => moveSpeedMultiplier = value; }
+    public sbyte NetworkblockMoveByInput { get => blockMoveByInput; set => blockMoveByInput = value; }
+    public UnitAvatar NetworkLeader { get => Leader; set => Leader = value; }
+    #endregion
+
+    #region Properties
+    public virtual string Name => name;
+    public virtual Sprite MiniFaceChipSprite => miniFaceChipSprite;
+    public bool IsDead => isDead;
+    public float MaxHp => (maxHp + addedMaxHp) * (1f + addedMaxHpPercent / 100f);
+    public float HpRatio => MaxHp > 0f ? hp / MaxHp : 0f;
+    public int MP => mp;
+    public int MaxMp => maxMp;
+    public int Money => money;
+    public bool IsInBattle => isInBattle > 0;
+    public bool IsInvulnerable => invulnerableCount > 0 || dodgeInvincibles.Count > 0 || reviveInvulnerableTime > 0f;
+    public UnitAvatar[] Followers => followers.ToArray();
+    public int FollowersCount => followers.Count;
+    public IEnumerable<CharacterDebuff> Debuffs => buffs.OfType<CharacterDebuff>();
+    public IReadOnlyDictionary<string, EffectHUDState> EffectHUDs => effectHUDs;
+    /// <summary>The emoji shown over the unit, null when none.</summary>
+    public EEmoji? CurrentEmoji { get; private set; }
+    public Vector2 AimedPosition { get; set; }
+    public Vector3 PrevVelocity { get; private set; }
+    public virtual Vector2 CurrentLookingPosition => AimedPosition;
+    /// <summary>The direction the unit is asked to walk in.</summary>
+    public virtual Vector2 Input => IsDead ? Vector2.zero : moveInput;
+    public virtual bool IsInputReceived => !IsDead && moveInput != Vector2.zero && moveSpeedMultiplier > 0f;
+    public virtual bool IsInputReceivedWithoutMoveSpeedMultiplier => !IsDead && moveInput != Vector2.zero;
+    public virtual bool IsAvailableMoveByInput => IsInputReceived && CanMove && blockMoveByInput <= 0;
+    public virtual bool IsRunning => false;
+    #endregion
+
+    #region Life cycle
+    protected virtual void Awake()
+    {
+        TopdownRigidbody = GetComponent<TopdownRigidbody>();
+        TopdownActor = GetComponent<TopdownActor>();
+        hp = MaxHp;
+        mp = maxMp;
+        AimedPosition = transform.position;
+        allUnits.Add(this);
+    }
+
+    protected virtual void Start()
+    {
+        if (initializeTransitionOnStart && TopdownActor && TopdownActor.animator)
+        {
+            TopdownActor.animator.SetTransition(SetAnimationTransition());
+        }
+    }
+
+    protected virtual void Update()
+    {
+        float deltaTime = Time.deltaTime;
+        if (reviveInvulnerableTime > 0f)
+        {
+            reviveInvulnerableTime -= deltaTime;
+        }
+
+        if (CurrentEmoji.HasValue && (emojiTimeLeft -= deltaTime) <= 0f)
+        {
+            CurrentEmoji = null;
+        }
+
+        if (hitStuck && (hitStuckTime -= deltaTime) <= 0f)
+        {
+            hitStuck = false;
+            currentHitStuckLevel = 0;
+            OnStopHitFeedback();
+        }
+
+        if (!transformAuthority || !TopdownRigidbody)
+        {
+            return;
+        }
+
+        Vector3 velocity = Vector3.zero;
+        if (attackDashTime > 0f)
+        {
+            attackDashElapsed += deltaTime;
+            float left = Mathf.Clamp01(1f - attackDashElapsed / attackDashTime);
+            velocity = attackDashVelocity * left;
+            if (left <= 0f)
+            {
+                ResetAttackDash();
+            }
+        }
+        else if (attackMoveVelocity != Vector3.zero)
+        {
+            velocity = attackMoveVelocity;
+        }
+        else if (!IsDead && !hitStuck && IsAvailableMoveByInput)
+        {
+            velocity = MoveUpdate(PrevVelocity);
+        }
+
+        if (velocity != Vector3.zero)
+        {
+            TopdownRigidbody.RequestMove(velocity * deltaTime);
+            if (Mathf.Abs(velocity.x) > 0.01f && !lookAtAimedDir)
+            {
+                TopdownRigidbody.Direction = Mathf.Sign(velocity.x);
+            }
+        }
+        if (lookAtAimedDir && Mathf.Abs(CurrentLookingPosition.x - transform.position.x) > 0.01f)
+        {
+            TopdownRigidbody.Direction = Mathf.Sign(CurrentLookingPosition.x - transform.position.x);
+        }
+        PrevVelocity = velocity;
+    }
+
+    protected virtual void OnDestroy()
+    {
+        allUnits.Remove(this);
+        if (Leader)
+        {
+            SetLeader(null);
+        }
+        foreach (UnitAvatar follower in followers.ToArray())
+        {
+            if (follower)
+            {
+                follower.SetLeader(null);
+            }
+        }
+    }
+
+    protected virtual void OnDrawGizmos()
+    {
+    }
+
+    /// <summary>
+    /// The unit's animation transitions: hit reaction (HITFEEDBACK, AIRBORNE, FALL) and death
+    /// (DEADAIRBORNE, DEADFALL). Subclasses add their moves and attacks to this list.
+    /// </summary>
+    public virtual List<FSMTransitionMetadata> SetAnimationTransition()
+    {
+        bool grounded() => !TopdownRigidbody || TopdownRigidbody.IsGrounded;
+        List<FSMTransitionMetadata> list = new List<FSMTransitionMetadata>();
+        foreach (string state in new[] { "IDLE", "MOVE", "HITFEEDBACK", "AIRBORNE", "FALL" })
+        {
+            list.Add(new FSMTransitionMetadata(state, "DEADAIRBORNE", () => IsDead));
+        }
+        list.Add(new FSMTransitionMetadata("DEADAIRBORNE", "DEADFALL", () => grounded()));
+        list.Add(new FSMTransitionMetadata("DEADFALL", "DEADAIRBORNE", () => !grounded()));
+        list.Add(new FSMTransitionMetadata("DEADFALL", "IDLE", () => !IsDead));
+        list.Add(new FSMTransitionMetadata("IDLE", "HITFEEDBACK", () => hitStuck));
+        list.Add(new FSMTransitionMetadata("MOVE", "HITFEEDBACK", () => hitStuck));
+        list.Add(new FSMTransitionMetadata("HITFEEDBACK", "AIRBORNE", () => !grounded()));
+        list.Add(new FSMTransitionMetadata("AIRBORNE", "FALL", () => grounded()));
+        list.Add(new FSMTransitionMetadata("FALL", "IDLE", () => !hitStuck));
+        list.Add(new FSMTransitionMetadata("HITFEEDBACK", "IDLE", () => !hitStuck));
+        return list;
+    }
+
+    /// <summary>Stops what the unit is doing (server), then on every client.</summary>
+    public virtual void CancelCurrentAction()
+    {
+        Stop();
+        ResetAttackDash();
+        ResetAttackMove();
+        RpcCancelCurrentAction();
+    }
+
+    [ClientRpc]
+    private void RpcCancelCurrentAction()
+    {
+        OnRpcCancelCurrentAction();
+    }
+
+    protected virtual void OnRpcCancelCurrentAction()
+    {
+        attackPhase = EMonsterAttackPhase.None;
+    }
+
+    public virtual void OnStartHitFeedback(int hitLevel)
+    {
+    }
+
+    public virtual void OnStopHitFeedback()
+    {
+    }
+
+    public virtual void RequestCustomSpriteAnimation(string request)
+    {
+    }
+
+    public virtual void UpdateFollowerTransparency(int ownerIndex)
+    {
+    }
+    #endregion
+
+    #region HP and MP
+    private void HookHp(float oldValue, float newValue)
+    {
+        if (isServer)
+        {
+            OnHpChangedServerside?.Invoke(newValue);
+        }
+    }
+
+    /// <summary>Sets HP, kept within 0..MaxHp.</summary>
+    public void SetHp(float value)
+    {
+        Networkhp = Mathf.Clamp(value, 0f, MaxHp);
+    }
+
+    public void Heal(float amount, bool showFx = true)
+    {
+        if (!IsDead && amount > 0f)
+        {
+            SetHp(hp + amount);
+        }
+    }
+
+    public void HealPercent(float percent, bool showFx = true)
+    {
+        Heal(MaxHp * percent / 100f, showFx);
+    }
+
+    /// <summary>Raises max HP by value; with keepRatio HP keeps its share of it, else HP rises by as much.</summary>
+    public void AddMaxHp(float value, bool keepRatio = true)
+    {
+        ChangeMaxHp(() => addedMaxHp += value, keepRatio);
+    }
+
+    public void AddMaxHpPercent(float percent, bool keepRatio = true)
+    {
+        ChangeMaxHp(() => addedMaxHpPercent += percent, keepRatio);
+    }
+
+    private void ChangeMaxHp(Action change, bool keepRatio)
+    {
+        float ratio = HpRatio;
+        float oldMax = MaxHp;
+        change();
+        if (!IsDead)
+        {
+            SetHp(keepRatio ? MaxHp * ratio : hp + Mathf.Max(0f, MaxHp - oldMax));
+        }
+    }
+
+    public void AddMaxMp(int value)
+    {
+        maxMp += value;
+        mp = Mathf.Clamp(mp + Mathf.Max(0, value), 0, maxMp);
+    }
+
+    public void UseMp(int cost)
+    {
+        mp = Mathf.Max(0, mp - cost);
+        OnMpUsedServerside?.Invoke(cost);
+    }
+
+    public void HealMpPercent(float percent)
+    {
+        mp = Mathf.Min(maxMp, mp + Mathf.RoundToInt(maxMp * percent / 100f));
+    }
+    #endregion
+
+    #region Damage and death
+    /// <summary>
+    /// Takes a hit on the server. It fails on a dead, untargetable or invulnerable unit, on one
+    /// whose faction the hit does not target, or when evaded; otherwise the attacker's and this
+    /// unit's events may change it, a critical roll multiplies it, DamageReduction lowers it, and
+    /// the rounded result (at least 1) comes off the shields, then HP. A stagger above
+    /// staggerResist, with no super armor left, stuns the unit; HP at 0 kills it.
+    /// </summary>
+    public override EApplyDamageResult ApplyDamage(DamageInstance instance)
+    {
+        if (IsDead || canBeTarget <= 0 || (instance.targetFactionLayers & RuntimeFactionManager.Instance.FindFactionLayer(faction)) == 0)
+        {
+            instance.failed = EDamageFailType.Deny;
+            return EApplyDamageResult.Fail;
+        }
+
+        UnitAvatar attacker = instance.origin as UnitAvatar;
+        UnitAvatar leader = attacker ? attacker.Leader : null;
+        if (IsInvulnerable || UnityEngine.Random.Range(0f, 100f) < instance.absoluteEvasionPercent + GetCustomStatUnsafe("ABSOLUTEEVASION"))
+        {
+            instance.failed = EDamageFailType.Deny;
+            OnEvade?.Invoke(instance);
+            return EApplyDamageResult.Fail;
+        }
+
+        if (attacker)
+        {
+            attacker.OnAttackUnitBeforeOperation?.Invoke(this, instance);
+        }
+        if (leader)
+        {
+            leader.OnAttackUnitBeforeOperation_AsLeader?.Invoke(attacker, this, instance);
+        }
+        OnCalculateDamage?.Invoke(instance);
+
+        if (!instance.isCriticalAttack && UnityEngine.Random.Range(0f, 100f) < instance.criticalChancePercent)
+        {
+            instance.isCriticalAttack = true;
+        }
+        float damage = instance.damage;
+        if (instance.isCriticalAttack)
+        {
+            damage *= 1.5f + instance.criticalDamageRate / 100f;
+        }
+        damage *= Mathf.Max(0f, 1f - GetCustomStat(ECustomStat.DamageReduction) / 100f);
+        int result = Mathf.Max(1, Mathf.RoundToInt(damage));
+        instance.damageResult = result;
+
+        result -= AbsorbByShields(result);
+        SetHp(lifeInvincible ? Mathf.Max(1f, hp - result) : hp - result);
+        AddReceivedDamage(result);
+        if (superArmor > 0f)
+        {
+            superArmor -= result;
+        }
+        else if (instance.staggerLevel > staggerResist && hp > 0f)
+        {
+            CancelCurrentAction();
+            hitStuck = true;
+            currentHitStuckLevel = instance.staggerLevel;
+            hitStuckTime = 0.2f + 0.1f * instance.staggerLevel;
+            OnStartHitFeedback(instance.staggerLevel);
+        }
+        if (instance.externalForcePower > 0f && TopdownRigidbody)
+        {
+            TopdownRigidbody.SetExternalForce(instance.direction.normalized * instance.externalForcePower);
+        }
+
+        OnDamagedServerside?.Invoke(instance);
+        if (attacker)
+        {
+            attacker.OnAttackUnit?.Invoke(this, instance);
+        }
+        if (leader)
+        {
+            leader.OnAttackUnitAsLeader?.Invoke(this, attacker, instance);
+        }
+
+        if (hp <= 0f)
+        {
+            Die(instance.staggerLevel, instance);
+            if (attacker)
+            {
+                attacker.OnKillUnit?.Invoke(this, instance);
+            }
+        }
+        return EApplyDamageResult.Success;
+    }
+
+    /// <summary>Adds a shield under id (replacing one of the same id) that takes hits before HP.</summary>
+    public void AddShield(float amount, string id)
+    {
+        shields[id] = amount;
+    }
+
+    public void RemoveShield(string id)
+    {
+        shields.Remove(id);
+    }
+
+    /// <summary>Takes damage off the shields, oldest first, dropping the broken ones; returns what they took.</summary>
+    private int AbsorbByShields(int damage)
+    {
+        int absorbed = 0;
+        foreach (string id in shields.Keys.ToArray())
+        {
+            int taken = Mathf.Min(damage - absorbed, Mathf.CeilToInt(shields[id]));
+            absorbed += taken;
+            shields[id] -= taken;
+            if (shields[id] <= 0f)
+            {
+                shields.Remove(id);
+            }
+        }
+        if (absorbed > 0)
+        {
+            AddReceivedShieldDamage(absorbed);
+        }
+        return absorbed;
+    }
+
+    public virtual void AddReceivedDamage(float damage)
+    {
+    }
+
+    public virtual void AddReceivedShieldDamage(float damage)
+    {
+    }
+
+    /// <summary>The damage of the unit's standard attack: attack raised by AllDamageBonus.</summary>
+    public float RequestStandardDamage()
+    {
+        return attack * (100f + GetCustomStat(ECustomStat.AllDamageBonus)) / 100f;
+    }
+
+    public float GetBonusAttackSpeed()
+    {
+        return GetCustomStat(ECustomStat.AttackSpeed);
+    }
+
+    public virtual void Die(int hitLevel, DamageInstance diedFrom)
+    {
+        if (isDead)
+        {
+            return;
+        }
+
+        isDead = true;
+        Networkhp = 0f;
+        hitStuck = false;
+        CancelCurrentAction();
+        OnDie?.Invoke(diedFrom);
+        RpcDie();
+    }
+
+    [ClientRpc]
+    private void RpcDie()
+    {
+        DieClientside();
+    }
+
+    protected virtual void DieClientside()
+    {
+    }
+
+    /// <summary>Kills the unit whatever protects it.</summary>
+    public void ForceDie()
+    {
+        Die(0, null);
+    }
+
+    /// <summary>Brings a dead unit back with the given HP (at least 1), briefly invulnerable.</summary>
+    public void Revive(float reviveHp)
+    {
+        if (!isDead)
+        {
+            return;
+        }
+
+        isDead = false;
+        SetHp(Mathf.Max(1f, reviveHp));
+        StartReviveInvulnerable();
+        OnRevive?.Invoke();
+    }
+
+    public void StartInvulnerable()
+    {
+        invulnerableCount++;
+    }
+
+    public void StopInvulnerable()
+    {
+        invulnerableCount = Mathf.Max(0, invulnerableCount - 1);
+    }
+
+    public void StartDodgeInvincible(EDodgeInvincibleType type)
+    {
+        dodgeInvincibles.Add(type);
+    }
+
+    public void StopDodgeInvincible(EDodgeInvincibleType type)
+    {
+        dodgeInvincibles.Remove(type);
+    }
+
+    public void StartReviveInvulnerable()
+    {
+        reviveInvulnerableTime = invincibleTime;
+    }
+
+    /// <summary>Until StopLifeInvincible, hits can't take the unit below 1 HP.</summary>
+    public void StartLifeInvincible()
+    {
+        lifeInvincible = true;
+    }
+
+    public void StopLifeInvincible()
+    {
+        lifeInvincible = false;
+    }
+
+    /// <summary>Hits take no stagger until they have done amount damage.</summary>
+    public void TurnOnSuperArmor(float amount)
+    {
+        superArmor = amount;
+    }
+
+    public void AddStaggerResist(int value)
+    {
+        staggerResist += value;
+    }
+
+    public void RemoveStaggerResist(int value)
+    {
+        staggerResist -= value;
+    }
+    #endregion
+
+    #region Factions
+    public void ChangeFaction(string newFaction)
+    {
+        Networkfaction = newFaction;
+    }
+
+    public void ChangeAttackableTargetSelector(EPersonality selector)
+    {
+        attackableTargetSelector = selector;
+    }
+
+    /// <summary>The layers of the factions this unit's hits may land on.</summary>
+    public long GetHostileFactionLayers(EDamageFromType fromType = EDamageFromType.DirectAttack)
+    {
+        return CalculateHostileFactionLayers(faction, fromType);
+    }
+
+    /// <summary>
+    /// Every faction the given one treats as hostile (with this unit's personality); a hit on
+    /// itself also takes in its own faction.
+    /// </summary>
+    public virtual long CalculateHostileFactionLayers(string faction, EDamageFromType fromType)
+    {
+        RuntimeFactionManager manager = RuntimeFactionManager.Instance;
+        long layers = fromType == EDamageFromType.Self ? manager.FindFactionLayer(faction) : 0;
+        foreach (string other in manager.Factions)
+        {
+            if (manager.GetRelationBehaviour(faction, other, attackableTargetSelector) == ERelationBehaviour.Hostile)
+            {
+                layers |= manager.FindFactionLayer(other);
+            }
+        }
+        return layers;
+    }
+    #endregion
+
+    #region Custom stats
+    public int GetCustomStat(ECustomStat stat)
+    {
+        return GetCustomStatUnsafe(StatKeyword(stat));
+    }
+
+    public void AddCustomStat(ECustomStat stat, int value)
+    {
+        AddCustomStatUnsafe(StatKeyword(stat), value);
+    }
+
+    /// <summary>The stat under a keyword (in any case), 0 if it was never added.</summary>
+    public int GetCustomStatUnsafe(string keyword)
+    {
+        return customStats.TryGetValue(keyword, out int value) ? value : 0;
+    }
+
+    public void AddCustomStatUnsafe(string keyword, int value)
+    {
+        customStats[keyword] = GetCustomStatUnsafe(keyword) + value;
+    }
+
+    private static string StatKeyword(ECustomStat stat)
+    {
+        return stat.ToString();
+    }
+    #endregion
+
+    #region Buffs and statuses
+    /// <summary>
+    /// Puts a buff made from prefab on the unit (server), or stacks the one of the same ID it
+    /// already has. A dead unit takes none unless ignoreValidation.
+    /// </summary>
+    public T ApplyBuff<T>(T prefab, float amplified = 1f, UnitAvatar caster = null, bool ignoreValidation = false, bool ignoreSafeMode = false) where T : CharacterBuff
+    {
+        if (!prefab || (IsDead && !ignoreValidation))
+        {
+            return null;
+        }
+
+        if (GetBuffInstanceByPrefab(prefab) is T existing)
+        {
+            existing.AddStack(caster);
+            return existing;
+        }
+
+        T buff = Instantiate(prefab);
+        buffs.Add(buff);
+        buff.onDestroy += RemoveBuff;
+        buff.Initialize(caster, this, amplified);
+        OnAddedBuff?.Invoke(buff);
+        return buff;
+    }
+
+    /// <summary>Puts a debuff on the unit for attacker, who is told it landed.</summary>
+    public CharacterDebuff ApplyDebuff(CharacterDebuff prefab, UnitAvatar attacker)
+    {
+        CharacterDebuff debuff = ApplyBuff(prefab, 1f, attacker);
+        if (debuff)
+        {
+            debuff.NetworkAttacker = attacker;
+            if (attacker)
+            {
+                attacker.OnAddedDebuffOnTarget?.Invoke(debuff, debuff.ID);
+            }
+        }
+        return debuff;
+    }
+
+    public CharacterBuff GetBuffInstanceByPrefab(CharacterBuff prefab)
+    {
+        return buffs.Find(b => b && !b.IsEndBuff && b.ID == prefab.ID);
+    }
+
+    /// <summary>Ends every running buff with the ID at its next update.</summary>
+    public void ForcedEndBuff(string buffID)
+    {
+        foreach (CharacterBuff buff in buffs.ToArray())
+        {
+            if (buff && !buff.IsEndBuff && buff.ID == buffID)
+            {
+                buff.RequestEnd();
+            }
+        }
+    }
+
+    /// <summary>Applies a status that belongs to no item or buff; the unit keeps it for good.</summary>
+    public void AddOrphanedStatusInstance(StatusInstance status)
+    {
+        status.SetTarget(this);
+        status.ApplyStatus(true);
+        orphanedStatuses.Add(status);
+    }
+
+    /// <summary>The same for "ID" or "ID/value" (the status's own value when none is given).</summary>
+    [Command]
+    public void CmdAddOrphanedStatusInstance(string status)
+    {
+        string[] parts = status.Split('/');
+        StatusEntity entity = Resources.Load<StatusEntity>("Status/" + parts[0]);
+        if (entity)
+        {
+            AddOrphanedStatusInstance(new StatusInstance(entity, parts.Length > 1 ? int.Parse(parts[1]) : entity.value));
+        }
+    }
+
+    private void RemoveBuff(CharacterBuff buff)
+    {
+        if (buffs.Remove(buff))
+        {
+            OnRemovedBuff?.Invoke(buff);
+        }
+    }
+    #endregion
+
+    #region Effect HUD and emoji
+    public void CreateEffectHUD(string hudID, string id)
+    {
+        effectHUDs[id] = new EffectHUDState { hudID = hudID };
+    }
+
+    public void SetEffectHUDValue(string id, string value)
+    {
+        if (effectHUDs.TryGetValue(id, out EffectHUDState state))
+        {
+            state.value = value;
+        }
+    }
+
+    public void SetEffectHUDFillAmount(string id, float fillAmount)
+    {
+        if (effectHUDs.TryGetValue(id, out EffectHUDState state))
+        {
+            state.fillAmount = Mathf.Clamp01(fillAmount);
+        }
+    }
+
+    public void SetEffectHUDFlash(string id)
+    {
+        if (effectHUDs.TryGetValue(id, out EffectHUDState state))
+        {
+            state.flashCount++;
+        }
+    }
+
+    public void DestroyEffectHUD(string id)
+    {
+        effectHUDs.Remove(id);
+    }
+
+    /// <summary>Shows an emoji over the unit on every client for a moment.</summary>
+    [ClientRpc]
+    public void CreateEmoji(EEmoji emoji)
+    {
+        CurrentEmoji = emoji;
+        emojiTimeLeft = EmojiTime;
+    }
+    #endregion
+
+    #region Money, leader, battle
+    public void AddMoney(int amount)
+    {
+        money += amount;
+    }
+
+    public void SubMoney(int amount)
+    {
+        money = Mathf.Max(0, money - amount);
+    }
+
+    /// <summary>Follows newLeader (none with null); isRecoverHealth heals the unit fully.</summary>
+    public void SetLeader(UnitAvatar newLeader, bool isRecoverHealth = false)
+    {
+        if (Leader && Leader.followers.Remove(this))
+        {
+            Leader.OnFollowerRemovedServerside?.Invoke(this);
+        }
+
+        NetworkLeader = newLeader;
+        if (newLeader)
+        {
+            newLeader.followers.Add(this);
+            newLeader.OnFollowerAddedServerside?.Invoke(this);
+        }
+
+        if (isRecoverHealth)
+        {
+            HealPercent(100f);
+        }
+    }
+
+    public void StartBattle()
+    {
+        isInBattle++;
+    }
+
+    public void StopBattle()
+    {
+        isInBattle = Mathf.Max(0, isInBattle - 1);
+    }
+
+    /// <summary>Despawns every bullet this unit fired that is still flying.</summary>
+    public void DespawnAllBullet()
+    {
+        foreach (NetworkIdentity identity in NetworkServer.spawned.Values.ToArray())
+        {
+            if (identity && identity.TryGetComponent(out Bullet bullet) && bullet.owner == this && bullet.IsSpawned)
+            {
+                bullet.Despawn();
+            }
+        }
+    }
+
+    public void SetRandomID(int id)
+    {
+        RandomID = id;
+    }
+    #endregion
+
+    #region Movement
+    /// <summary>Walks in direction from the next frame on, until Stop.</summary>
+    public void Move(Vector2 direction)
+    {
+        moveInput = direction;
+    }
+
+    public void Stop()
+    {
+        moveInput = Vector2.zero;
+        PrevVelocity = Vector3.zero;
+    }
+
+    /// <summary>Turns the aim toward position, by steeringSpeed of the way when steering.</summary>
+    public void Aim(Vector2 position)
+    {
+        AimedPosition = useSteeringAim ? Vector2.Lerp(AimedPosition, position, Mathf.Clamp01(steeringSpeed)) : position;
+    }
+
+    public virtual void ForceAimToPosition(Vector2 position)
+    {
+        AimedPosition = position;
+    }
+
+    /// <summary>This frame's walking velocity: the running one while running, else Input at the move speed.</summary>
+    protected virtual Vector3 MoveUpdate(Vector3 currentVelocity)
+    {
+        if (IsRunning)
+        {
+            return GetRunningVelocity();
+        }
+        return (Vector3)(Input.normalized * moveSpeed * moveSpeedMultiplier);
+    }
+
+    protected virtual Vector3 GetRunningVelocity()
+    {
+        return runningVelocity;
+    }
+
+    public virtual void SetRunningVelocity(Vector3 velocity)
+    {
+        runningVelocity = velocity;
+    }
+
+    /// <summary>Dashes at velocity, slowing down to a stop over time seconds.</summary>
+    public void SetAttackDash(Vector3 velocity, EAttackDashCurveType curveType, float time)
+    {
+        attackDashVelocity = velocity;
+        attackDashTime = time;
+        attackDashElapsed = 0f;
+    }
+
+    public void ResetAttackDash()
+    {
+        attackDashTime = 0f;
+        attackDashVelocity = Vector3.zero;
+    }
+
+    /// <summary>Moves at velocity while attacking, until ResetAttackMove.</summary>
+    public void SetAttackMove(Vector3 velocity)
+    {
+        attackMoveVelocity = velocity;
+    }
+
+    public void ResetAttackMove()
+    {
+        attackMoveVelocity = Vector3.zero;
+    }
+
+    /// <summary>Moves the unit on the server, then on every client.</summary>
+    public void ReqSetPosition(Vector3 position, bool teleport = false)
+    {
+        SetPosition(position, teleport);
+        OnSetPositionServerside?.Invoke(position, teleport);
+        RpcSetPosition(position, teleport);
+    }
+
+    [ClientRpc]
+    private void RpcSetPosition(Vector3 position, bool teleport)
+    {
+        OnSetPositionClientside?.Invoke(position, teleport);
+    }
+
+    public void SetPosition(Vector3 position, bool teleport)
+    {
+        transform.position = position;
+        if (teleport)
+        {
+            PrevVelocity = Vector3.zero;
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,26 @@
+// Stand-in for Heathen's LobbyManager: the component that holds the lobby the local user is in.
+// Leaving drops the user from the lobby; a lobby left empty is closed.
+using UnityEngine;
+
+namespace HeathenEngineering.SteamworksIntegration
+{
+    public class LobbyManager : MonoBehaviour
+    {
+        public LobbyData Lobby;
+
+        public bool HasLobby => Lobby.IsValid;
+        public bool IsPlayerOwner => Lobby.IsOwner;
+        public LobbyMemberData[] Members => Lobby.Members;
+
+        public void Leave()
+        {
+            LobbyData.Record record = Lobby.record;
+            if (record != null)
+            {
+                record.members.RemoveAll(u => u.id == UserData.Me.id);
+                if (record.members.Count == 0) LobbyData.lobbies.Remove(Lobby.id);
+            }
+            Lobby = default;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for Heathen's LobbyMemberData: a user in a lobby. Kick, which only the lobby's owner
+// can do, takes the member out of the lobby.
+namespace HeathenEngineering.SteamworksIntegration
+{
+    public struct LobbyMemberData
+    {
+        public LobbyData lobby;
+        public UserData user;
+
+        public void Kick()
+        {
+            LobbyData.Record record = lobby.record;
+            if (record == null || !lobby.IsOwner) return;
+            ulong userId = user.id;
+            record.members.RemoveAll(u => u.id == userId);
+        }
+    }
+}
