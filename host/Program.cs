@@ -1,16 +1,22 @@
 // The start: does the engine's part of the first scene in code (its objects, the assets the code
-// loads by path), then runs frames through the engine stand-in and prints what happens.
+// loads by path), goes the way a player goes from the title (a save profile is chosen, the host
+// starts, the player spawns), runs frames through the engine stand-in and prints what happens.
 using System;
+using Mirror;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
+    const float Frame = 1f / 60f;
+
     public static int Main(string[] args)
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 60;
+        int slot = args.Length > 1 ? int.Parse(args[1]) : 1;
 
         RegisterPrefabs();
-
         GameObject loaderObject = new GameObject("GameDataLoader");
         loaderObject.AddComponent<GameDataLoader>();
         PrintLoaded();
@@ -19,13 +25,76 @@ public static class Program
         GameObject secondLoader = new GameObject("GameDataLoader (2)");
         secondLoader.AddComponent<GameDataLoader>();
 
-        EngineLoop.RunFrames(frames, 1f / 60f);
-        Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.00} s); second loader alive: {secondLoader != null}");
+        UI_SaveProfilePanel title = BuildTitleScene();
+        EngineLoop.RunFrame(Frame);
+        Console.WriteLine($"Second loader alive after a frame: {secondLoader != null}");
 
+        title.Open();
+        for (int i = 0; i < title.buttons.Length; i++)
+        {
+            string text = title.buttons[i].profileInfoText.text;
+            Console.WriteLine($"Profile {title.buttons[i].slotName}: {(text.Length == 0 ? "(empty)" : text.Replace("\n", " | "))}");
+        }
+        UI_SaveProfileButton chosen = title.buttons[Mathf.Clamp(slot, 1, title.buttons.Length) - 1];
+        Console.WriteLine($"Choosing {chosen.slotName} (saved before: {SaveData.Exists(chosen.slotName)})");
+        chosen.SelectProfile();
+        SaveManager.Save();
+        Console.WriteLine($"Host started: {NetworkServer.active}; race {SaveManager.CurrentRun.GetInt("CurrentGame", -1)}, seed {SaveManager.CurrentRun.GetInt("Seed", 0)}");
+        foreach (PlayerSpawner player in PlayerSpawner.MultiplayerList)
+        {
+            Console.WriteLine($"Player {player.currentPlayerIdx} spawned (netId {player.netId}, host {player.isHost}, local {player.isLocalPlayer}), sapphire {player.LocalDataStorage.GetSapphire()}");
+        }
+
+        EngineLoop.RunFrames(frames, Frame);
+        Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.00} s)");
+
+        ((BratavexNetworkManager)NetworkManager.singleton).requestSelfLeave = true;
+        NetworkManager.singleton.StopHost();
         UnityEngine.Object.Destroy(loaderObject);
-        EngineLoop.RunFrame(1f / 60f);
-        Console.WriteLine($"Loader destroyed; pools torn down: {SpriteFx.Pool == null && Bullet.Pool == null}, items left: {ItemDatabase.Count}");
+        EngineLoop.RunFrame(Frame);
+        Console.WriteLine($"Host stopped: {!NetworkServer.active}; loader destroyed, pools torn down: {SpriteFx.Pool == null && Bullet.Pool == null}, items left: {ItemDatabase.Count}");
         return 0;
+    }
+
+    /// <summary>The title scene: options, the network manager with the player prefab, and the UI root.</summary>
+    static UI_SaveProfilePanel BuildTitleScene()
+    {
+        new GameObject("Options").AddComponent<OptionsBinding>();
+
+        BratavexNetworkManager manager = new GameObject("NetworkManager").AddComponent<BratavexNetworkManager>();
+        manager.authenticator = manager.gameObject.AddComponent<BratavexNetworkAuthenticator>();
+        GameObject player = PrefabObject("Player");
+        player.AddComponent<NetworkIdentity>();
+        player.AddComponent<PlayerSpawner>();
+        player.AddComponent<PlayerLocalDataStorage>();
+        manager.playerPrefab = player;
+
+        GameObject root = new GameObject("UI");
+        root.AddComponent<UIManager>();
+        GameObject box = Child(root, "MessageBox");
+        box.AddComponent<UI_MessageBox_YesNo_Negative>().messageText = box.AddComponent<TextMeshProUGUI>();
+        box.SetActive(false);
+
+        UI_SaveProfilePanel panel = Child(root, "SaveProfilePanel").AddComponent<UI_SaveProfilePanel>();
+        panel.titleLobby = Child(root, "TitleLobby").AddComponent<UI_TitleLobby>();
+        for (int i = 0; i < panel.buttons.Length; i++)
+        {
+            UI_SaveProfileButton button = Child(panel.gameObject, "Slot" + (i + 1)).AddComponent<UI_SaveProfileButton>();
+            button.slotName = "SLOT" + (i + 1);
+            button.profileInfoText = button.gameObject.AddComponent<TextMeshProUGUI>();
+            button.selectedImage = Child(button.gameObject, "Selected").AddComponent<Image>();
+            button.deleteButton = Child(button.gameObject, "Delete");
+            button.parentPanel = panel;
+            panel.buttons[i] = button;
+        }
+        return panel;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
     }
 
     /// <summary>The prefabs the loader's pools load by path.</summary>
@@ -42,7 +111,7 @@ public static class Program
     static GameObject prefabHolder;
 
     /// <summary>A prefab as a scene holds it: under an inactive holder, so it never wakes.</summary>
-    static GameObject Prefab<T>(string name) where T : Component
+    static GameObject PrefabObject(string name)
     {
         if (prefabHolder == null)
         {
@@ -51,7 +120,13 @@ public static class Program
         }
         GameObject prefab = new GameObject(name);
         prefab.transform.SetParent(prefabHolder.transform, false);
-        if (typeof(Mirror.NetworkBehaviour).IsAssignableFrom(typeof(T))) prefab.AddComponent<Mirror.NetworkIdentity>();
+        return prefab;
+    }
+
+    static GameObject Prefab<T>(string name) where T : Component
+    {
+        GameObject prefab = PrefabObject(name);
+        if (typeof(NetworkBehaviour).IsAssignableFrom(typeof(T))) prefab.AddComponent<NetworkIdentity>();
         prefab.AddComponent<T>();
         return prefab;
     }

@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using Mirror;
+using UnityEngine;
 
 /// <summary>
 /// The component of a floor prefab: the floor's threat, reward event and whether it has an
-/// exploration area, which stages read when they lay out a map. Every live floor is listed in
-/// FloorGenerators.
+/// exploration area, which stages read when they lay out a map. DungeonManager instantiates it for
+/// a FloorData, Connects the data and then requests the generation, which names the floor and
+/// marks it generated (GenerateSuccess) so that travelling players can be put at its spawn points.
+/// Every live floor is listed in FloorGenerators.
 /// </summary>
 public class FloorGenerator : NetworkBehaviour
 {
@@ -18,6 +21,34 @@ public class FloorGenerator : NetworkBehaviour
     /// </summary>
     public bool ExplorationActivated;
 
+    [SyncVar] public string guid = "";
+    [SyncVar] public int seed;
+    [SyncVar(hook = nameof(HookRequestGeneration))] public bool requestGeneration;
+    /// <summary>
+    /// Objects spawned for this floor (NPCs, items); they are destroyed with it.
+    /// </summary>
+    public readonly List<GameObject> floorRelatedNetworkObjects = new List<GameObject>();
+
+    /// <summary>
+    /// The floor's data, set by Connect on the server.
+    /// </summary>
+    public FloorData DataOnServer { get; private set; }
+    public bool GenerateSuccess { get; private set; }
+
+    private int itemBoxRoll;
+    private int pocketRoll;
+
+    public bool NetworkrequestGeneration
+    {
+        get { return requestGeneration; }
+        set
+        {
+            bool old = requestGeneration;
+            requestGeneration = value;
+            if (old != value) HookRequestGeneration(old, value);
+        }
+    }
+
     private void Awake()
     {
         FloorGenerators.Add(this);
@@ -26,5 +57,47 @@ public class FloorGenerator : NetworkBehaviour
     private void OnDestroy()
     {
         FloorGenerators.Remove(this);
+    }
+
+    /// <summary>
+    /// Binds the floor to its data. itemBoxRoll and pocketRoll (1 or 0) are kept: whether the floor
+    /// gets an item box and a pocket-dimension rift (no such prefab is placed here yet).
+    /// </summary>
+    [Server]
+    public void Connect(FloorData data, int seed, int itemBoxRoll, int pocketRoll)
+    {
+        DataOnServer = data;
+        guid = data.guid;
+        this.seed = seed;
+        this.itemBoxRoll = itemBoxRoll;
+        this.pocketRoll = pocketRoll;
+    }
+
+    void HookRequestGeneration(bool oldValue, bool newValue)
+    {
+        if (!newValue || GenerateSuccess)
+        {
+            return;
+        }
+        if (DataOnServer != null)
+        {
+            name = $"{DataOnServer.name} ({guid})";
+        }
+        GenerateSuccess = true;
+    }
+
+    /// <summary>
+    /// The spawn point of that name on this floor, or null.
+    /// </summary>
+    public AreaSpawnPointProp FindSpawnPoint(string spawnPointName)
+    {
+        foreach (AreaSpawnPointProp point in GetComponentsInChildren<AreaSpawnPointProp>(true))
+        {
+            if (point.name == spawnPointName)
+            {
+                return point;
+            }
+        }
+        return null;
     }
 }

@@ -5,13 +5,13 @@ using System;
 /// </summary>
 public struct ItemPosition : IEquatable<ItemPosition>
 {
-    public int x;
-    public int y;
+    public sbyte x;
+    public sbyte y;
 
     public ItemPosition(int x, int y)
     {
-        this.x = x;
-        this.y = y;
+        this.x = (sbyte)x;
+        this.y = (sbyte)y;
     }
 
     public static ItemPosition operator +(ItemPosition a, ItemPosition b) => new ItemPosition(a.x + b.x, a.y + b.y);

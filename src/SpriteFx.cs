@@ -1,7 +1,29 @@
+using UnityEngine;
+
 /// <summary>
-/// Pooled sprite effect, spawned by prefab or by name from the "FX" resources.
+/// Pooled sprite effect, spawned by prefab or by name from the "FX" resources. On multiplayer an
+/// effect can be made see-through as the options ask: "MyFX" for the local player's own effects,
+/// "PartyMemberFX" for the others' (1, 2, 3: alpha 0.5, 0.15, 0; else opaque).
 /// </summary>
 public class SpriteFx : Effect
 {
     public static ObjectPoolingFactory<SpriteFx> Pool;
+
+    public Animator2D_SpriteRenderer animator2D;
+
+    /// <param name="ownerIndex">1 for the local player's own effect, 0 for a party member's.</param>
+    public void SetTransparentOnMultiplayer(bool isTransparent, int ownerIndex)
+    {
+        int option = 0;
+        if (isTransparent && OptionsBinding.Instance != null)
+        {
+            option = ownerIndex == 0 ? OptionsBinding.Instance.Options.GetInt("PartyMemberFX", 1)
+                : ownerIndex == 1 ? OptionsBinding.Instance.Options.GetInt("MyFX", 0) : 0;
+        }
+        float alpha = option == 1 ? 0.5f : option == 2 ? 0.15f : option == 3 ? 0f : 1f;
+        foreach (SpriteRenderer renderer in GetComponentsInChildren<SpriteRenderer>(true))
+        {
+            renderer.color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, alpha);
+        }
+    }
 }

@@ -119,14 +119,15 @@ public class TopdownRigidbody : MonoBehaviour
             int count = Physics2D.CircleCastNonAlloc(position + offset, radius, direction, hits, distance, CombatManager.TileLayerMask);
             for (int i = 0; i < count; i++)
             {
-                if (hits[i].collider.gameObject == gameObject)
+                Vector2 normal = hits[i].normal;
+                if (hits[i].collider.gameObject == gameObject || direction.x * normal.x + direction.y * normal.y >= 0f)
                 {
+                    // Its own collider, or a tile the move leaves rather than enters.
                     continue;
                 }
 
                 distance = Mathf.Min(distance, hits[i].distance);
                 collisions.collisionLayer = hits[i].collider.gameObject.layer;
-                Vector2 normal = hits[i].normal;
                 collisions.above |= normal.y < -0.5f;
                 collisions.below |= normal.y > 0.5f;
                 collisions.right |= normal.x < -0.5f;

@@ -100,6 +100,9 @@ public class UnitAvatar : CombatBehaviour
     public Action<DamageInstance> OnDamagedServerside;
     public Action<DamageInstance> OnCalculateDamage;
     public Action<DamageInstance> OnEvade;
+    /// <summary>Raised when the guard blocks a hit: (hit, whether it was a perfect guard).</summary>
+    public Action<DamageInstance, bool> OnGuardSucceeded;
+    /// <summary>Raised when a perfect guard blocks a hit.</summary>
     public Action<DamageInstance> OnParry;
     public Action<float> OnHpChangedServerside;
     public Action<int> OnMpUsedServerside;
@@ -130,6 +133,11 @@ public class UnitAvatar : CombatBehaviour
     private readonly HashSet<EDodgeInvincibleType> dodgeInvincibles = new HashSet<EDodgeInvincibleType>();
     private const float EmojiTime = 1.5f;
     private float emojiTimeLeft;
+    private const float PerfectGuardTime = 0.15f;
+    private bool isGuarding;
+    private bool perfectGuardEnabled;
+    private float guardAngle;
+    private float guardStartTime;
     private int invulnerableCount;
     private bool lifeInvincible;
     private float reviveInvulnerableTime;
@@ -352,8 +360,19 @@ public class UnitAvatar : CombatBehaviour
     {
     }
 
+    /// <summary>
+    /// Fades a follower's body by the effect option of its owner (0: a party member's,
+    /// PartyMemberFX; 1: the local player's, MyFX): levels 1, 2 and 3 give alpha 0.5, 0.15 and 0.
+    /// </summary>
     public virtual void UpdateFollowerTransparency(int ownerIndex)
     {
+        int level = ownerIndex == 0 ? OptionsBinding.Instance.Options.GetInt("PartyMemberFX", 1)
+            : ownerIndex == 1 ? OptionsBinding.Instance.Options.GetInt("MyFX", 0) : 0;
+        float alpha = level == 1 ? 0.5f : level == 2 ? 0.15f : level == 3 ? 0f : 1f;
+        if (TopdownActor && TopdownActor.animator)
+        {
+            TopdownActor.animator.SetColor(new Color(1f, 1f, 1f, alpha));
+        }
     }
     #endregion
 
@@ -428,10 +447,10 @@ public class UnitAvatar : CombatBehaviour
     #region Damage and death
     /// <summary>
     /// Takes a hit on the server. It fails on a dead, untargetable or invulnerable unit, on one
-    /// whose faction the hit does not target, or when evaded; otherwise the attacker's and this
-    /// unit's events may change it, a critical roll multiplies it, DamageReduction lowers it, and
-    /// the rounded result (at least 1) comes off the shields, then HP. A stagger above
-    /// staggerResist, with no super armor left, stuns the unit; HP at 0 kills it.
+    /// whose faction the hit does not target, when evaded or guarded; otherwise the attacker's
+    /// and this unit's events may change it, a critical roll multiplies it, DamageReduction
+    /// lowers it, and the rounded result (at least 1) comes off the shields, then HP. A stagger
+    /// above staggerResist, with no super armor left, stuns the unit; HP at 0 kills it.
     /// </summary>
     public override EApplyDamageResult ApplyDamage(DamageInstance instance)
     {
@@ -447,6 +466,11 @@ public class UnitAvatar : CombatBehaviour
         {
             instance.failed = EDamageFailType.Deny;
             OnEvade?.Invoke(instance);
+            return EApplyDamageResult.Fail;
+        }
+
+        if (TryGuard(instance))
+        {
             return EApplyDamageResult.Fail;
         }
 
@@ -512,6 +536,58 @@ public class UnitAvatar : CombatBehaviour
             }
         }
         return EApplyDamageResult.Success;
+    }
+
+    /// <summary>
+    /// Guards toward the aim: hits coming from within angle (widened by GuardAngleBonus percent)
+    /// are blocked. With enablePerfectGuard, a block in the first moments (plus
+    /// additionalPerfectGuardTime and the client's latency) is a perfect guard, a parry.
+    /// </summary>
+    public void ActivateGuard(float angle, bool enablePerfectGuard, float latency = 0f)
+    {
+        isGuarding = true;
+        guardAngle = angle;
+        perfectGuardEnabled = enablePerfectGuard;
+        guardStartTime = Time.time - latency;
+    }
+
+    public void InactivateGuard()
+    {
+        isGuarding = false;
+    }
+
+    public Sprite GuardAngleUICustomSprite { get; private set; }
+
+    public void SetGuardAngleUICustomSprite(Sprite sprite)
+    {
+        GuardAngleUICustomSprite = sprite;
+    }
+
+    private bool TryGuard(DamageInstance instance)
+    {
+        if (!isGuarding)
+        {
+            return false;
+        }
+
+        Vector2 position = transform.position;
+        Vector2 toAttacker = instance.direction != Vector2.zero ? -instance.direction : instance.damagePoint - position;
+        float halfAngle = guardAngle * (100f + GetCustomStat(ECustomStat.GuardAngleBonus)) / 200f;
+        Vector2 aim = CurrentLookingPosition - position;
+        float angle = Mathf.Abs(Mathf.DeltaAngle(MathF.Atan2(toAttacker.y, toAttacker.x) * Mathf.Rad2Deg, MathF.Atan2(aim.y, aim.x) * Mathf.Rad2Deg));
+        if (angle > halfAngle)
+        {
+            return false;
+        }
+
+        bool perfectGuard = perfectGuardEnabled && Time.time - guardStartTime <= PerfectGuardTime + additionalPerfectGuardTime;
+        instance.failed = EDamageFailType.Block;
+        OnGuardSucceeded?.Invoke(instance, perfectGuard);
+        if (perfectGuard)
+        {
+            OnParry?.Invoke(instance);
+        }
+        return true;
     }
 
     /// <summary>Adds a shield under id (replacing one of the same id) that takes hits before HP.</summary>

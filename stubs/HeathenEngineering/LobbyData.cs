@@ -1,5 +1,5 @@
 // Stand-in for Heathen's LobbyData: a Steam lobby, here a record in this process's lobby table
-// (owner and members). A default LobbyData is no lobby.
+// (owner, members, whether it is joinable); a lobby id converts to it. A default LobbyData is no lobby.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,6 +11,7 @@ namespace HeathenEngineering.SteamworksIntegration
         {
             public UserData owner;
             public readonly List<UserData> members = new List<UserData>();
+            public bool joinable = true;
         }
 
         internal static readonly Dictionary<ulong, Record> lobbies = new Dictionary<ulong, Record>();
@@ -18,6 +19,8 @@ namespace HeathenEngineering.SteamworksIntegration
         public ulong id;
 
         internal Record record => lobbies.TryGetValue(id, out Record r) ? r : null;
+
+        public static implicit operator LobbyData(ulong id) => new LobbyData { id = id };
 
         public bool IsValid => record != null;
         public UserData Owner => record != null ? record.owner : default;

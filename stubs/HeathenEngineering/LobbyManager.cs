@@ -1,5 +1,6 @@
 // Stand-in for Heathen's LobbyManager: the component that holds the lobby the local user is in.
-// Leaving drops the user from the lobby; a lobby left empty is closed.
+// Join enters a joinable lobby and the owner can SetJoinable; leaving drops the user from the lobby;
+// a lobby left empty is closed.
 using UnityEngine;
 
 namespace HeathenEngineering.SteamworksIntegration
@@ -21,6 +22,22 @@ namespace HeathenEngineering.SteamworksIntegration
                 if (record.members.Count == 0) LobbyData.lobbies.Remove(Lobby.id);
             }
             Lobby = default;
+        }
+
+        /// <summary>Enters the lobby if it exists and is joinable (leaving the one held before).</summary>
+        public void Join(LobbyData lobby)
+        {
+            LobbyData.Record record = lobby.record;
+            if (record == null || !record.joinable || lobby.id == Lobby.id) return;
+            Leave();
+            record.members.Add(UserData.Me);
+            Lobby = lobby;
+        }
+
+        public void SetJoinable(bool joinable)
+        {
+            LobbyData.Record record = Lobby.record;
+            if (record != null && Lobby.IsOwner) record.joinable = joinable;
         }
     }
 }

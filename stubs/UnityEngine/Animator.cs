@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         readonly Dictionary<int, int> ints = new Dictionary<int, int>();
+        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
         /// <summary>Name hash of the state last played (0: the default state).</summary>
         internal int playedState;
@@ -29,6 +30,7 @@ namespace UnityEngine
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void ResetTrigger(int id) => bools[id] = false;
         public void SetInteger(int id, int value) => ints[id] = value;
+        public void SetFloat(int id, float value) => floats[id] = value;
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
         public void Play(string stateName) => playedState = StringToHash(stateName);
 
@@ -37,6 +39,7 @@ namespace UnityEngine
         {
             bools.Clear();
             ints.Clear();
+            floats.Clear();
             layerWeights.Clear();
             playedState = 0;
         }

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// An Animator2D_Basic that draws on one SpriteRenderer, whose drawn size can be read and set (an
+/// effect stretched between two points, such as a lightning line).
+/// </summary>
+public class Animator2D_SpriteRenderer : Animator2D_Basic
+{
+    public SpriteRenderer spriteRenderer;
+
+    public Vector2 GetSize()
+    {
+        return spriteRenderer.size;
+    }
+
+    public void SetSize(Vector2 size)
+    {
+        spriteRenderer.size = size;
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// The message box of the UI root. OpenImageYes shows a title above copies of an image and a text
+/// prefab (a tutorial page) with one button; Yes (its click) closes the box, drops the copies and
+/// runs the given action.
+/// </summary>
+public class UI_MessageBoxHolder : UIBase
+{
+    public TextMeshProUGUI titleText;
+    public RectTransform content;
+
+    private Action onYes;
+
+    public void OpenImageYes(string title, RectTransform imagePrefab, RectTransform textPrefab, Action onYes)
+    {
+        titleText.text = title;
+        foreach (RectTransform prefab in new[] { imagePrefab, textPrefab })
+        {
+            if (prefab)
+            {
+                Instantiate(prefab, content);
+            }
+        }
+        this.onYes = onYes;
+        Open();
+    }
+
+    public void Yes()
+    {
+        Action action = onYes;
+        onYes = null;
+        for (int i = content.childCount - 1; i >= 0; i--)
+        {
+            Destroy(content.GetChild(i).gameObject);
+        }
+        Close();
+        action?.Invoke();
+    }
+}

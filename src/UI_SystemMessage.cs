@@ -1,0 +1,29 @@
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// The toast in the middle of the screen: Open shows a message for a time (seconds, real time)
+/// and, when writeLog is set, also writes it to the game log.
+/// </summary>
+public class UI_SystemMessage : MonoBehaviour
+{
+    public TMP_Text text;
+
+    public string Message { get; private set; }
+    float remaining;
+
+    public void Open(string message, float duration = 2f, bool writeLog = true)
+    {
+        Message = message;
+        remaining = duration;
+        if (text) text.text = message;
+        gameObject.SetActive(true);
+        if (writeLog && GameLogWriter.Instance) GameLogWriter.Instance.WriteLog(message, Color.white);
+        else Debug.Log("[System] " + message);
+    }
+
+    void Update()
+    {
+        if ((remaining -= Time.unscaledDeltaTime) <= 0f) gameObject.SetActive(false);
+    }
+}
