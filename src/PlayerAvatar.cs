@@ -26,6 +26,8 @@ public class PlayerAvatar : UnitAvatar
     public int isInDungeon;
     public System.Action<int> OnChangedLoadingScreenClientside;
     public System.Action<int> OnChangedIsInDungeonClientside;
+    public int NetworkloadingScreenType { get => loadingScreenType; set { int old = loadingScreenType; loadingScreenType = value; if (old != value) HookLoadingScreenType(old, value); } }
+    public int NetworkisInDungeon { get => isInDungeon; set { int old = isInDungeon; isInDungeon = value; if (old != value) HookIsInDungeon(old, value); } }
 
     void HookLoadingScreenType(int oldValue, int newValue)
     {
@@ -80,6 +82,7 @@ public class PlayerAvatar : UnitAvatar
     [SyncVar(hook = nameof(HookCurrentFloorValue))] public string currentFloorGuid;
     public event System.Action<string> OnEnteredFloorServerside;
     public event System.Action<string> OnEnteredFloorClientside;
+    public string NetworkcurrentFloorGuid { get => currentFloorGuid; set { string old = currentFloorGuid; currentFloorGuid = value; if (old != value) HookCurrentFloorValue(old, value); } }
 
 
     void HookCurrentFloorValue(string oldValue, string newValue)
@@ -104,6 +107,8 @@ public class PlayerAvatar : UnitAvatar
 
     [SyncVar(hook = nameof(OnCurrentCostumeChanged))] public string currentCostume = "";
     [SyncVar(hook = nameof(OnCurrentCostumeSkinChanged))] public string currentCostumeSkin = "";
+    public string NetworkcurrentCostume { get => currentCostume; set { string old = currentCostume; currentCostume = value; if (old != value) OnCurrentCostumeChanged(old, value); } }
+    public string NetworkcurrentCostumeSkin { get => currentCostumeSkin; set { string old = currentCostumeSkin; currentCostumeSkin = value; if (old != value) OnCurrentCostumeSkinChanged(old, value); } }
 
     PlayerAvatarCostume currentCostumeObject;
     List<StatusInstance> costumeStats = new List<StatusInstance>();
@@ -112,6 +117,7 @@ public class PlayerAvatar : UnitAvatar
     [Header("Aim")]
     public GameObject aimPrefab;
     [SyncVar] public NetworkTransformReliable aimObject;
+    public NetworkTransformReliable NetworkaimObject { get => aimObject; set => aimObject = value; }
     public override Vector2 CurrentLookingPosition
     {
         get
@@ -209,6 +215,8 @@ public class PlayerAvatar : UnitAvatar
 
     [SyncVar] public float receivedDamage_LastLocation = 0;
     [SyncVar] public float receivedShieldDamage_LastLocation = 0;
+    public float NetworkreceivedDamage_LastLocation { get => receivedDamage_LastLocation; set => receivedDamage_LastLocation = value; }
+    public float NetworkreceivedShieldDamage_LastLocation { get => receivedShieldDamage_LastLocation; set => receivedShieldDamage_LastLocation = value; }
 
     public Trigger whirlWindAnimationTrigger = new Trigger();
 
@@ -964,8 +972,8 @@ public class PlayerAvatar : UnitAvatar
             skinID = CostumeDatabase.FindDefaultCostumeSkin("PinkRabbit").skinID;
         }
 
-        currentCostume = costumeID;
-        currentCostumeSkin = skinID;
+        NetworkcurrentCostume = costumeID;
+        NetworkcurrentCostumeSkin = skinID;
     }
 
     /// <summary>
@@ -2276,7 +2284,7 @@ public class PlayerAvatar : UnitAvatar
         PassiveEntity entity = PassiveDatabase.Find(id);
 
         int pNext = passiveStats[id] + amount;
-        pNext = Mathf.Min(pNext, entity.maxLevel);
+        pNext = Mathf.Min(pNext, entity ? entity.maxLevel : 0);
         pNext = Mathf.Max(pNext, 0);
         passiveStats[id] = pNext;
 

@@ -85,6 +85,19 @@ public class PlayerLocalDataStorage : NetworkBehaviour
         return sapphire + (spawner ? spawner.sapphireInRun : 0) - sapphireUseInRun;
     }
 
+    /// <summary>The owner's movement input, carried to the server.</summary>
+    public void SetInput(Vector2 input, bool received)
+    {
+        if (input != currentInput || received != isInputReceived) CmdSetInput(input, received);
+    }
+
+    [Command]
+    void CmdSetInput(Vector2 input, bool received)
+    {
+        currentInput = input;
+        isInputReceived = received;
+    }
+
     public void StopRun(bool keepVelocity)
     {
         isRunning = false;

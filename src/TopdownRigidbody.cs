@@ -119,10 +119,11 @@ public class TopdownRigidbody : MonoBehaviour
             int count = Physics2D.CircleCastNonAlloc(position + offset, radius, direction, hits, distance, CombatManager.TileLayerMask);
             for (int i = 0; i < count; i++)
             {
-                Vector2 normal = hits[i].normal;
+                // A cast that starts touching a tile gives no true normal: the tile's centre tells
+                // whether the move enters it or leaves it.
+                Vector2 normal = hits[i].distance > 0f ? hits[i].normal : (position - (Vector2)hits[i].collider.bounds.center).normalized;
                 if (hits[i].collider.gameObject == gameObject || direction.x * normal.x + direction.y * normal.y >= 0f)
                 {
-                    // Its own collider, or a tile the move leaves rather than enters.
                     continue;
                 }
 

@@ -6,7 +6,9 @@ using UnityEngine;
 /// The UI root. GetElement finds the UI element of a type among the objects under it, active or
 /// not, and remembers it while it lives. Pool holds the pooled UI pieces made from pooledPrefabs;
 /// CurrentControlStack is the open panel that takes the controls (the last open one in the UI
-/// tree), null when none is open.
+/// tree), null when none is open. GetRootFromType gives the UI root of a type; the UI is hidden
+/// (IsHidden) while the HUD root is. SetAllowPausePanelOpening keeps the pause panel shut (false)
+/// during scenes that must not be paused.
 /// </summary>
 public class UIManager : MonoBehaviour
 {
@@ -32,12 +34,33 @@ public class UIManager : MonoBehaviour
         }
     }
 
+    public bool AllowPausePanelOpening { get; private set; } = true;
+
+    public bool IsHidden
+    {
+        get
+        {
+            UIRoot hud = GetRootFromType(EUIObjectPoolingParent.HUD);
+            return hud && !hud.IsVisible;
+        }
+    }
+
+    public UIRoot GetRootFromType(EUIObjectPoolingParent type)
+    {
+        return Array.Find(GetComponentsInChildren<UIRoot>(true), root => root.type == type);
+    }
+
+    public void SetAllowPausePanelOpening(bool allow)
+    {
+        AllowPausePanelOpening = allow;
+    }
+
     public UIBase CurrentControlStack
     {
         get
         {
             UIBase[] panels = GetComponentsInChildren<UIBase>(true);
-            return System.Array.FindLast(panels, panel => panel.IsOpened && panel.gameObject.activeInHierarchy);
+            return Array.FindLast(panels, panel => panel.IsOpened && panel.gameObject.activeInHierarchy);
         }
     }
 

@@ -31,6 +31,9 @@ public class UnitAvatar : CombatBehaviour
         public int flashCount;
     }
 
+    private const float EmojiTime = 1.5f;
+    private const float PerfectGuardTime = 0.15f;
+
     private static readonly List<UnitAvatar> allUnits = new List<UnitAvatar>();
 
     /// <summary>Every unit alive in the world (not yet destroyed).</summary>
@@ -84,6 +87,10 @@ public class UnitAvatar : CombatBehaviour
     /// <summary>A counter: movement by input is blocked while it is above 0.</summary>
     [SyncVar] public sbyte blockMoveByInput;
     public bool CanMove = true;
+    /// <summary>A counter: the unit may run while it is above 0.</summary>
+    [SyncVar] public sbyte CanRun = 1;
+    public NestedBoolean CanDash = NestedBoolean.True;
+    public bool IsCreateDashFxEnabled = true;
     /// <summary>Whether this side moves the transform (the server).</summary>
     public bool transformAuthority = true;
     /// <summary>With useSteeringAim, the share of the way to the aimed point turned each Aim.</summary>
@@ -124,6 +131,8 @@ public class UnitAvatar : CombatBehaviour
     public Action<Vector3, bool> OnSetPositionServerside;
     public Action<Vector3, bool> OnSetPositionClientside;
     public Action OnEndSpawnerBattle;
+    /// <summary>Raised when the unit dashes: (direction, whether the dash spent a charge).</summary>
+    public Action<Vector2, bool> OnDashServerside;
 
     private readonly Dictionary<string, int> customStats = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
     private readonly List<CharacterBuff> buffs = new List<CharacterBuff>();
@@ -131,9 +140,7 @@ public class UnitAvatar : CombatBehaviour
     private readonly Dictionary<string, float> shields = new Dictionary<string, float>();
     private readonly Dictionary<string, EffectHUDState> effectHUDs = new Dictionary<string, EffectHUDState>();
     private readonly HashSet<EDodgeInvincibleType> dodgeInvincibles = new HashSet<EDodgeInvincibleType>();
-    private const float EmojiTime = 1.5f;
     private float emojiTimeLeft;
-    private const float PerfectGuardTime = 0.15f;
     private bool isGuarding;
     private bool perfectGuardEnabled;
     private float guardAngle;
@@ -152,6 +159,7 @@ public class UnitAvatar : CombatBehaviour
 
     public TopdownRigidbody TopdownRigidbody { get; private set; }
     public TopdownActor TopdownActor { get; private set; }
+    public DashModule CurrentDashModule { get; private set; }
 
     #region Weaver output
     public float Networkhp
@@ -175,6 +183,7 @@ public class UnitAvatar : CombatBehaviour
     public float NetworkmoveSpeedMultiplier { get => moveSpeedMultiplier; set => moveSpeedMultiplier = value; }
     public sbyte NetworkblockMoveByInput { get => blockMoveByInput; set => blockMoveByInput = value; }
     public UnitAvatar NetworkLeader { get => Leader; set => Leader = value; }
+    public sbyte NetworkCanRun { get => CanRun; set => CanRun = value; }
     #endregion
 
     #region Properties
@@ -210,6 +219,7 @@ public class UnitAvatar : CombatBehaviour
     {
         TopdownRigidbody = GetComponent<TopdownRigidbody>();
         TopdownActor = GetComponent<TopdownActor>();
+        CurrentDashModule = GetComponent<DashModule>();
         hp = MaxHp;
         mp = maxMp;
         AimedPosition = transform.position;
@@ -1011,6 +1021,15 @@ public class UnitAvatar : CombatBehaviour
     public void Aim(Vector2 position)
     {
         AimedPosition = useSteeringAim ? Vector2.Lerp(AimedPosition, position, Mathf.Clamp01(steeringSpeed)) : position;
+    }
+
+    /// <summary>Dashes toward targetPosition with the unit's dash module, if it has one.</summary>
+    public void Dash(Vector3 targetPosition)
+    {
+        if (CurrentDashModule)
+        {
+            CurrentDashModule.Dash(targetPosition - transform.position);
+        }
     }
 
     public virtual void ForceAimToPosition(Vector2 position)

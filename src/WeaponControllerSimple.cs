@@ -24,11 +24,13 @@ public class WeaponControllerSimple : NetworkBehaviour, IAvatarStuckModule, ICas
     [Header("Aim")]
     [SyncVar]
     public Vector3 attackDirection = Vector3.zero;
+    public Vector3 NetworkattackDirection { get => attackDirection; set => attackDirection = value; }
     public Vector3 aimedPositionClientside = Vector3.zero;
 
     [Header("Swing")]
     [SyncVar]
     public int currentWeaponSwing = -1;
+    public int NetworkcurrentWeaponSwing { get => currentWeaponSwing; set => currentWeaponSwing = value; }
     [SyncVar]
     public bool aimSync = true;
     public bool IsCastAnimationRunning
@@ -46,6 +48,7 @@ public class WeaponControllerSimple : NetworkBehaviour, IAvatarStuckModule, ICas
     public bool isUpsideAimed;
     [SyncVar]
     public bool attackDirectionAiming = false;
+    public bool NetworkattackDirectionAiming { get => attackDirectionAiming; set => attackDirectionAiming = value; }
     
     bool isGuardEnabled = false;
 
@@ -67,6 +70,7 @@ public class WeaponControllerSimple : NetworkBehaviour, IAvatarStuckModule, ICas
     //스킬의 차징 컨트롤러에서 UI 업데이트를 위해 사용하는 값
     [SyncVar]
     public float chargingRatioForUI = 0;
+    public float NetworkchargingRatioForUI { get => chargingRatioForUI; set => chargingRatioForUI = value; }
     
     // 무기 장착 / 해제에 따른 parameter를 받아야 할 무언가의 객체들에게
     // 네트워크에서 호출해야함

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// A magic that a magic charm holds; requireCastingAnimation says whether casting it plays the
+/// weapon controller's channelling motion.
+/// </summary>
+public class MagicEntity : ScriptableObject
+{
+    public bool requireCastingAnimation;
+}
