@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// One camera shake made by CameraTargetTracker.CreateCameraShaking: its offset fades from the
 /// amplitude to nothing over the duration (an Impact swings along the amplitude, a Continous one
-/// trembles at random within it), scaled by power. Deactivate ends it early.
+/// trembles at random within it), scaled by power; without a duration (0 or less) it keeps its
+/// full amplitude. Deactivate ends it.
 /// </summary>
 public class ShakeCamera
 {
@@ -30,14 +31,14 @@ public class ShakeCamera
     {
         if (!IsActive) return Vector2.zero;
         elapsed += deltaTime;
-        if (elapsed >= duration)
+        if (duration > 0f && elapsed >= duration)
         {
             IsActive = false;
             return Vector2.zero;
         }
-        float fade = (1f - elapsed / duration) * power;
+        float fade = (duration > 0f ? 1f - elapsed / duration : 1f) * power;
         if (type == EShakeCameraType.Impact)
-            return amplitude * Mathf.Cos(elapsed / duration * Mathf.PI * 4f) * fade;
+            return amplitude * Mathf.Cos(elapsed * Mathf.PI * 20f) * fade;
         return new Vector2(amplitude.x * Random.Range(-1f, 1f), amplitude.y * Random.Range(-1f, 1f)) * fade;
     }
 
