@@ -24,6 +24,8 @@ public class FloorGenerator : NetworkBehaviour
     [SyncVar] public string guid = "";
     [SyncVar] public int seed;
     [SyncVar(hook = nameof(HookRequestGeneration))] public bool requestGeneration;
+    /// <summary>Whether the floor's quest objective is met; till then its quest-board exit stays shut.</summary>
+    [SyncVar] public bool isQuestObjectiveCompleted;
     /// <summary>
     /// Objects spawned for this floor (NPCs, items); they are destroyed with it.
     /// </summary>

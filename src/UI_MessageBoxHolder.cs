@@ -28,6 +28,11 @@ public class UI_MessageBoxHolder : UIBase
         Open();
     }
 
+    public void OpenYes(string title, Action onYes)
+    {
+        OpenImageYes(title, null, null, onYes);
+    }
+
     public void Yes()
     {
         Action action = onYes;

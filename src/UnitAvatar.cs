@@ -187,6 +187,8 @@ public class UnitAvatar : CombatBehaviour
     #endregion
 
     #region Properties
+    public bool HasFlameGround() => GetFlameGround();
+    public UnitElemental_FlameGround GetFlameGround() => GetComponent<UnitElemental_FlameGround>();
     public virtual string Name => name;
     public virtual Sprite MiniFaceChipSprite => miniFaceChipSprite;
     public bool IsDead => isDead;
