@@ -3,9 +3,10 @@ using UnityEngine;
 
 /// <summary>
 /// The game's network manager. Starting the session as host puts the profile's race in the run
-/// (CurrentRun "CurrentGame", the first race for a new run) and spawns the player prefab for each
-/// connection. A disconnection the player did not ask for (requestSelfLeave unset) sends the
-/// player back to the title. RestartGame begins a new run of the same or another race.
+/// (CurrentRun "CurrentGame", the first race for a new run), spawns the scene's DungeonManager, which
+/// loads the run's dungeon, and spawns the player prefab for each connection at the race's home
+/// floor. A disconnection the player did not ask for (requestSelfLeave unset) sends the player back
+/// to the title. RestartGame begins a new run of the same or another race.
 /// </summary>
 public class BratavexNetworkManager : NetworkManager
 {
@@ -25,7 +26,25 @@ public class BratavexNetworkManager : NetworkManager
         {
             SaveManager.CurrentRun.SetInt("CurrentGame", defaultRace);
         }
-        // The run is loaded next: DungeonManager.LoadDungeon (G20), once DungeonManager.cs is in the build.
+        DungeonManager dungeon = DungeonManager.Instance;
+        if (dungeon)
+        {
+            NetworkServer.Spawn(dungeon.gameObject);
+            dungeon.LoadDungeon();
+        }
+    }
+
+    /// <summary>The new player joins the run's race and starts at FLOORSTARTING of the race's home floor.</summary>
+    public override void OnServerAddPlayer(NetworkConnectionToClient conn)
+    {
+        base.OnServerAddPlayer(conn);
+        PlayerAvatar avatar = conn.identity.GetComponent<PlayerAvatar>();
+        FloorData home = DungeonManager.Instance && avatar ? DungeonManager.Instance.FindHomeFloor() : null;
+        if (home != null)
+        {
+            avatar.SetRace(DungeonManager.Instance.Race);
+            DungeonManager.Instance.MoveFloor(avatar, home.guid, "FLOORSTARTING", 0);
+        }
     }
 
     public override void OnClientConnect()

@@ -10,6 +10,8 @@ using UnityEngine;
 public class CombatManager : MonoBehaviour
 {
     public static CombatManager Instance { get; private set; }
+    /// <summary>The local player's avatar, set by PlayerSpawner when the local player starts.</summary>
+    public PlayerAvatar CurrentPlayer { get; set; }
 
     public static int TileLayer => LayerMask.NameToLayer("Tile");
     public static int Topdown1FLayer => LayerMask.NameToLayer("Topdown1F");

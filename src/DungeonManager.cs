@@ -9,7 +9,6 @@ using HeathenEngineering.SteamworksIntegration;
 using Mirror;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Pool;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
@@ -386,7 +385,7 @@ public partial class DungeonManager : NetworkBehaviour
                                     {
                                         dungeonReleaseCounter[FG.guid] = 0;
                                     }
-                                    if (dungeonReleaseCounter[FG.guid] >= 1)
+                                    if (dungeonReleaseCounter.GetValueOrDefault(FG.guid) >= 1)
                                     {
                                         Debug.Log($"Floor Release : {FG}");
                                         foreach (GameObject spawned in FG.floorRelatedNetworkObjects)
@@ -534,7 +533,7 @@ public partial class DungeonManager : NetworkBehaviour
                             DamageInstance damageInstance = DamageInstance.GetDamage(owner, "FlameGround", (unit).transform.position, owner.GetHostileFactionLayers(), 
                                 originDamage, EDamageType.ElementalEffectDamage, damageFromType: EDamageFromType.None);
                             damageInstance.elementalType = EDamageElementalType.Fire;
-                            if (unit.ApplyDamage(damageInstance) == EDamageResult.Success && flameGround)
+                            if (unit.ApplyDamage(damageInstance) == EApplyDamageResult.Success && flameGround)
                             {
                                 flameGround.SendFlameGroundSuccess();
                             }

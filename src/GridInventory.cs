@@ -240,6 +240,7 @@ public partial class GridInventory : NetworkBehaviour
     public AltarOfIdentify BindedAltarOfIdentify { get; set; }
     [SyncVar] public int dimensionPocket;
     [SyncVar] public int adaptiveItemDropBonus;
+    public int NetworkadaptiveItemDropBonus { get => adaptiveItemDropBonus; set => adaptiveItemDropBonus = value; }
     
     public event Action<EItemIdentificationResult, Vector2Int, NewItemOwnInstance> OnItemIdentified;
 

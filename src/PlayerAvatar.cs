@@ -79,7 +79,7 @@ public class PlayerAvatar : UnitAvatar
     
     [Header("Input")]
     bool isFireButtonDown;
-    [SyncVar(hook = nameof(HookCurrentFloorValue))] public string currentFloorGuid;
+    [SyncVar(hook = nameof(HookCurrentFloorValue))] public string currentFloorGuid = "";
     public event System.Action<string> OnEnteredFloorServerside;
     public event System.Action<string> OnEnteredFloorClientside;
     public string NetworkcurrentFloorGuid { get => currentFloorGuid; set { string old = currentFloorGuid; currentFloorGuid = value; if (old != value) HookCurrentFloorValue(old, value); } }

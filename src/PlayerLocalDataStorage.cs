@@ -22,6 +22,10 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     /// <summary>Sapphires spent in the current run; paid from the saved count when the run is settled.</summary>
     public int sapphireUseInRun;
     public int adaptiveItemDropBonus;
+    /// <summary>The items the owner keeps in the dimension pocket, which join the inventory when a run starts.</summary>
+    public readonly List<ItemMetadata> dimensionPocketItem = new List<ItemMetadata>();
+    /// <summary>The fruit-skewer item-drop bonuses the owner picked for the next run.</summary>
+    public readonly List<GridInventory.ItemDropBonusData> fruitSkewerBonus = new List<GridInventory.ItemDropBonusData>();
 
     [Header("Input")]
     [SyncVar] public Vector2 currentInput;

@@ -10,7 +10,9 @@ using UnityEngine;
 /// free index (currentPlayerIdx) and marks the host's own player (isHost). It also holds the
 /// player's per-run counters: sapphires gained in the run and the item-drop bonuses granted.
 /// On the owner's side it tells the server its Steam user (steamID) and connects the HUD elements
-/// (IUIPlayerSettable) to the player's object while it lives.
+/// (IUIPlayerSettable) to the player's object while it lives, makes its PlayerAvatar the camera's
+/// observer, names it after the Steam user and puts its costume on (the default one when none is
+/// chosen).
 /// </summary>
 public class PlayerSpawner : NetworkBehaviour
 {
@@ -34,6 +36,8 @@ public class PlayerSpawner : NetworkBehaviour
 
     /// <summary>Ids of the charms this player has unlocked.</summary>
     public readonly SyncList<int> unlockedCharms = new SyncList<int>();
+    /// <summary>The fruit-skewer item-drop bonuses taken into the run when it started.</summary>
+    public readonly List<GridInventory.ItemDropBonusData> consumeFruitSkewerBonus = new List<GridInventory.ItemDropBonusData>();
 
     public int NetworksapphireInRun
     {
@@ -50,6 +54,51 @@ public class PlayerSpawner : NetworkBehaviour
     public PlayerLocalDataStorage LocalDataStorage
     {
         get { return GetComponent<PlayerLocalDataStorage>(); }
+    }
+
+    public PlayerAvatar PlayerAvatar
+    {
+        get { return GetComponent<PlayerAvatar>(); }
+    }
+
+    /// <summary>Marks on this client where another player asks the party to go.</summary>
+    public GameObject multiplayPingPrefab;
+
+    public void ClientCreateMultiplayPing(Vector3 position)
+    {
+        if (multiplayPingPrefab && SpriteFx.Pool != null) SpriteFx.Pool.Spawn(multiplayPingPrefab, position, gameObject);
+    }
+
+    /// <summary>At the run's start the items kept in the dimension pocket join the inventory as starting items.</summary>
+    [Server]
+    public void AddDimensionPocketItemsOnServer(ItemMetadata[] items)
+    {
+        GridInventory inventory = PlayerAvatar.Inventory;
+        using (new GridInventory.Permission(inventory))
+        {
+            foreach (ItemMetadata item in items)
+            {
+                inventory.AddStartingItem(item, currentPlayerIdx);
+            }
+        }
+    }
+
+    /// <summary>The mid-save of this player's state in the run: HP, MP, money, level, dice and floor, under Player{idx}_.</summary>
+    public void SaveCurrentSessionData()
+    {
+        PlayerAvatar avatar = PlayerAvatar;
+        string key = "Player" + currentPlayerIdx + "_";
+        SaveManager.CurrentRun.SetFloat(key + "HP", avatar.hp);
+        SaveManager.CurrentRun.SetInt(key + "MP", avatar.MP);
+        SaveManager.CurrentRun.SetInt(key + "Money", avatar.money);
+        SaveManager.CurrentRun.SetInt(key + "RerollDice", avatar.rerollDice);
+        SaveManager.CurrentRun.SetInt(key + "SapphireInRun", sapphireInRun);
+        SaveManager.CurrentRun.SetString(key + "FloorGuid", avatar.currentFloorGuid);
+        if (TryGetComponent(out LevelController level))
+        {
+            SaveManager.CurrentRun.SetInt(key + "Level", level.currentLevel);
+            SaveManager.CurrentRun.SetInt(key + "Exp", level.exp);
+        }
     }
 
     public override void OnStartServer()
@@ -75,6 +124,14 @@ public class PlayerSpawner : NetworkBehaviour
     {
         base.OnStartLocalPlayer();
         CmdSetSteamID(UserData.Me.id);
+        PlayerAvatar avatar = PlayerAvatar;
+        if (avatar)
+        {
+            if (GameCamera.Instance) GameCamera.Instance.Observer = avatar;
+            if (CombatManager.Instance) CombatManager.Instance.CurrentPlayer = avatar;
+            avatar.SetPlayerName(UserData.Me.Nickname);
+            avatar.EquipCostume(avatar.currentCostume, avatar.currentCostumeSkin);
+        }
         foreach (IUIPlayerSettable element in PlayerUIElements())
         {
             element.Connect(gameObject);

@@ -160,6 +160,8 @@ public class UnitAvatar : CombatBehaviour
     public TopdownRigidbody TopdownRigidbody { get; private set; }
     public TopdownActor TopdownActor { get; private set; }
     public DashModule CurrentDashModule { get; private set; }
+    /// <summary>The unit's item grid, a GridInventory beside it (null for a unit without one).</summary>
+    public GridInventory Inventory => GetComponent<GridInventory>();
 
     #region Weaver output
     public float Networkhp

@@ -1,0 +1,219 @@
+using System.Collections.Generic;
+using Mirror;
+using UnityEngine;
+
+/// <summary>
+/// The base of every charm: the effect object that an item of type Charm puts on its avatar while
+/// it lies in a GridInventory. The inventory connects it to the avatar, places it at (xIdx, yIdx)
+/// and refreshes it after each write. Its level is the inventory's level at its cell, capped at
+/// maxLevel; its effect is on while the inventory's charms are globally active and its cell is not
+/// disabled. Subclasses put their effect in OnEnabledEffect, OnDisabledEffect and OnUpdatedLevel,
+/// their per-frame work in OnUpdate (server) and Update_Client, and describe it in BuildKeywords.
+/// </summary>
+public class Charm_Basic : NetworkBehaviour
+{
+    [Header("Charm")]
+    public int maxLevel = 3;
+    public bool isUniqueEffect;
+    public List<ItemEntity> connectedUniqueItems = new List<ItemEntity>();
+    public sbyte xIdx;
+    public sbyte yIdx;
+
+    [SyncVar] public UnitAvatar avatar;
+    public UnitAvatar NetworkAvatar { get => avatar; set => avatar = value; }
+
+    private int instanceID = -1;
+    private int currentLevel;
+
+    public bool IsEffectEnabled { get; private set; }
+    /// <summary>The level the grid gives this charm's cell, before the cap at maxLevel.</summary>
+    public int DisplayedLevel { get; private set; }
+
+    /// <summary>The inventory of the connected avatar.</summary>
+    public GridInventory Inventory => NetworkAvatar ? NetworkAvatar.GetComponent<GridInventory>() : null;
+
+    /// <summary>The inventory slot that holds this charm.</summary>
+    public NewItemOwnInstance Item => Inventory ? Inventory.FindItemByCharm(this) : null;
+
+    public static Color GetPositiveColor(int virtualLevelOffset)
+    {
+        return virtualLevelOffset > 0 ? Color.green : Color.white;
+    }
+
+    public Color GetNegativeColor(int virtualLevelOffset)
+    {
+        return virtualLevelOffset > 0 ? Color.red : Color.white;
+    }
+
+    public int LevelToIdx(int level)
+    {
+        return Mathf.Clamp(level, 0, maxLevel);
+    }
+
+    public int CurrentLevelToIdx()
+    {
+        return LevelToIdx(currentLevel);
+    }
+
+    public string GetCharmHUDID()
+    {
+        return "Charm_" + instanceID;
+    }
+
+    public void Connect(UnitAvatar unitAvatar, int instanceID)
+    {
+        NetworkAvatar = unitAvatar;
+        this.instanceID = instanceID;
+        OnConnected(instanceID);
+    }
+
+    public void Disconnect()
+    {
+        if (IsEffectEnabled)
+        {
+            IsEffectEnabled = false;
+            OnDisabledEffect();
+        }
+        OnDisconnected();
+        NetworkAvatar = null;
+    }
+
+    /// <summary>
+    /// Reads the level and the enable state from the inventory's matrices at this charm's cell and
+    /// calls the effect hooks for what changed.
+    /// </summary>
+    public void RefreshCharm()
+    {
+        GridInventory inventory = Inventory;
+        if (!inventory)
+        {
+            return;
+        }
+        ItemPosition pos = new ItemPosition(xIdx, yIdx);
+        int cap = inventory.maxLevelMatrix.TryGetValue(pos, out int max) && max >= 0 ? max : maxLevel;
+        DisplayedLevel = inventory.levelMatrix.TryGetValue(pos, out int l) ? l : 0;
+        int level = Mathf.Min(DisplayedLevel, cap);
+        bool enable = inventory.enableCharmEffects && inventory.globalActiveValue > 0
+                      && !(inventory.disableMatrix.TryGetValue(pos, out int disable) && disable > 0);
+        if (IsEffectEnabled && !enable)
+        {
+            IsEffectEnabled = false;
+            OnDisabledEffect();
+        }
+        if (level != currentLevel)
+        {
+            int oldLevel = currentLevel;
+            currentLevel = level;
+            OnUpdatedLevel(oldLevel, level);
+        }
+        if (!IsEffectEnabled && enable)
+        {
+            IsEffectEnabled = true;
+            OnEnabledEffect();
+        }
+    }
+
+    /// <summary>The combo categories this charm counts for.</summary>
+    public virtual IEnumerable<string> GetItemCategory()
+    {
+        NewItemOwnInstance item = Item;
+        return item != null ? item.Entity.categories : new List<string>();
+    }
+
+    /// <summary>The categories an item with this charm can count for (read on the prefab).</summary>
+    public IEnumerable<string> GetPossibleCategory(ItemEntity entity)
+    {
+        return entity.categories;
+    }
+
+    public virtual Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
+    {
+        return new Loc.KeywordValue[0];
+    }
+
+    public virtual void CreateEffectHUD()
+    {
+        NetworkAvatar.CreateEffectHUD(Item?.Entity.name, GetCharmHUDID());
+    }
+
+    public void RemoveEffectHUD()
+    {
+        NetworkAvatar.DestroyEffectHUD(GetCharmHUDID());
+    }
+
+    public virtual Sprite GetCustomIcon(ItemPosition pos, bool isIsntance)
+    {
+        return null;
+    }
+
+    public virtual int GetSubIconCount()
+    {
+        return 0;
+    }
+
+    public virtual Sprite GetSubIconImage(ItemPosition pos, bool isInstance, int idx)
+    {
+        return null;
+    }
+
+    public virtual Vector2 GetSubIconImageOffset(int index)
+    {
+        return Vector2.zero;
+    }
+
+    public virtual void SaveItemOnServer(ISaveData saveData)
+    {
+    }
+
+    public virtual void LoadItemOnServer(ISaveData saveData)
+    {
+    }
+
+    public virtual void OnPreSetEffectRefreshed()
+    {
+    }
+
+    public virtual void OnCharmEffectRefreshed()
+    {
+    }
+
+    protected virtual void OnConnected(int instanceID)
+    {
+    }
+
+    protected virtual void OnDisconnected()
+    {
+    }
+
+    protected virtual void OnEnabledEffect()
+    {
+    }
+
+    protected virtual void OnDisabledEffect()
+    {
+    }
+
+    protected virtual void OnUpdatedLevel(int oldLevel, int newLevel)
+    {
+    }
+
+    protected virtual void OnUpdate()
+    {
+    }
+
+    protected virtual void Update_Client()
+    {
+    }
+
+    protected virtual void Update()
+    {
+        if (isServer && NetworkAvatar)
+        {
+            OnUpdate();
+        }
+        if (isClient)
+        {
+            Update_Client();
+        }
+    }
+}

@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using Mirror;
+using UnityEngine;
+
+/// <summary>
+/// Base of the player's weapons. The server spawns a weapon's prefab and sets its owner (the
+/// WeaponControllerSimple); on every peer the weapon then hangs under the owner's weapon parent
+/// and becomes its current weapon. The controller forwards input and animation events here;
+/// subclasses override the input and animation hooks. Attacks are the fire data of each
+/// swing: the projectile created for the owner with its standard damage, the swing effect and
+/// the attack dash.
+/// </summary>
+public class WeaponSimple : NetworkBehaviour
+{
+    [SyncVar(hook = nameof(HookOwner))]
+    public WeaponControllerSimple owner;
+    public WeaponControllerSimple Networkowner
+    {
+        get => owner;
+        set
+        {
+            WeaponControllerSimple old = owner;
+            owner = value;
+            if (old != value)
+            {
+                HookOwner(old, value);
+            }
+        }
+    }
+
+    [SyncVar] public int entityId = -1;
+    [SyncVar] public float attackSpeedAmplify;
+    public bool isRangedWeapon;
+    /// <summary>The owner's animator layer this weapon's motions are on (0: the base layer).</summary>
+    public int animationLayer;
+
+    [Header("Attacks")]
+    public NewWeaponFireData[] basicAttacks = new NewWeaponFireData[0];
+    public NewWeaponFireData[] dashAttacks = new NewWeaponFireData[0];
+    public NewWeaponFireData[] specialAttacks = new NewWeaponFireData[0];
+
+    [Header("Renderers")]
+    public SpriteRenderer mainWeaponRenderer;
+    public SpriteRenderer subWeaponRenderer;
+
+    public virtual bool CanCast => true;
+
+    public void SetEntity(int id)
+    {
+        entityId = id;
+    }
+
+    private void HookOwner(WeaponControllerSimple oldOwner, WeaponControllerSimple newOwner)
+    {
+        if (newOwner)
+        {
+            transform.SetParent(newOwner.mainWeaponParent ? newOwner.mainWeaponParent : newOwner.transform, false);
+            transform.localPosition = Vector3.zero;
+            newOwner.currentWeapon = this;
+            newOwner.SetWeaponAnimationLayer(animationLayer);
+        }
+        OnInitialized(newOwner);
+    }
+
+    protected virtual void OnInitialized(WeaponControllerSimple controller)
+    {
+    }
+
+    #region Input
+    public virtual void AttackButtonDown(int dashAttack)
+    {
+    }
+
+    public virtual void AttackButtonUp()
+    {
+    }
+
+    public virtual void SubAttackButtonDown()
+    {
+    }
+
+    public virtual void SubAttackButtonUp()
+    {
+    }
+
+    public virtual void ReloadButtonDown()
+    {
+    }
+
+    public virtual void ReloadButtonUp()
+    {
+    }
+
+    public virtual void CancelWeaponAction()
+    {
+    }
+    #endregion
+
+    #region Animation events
+    public virtual void StartBasicAttackAnimation(int idx)
+    {
+    }
+
+    public virtual void StartDashAttackAnimation(int idx)
+    {
+    }
+
+    public virtual void StartSpecialAttackAnimation(int idx)
+    {
+    }
+
+    public virtual void EndAttackAnimation()
+    {
+    }
+
+    public void ReceiveMessage(string message)
+    {
+        OnServerReceivedMessage(message);
+    }
+
+    public void ReceiveMessageClientside(string message)
+    {
+        OnClientsideReceivedMessage(message);
+    }
+
+    protected virtual void OnServerReceivedMessage(string message)
+    {
+    }
+
+    protected virtual void OnClientsideReceivedMessage(string message)
+    {
+    }
+    #endregion
+
+    #region Attacks
+    public virtual NewWeaponFireData GetBasicAttack(int idx)
+    {
+        return idx >= 0 && idx < basicAttacks.Length ? basicAttacks[idx] : null;
+    }
+
+    public virtual NewWeaponFireData GetSpecialAttack(int idx)
+    {
+        return idx >= 0 && idx < specialAttacks.Length ? specialAttacks[idx] : null;
+    }
+
+    public virtual Vector3 FirePosition_DashAttack()
+    {
+        return Networkowner.shoulder.swingPoint.position;
+    }
+
+    public virtual Vector3 FirePosition_SpecialAttack()
+    {
+        return Networkowner.shoulder.swingPoint.position;
+    }
+
+    public void CreateBasicAttackSwingFx(int idx)
+    {
+        ShowSwingFx(GetBasicAttack(idx), Networkowner.shoulder.swingPoint.position, Networkowner.shoulder.transform.eulerAngles);
+    }
+
+    public void CreateDashSwingFx(int idx, Vector3 position, Vector3 eulerAngles)
+    {
+        ShowSwingFx(idx >= 0 && idx < dashAttacks.Length ? dashAttacks[idx] : null, position, eulerAngles);
+    }
+
+    public void CreateSpecialSwingFx(int idx, Vector3 position, Vector3 eulerAngles)
+    {
+        ShowSwingFx(GetSpecialAttack(idx), position, eulerAngles);
+    }
+
+    /// <summary>Aimed to the left, the swing is mirrored so its top stays up.</summary>
+    private void ShowSwingFx(NewWeaponFireData data, Vector3 position, Vector3 eulerAngles)
+    {
+        if (data != null)
+        {
+            bool flip = Networkowner.attackDirection.x < 0f;
+            data.CreateSwingFx(flip, Networkowner.transform, position, eulerAngles, 1f);
+        }
+    }
+
+    public void CreateBasicAttackProjectile(int idx, Vector3 direction, List<CombatBehaviour> sharedTargets, float attackDashScale, int mpConsumed)
+    {
+        CreateBasicAttackProjectileFullyManual(GetBasicAttack(idx), idx, Networkowner.shoulder.swingPoint.position, direction, sharedTargets, attackDashScale, mpConsumed);
+    }
+
+    public void CreateBasicAttackProjectileFullyManual(NewWeaponFireData data, int idx, Vector3 position, Vector3 direction,
+        List<CombatBehaviour> sharedTargets, float attackDashScale, int mpConsumed)
+    {
+        CreateAttack(data, "BasicAttack", position, direction, sharedTargets, attackDashScale, 1f, 0, 0,
+            Networkowner.OnBasicAttack, projectile => Networkowner.OnSwingCreated?.Invoke(true, projectile));
+    }
+
+    public void CreateDashAttackProjectile(int idx, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
+        float attackDashScale, float damageScale, int mpConsumed)
+    {
+        CreateAttack(idx >= 0 && idx < dashAttacks.Length ? dashAttacks[idx] : null, "DashAttack", position, direction, sharedTargets,
+            attackDashScale, damageScale, 0, 0, Networkowner.OnDashAttack, projectile => Networkowner.OnSwingCreated_Dash?.Invoke(projectile));
+    }
+
+    public void CreateSpecialAttackProjectile(int idx, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
+        float attackDashScale, int bonusDamage, int bonusDamagePercent, int mpConsumed)
+    {
+        CreateSpecialAttackProjectileFullyManual(GetSpecialAttack(idx), position, direction, sharedTargets, attackDashScale, bonusDamage, bonusDamagePercent, mpConsumed);
+    }
+
+    public void CreateSpecialAttackProjectileFullyManual(NewWeaponFireData data, Vector3 position, Vector3 aimedDelta, List<CombatBehaviour> sharedTargets,
+        float attackDashScale, int bonusDamage, int bonusDamagePercent, int mpConsumed)
+    {
+        CreateAttack(data, "SpecialAttack", position, aimedDelta, sharedTargets, attackDashScale, 1f, bonusDamage, bonusDamagePercent,
+            Networkowner.OnSpecialAttack, projectile => Networkowner.OnSwingCreated_Special?.Invoke(projectile));
+    }
+
+    /// <summary>
+    /// The owner's standard damage × damageScale, toward position + direction; each hit raises
+    /// onHit on the controller. Then the attack dash pushes the owner along the direction.
+    /// </summary>
+    private void CreateAttack(NewWeaponFireData data, string damageId, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
+        float attackDashScale, float damageScale, int bonusDamage, int bonusDamagePercent,
+        Action<CombatBehaviour, DamageInstance, ProjectileBase> onHit, Action<ProjectileBase> onCreated)
+    {
+        if (data == null)
+        {
+            return;
+        }
+
+        UnitAvatar avatar = Networkowner.unitAvatar;
+        data.CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * damageScale, damageId, true, avatar,
+            position, position + direction, avatar.TopdownActor.CenterYPos, (i, projectile) =>
+            {
+                projectile.additionalDamage += bonusDamage;
+                projectile.additionalDamagePercent += bonusDamagePercent;
+                projectile.AddAttackEvent((target, damage, p) => onHit?.Invoke(target, damage, p));
+                onCreated(projectile);
+            }, sharedTargets);
+
+        if (data.attackDashSpeed > 0f && direction != Vector3.zero)
+        {
+            avatar.SetAttackDash(direction.normalized * data.attackDashSpeed * attackDashScale, EAttackDashCurveType.Deceleration, data.attackDashTime);
+        }
+    }
+    #endregion
+
+    public void SetSortingOrder_MainWeapon(int order)
+    {
+        if (mainWeaponRenderer)
+        {
+            mainWeaponRenderer.sortingOrder = order;
+        }
+    }
+
+    public void SetSortingOrder_SubWeapon(int order)
+    {
+        if (subWeaponRenderer)
+        {
+            subWeaponRenderer.sortingOrder = order;
+        }
+    }
+}
