@@ -2,6 +2,7 @@
 // loads by path), goes the way a player goes from the title (a save profile is chosen, the host
 // starts, the player spawns), runs frames through the engine stand-in and prints what happens.
 using System;
+using System.Collections.Generic;
 using Mirror;
 using TMPro;
 using UnityEngine;
@@ -45,8 +46,18 @@ public static class Program
             Console.WriteLine($"Player {player.currentPlayerIdx} spawned (netId {player.netId}, host {player.isHost}, local {player.isLocalPlayer}), sapphire {player.LocalDataStorage.GetSapphire()}");
         }
 
+        DungeonManager dungeon = DungeonManager.Instance;
+        Console.WriteLine($"Dungeon loaded: stage {SaveManager.CurrentRun.GetString("StageName0", "?")}, {SaveManager.CurrentRun.GetInt("FloorCount", 0)} floors");
+        PlayerAvatar avatar = GameCamera.Instance.Observer;
+        Console.WriteLine($"Avatar: HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, costume {avatar.currentCostume}");
+
         EngineLoop.RunFrames(frames, Frame);
-        Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.00} s)");
+        Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.00} s); avatar on floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}");
+        input.moveAction.Set(new Vector2(1, 0));
+        EngineLoop.RunFrames(60, Frame);
+        input.moveAction.Set(Vector2.zero);
+        EngineLoop.RunFrame(Frame);
+        Console.WriteLine($"Moved right for a second: avatar at {avatar.transform.position}");
 
         ((BratavexNetworkManager)NetworkManager.singleton).requestSelfLeave = true;
         NetworkManager.singleton.StopHost();
@@ -63,14 +74,28 @@ public static class Program
 
         BratavexNetworkManager manager = new GameObject("NetworkManager").AddComponent<BratavexNetworkManager>();
         manager.authenticator = manager.gameObject.AddComponent<BratavexNetworkAuthenticator>();
-        GameObject player = PrefabObject("Player");
-        player.AddComponent<NetworkIdentity>();
-        player.AddComponent<PlayerSpawner>();
-        player.AddComponent<PlayerLocalDataStorage>();
-        manager.playerPrefab = player;
+        manager.spawnPrefabs.AddRange(floorPrefabs);
+        manager.playerPrefab = PlayerPrefab();
+
+        GameObject cameraObject = new GameObject("GameCamera");
+        GameCamera gameCamera = cameraObject.AddComponent<GameCamera>();
+        gameCamera.targetTracker = cameraObject.AddComponent<CameraTargetTracker>();
+        gameCamera.glitch = cameraObject.AddComponent<CameraGlitch>();
+        gameCamera.radialDistortion = cameraObject.AddComponent<RadialDistortion>();
+        gameCamera.sunAndMoon = cameraObject.AddComponent<SunAndMoon>();
+        gameCamera.sunAndMoon.dayCycle = cameraObject.AddComponent<DayCycle>();
+        new GameObject("CombatManager").AddComponent<CombatManager>();
+        input = new GameObject("Input").AddComponent<PlayerInputController>();
+
+        // A networked scene object: the network manager spawns it when the server starts.
+        GameObject dungeonObject = new GameObject("DungeonManager");
+        dungeonObject.AddComponent<NetworkIdentity>();
+        dungeonObject.AddComponent<DungeonManager>();
 
         GameObject root = new GameObject("UI");
         root.AddComponent<UIManager>();
+        Child(root, "SystemMessage").AddComponent<UI_SystemMessage>();
+        Child(root, "GameLog").AddComponent<GameLogWriter>();
         GameObject box = Child(root, "MessageBox");
         box.AddComponent<UI_MessageBox_YesNo_Negative>().messageText = box.AddComponent<TextMeshProUGUI>();
         box.SetActive(false);
@@ -90,6 +115,15 @@ public static class Program
         return panel;
     }
 
+    static string FloorName(string guid)
+    {
+        foreach (FloorGenerator floor in FloorGenerator.FloorGenerators)
+        {
+            if (floor.guid == guid) return floor.name;
+        }
+        return "(none)";
+    }
+
     static GameObject Child(GameObject parent, string name)
     {
         GameObject child = new GameObject(name);
@@ -97,9 +131,62 @@ public static class Program
         return child;
     }
 
-    /// <summary>The prefabs the loader's pools load by path.</summary>
+    static PlayerInputController input;
+    static readonly List<GameObject> floorPrefabs = new List<GameObject>();
+
+    /// <summary>The player prefab: the spawner, its data and the avatar with its parts on one object.</summary>
+    static GameObject PlayerPrefab()
+    {
+        GameObject aim = PrefabObject("Aim");
+        aim.AddComponent<NetworkIdentity>();
+        aim.AddComponent<NetworkTransformReliable>();
+        GameObject player = PrefabObject("Player");
+        player.AddComponent<NetworkIdentity>();
+        player.AddComponent<PlayerSpawner>();
+        player.AddComponent<PlayerLocalDataStorage>();
+        player.AddComponent<CircleCollider2D>();
+        player.AddComponent<TopdownRigidbody>();
+        TopdownActor actor = player.AddComponent<TopdownActor>();
+        actor.bodyWrapper = Child(player, "BodyWrapper").transform;
+        actor.body = Child(actor.bodyWrapper.gameObject, "Body").transform;
+        player.AddComponent<GridInventory>();
+        WeaponControllerSimple weapons = player.AddComponent<WeaponControllerSimple>();
+        weapons.shoulder = Child(player, "Shoulder").AddComponent<WeaponShoulder>();
+        weapons.subShoulder = Child(player, "SubShoulder").AddComponent<WeaponShoulder>();
+        weapons.magicShoulder = Child(player, "MagicShoulder").AddComponent<WeaponShoulder>();
+        player.AddComponent<SkillController>();
+        player.AddComponent<ItemController>();
+        player.AddComponent<FarmAbilityController>();
+        player.AddComponent<ConversationListenBehaviour>();
+        player.AddComponent<LevelController>();
+        PlayerAvatar avatar = player.AddComponent<PlayerAvatar>();
+        avatar.aimPrefab = aim;
+        weapons.unitAvatar = avatar;
+        avatar.maxHp = 100;
+        avatar.maxMp = 50;
+        avatar.faction = "Player";
+        return player;
+    }
+
+    /// <summary>The prefabs the loader's pools and databases load by path.</summary>
     static void RegisterPrefabs()
     {
+        GameObject skin = PrefabObject("PinkRabbit_Default");
+        skin.AddComponent<SpriteRenderer>();
+        skin.AddComponent<Animator2D_Basic>();
+        skin.AddComponent<PlayerAvatarCostume>().hitbox = Child(skin, "Hitbox").AddComponent<Hitbox>();
+        Resources.Register("Costume/PinkRabbit_Default", skin);
+        foreach (string floor in new[] { "RabbitTown_Square", "RabbitTown_Home", "MultiZone", "RabbitTown_Memory" })
+        {
+            GameObject floorPrefab = PrefabObject(floor);
+            floorPrefab.AddComponent<NetworkIdentity>();
+            floorPrefab.AddComponent<FloorGenerator>().isSafeFloor = true;
+            GameObject start = Child(floorPrefab, "FLOORSTARTING");
+            start.transform.localPosition = new Vector3(3, 4, 0);
+            start.AddComponent<AreaSpawnPointProp>();
+            Resources.Register("Floors/" + floor, floorPrefab);
+            floorPrefabs.Add(floorPrefab);
+        }
         Resources.Register("FXSilhouette/SilhouetteFx", Prefab<SilhouetteFx>("SilhouetteFx"));
         Resources.Register("FanaticFlame/FanaticFlame", Prefab<FanaticFlame>("FanaticFlame"));
         Resources.Register("Scroll", Prefab<Scroll>("Scroll"));
