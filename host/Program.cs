@@ -14,7 +14,7 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        int frames = args.Length > 0 ? int.Parse(args[0]) : 60;
+        int frames = args.Length > 0 ? int.Parse(args[0]) : 90;
         int slot = args.Length > 1 ? int.Parse(args[1]) : 1;
 
         RegisterPrefabs();
