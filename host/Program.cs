@@ -1,221 +1,130 @@
-// The start: does the engine's part of the first scene in code (its objects, the assets the code
-// loads by path), goes the way a player goes from the title (a save profile is chosen, the host
-// starts, the player spawns), runs frames through the engine stand-in and prints what happens.
+// The start: does the engine's part of the first scene (its objects and the assets the code loads
+// by path, from the asset table), goes the way a player goes from the title (a save profile is
+// chosen, the host starts, the player spawns in the lobby), runs frames through the engine
+// stand-in and prints what happens. With standard input redirected, it then reads controller
+// commands, one a line, standing in for the keyboard and gamepad.
 using System;
-using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using Mirror;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
+using UnityEngine.InputSystem;
 
 public static class Program
 {
-    const float Frame = 1f / 60f;
+    public const float Frame = 1f / 60f;
 
     public static int Main(string[] args)
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 90;
         int slot = args.Length > 1 ? int.Parse(args[1]) : 1;
 
-        RegisterPrefabs();
-        GameObject loaderObject = new GameObject("GameDataLoader");
-        loaderObject.AddComponent<GameDataLoader>();
+        Boot();
         PrintLoaded();
-
-        // A second loader in the scene destroys itself and tears nothing down.
-        GameObject secondLoader = new GameObject("GameDataLoader (2)");
-        secondLoader.AddComponent<GameDataLoader>();
-
-        UI_SaveProfilePanel title = BuildTitleScene();
         EngineLoop.RunFrame(Frame);
-        Console.WriteLine($"Second loader alive after a frame: {secondLoader != null}");
+        Console.WriteLine($"Second loader alive after a frame: {AssetTable.Objects["GameDataLoader (2)"] != null}");
 
-        title.Open();
-        for (int i = 0; i < title.buttons.Length; i++)
-        {
-            string text = title.buttons[i].profileInfoText.text;
-            Console.WriteLine($"Profile {title.buttons[i].slotName}: {(text.Length == 0 ? "(empty)" : text.Replace("\n", " | "))}");
-        }
-        UI_SaveProfileButton chosen = title.buttons[Mathf.Clamp(slot, 1, title.buttons.Length) - 1];
-        Console.WriteLine($"Choosing {chosen.slotName} (saved before: {SaveData.Exists(chosen.slotName)})");
-        chosen.SelectProfile();
-        SaveManager.Save();
+        PlayerAvatar avatar = ChooseProfile(slot);
         Console.WriteLine($"Host started: {NetworkServer.active}; race {SaveManager.CurrentRun.GetInt("CurrentGame", -1)}, seed {SaveManager.CurrentRun.GetInt("Seed", 0)}");
         foreach (PlayerSpawner player in PlayerSpawner.MultiplayerList)
         {
             Console.WriteLine($"Player {player.currentPlayerIdx} spawned (netId {player.netId}, host {player.isHost}, local {player.isLocalPlayer}), sapphire {player.LocalDataStorage.GetSapphire()}");
         }
-
-        DungeonManager dungeon = DungeonManager.Instance;
         Console.WriteLine($"Dungeon loaded: stage {SaveManager.CurrentRun.GetString("StageName0", "?")}, {SaveManager.CurrentRun.GetInt("FloorCount", 0)} floors");
-        PlayerAvatar avatar = GameCamera.Instance.Observer;
         Console.WriteLine($"Avatar: HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, costume {avatar.currentCostume}");
 
         EngineLoop.RunFrames(frames, Frame);
         Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.00} s); avatar on floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}");
-        input.moveAction.Set(new Vector2(1, 0));
-        EngineLoop.RunFrames(60, Frame);
-        input.moveAction.Set(Vector2.zero);
-        EngineLoop.RunFrame(Frame);
-        Console.WriteLine($"Moved right for a second: avatar at {avatar.transform.position}");
+        PlayerInputController input = PlayerInputController.Instance;
+        if (Console.IsInputRedirected)
+        {
+            for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
+            {
+                Command(line.Trim(), input);
+            }
+        }
+        else
+        {
+            input.moveAction.Set(new Vector2(1, 0));
+            EngineLoop.RunFrames(60, Frame);
+            input.moveAction.Set(Vector2.zero);
+            EngineLoop.RunFrame(Frame);
+            Console.WriteLine($"Moved right for a second: avatar at {avatar.transform.position}");
+        }
 
         ((BratavexNetworkManager)NetworkManager.singleton).requestSelfLeave = true;
         NetworkManager.singleton.StopHost();
-        UnityEngine.Object.Destroy(loaderObject);
+        UnityEngine.Object.Destroy(AssetTable.Objects["GameDataLoader"]);
         EngineLoop.RunFrame(Frame);
         Console.WriteLine($"Host stopped: {!NetworkServer.active}; loader destroyed, pools torn down: {SpriteFx.Pool == null && Bullet.Pool == null}, items left: {ItemDatabase.Count}");
         return 0;
     }
 
-    /// <summary>The title scene: options, the network manager with the player prefab, and the UI root.</summary>
-    static UI_SaveProfilePanel BuildTitleScene()
+    /// <summary>The engine's part: the asset table's prefabs and the first scene, which wakes (the loader first).</summary>
+    public static void Boot()
     {
-        new GameObject("Options").AddComponent<OptionsBinding>();
+        AssetTable.Build();
+    }
 
-        BratavexNetworkManager manager = new GameObject("NetworkManager").AddComponent<BratavexNetworkManager>();
-        manager.authenticator = manager.gameObject.AddComponent<BratavexNetworkAuthenticator>();
-        manager.spawnPrefabs.AddRange(floorPrefabs);
-        manager.playerPrefab = PlayerPrefab();
-
-        GameObject cameraObject = new GameObject("GameCamera");
-        GameCamera gameCamera = cameraObject.AddComponent<GameCamera>();
-        gameCamera.targetTracker = cameraObject.AddComponent<CameraTargetTracker>();
-        gameCamera.glitch = cameraObject.AddComponent<CameraGlitch>();
-        gameCamera.radialDistortion = cameraObject.AddComponent<RadialDistortion>();
-        gameCamera.sunAndMoon = cameraObject.AddComponent<SunAndMoon>();
-        gameCamera.sunAndMoon.dayCycle = cameraObject.AddComponent<DayCycle>();
-        new GameObject("CombatManager").AddComponent<CombatManager>();
-        input = new GameObject("Input").AddComponent<PlayerInputController>();
-
-        // A networked scene object: the network manager spawns it when the server starts.
-        GameObject dungeonObject = new GameObject("DungeonManager");
-        dungeonObject.AddComponent<NetworkIdentity>();
-        dungeonObject.AddComponent<DungeonManager>();
-
-        GameObject root = new GameObject("UI");
-        root.AddComponent<UIManager>();
-        Child(root, "SystemMessage").AddComponent<UI_SystemMessage>();
-        Child(root, "GameLog").AddComponent<GameLogWriter>();
-        GameObject box = Child(root, "MessageBox");
-        box.AddComponent<UI_MessageBox_YesNo_Negative>().messageText = box.AddComponent<TextMeshProUGUI>();
-        box.SetActive(false);
-
-        UI_SaveProfilePanel panel = Child(root, "SaveProfilePanel").AddComponent<UI_SaveProfilePanel>();
-        panel.titleLobby = Child(root, "TitleLobby").AddComponent<UI_TitleLobby>();
-        for (int i = 0; i < panel.buttons.Length; i++)
+    /// <summary>The title: lists the save profiles and chooses profile slot (1 to 3), which starts the session as host.</summary>
+    public static PlayerAvatar ChooseProfile(int slot)
+    {
+        UI_SaveProfilePanel title = UIManager.Instance.GetElement<UI_SaveProfilePanel>();
+        title.Open();
+        foreach (UI_SaveProfileButton button in title.buttons)
         {
-            UI_SaveProfileButton button = Child(panel.gameObject, "Slot" + (i + 1)).AddComponent<UI_SaveProfileButton>();
-            button.slotName = "SLOT" + (i + 1);
-            button.profileInfoText = button.gameObject.AddComponent<TextMeshProUGUI>();
-            button.selectedImage = Child(button.gameObject, "Selected").AddComponent<Image>();
-            button.deleteButton = Child(button.gameObject, "Delete");
-            button.parentPanel = panel;
-            panel.buttons[i] = button;
+            string text = button.profileInfoText.text;
+            Console.WriteLine($"Profile {button.slotName}: {(text.Length == 0 ? "(empty)" : text.Replace("\n", " | "))}");
         }
-        return panel;
+        UI_SaveProfileButton chosen = title.buttons[Mathf.Clamp(slot, 1, title.buttons.Length) - 1];
+        Console.WriteLine($"Choosing {chosen.slotName} (saved before: {SaveData.Exists(chosen.slotName)})");
+        chosen.SelectProfile();
+        SaveManager.Save();
+        return GameCamera.Instance.Observer;
+    }
+
+    /// <summary>One controller command: move X Y, aim X Y, press/hold/release ACTION, wait N, click NAME or status.</summary>
+    static void Command(string line, PlayerInputController input)
+    {
+        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#")) return;
+        Console.WriteLine("> " + line);
+        float Number(int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
+        InputAction Action() => typeof(PlayerInputController).GetFields().Select(f => f.GetValue(input)).OfType<InputAction>()
+            .FirstOrDefault(a => string.Equals(a.name, words[1], StringComparison.OrdinalIgnoreCase));
+        switch (words[0])
+        {
+            case "move": input.moveAction.Set(new Vector2(Number(1), Number(2))); break;
+            case "aim": input.aimAction.Set(new Vector2(Number(1), Number(2))); break;
+            case "hold": Action().Set(1f); break;
+            case "release": Action().Set(0f); break;
+            case "press":
+                Action().Set(1f);
+                EngineLoop.RunFrame(Frame);
+                Action().Set(0f);
+                break;
+            case "wait": EngineLoop.RunFrames(int.Parse(words[1]), Frame); break;
+            case "status": Console.WriteLine(Status()); break;
+            default: Console.WriteLine("Unknown command: " + words[0]); break;
+        }
+    }
+
+    /// <summary>One line: floor, position, HP, MP, gold, weapon, items held.</summary>
+    public static string Status()
+    {
+        PlayerAvatar avatar = GameCamera.Instance.Observer;
+        WeaponSimple weapon = avatar.GetComponent<WeaponControllerSimple>().currentWeapon;
+        string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity}"));
+        return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
+            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}]";
     }
 
     static string FloorName(string guid)
     {
-        foreach (FloorGenerator floor in FloorGenerator.FloorGenerators)
-        {
-            if (floor.guid == guid) return floor.name;
-        }
-        return "(none)";
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject child = new GameObject(name);
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
-    static PlayerInputController input;
-    static readonly List<GameObject> floorPrefabs = new List<GameObject>();
-
-    /// <summary>The player prefab: the spawner, its data and the avatar with its parts on one object.</summary>
-    static GameObject PlayerPrefab()
-    {
-        GameObject aim = PrefabObject("Aim");
-        aim.AddComponent<NetworkIdentity>();
-        aim.AddComponent<NetworkTransformReliable>();
-        GameObject player = PrefabObject("Player");
-        player.AddComponent<NetworkIdentity>();
-        player.AddComponent<PlayerSpawner>();
-        player.AddComponent<PlayerLocalDataStorage>();
-        player.AddComponent<CircleCollider2D>();
-        player.AddComponent<TopdownRigidbody>();
-        TopdownActor actor = player.AddComponent<TopdownActor>();
-        actor.bodyWrapper = Child(player, "BodyWrapper").transform;
-        actor.body = Child(actor.bodyWrapper.gameObject, "Body").transform;
-        player.AddComponent<GridInventory>();
-        WeaponControllerSimple weapons = player.AddComponent<WeaponControllerSimple>();
-        weapons.shoulder = Child(player, "Shoulder").AddComponent<WeaponShoulder>();
-        weapons.subShoulder = Child(player, "SubShoulder").AddComponent<WeaponShoulder>();
-        weapons.magicShoulder = Child(player, "MagicShoulder").AddComponent<WeaponShoulder>();
-        player.AddComponent<SkillController>();
-        player.AddComponent<ItemController>();
-        player.AddComponent<FarmAbilityController>();
-        player.AddComponent<ConversationListenBehaviour>();
-        player.AddComponent<LevelController>();
-        PlayerAvatar avatar = player.AddComponent<PlayerAvatar>();
-        avatar.aimPrefab = aim;
-        weapons.unitAvatar = avatar;
-        avatar.maxHp = 100;
-        avatar.maxMp = 50;
-        avatar.faction = "Player";
-        return player;
-    }
-
-    /// <summary>The prefabs the loader's pools and databases load by path.</summary>
-    static void RegisterPrefabs()
-    {
-        GameObject skin = PrefabObject("PinkRabbit_Default");
-        skin.AddComponent<SpriteRenderer>();
-        skin.AddComponent<Animator2D_Basic>();
-        skin.AddComponent<PlayerAvatarCostume>().hitbox = Child(skin, "Hitbox").AddComponent<Hitbox>();
-        Resources.Register("Costume/PinkRabbit_Default", skin);
-        foreach (string floor in new[] { "RabbitTown_Square", "RabbitTown_Home", "MultiZone", "RabbitTown_Memory" })
-        {
-            GameObject floorPrefab = PrefabObject(floor);
-            floorPrefab.AddComponent<NetworkIdentity>();
-            floorPrefab.AddComponent<FloorGenerator>().isSafeFloor = true;
-            GameObject start = Child(floorPrefab, "FLOORSTARTING");
-            start.transform.localPosition = new Vector3(3, 4, 0);
-            start.AddComponent<AreaSpawnPointProp>();
-            Resources.Register("Floors/" + floor, floorPrefab);
-            floorPrefabs.Add(floorPrefab);
-        }
-        Resources.Register("FXSilhouette/SilhouetteFx", Prefab<SilhouetteFx>("SilhouetteFx"));
-        Resources.Register("FanaticFlame/FanaticFlame", Prefab<FanaticFlame>("FanaticFlame"));
-        Resources.Register("Scroll", Prefab<Scroll>("Scroll"));
-        Resources.Register("FX/EmptyFx", Prefab<SpriteFx>("EmptyFx"));
-        Resources.Register("Bullet/Bullet", Prefab<Bullet>("Bullet"));
-        Resources.Register("MeleeCollision/MeleeCollision", Prefab<MeleeCollision>("MeleeCollision"));
-    }
-
-    static GameObject prefabHolder;
-
-    /// <summary>A prefab as a scene holds it: under an inactive holder, so it never wakes.</summary>
-    static GameObject PrefabObject(string name)
-    {
-        if (prefabHolder == null)
-        {
-            prefabHolder = new GameObject("Prefabs");
-            prefabHolder.SetActive(false);
-        }
-        GameObject prefab = new GameObject(name);
-        prefab.transform.SetParent(prefabHolder.transform, false);
-        return prefab;
-    }
-
-    static GameObject Prefab<T>(string name) where T : Component
-    {
-        GameObject prefab = PrefabObject(name);
-        if (typeof(NetworkBehaviour).IsAssignableFrom(typeof(T))) prefab.AddComponent<NetworkIdentity>();
-        prefab.AddComponent<T>();
-        return prefab;
+        FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == guid);
+        return floor ? floor.name.Replace("(Clone)", "") : "(none)";
     }
 
     static void PrintLoaded()

@@ -4,7 +4,10 @@ using UnityEngine.InputSystem;
 /// <summary>
 /// Reads the local player's controls (Instance) and drives the camera's observer with them: the
 /// move action gives the walking direction, which the avatar's PlayerLocalDataStorage carries to
-/// the server, unless BlockAvatarInput holds the avatar still (cut-scenes, conversations).
+/// the server, the aim action the pointer in world units, which the avatar's aim object follows;
+/// attack, sub-attack, reload and dash reach the avatar and its weapon controller, and interact
+/// uses the highlighted Interactable: the nearest usable one within interactionRange. Nothing
+/// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations).
 /// isTestMode turns on the developers' test shortcuts. SearchTargetNearestPoint finds the enemy of
 /// an avatar nearest to a point, for auto-aim.
 /// </summary>
@@ -13,12 +16,33 @@ public class PlayerInputController : MonoBehaviour
     public static PlayerInputController Instance { get; private set; }
 
     public readonly InputAction moveAction = new InputAction("Move");
+    public readonly InputAction aimAction = new InputAction("Aim");
+    public readonly InputAction attackAction = new InputAction("Attack");
+    public readonly InputAction subAttackAction = new InputAction("SubAttack");
+    public readonly InputAction reloadAction = new InputAction("Reload");
+    public readonly InputAction dashAction = new InputAction("Dash");
+    public readonly InputAction interactAction = new InputAction("Interact");
     public bool BlockAvatarInput;
     public bool isTestMode;
+    public float interactionRange = 1.5f;
+
+    public Interactable Highlighted { get; private set; }
+    readonly Collider2D[] nearby = new Collider2D[32];
+
+    PlayerAvatar Avatar => !BlockAvatarInput && GameCamera.Instance ? GameCamera.Instance.Observer : null;
+    Vector2 AimDirection => (aimAction.ReadValue<Vector2>() != Vector2.zero ? aimAction.ReadValue<Vector2>() : Avatar.CurrentLookingPosition) - (Vector2)Avatar.transform.position;
 
     void Awake()
     {
         Instance = this;
+        attackAction.started += _ => { if (Avatar) Avatar.AttackButtonDown(AimDirection); };
+        attackAction.canceled += _ => { if (Avatar) Avatar.AttackButtonUp(); };
+        subAttackAction.started += _ => { if (Avatar) Avatar.SubAttackButtonDown(AimDirection); };
+        subAttackAction.canceled += _ => { if (Avatar) Avatar.SubAttackButtonUp(); };
+        reloadAction.started += _ => { if (Avatar) Avatar.GetComponent<WeaponControllerSimple>().ReloadButtonDown(AimDirection); };
+        reloadAction.canceled += _ => { if (Avatar) Avatar.GetComponent<WeaponControllerSimple>().ReloadButtonUp(); };
+        dashAction.started += _ => { if (Avatar) Avatar.Dash(Avatar.transform.position + (Vector3)moveAction.ReadValue<Vector2>()); };
+        interactAction.started += _ => { if (Avatar && Highlighted) Highlighted.Interactive(Avatar.gameObject); };
     }
 
     void OnDestroy()
@@ -35,6 +59,36 @@ public class PlayerInputController : MonoBehaviour
         if (!avatar || !avatar.localDataStorage) return;
         Vector2 move = BlockAvatarInput ? Vector2.zero : moveAction.ReadValue<Vector2>();
         avatar.localDataStorage.SetInput(move, move != Vector2.zero);
+        Vector2 aim = aimAction.ReadValue<Vector2>();
+        if (avatar.aimObject && aim != Vector2.zero) avatar.aimObject.transform.position = aim;
+        Highlight(BlockAvatarInput ? null : NearestInteractable(avatar));
+    }
+
+    /// <summary>The nearest Interactable within interactionRange that avatar can use now, if any.</summary>
+    Interactable NearestInteractable(PlayerAvatar avatar)
+    {
+        Interactable nearest = null;
+        float best = float.MaxValue;
+        int count = Physics2D.OverlapCircleNonAlloc(avatar.transform.position, interactionRange, nearby);
+        for (int i = 0; i < count; i++)
+        {
+            Interactable interactable = nearby[i].GetComponent<Interactable>();
+            float distance = Vector2.Distance(avatar.transform.position, nearby[i].transform.position);
+            if (interactable && distance < best && interactable.IsInteractable(avatar.gameObject))
+            {
+                best = distance;
+                nearest = interactable;
+            }
+        }
+        return nearest;
+    }
+
+    void Highlight(Interactable interactable)
+    {
+        if (interactable == Highlighted) return;
+        if (Highlighted) Highlighted.InteractionDisabled();
+        Highlighted = interactable;
+        if (Highlighted) Highlighted.InteractionHighlighted();
     }
 
     /// <summary>The living unit hostile to avatar nearest to point, within range; null if none.</summary>

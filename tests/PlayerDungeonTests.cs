@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using Mirror;
 using UnityEngine;
 using Xunit;
 
@@ -10,48 +8,9 @@ public class PlayerDungeonTests : EngineTest
 
     public PlayerDungeonTests()
     {
-        List<GameObject> floors = new List<GameObject>();
-        foreach (string name in new[] { "RabbitTown_Square", "RabbitTown_Home", "MultiZone", "RabbitTown_Memory" })
-        {
-            GameObject floor = Prefab<FloorGenerator>(name);
-            GameObject start = new GameObject("FLOORSTARTING");
-            start.transform.SetParent(floor.transform, false);
-            start.transform.localPosition = new Vector3(3, 4, 0);
-            start.AddComponent<AreaSpawnPointProp>();
-            Resources.Register("Floors/" + name, floor);
-            floors.Add(floor);
-        }
-        new GameObject("GameDataLoader").AddComponent<GameDataLoader>();
-        new GameObject("Options").AddComponent<OptionsBinding>();
-        GameCamera gameCamera = new GameObject("GameCamera").AddComponent<GameCamera>();
-        gameCamera.targetTracker = gameCamera.gameObject.AddComponent<CameraTargetTracker>();
-        new GameObject("CombatManager").AddComponent<CombatManager>();
-        input = new GameObject("Input").AddComponent<PlayerInputController>();
-        GameObject dungeon = new GameObject("DungeonManager");
-        dungeon.AddComponent<NetworkIdentity>();
-        dungeon.AddComponent<DungeonManager>();
-
-        BratavexNetworkManager manager = new GameObject("NetworkManager").AddComponent<BratavexNetworkManager>();
-        manager.spawnPrefabs.AddRange(floors);
-        GameObject player = Prefab<PlayerSpawner>("Player");
-        player.AddComponent<PlayerLocalDataStorage>();
-        player.AddComponent<TopdownRigidbody>();
-        player.AddComponent<TopdownActor>();
-        player.AddComponent<GridInventory>();
-        WeaponControllerSimple weapons = player.AddComponent<WeaponControllerSimple>();
-        weapons.shoulder = player.AddComponent<WeaponShoulder>();
-        player.AddComponent<SkillController>();
-        player.AddComponent<ItemController>();
-        player.AddComponent<LevelController>();
-        PlayerAvatar avatar = player.AddComponent<PlayerAvatar>();
-        weapons.unitAvatar = avatar;
-        avatar.maxHp = 100;
-        avatar.maxMp = 50;
-        avatar.faction = "Player";
-        manager.playerPrefab = player;
-
-        Assert.True(SaveManager.Load("SLOT1"));
-        manager.StartHost();
+        Program.Boot();
+        Program.ChooseProfile(1);
+        input = PlayerInputController.Instance;
     }
 
     [Fact]

@@ -8,13 +8,8 @@ public class SessionTests : EngineTest
     [Fact]
     public void HostSpawnsThePlayerWithTheProfilesDataAndRestartsInAnotherRace()
     {
-        new GameObject("GameDataLoader").AddComponent<GameDataLoader>();
-        new GameObject("Options").AddComponent<OptionsBinding>();
-        BratavexNetworkManager manager = new GameObject("NetworkManager").AddComponent<BratavexNetworkManager>();
-        manager.authenticator = manager.gameObject.AddComponent<BratavexNetworkAuthenticator>();
-        GameObject player = Prefab<PlayerSpawner>("Player");
-        player.AddComponent<PlayerLocalDataStorage>();
-        manager.playerPrefab = player;
+        Program.Boot();
+        BratavexNetworkManager manager = (BratavexNetworkManager)NetworkManager.singleton;
 
         Assert.True(SaveManager.Load("SLOT1"));
         SaveManager.Current.SetInt("Sapphire", 7);

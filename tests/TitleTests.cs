@@ -1,7 +1,5 @@
 using Mirror;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>G55: the title's save-profile panel lists, selects and deletes slots.</summary>
@@ -11,31 +9,8 @@ public class TitleTests : EngineTest
 
     public TitleTests()
     {
-        new GameObject("GameDataLoader").AddComponent<GameDataLoader>();
-        new GameObject("Options").AddComponent<OptionsBinding>();
-        new GameObject("NetworkManager").AddComponent<NetworkManager>().autoCreatePlayer = false;
-
-        GameObject root = new GameObject("UI");
-        root.AddComponent<UIManager>();
-        GameObject box = new GameObject("MessageBox");
-        box.transform.SetParent(root.transform, false);
-        box.AddComponent<UI_MessageBox_YesNo_Negative>().messageText = box.AddComponent<TextMeshProUGUI>();
-        box.SetActive(false);
-
-        GameObject panelObject = new GameObject("SaveProfilePanel");
-        panelObject.transform.SetParent(root.transform, false);
-        panel = panelObject.AddComponent<UI_SaveProfilePanel>();
-        panel.titleLobby = new GameObject("TitleLobby").AddComponent<UI_TitleLobby>();
-        for (int i = 0; i < 3; i++)
-        {
-            UI_SaveProfileButton button = new GameObject("Slot" + (i + 1)).AddComponent<UI_SaveProfileButton>();
-            button.slotName = "SLOT" + (i + 1);
-            button.profileInfoText = button.gameObject.AddComponent<TextMeshProUGUI>();
-            button.selectedImage = new GameObject("Selected").AddComponent<Image>();
-            button.deleteButton = new GameObject("Delete");
-            button.parentPanel = panel;
-            panel.buttons[i] = button;
-        }
+        Program.Boot();
+        panel = UIManager.Instance.GetElement<UI_SaveProfilePanel>();
     }
 
     [Fact]

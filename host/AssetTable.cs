@@ -1,0 +1,215 @@
+// The engine's assets for the start and the tests: the prefabs the game loads by path or spawns, and
+// the first scene's objects, built from the plain table Assets.txt (its head says how to read it).
+// A prefab is registered under its path (Resources.Load) and waits under an inactive holder, so it
+// never wakes; a scene object wakes once all of them hold their values, in the table's order.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mirror;
+using UnityEngine;
+using UnityEngine.Events;
+
+public static class AssetTable
+{
+    /// <summary>Every object of the table by its path: a root's name, then "/child" per level.</summary>
+    public static readonly Dictionary<string, GameObject> Objects = new Dictionary<string, GameObject>();
+
+    static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+    static readonly List<(Component component, string root, string field, string value)> values = new List<(Component, string, string, string)>();
+
+    /// <summary>Builds the table's prefabs and scene objects; the scene's NetworkManager gets the player and the spawnable prefabs.</summary>
+    public static void Build()
+    {
+        Objects.Clear();
+        values.Clear();
+        GameObject holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        List<GameObject> sceneRoots = new List<GameObject>(), spawnable = new List<GameObject>();
+        List<(string path, GameObject prefab)> prefabs = new List<(string, GameObject)>();
+        GameObject player = null;
+        List<(int indent, string path)> parents = new List<(int, string)>();
+        string root = null;
+
+        using StreamReader reader = new StreamReader(typeof(AssetTable).Assembly.GetManifestResourceStream("Assets.txt"));
+        for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+        {
+            string text = line.Trim();
+            if (text.Length == 0 || text.StartsWith("#")) continue;
+            int indent = line.Length - line.TrimStart().Length;
+            List<string> tokens = Tokens(text);
+            if (indent == 0)
+            {
+                // "prefab PATH [spawn] [player]" or "scene NAME [inactive]"
+                root = tokens[1].Trim('"');
+                GameObject go = new GameObject(root.Substring(root.LastIndexOf('/') + 1));
+                if (tokens[0] == "prefab")
+                {
+                    go.transform.SetParent(holder.transform, false);
+                    prefabs.Add((root, go));
+                    if (tokens.Contains("spawn")) spawnable.Add(go);
+                    if (tokens.Contains("player")) player = go;
+                }
+                else
+                {
+                    go.SetActive(false);
+                    if (!tokens.Contains("inactive")) sceneRoots.Add(go);
+                }
+                Objects[root] = go;
+                parents.Clear();
+                parents.Add((0, root));
+            }
+            else if (tokens[0] == ">")
+            {
+                // "> NAME [x,y[,z]] [inactive]": a child of the object above this indent
+                while (parents[^1].indent >= indent) parents.RemoveAt(parents.Count - 1);
+                string name = tokens[1].Trim('"');
+                string path = parents[^1].path + "/" + name;
+                GameObject child = new GameObject(name);
+                child.transform.SetParent(Objects[parents[^1].path].transform, false);
+                if (tokens.Count > 2 && char.IsDigit(tokens[2].TrimStart('-')[0])) child.transform.localPosition = (Vector3)Parse(typeof(Vector3), tokens[2], root);
+                if (tokens.Contains("inactive")) child.SetActive(false);
+                Objects[path] = child;
+                parents.Add((indent, path));
+            }
+            else
+            {
+                // "Component [field=value ...]" on the object above this indent
+                while (parents[^1].indent >= indent) parents.RemoveAt(parents.Count - 1);
+                Component component = Objects[parents[^1].path].AddComponent(FindType(tokens[0]));
+                foreach (string token in tokens.Skip(1))
+                {
+                    int eq = token.IndexOf('=');
+                    values.Add((component, root, token.Substring(0, eq), token.Substring(eq + 1).Trim('"')));
+                }
+            }
+        }
+
+        foreach ((Component component, string from, string field, string value) in values) Set(component, field, value, from);
+        foreach ((string path, GameObject prefab) in prefabs) Resources.Register(path, prefab);
+        foreach (NetworkManager manager in sceneRoots.Select(go => go.GetComponent<NetworkManager>()).Where(m => m != null))
+        {
+            manager.playerPrefab = player;
+            manager.spawnPrefabs.AddRange(spawnable);
+        }
+        foreach (GameObject go in sceneRoots) go.SetActive(true);
+    }
+
+    /// <summary>The table's object at path, or its component T.</summary>
+    public static T Find<T>(string path) where T : Component => Objects[path] ? Objects[path].GetComponent<T>() : null;
+
+    static List<string> Tokens(string text)
+    {
+        List<string> tokens = new List<string>();
+        bool quoted = false;
+        int start = 0;
+        for (int i = 0; i <= text.Length; i++)
+        {
+            if (i < text.Length && text[i] == '"') quoted = !quoted;
+            if (i == text.Length || text[i] == ' ' && !quoted)
+            {
+                if (i > start) tokens.Add(text.Substring(start, i - start));
+                start = i + 1;
+            }
+        }
+        return tokens;
+    }
+
+    static Type FindType(string name)
+    {
+        if (types.Count == 0)
+        {
+            foreach (Assembly assembly in new[] { typeof(GameDataLoader).Assembly, typeof(GameObject).Assembly })
+            {
+                foreach (Type type in assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t)))
+                {
+                    types.TryAdd(type.Name, type);
+                }
+            }
+        }
+        return types.TryGetValue(name, out Type found) ? found : throw new ArgumentException("Assets.txt: no component type " + name);
+    }
+
+    static void Set(Component component, string name, string value, string root)
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        for (Type type = component.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, flags | BindingFlags.DeclaredOnly);
+            if (field != null)
+            {
+                object current = field.GetValue(component);
+                if (current != null && current.GetType().IsGenericType && current.GetType().GetGenericTypeDefinition() == typeof(UnityEvent<>))
+                {
+                    AddCalls(component, current, value);
+                }
+                else
+                {
+                    field.SetValue(component, Parse(field.FieldType, value, root));
+                }
+                return;
+            }
+            PropertyInfo property = type.GetProperty(name, flags | BindingFlags.DeclaredOnly);
+            if (property != null && property.SetMethod != null)
+            {
+                property.SetValue(component, Parse(property.PropertyType, value, root));
+                return;
+            }
+        }
+        throw new ArgumentException($"Assets.txt: {component.GetType().Name} has no field {name}");
+    }
+
+    /// <summary>"Type.Method;...": persistent calls to components of the same object, as the inspector stores them.</summary>
+    static void AddCalls(Component component, object unityEvent, string value)
+    {
+        List<PersistentCall> calls = (List<PersistentCall>)unityEvent.GetType().GetField("persistentCalls").GetValue(unityEvent);
+        foreach (string call in value.Split(';'))
+        {
+            string[] parts = call.Split('.');
+            calls.Add(new PersistentCall { target = component.GetComponent(FindType(parts[0])), methodName = parts[1] });
+        }
+    }
+
+    /// <summary>
+    /// A value of the field's type: numbers, booleans, text, enum names, "x,y[,z]" vectors and colours,
+    /// a LocalizedString's key, lists and arrays as "a;b", and objects by their table path ("." and
+    /// "./child" within the entry's own root).
+    /// </summary>
+    static object Parse(Type type, string value, string root)
+    {
+        if (type == typeof(string)) return value;
+        if (type.IsEnum) return Enum.Parse(type, value);
+        if (type.IsPrimitive) return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        if (type == typeof(LocalizedString)) return new LocalizedString(value);
+        if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Color))
+        {
+            float[] n = value.Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            if (type == typeof(Color)) return new Color(n[0], n[1], n[2], n.Length > 3 ? n[3] : 1f);
+            Vector3 v = new Vector3(n[0], n[1], n.Length > 2 ? n[2] : 0f);
+            return type == typeof(Vector2) ? (object)(Vector2)v : v;
+        }
+        if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+            object[] items = value.Split(';').Select(item => Parse(element, item, root)).ToArray();
+            IList list = type.IsArray ? Array.CreateInstance(element, items.Length) : (IList)Activator.CreateInstance(type);
+            for (int i = 0; i < items.Length; i++)
+            {
+                if (type.IsArray) list[i] = items[i];
+                else list.Add(items[i]);
+            }
+            return list;
+        }
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            string path = value == "." ? root : value.StartsWith("./") ? root + value.Substring(1) : value;
+            GameObject go = Objects.TryGetValue(path, out GameObject found) ? found : throw new ArgumentException("Assets.txt: no object " + path);
+            if (type == typeof(GameObject) || type == typeof(UnityEngine.Object)) return go;
+            return go.GetComponent(type);
+        }
+        throw new ArgumentException("Assets.txt: cannot read a " + type.Name);
+    }
+}
