@@ -40,9 +40,16 @@ public static class Program
         PlayerInputController input = PlayerInputController.Instance;
         if (Console.IsInputRedirected)
         {
+            string floor = avatar.currentFloorGuid;
             for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
             {
                 Command(line.Trim(), input);
+                avatar = GameCamera.Instance.Observer;
+                if (avatar && avatar.currentFloorGuid != floor)
+                {
+                    floor = avatar.currentFloorGuid;
+                    Console.WriteLine($"Avatar enters floor {FloorName(floor)} at {avatar.transform.position}");
+                }
             }
         }
         else
@@ -124,7 +131,7 @@ public static class Program
     static string FloorName(string guid)
     {
         FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == guid);
-        return floor ? floor.name.Replace("(Clone)", "") : "(none)";
+        return floor ? floor.name : "(none)";
     }
 
     static void PrintLoaded()
