@@ -26,10 +26,13 @@ public class BratavexNetworkManager : NetworkManager
         {
             SaveManager.CurrentRun.SetInt("CurrentGame", defaultRace);
         }
+        // The scene objects (sceneId set) come back active and spawned on every start, a restart too;
+        // a DungeonManager not marked as one is spawned by itself.
+        NetworkServer.SpawnObjects();
         DungeonManager dungeon = DungeonManager.Instance;
         if (dungeon)
         {
-            NetworkServer.Spawn(dungeon.gameObject);
+            if (!dungeon.isServer) NetworkServer.Spawn(dungeon.gameObject);
             dungeon.LoadDungeon();
         }
     }

@@ -676,6 +676,10 @@ public partial class DungeonManager : NetworkBehaviour
                 issuedInstanceID.Add(guid);
             }
         }
+        for (int i = 0; i < SaveManager.CurrentRun.GetInt("GlobalItemStatCount", 0); i++)
+        {
+            globalItemStatTable[SaveManager.CurrentRun.GetString($"GlobalItemStatCount{i}_Key")] = SaveManager.CurrentRun.GetString($"GlobalItemStatCount{i}_Value");
+        }
         
         {
             var envCount = SaveManager.CurrentRun.GetInt("DungeonEnvironmentCount", 0);

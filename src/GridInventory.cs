@@ -63,6 +63,7 @@ public partial class GridInventory : NetworkBehaviour
     [Header("Potion Belt"      )]
     [SyncVar(hook = nameof(HookPotionStorageCount))]
     public int numberOfPotionStorage = 0;
+    public int NetworknumberOfPotionStorage { get => numberOfPotionStorage; set { int old = numberOfPotionStorage; numberOfPotionStorage = value; if (old != value) HookPotionStorageCount(old, value); } }
 
     private int pendingPotionStorage = 0;
     public event Action<int> OnPotionStorageCountChanged;
@@ -70,6 +71,7 @@ public partial class GridInventory : NetworkBehaviour
     [Header("Sub Bag")]
     [SyncVar(hook = nameof(HookSubBagStorageCount))]
     public int numberOfSubBagStorage = 0;
+    public int NetworknumberOfSubBagStorage { get => numberOfSubBagStorage; set { int old = numberOfSubBagStorage; numberOfSubBagStorage = value; if (old != value) HookSubBagStorageCount(old, value); } }
 
     public event Action<int> OnSubBagStorageCountChanged;
 
@@ -282,7 +284,7 @@ public partial class GridInventory : NetworkBehaviour
     {
         if (pendingPotionStorage != numberOfPotionStorage)
         {
-            numberOfPotionStorage = pendingPotionStorage;
+            NetworknumberOfPotionStorage = pendingPotionStorage;
         }
     }
 
@@ -3168,7 +3170,7 @@ public partial class GridInventory : NetworkBehaviour
     
     public void ServerAddSubBagStorage(sbyte x)
     {
-        numberOfSubBagStorage = numberOfSubBagStorage + x;
+        NetworknumberOfSubBagStorage = numberOfSubBagStorage + x;
     }
 
     #region Swap
@@ -3436,7 +3438,7 @@ public partial class GridInventory : NetworkBehaviour
     public void ServerSetDefaultPotionStorage(int value)
     {
         pendingPotionStorage = value;
-        numberOfPotionStorage = value;
+        NetworknumberOfPotionStorage = value;
     }
 
     [Server]

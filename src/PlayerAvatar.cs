@@ -2284,7 +2284,7 @@ public class PlayerAvatar : UnitAvatar
         PassiveEntity entity = PassiveDatabase.Find(id);
 
         int pNext = passiveStats[id] + amount;
-        pNext = Mathf.Min(pNext, entity ? entity.maxLevel : 0);
+        pNext = Mathf.Min(pNext, entity.maxLevel);
         pNext = Mathf.Max(pNext, 0);
         passiveStats[id] = pNext;
 

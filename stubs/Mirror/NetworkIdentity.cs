@@ -14,6 +14,13 @@ namespace Mirror
         [NonSerialized] private NetworkConnectionToClient m_Owner;
 
         /// <summary>
+        /// Nonzero for an object placed in a scene (Mirror's editor assigns it; here whoever builds the
+        /// scene), 0 for prefabs and their clones. A scene object outlives the server: shutdown unspawns
+        /// and deactivates it, and NetworkServer.SpawnObjects spawns it again.
+        /// </summary>
+        public ulong sceneId;
+
+        /// <summary>
         /// Id of the prefab this object comes from, shared by the prefab and its clones. Mirror takes
         /// it from the prefab's asset guid; here from a stable hash of the prefab's name.
         /// </summary>

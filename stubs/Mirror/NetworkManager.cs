@@ -43,7 +43,7 @@ namespace Mirror
         }
 
         /// <summary>
-        /// Order: OnStartServer, OnStartHost, OnStartClient, then the local connection:
+        /// Order: OnStartServer, OnStartHost, the scene objects spawned, OnStartClient, then the local connection:
         /// (authenticator) OnServerConnect, (authenticator) OnClientConnect, whose default readies the
         /// client and asks for the player, which the server makes in OnServerAddPlayer.
         /// </summary>
@@ -61,6 +61,7 @@ namespace Mirror
             if (authenticator != null) authenticator.OnStartServer();
             OnStartServer();
             OnStartHost();
+            NetworkServer.SpawnObjects();
             NetworkClient.ConnectHost();
             NetworkClient.OnDisconnectedEvent = OnClientDisconnectInternal;
             if (authenticator != null) authenticator.OnStartClient();

@@ -1,6 +1,7 @@
 // Stand-in for Mirror's NetworkServer: the server side of the host. Spawn gives an object a netId
 // and runs its start callbacks (server, then the host client's); Destroy runs the stop callbacks and
-// destroys it. Without a transport, the only connection is the host's local one.
+// destroys it; scene objects stay across a shutdown and SpawnObjects spawns them again. Without a
+// transport, the only connection is the host's local one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -157,7 +158,25 @@ namespace Mirror
             conn.identity = null;
         }
 
-        /// <summary>Stops the server: the host client goes with it, every spawned object is destroyed.</summary>
+        /// <summary>
+        /// Activates and spawns every unspawned scene object (NetworkIdentity.sceneId set) whose parent is
+        /// active: the NetworkManager calls it once the server has started.
+        /// </summary>
+        public static void SpawnObjects()
+        {
+            if (!active) return;
+            List<NetworkIdentity> sceneObjects = new List<NetworkIdentity>();
+            foreach (GameObject go in EngineLoop.objects.ToList())
+            {
+                NetworkIdentity identity = go.destroyed ? null : go.GetComponent<NetworkIdentity>();
+                if (identity != null && identity.sceneId != 0 && !identity.IsSpawned
+                    && (go.transform.parent == null || go.transform.parent.gameObject.activeInHierarchy)) sceneObjects.Add(identity);
+            }
+            foreach (NetworkIdentity identity in sceneObjects) identity.gameObject.SetActive(true);
+            foreach (NetworkIdentity identity in sceneObjects) Spawn(identity.gameObject);
+        }
+
+        /// <summary>Stops the server: the host client goes with it, scene objects are unspawned and deactivated, every other spawned object is destroyed.</summary>
         internal static void Shutdown()
         {
             if (localConnection != null && NetworkClient.active)
@@ -169,7 +188,8 @@ namespace Mirror
             {
                 if (identity == null) continue;
                 UnSpawn(identity);
-                UnityEngine.Object.Destroy(identity.gameObject);
+                if (identity.sceneId != 0) identity.gameObject.SetActive(false);
+                else UnityEngine.Object.Destroy(identity.gameObject);
             }
             spawned.Clear();
             connections.Clear();
