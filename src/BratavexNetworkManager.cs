@@ -26,18 +26,19 @@ public class BratavexNetworkManager : NetworkManager
         {
             SaveManager.CurrentRun.SetInt("CurrentGame", defaultRace);
         }
-        // The scene objects (sceneId set) come back active and spawned on every start, a restart too;
-        // a DungeonManager not marked as one is spawned by itself.
+        // The scene objects (the DungeonManager among them) come back active and spawned on every start, a restart too.
         NetworkServer.SpawnObjects();
         DungeonManager dungeon = DungeonManager.Instance;
         if (dungeon)
         {
-            if (!dungeon.isServer) NetworkServer.Spawn(dungeon.gameObject);
             dungeon.LoadDungeon();
         }
     }
 
-    /// <summary>The new player joins the run's race and starts at FLOORSTARTING of the race's home floor.</summary>
+    /// <summary>
+    /// The new player joins the run's race and starts at FLOORSTARTING of the race's home floor, or,
+    /// in a mid-saved run, gets its saved state back and returns to the floor it stood on.
+    /// </summary>
     public override void OnServerAddPlayer(NetworkConnectionToClient conn)
     {
         base.OnServerAddPlayer(conn);
@@ -46,7 +47,8 @@ public class BratavexNetworkManager : NetworkManager
         if (home != null)
         {
             avatar.SetRace(DungeonManager.Instance.Race);
-            DungeonManager.Instance.MoveFloor(avatar, home.guid, "FLOORSTARTING", 0);
+            string saved = SaveManager.CurrentRun.GetBool("RunStarted", false) ? avatar.spawner.LoadCurrentSessionData() : "";
+            DungeonManager.Instance.MoveFloor(avatar, DungeonManager.Instance.generatedFloors.ContainsKey(saved) ? saved : home.guid, "FLOORSTARTING", 0);
         }
     }
 

@@ -101,6 +101,25 @@ public class PlayerSpawner : NetworkBehaviour
         }
     }
 
+    /// <summary>Puts back what SaveCurrentSessionData kept of this player; gives the floor it stood on, "" when none was saved.</summary>
+    [Server]
+    public string LoadCurrentSessionData()
+    {
+        PlayerAvatar avatar = PlayerAvatar;
+        string key = "Player" + currentPlayerIdx + "_";
+        avatar.SetHp(SaveManager.CurrentRun.GetFloat(key + "HP", avatar.hp));
+        avatar.mp = SaveManager.CurrentRun.GetInt(key + "MP", avatar.MP);
+        avatar.money = SaveManager.CurrentRun.GetInt(key + "Money", avatar.money);
+        avatar.rerollDice = SaveManager.CurrentRun.GetInt(key + "RerollDice", avatar.rerollDice);
+        sapphireInRun = SaveManager.CurrentRun.GetInt(key + "SapphireInRun", sapphireInRun);
+        if (TryGetComponent(out LevelController level))
+        {
+            level.currentLevel = SaveManager.CurrentRun.GetInt(key + "Level", level.currentLevel);
+            level.exp = SaveManager.CurrentRun.GetInt(key + "Exp", level.exp);
+        }
+        return SaveManager.CurrentRun.GetString(key + "FloorGuid", "");
+    }
+
     public override void OnStartServer()
     {
         base.OnStartServer();

@@ -12,6 +12,7 @@ public class RunTests : EngineTest
         Program.Boot();
         PlayerAvatar avatar = Program.ChooseProfile(1);
         EngineLoop.RunFrames(90, Frame);
+        DungeonManager.Instance.BoundOnServer(12345, 0);
         PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
         EngineLoop.RunFrames(150, Frame);
         PlayerInputController.Instance.moveAction.Set(Vector2.zero);
@@ -30,6 +31,7 @@ public class RunTests : EngineTest
         EngineLoop.RunFrames(90, Frame);
         Assert.Equal(floors, DungeonManager.Instance.generatedFloors.Count);
         Assert.Equal(floor, avatar.currentFloorGuid);
+        Assert.Equal("0", DungeonManager.Instance.GetGlobalItemStatValue(12345, "Bound"));
     }
 
     [Fact]

@@ -2,7 +2,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The session: the game's network manager starts as host and spawns the player prefab.</summary>
+/// <summary>The session (G20): the game's network manager starts as host, spawns the player prefab and restarts in another race's lobby.</summary>
 public class SessionTests : EngineTest
 {
     [Fact]
@@ -21,8 +21,13 @@ public class SessionTests : EngineTest
         Assert.Equal(0, spawned.currentPlayerIdx);
         Assert.Equal(7, spawned.LocalDataStorage.GetSapphire());
 
+        DungeonManager dungeon = DungeonManager.Instance;
         manager.RestartGame(false, 1);
+        EngineLoop.RunFrames(90, Frame);
         Assert.True(NetworkServer.active);
+        Assert.Same(dungeon, DungeonManager.Instance);
+        Assert.True(dungeon.isServer);
+        Assert.Equal("GrasslandTown_Gate", dungeon.generatedFloors[GameCamera.Instance.Observer.currentFloorGuid].name);
         Assert.Equal(1, SaveManager.CurrentRun.GetInt("CurrentGame", -1));
         Assert.NotSame(spawned, Assert.Single(PlayerSpawner.MultiplayerList));
         Assert.Equal(0, SaveManager.Current.GetInt("DeathCount", 0));
