@@ -2,7 +2,8 @@ using System.Globalization;
 using UnityEngine;
 
 /// <summary>
-/// Angle and vector helpers of the game. Angles are in degrees, counter-clockwise from +x.
+/// Angle and vector helpers of the game. Angles are in degrees, counter-clockwise from +x. Vectors
+/// are written to level XML as "x,y" with '.' as the decimal mark (Vector2ToString, ParseToVector2).
 /// </summary>
 public static class BratavexUtility
 {
@@ -21,5 +22,16 @@ public static class BratavexUtility
     public static float ParseToFloat(string value)
     {
         return float.Parse(value, CultureInfo.InvariantCulture);
+    }
+
+    public static string Vector2ToString(Vector2 value)
+    {
+        return value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture);
+    }
+
+    public static Vector2 ParseToVector2(string value)
+    {
+        string[] parts = value.Split(',');
+        return new Vector2(ParseToFloat(parts[0]), ParseToFloat(parts[1]));
     }
 }

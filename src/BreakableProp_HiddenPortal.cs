@@ -19,6 +19,7 @@ public class BreakableProp_HiddenPortal : BreakableProp, IHiddenPortal, IXml
 
     [SyncVar(hook = nameof(OnIsConnectedChanged))]
     public bool isConnected = false;
+    public bool NetworkisConnected { get => isConnected; set { bool old = isConnected; isConnected = value; if (old != value) OnIsConnectedChanged(old, value); } }
     /// <summary>
     /// Exit point that partner portals send players to, relative to this transform; drawn as the
     /// red gizmo sphere.
@@ -79,7 +80,7 @@ public class BreakableProp_HiddenPortal : BreakableProp, IHiddenPortal, IXml
     public void Connect(IHiddenPortal other, Action onBreak = null)
     {
         targetPosition = other.GetExitPosition();
-        isConnected = true;
+        NetworkisConnected = true;
         if (isServer)
         {
             this.onBreak += onBreak;

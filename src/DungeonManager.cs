@@ -1152,7 +1152,7 @@ public partial class DungeonManager : NetworkBehaviour
     #endregion
 
     #region Floor Allocate
-    public void MoveFloor(PlayerAvatar avatar, string floorGuid, string spawnPoint, int loadingScreen, bool recordHistory = true, bool allowSave = true, bool keepPrevFloor = false, bool randomPosition = false)
+    public void MoveFloor(PlayerAvatar avatar, string floorGuid, string spawnPoint = "FLOORSTARTING", int loadingScreen = 0, bool recordHistory = true, bool allowSave = true, bool keepPrevFloor = false, bool randomPosition = false)
     {
         if (isServer)
         {

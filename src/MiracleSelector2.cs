@@ -256,7 +256,7 @@ public partial class MiracleSelector2 : NetworkBehaviour, IRandomID
                         {
                             foreach (var category in miracle.categories)
                             {
-                                int w = avatar.Inventory.GetCurrentCategoryItemDropWeight(category);
+                                int w = avatar.Inventory.GetCurrentCategoryItemDropWeight(category, 0, false, false, true);
                                 weight = Mathf.Max(weight, w);
                             }
                         }
@@ -291,7 +291,7 @@ public partial class MiracleSelector2 : NetworkBehaviour, IRandomID
                             {
                                 foreach (var category in miracle.categories)
                                 {
-                                    int w = avatar.Inventory.GetCurrentCategoryItemDropWeight(category);
+                                    int w = avatar.Inventory.GetCurrentCategoryItemDropWeight(category, 0, false, false, true);
                                     weight = Mathf.Max(weight, w);
                                 }
                             }

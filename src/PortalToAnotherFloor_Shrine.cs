@@ -17,9 +17,9 @@ public class PortalToAnotherFloor_Shrine : PortalToAnotherFloor
         {
             for (int i = 0; i < puzzleItems.Count; i++)
             {
-                if (unit.Inventory.HasItem(puzzleItems[i], out sbyte page, out sbyte posX, out sbyte posY))
+                if (unit.Inventory.HasItem(puzzleItems[i], out sbyte posX, out sbyte posY, out sbyte quantity))
                 {
-                    unit.Inventory.ForceRemoveItem(page, posX);
+                    unit.Inventory.ForceRemoveItem(posX, posY);
                 }
             }
         }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The table of switches, id to name,
-/// read from Resources/Data/Switches.xml. No lookup is called on it yet.
+/// read from Resources/Data/Switches.xml. GetName gives a switch's name (its id when not listed).
 /// </summary>
 public static class SwitchDatabase
 {
@@ -13,6 +13,11 @@ public static class SwitchDatabase
     public static void Initialize()
     {
         names = DatabaseFile.LoadNames("Switches");
+    }
+
+    public static string GetName(string id)
+    {
+        return names.TryGetValue(id, out string name) ? name : id;
     }
 
     public static void Destroy()

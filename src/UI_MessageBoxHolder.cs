@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The message box of the UI root. OpenImageYes shows a title above copies of an image and a text
 /// prefab (a tutorial page) with one button; Yes (its click) closes the box, drops the copies and
-/// runs the given action.
+/// runs the given action. OpenYesNo asks a question with two buttons (isNegative marks yes as the
+/// risky answer); No closes the box and runs onNo.
 /// </summary>
 public class UI_MessageBoxHolder : UIBase
 {
@@ -13,6 +14,9 @@ public class UI_MessageBoxHolder : UIBase
     public RectTransform content;
 
     private Action onYes;
+    private Action onNo;
+
+    public bool IsNegative { get; private set; }
 
     public void OpenImageYes(string title, RectTransform imagePrefab, RectTransform textPrefab, Action onYes)
     {
@@ -33,10 +37,25 @@ public class UI_MessageBoxHolder : UIBase
         OpenImageYes(title, null, null, onYes);
     }
 
+    public void OpenYesNo(string title, Action onYes, Action onNo = null, bool isNegative = false)
+    {
+        OpenImageYes(title, null, null, onYes);
+        this.onNo = onNo;
+        IsNegative = isNegative;
+    }
+
+    public void No()
+    {
+        Action action = onNo;
+        onYes = onNo = null;
+        Close();
+        action?.Invoke();
+    }
+
     public void Yes()
     {
         Action action = onYes;
-        onYes = null;
+        onYes = onNo = null;
         for (int i = content.childCount - 1; i >= 0; i--)
         {
             Destroy(content.GetChild(i).gameObject);

@@ -37,6 +37,17 @@ namespace FMOD.Studio
             state.playing = true;
         }
 
+        public void stop(STOP_MODE mode)
+        {
+            state.playing = false;
+        }
+
+        /// <summary>False for a default handle, or once the instance is released and stopped.</summary>
+        public bool isValid()
+        {
+            return state != null && (state.playing || !state.released);
+        }
+
         /// <summary>The instance is freed once it stops; a one-shot plays on after release.</summary>
         public void release()
         {
