@@ -5,8 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The message box of the UI root. OpenImageYes shows a title above copies of an image and a text
 /// prefab (a tutorial page) with one button; Yes (its click) closes the box, drops the copies and
-/// runs the given action. OpenYesNo asks a question with two buttons (isNegative marks yes as the
-/// risky answer); No closes the box and runs onNo.
+/// runs the given action. OpenYesNo asks a question with two buttons, No closing the box and running
+/// onNo; a question whose yes is the risky answer (isNegative) goes to UI_MessageBox_YesNo_Negative.
 /// </summary>
 public class UI_MessageBoxHolder : UIBase
 {
@@ -15,8 +15,6 @@ public class UI_MessageBoxHolder : UIBase
 
     private Action onYes;
     private Action onNo;
-
-    public bool IsNegative { get; private set; }
 
     public void OpenImageYes(string title, RectTransform imagePrefab, RectTransform textPrefab, Action onYes)
     {
@@ -39,9 +37,13 @@ public class UI_MessageBoxHolder : UIBase
 
     public void OpenYesNo(string title, Action onYes, Action onNo = null, bool isNegative = false)
     {
+        if (isNegative)
+        {
+            UIManager.Instance.GetElement<UI_MessageBox_YesNo_Negative>().Open(title, onYes, onNo);
+            return;
+        }
         OpenImageYes(title, null, null, onYes);
         this.onNo = onNo;
-        IsNegative = isNegative;
     }
 
     public void No()

@@ -1,5 +1,7 @@
 // Stand-in for Heathen's LobbyData: a Steam lobby, here a record in this process's lobby table
-// (owner, members, whether it is joinable); a lobby id converts to it. A default LobbyData is no lobby.
+// (owner, members, whether it is joinable, its data by key, the users kicked from it); a lobby id
+// converts to it. A default LobbyData is no lobby. The data of an in-process lobby is at hand at
+// once, so RequestData only tells whether the lobby exists.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -12,6 +14,8 @@ namespace HeathenEngineering.SteamworksIntegration
             public UserData owner;
             public readonly List<UserData> members = new List<UserData>();
             public bool joinable = true;
+            public readonly Dictionary<string, string> data = new Dictionary<string, string>();
+            public readonly HashSet<ulong> kicked = new HashSet<ulong>();
         }
 
         internal static readonly Dictionary<ulong, Record> lobbies = new Dictionary<ulong, Record>();
@@ -22,9 +26,20 @@ namespace HeathenEngineering.SteamworksIntegration
 
         public static implicit operator LobbyData(ulong id) => new LobbyData { id = id };
 
+        public static bool operator ==(LobbyData x, LobbyData y) => x.id == y.id;
+        public static bool operator !=(LobbyData x, LobbyData y) => x.id != y.id;
+        public override bool Equals(object obj) => obj is LobbyData other && other.id == id;
+        public override int GetHashCode() => id.GetHashCode();
+
         public bool IsValid => record != null;
         public UserData Owner => record != null ? record.owner : default;
         public bool IsOwner => record != null && record.owner.id == UserData.Me.id;
+
+        /// <summary>The lobby's data under key; "" when unset.</summary>
+        public string this[string key] => record != null && record.data.TryGetValue(key, out string value) ? value : "";
+
+        public string Name => this["name"];
+        public string GameVersion => this["z_heathenGameVersion"];
 
         public LobbyMemberData[] Members
         {
@@ -33,6 +48,16 @@ namespace HeathenEngineering.SteamworksIntegration
                 LobbyData lobby = this;
                 return record == null ? new LobbyMemberData[0] : record.members.Select(u => new LobbyMemberData { lobby = lobby, user = u }).ToArray();
             }
+        }
+
+        public bool RequestData()
+        {
+            return IsValid;
+        }
+
+        public void RemoveFromKickList(UserData user)
+        {
+            record?.kicked.Remove(user.id);
         }
     }
 }

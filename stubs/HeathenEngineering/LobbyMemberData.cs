@@ -1,5 +1,5 @@
 // Stand-in for Heathen's LobbyMemberData: a user in a lobby. Kick, which only the lobby's owner
-// can do, takes the member out of the lobby.
+// can do, takes the member out of the lobby and puts them on its kick list.
 namespace HeathenEngineering.SteamworksIntegration
 {
     public struct LobbyMemberData
@@ -13,6 +13,7 @@ namespace HeathenEngineering.SteamworksIntegration
             if (record == null || !lobby.IsOwner) return;
             ulong userId = user.id;
             record.members.RemoveAll(u => u.id == userId);
+            record.kicked.Add(userId);
         }
     }
 }

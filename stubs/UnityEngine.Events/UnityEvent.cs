@@ -1,13 +1,38 @@
 // Stand-in for UnityEngine.Events: an event whose persistent listeners (an object and the name of
-// its method, as the inspector stores them) are serialized, so clones call their own objects.
+// its method, as the inspector stores them) are serialized, so clones call their own objects; the
+// listeners added by code (AddListener) are not serialized, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine.Events
 {
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
     public class UnityEvent
     {
+        [NonSerialized] private List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call)
+        {
+            listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            listeners.Remove(call);
+        }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in listeners.ToArray())
+            {
+                call();
+            }
+        }
     }
 
     [Serializable]
@@ -21,6 +46,17 @@ namespace UnityEngine.Events
     public class UnityEvent<T0>
     {
         public List<PersistentCall> persistentCalls = new List<PersistentCall>();
+        [NonSerialized] private List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            listeners.Remove(call);
+        }
 
         public void Invoke(T0 arg0)
         {
@@ -28,6 +64,10 @@ namespace UnityEngine.Events
             {
                 if (call.target != null)
                     call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(T0) })?.Invoke(call.target, new object[] { arg0 });
+            }
+            foreach (UnityAction<T0> call in listeners.ToArray())
+            {
+                call(arg0);
             }
         }
     }

@@ -1,0 +1,11 @@
+// Stand-in for Febucci's Text Animator (Febucci.UI): the game's files name its namespace in using
+// directives but call nothing in it here; a namespace of another assembly is only seen through a
+// type in it, so its text component holds it.
+using UnityEngine;
+
+namespace Febucci.UI
+{
+    public class TextAnimator : MonoBehaviour
+    {
+    }
+}
