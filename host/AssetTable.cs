@@ -142,9 +142,9 @@ public static class AssetTable
             if (field != null)
             {
                 object current = field.GetValue(component);
-                if (current != null && current.GetType().IsGenericType && current.GetType().GetGenericTypeDefinition() == typeof(UnityEvent<>))
+                if (current?.GetType().GetField("persistentCalls") != null)
                 {
-                    AddCalls(component, current, value);
+                    AddCalls(component, current, value, root);
                 }
                 else
                 {
@@ -162,21 +162,23 @@ public static class AssetTable
         throw new ArgumentException($"Assets.txt: {component.GetType().Name} has no field {name}");
     }
 
-    /// <summary>"Type.Method;...": persistent calls to components of the same object, as the inspector stores them.</summary>
-    static void AddCalls(Component component, object unityEvent, string value)
+    /// <summary>"[path:]Type.Method;...": persistent calls to components of the same object or of the one at path, as the inspector stores them.</summary>
+    static void AddCalls(Component component, object unityEvent, string value, string root)
     {
         List<PersistentCall> calls = (List<PersistentCall>)unityEvent.GetType().GetField("persistentCalls").GetValue(unityEvent);
         foreach (string call in value.Split(';'))
         {
-            string[] parts = call.Split('.');
-            calls.Add(new PersistentCall { target = component.GetComponent(FindType(parts[0])), methodName = parts[1] });
+            int colon = call.IndexOf(':');
+            GameObject target = colon < 0 ? component.gameObject : (GameObject)Parse(typeof(GameObject), call.Substring(0, colon), root);
+            string[] parts = call.Substring(colon + 1).Split('.');
+            calls.Add(new PersistentCall { target = target.GetComponent(FindType(parts[0])), methodName = parts[1] });
         }
     }
 
     /// <summary>
     /// A value of the field's type: numbers, booleans, text, enum names, "x,y[,z]" vectors and colours,
-    /// a LocalizedString's key, lists and arrays as "a;b", and objects by their table path ("." and
-    /// "./child" within the entry's own root).
+    /// a LocalizedString's key, lists and arrays as "a;b", plain data as "(field=value,...)", and
+    /// objects by their table path ("." and "./child" within the entry's own root).
     /// </summary>
     static object Parse(Type type, string value, string root)
     {
@@ -202,6 +204,17 @@ public static class AssetTable
                 else list.Add(items[i]);
             }
             return list;
+        }
+        if (value.StartsWith("("))
+        {
+            // a [Serializable] class or struct: (field=value,...)
+            object data = Activator.CreateInstance(type);
+            foreach (string pair in value.Trim('(', ')').Split(','))
+            {
+                FieldInfo field = type.GetField(pair.Substring(0, pair.IndexOf('=')));
+                field.SetValue(data, Parse(field.FieldType, pair.Substring(pair.IndexOf('=') + 1), root));
+            }
+            return data;
         }
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {

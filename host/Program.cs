@@ -4,6 +4,7 @@
 // stand-in and prints what happens. With standard input redirected, it then reads controller
 // commands, one a line, standing in for the keyboard and gamepad.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -11,6 +12,7 @@ using System.Reflection;
 using Mirror;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -41,9 +43,18 @@ public static class Program
         if (Console.IsInputRedirected)
         {
             string floor = avatar.currentFloorGuid;
+            List<UIBase> shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
             for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
             {
                 Command(line.Trim(), input);
+                foreach (UIBase panel in UIManager.Instance.GetComponentsInChildren<UIBase>())
+                {
+                    if (panel.IsOpened && !shown.Contains(panel))
+                    {
+                        Console.WriteLine($"UI opens {panel.GetType().Name}: buttons [{string.Join(", ", panel.GetComponentsInChildren<Button>().Where(b => b.interactable).Select(b => b.name))}]");
+                    }
+                }
+                shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
                 avatar = GameCamera.Instance.Observer;
                 if (avatar && avatar.currentFloorGuid != floor)
                 {
@@ -114,6 +125,11 @@ public static class Program
                 break;
             case "wait": EngineLoop.RunFrames(int.Parse(words[1]), Frame); break;
             case "status": Console.WriteLine(Status()); break;
+            case "click":
+                Button button = GameObject.Find(string.Join(" ", words.Skip(1)))?.GetComponent<Button>();
+                if (button && button.interactable) button.onClick.Invoke();
+                else Console.WriteLine("Nothing to click there");
+                break;
             default: Console.WriteLine("Unknown command: " + words[0]); break;
         }
     }

@@ -5,8 +5,10 @@ using UnityEngine;
 /// <summary>
 /// The component of a floor prefab: the floor's threat, reward event and whether it has an
 /// exploration area, which stages read when they lay out a map. DungeonManager instantiates it for
-/// a FloorData, Connects the data and then requests the generation, which names the floor and
-/// marks it generated (GenerateSuccess) so that travelling players can be put at its spawn points.
+/// a FloorData, Connects the data and then requests the generation, which names the floor, gives
+/// its props their random ids from the floor's seed, opens its hidden rooms (a hidden rift of the
+/// main area linked to one inside the room, for each hidden room the data gives) and marks it
+/// generated (GenerateSuccess) so that travelling players can be put at its spawn points.
 /// Every live floor is listed in FloorGenerators.
 /// </summary>
 public class FloorGenerator : NetworkBehaviour
@@ -84,6 +86,19 @@ public class FloorGenerator : NetworkBehaviour
         if (DataOnServer != null)
         {
             name = $"{DataOnServer.name} ({guid})";
+            System.Random rand = new System.Random(seed);
+            foreach (IRandomID prop in GetComponentsInChildren<IRandomID>(true))
+            {
+                prop.SetRandomID(rand.Next());
+            }
+            BreakableProp_HiddenPortal[] rifts = GetComponentsInChildren<BreakableProp_HiddenPortal>(true);
+            BreakableProp_HiddenPortal[] origins = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromOriginToTarget);
+            BreakableProp_HiddenPortal[] rooms = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromTargetToOrigin);
+            for (int i = 0; i < DataOnServer.hiddenRoomCount && i < origins.Length && i < rooms.Length; i++)
+            {
+                origins[i].Connect(rooms[i], DungeonManager.Instance.FoundHiddenRoom);
+                rooms[i].Connect(origins[i]);
+            }
         }
         GenerateSuccess = true;
     }

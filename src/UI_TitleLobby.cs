@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The title screen's lobby. NetworkHost loads the profile selected in the options and starts
-/// the game as host. hasPrologueClearSave tells whether a listed profile has cleared the prologue.
+/// the game as host, which leaves the title (its profile panel closes). hasPrologueClearSave tells whether a listed profile has cleared the prologue.
 /// </summary>
 public class UI_TitleLobby : MonoBehaviour
 {
@@ -16,6 +16,7 @@ public class UI_TitleLobby : MonoBehaviour
         if (SaveManager.Load(slotName))
         {
             NetworkManager.singleton.StartHost();
+            UIManager.Instance.GetElement<UI_SaveProfilePanel>().Close();
         }
     }
 }

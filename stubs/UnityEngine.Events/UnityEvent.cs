@@ -14,6 +14,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent
     {
+        public List<PersistentCall> persistentCalls = new List<PersistentCall>();
         [NonSerialized] private List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call)
@@ -28,6 +29,11 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            foreach (PersistentCall call in persistentCalls)
+            {
+                if (call.target != null)
+                    call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public, Type.EmptyTypes)?.Invoke(call.target, null);
+            }
             foreach (UnityAction call in listeners.ToArray())
             {
                 call();
