@@ -1,0 +1,111 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>G23 portals and rifts, G30 miracle choice, G37 the chapter-1 ending, on the floors the start builds.</summary>
+public class TravelTests : EngineTest
+{
+    readonly PlayerAvatar avatar;
+
+    public TravelTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+    }
+
+    /// <summary>The floor prefab spawned as DungeonManager.FloorAlloc does, with that many hidden rooms.</summary>
+    static FloorGenerator Floor(string name, int hiddenRooms = 0)
+    {
+        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
+        FloorGenerator floor = go.GetComponent<FloorGenerator>();
+        floor.Connect(new FloorData { guid = name, name = name, hiddenRoomCount = hiddenRooms }, 7, 0, 0);
+        NetworkServer.Spawn(go);
+        floor.NetworkrequestGeneration = true;
+        return floor;
+    }
+
+    /// <summary>The player walks up to target and presses interact.</summary>
+    void Interact(Component target)
+    {
+        avatar.transform.position = target.transform.position + new Vector3(0, -0.5f);
+        EngineLoop.RunFrame(Frame);
+        PlayerInputController.Instance.interactAction.Set(1f);
+        PlayerInputController.Instance.interactAction.Set(0f);
+        EngineLoop.RunFrames(120, Frame);
+    }
+
+    static void Click(string name) => GameObject.Find(name).GetComponent<Button>().onClick.Invoke();
+
+    static FloorGenerator Current(PlayerAvatar avatar) => FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+
+    [Fact]
+    public void PortalMovesThePlayerToItsFloorOnceItsSwitchIsOn()
+    {
+        PortalToAnotherFloor door = Current(avatar).GetComponentsInChildren<PortalToAnotherFloor>().First(p => p.floorName == "RabbitTown_Home");
+        door.switchKey = "HomeDoorOpen";
+        Interact(door);
+        Assert.Equal("RabbitTown_Square", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+
+        SwitchManager.SetSwitch("HomeDoorOpen", true);
+        Interact(door);
+        Assert.Equal("RabbitTown_Home", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+        Assert.Equal(Current(avatar).FindSpawnPoint("FLOORSTARTING").SpawnPoint, avatar.transform.position);
+    }
+
+    [Fact]
+    public void HiddenRiftOpensOnlyAfterItBreaksAndLeadsIntoTheRoom()
+    {
+        FloorGenerator floor = Floor("Tower1_Battle1", 1);
+        BreakableProp_HiddenPortal[] rifts = floor.GetComponentsInChildren<BreakableProp_HiddenPortal>();
+        BreakableProp_HiddenPortal rift = rifts.First(r => r.PassageDir == HiddenPortalSide.FromOriginToTarget);
+        Assert.False(rift.interactable.gameObject.activeSelf);
+
+        for (int i = 0; i < 3; i++)
+        {
+            rift.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", rift.transform.position, -1, 500, EDamageType.Normal, EDamageFromType.DirectAttack));
+        }
+        Assert.True(rift.IsBroken && rift.interactable.gameObject.activeSelf);
+
+        Interact(rift.interactable);
+        Vector2 room = rifts.First(r => r != rift).GetExitPosition();
+        Assert.Equal(room, (Vector2)avatar.transform.position);
+    }
+
+    [Fact]
+    public void MiracleOrbsAndTheTreeGiveOneMiracleEach()
+    {
+        FloorGenerator altar = Floor("Tower1_Miracle");
+        EngineLoop.RunFrame(Frame);
+        MiracleOrb[] orbs = altar.GetComponentsInChildren<MiracleOrb>();
+        Assert.Equal(3, orbs.Length);
+        Interact(orbs[0]);
+        MiracleController miracles = avatar.GetComponent<MiracleController>();
+        Assert.Single(miracles.miracles);
+        Assert.All(orbs, orb => Assert.False(orb.gameObject.activeSelf));
+
+        MiracleSelector2 tree = Floor("Tower1_Entrance").GetComponentInChildren<MiracleSelector2>();
+        Interact(tree.interactable);
+        UI_MiraclePanel panel = UIManager.Instance.GetElement<UI_MiraclePanel>();
+        Assert.True(panel.IsOpened);
+        Click(panel.Offered[0].id);
+        Assert.Equal(2, miracles.miracles.Count);
+        Assert.False(panel.IsOpened);
+        Interact(tree.interactable);
+        Assert.False(panel.IsOpened);
+    }
+
+    [Fact]
+    public void ChapterEndAsksThenClearsTheChapterAndKillsThePlayers()
+    {
+        KillPlayer end = Floor("Tower1_MiniBoss").GetComponentInChildren<KillPlayer>();
+        EngineLoop.RunFrame(Frame);
+        Interact(end);
+        Assert.False(avatar.IsDead);
+        Click("Yes");
+        Assert.True(SwitchManager.GetDestinySwitch("Chapter1Clear"));
+        Assert.True(avatar.IsDead);
+    }
+}
