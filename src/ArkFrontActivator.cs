@@ -18,10 +18,13 @@ public class ArkFrontActivator : NetworkBehaviour {
 
     [SyncVar(hook = nameof(HookDestinyValue))]
     public bool destinyValue;
+    public bool NetworkdestinyValue { get => destinyValue; set { bool old = destinyValue; destinyValue = value; if (old != value) HookDestinyValue(old, value); } }
     [SyncVar(hook = nameof(HookPuzzleSwitchValue))]
     public bool puzzleSwitchValue;
+    public bool NetworkpuzzleSwitchValue { get => puzzleSwitchValue; set { bool old = puzzleSwitchValue; puzzleSwitchValue = value; if (old != value) HookPuzzleSwitchValue(old, value); } }
     [SyncVar(hook = nameof(HookSwitchValue))]
     public bool fillSwitchValue;
+    public bool NetworkfillSwitchValue { get => fillSwitchValue; set { bool old = fillSwitchValue; fillSwitchValue = value; if (old != value) HookSwitchValue(old, value); } }
 
     void HookDestinyValue(bool oldValue, bool newValue) {
         UpdateObject();
@@ -53,9 +56,9 @@ public class ArkFrontActivator : NetworkBehaviour {
         // Values are reassigned on every tick, but Mirror fires the hooks only when a value
         // actually changes.
         if(delayTimer.Update(Time.deltaTime)) {
-            destinyValue = SwitchManager.GetDestinySwitch("FillTheCliffClear", false);
-            fillSwitchValue = SwitchManager.GetSwitch("ArkFillTheHole", false);
-            puzzleSwitchValue = SwitchManager.GetSwitch("RestoreTablet_Done", false);
+            NetworkdestinyValue = SwitchManager.GetDestinySwitch("FillTheCliffClear", false);
+            NetworkfillSwitchValue = SwitchManager.GetSwitch("ArkFillTheHole", false);
+            NetworkpuzzleSwitchValue = SwitchManager.GetSwitch("RestoreTablet_Done", false);
         }
     }
 

@@ -24,6 +24,13 @@ public static class BratavexUtility
         return float.Parse(value, CultureInfo.InvariantCulture);
     }
 
+    /// <summary>1 or -1 at random: from the seed when one is given, else from UnityEngine.Random.</summary>
+    public static int GetRandomSign(int seed = 0)
+    {
+        int coin = seed == 0 ? Random.Range(0, 2) : new System.Random(seed).Next(2);
+        return coin == 0 ? -1 : 1;
+    }
+
     public static string Vector2ToString(Vector2 value)
     {
         return value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture);

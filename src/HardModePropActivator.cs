@@ -9,6 +9,7 @@ public class HardModePropActivator : NetworkBehaviour
 {
     [SyncVar(hook = nameof(OnPropActiveChanged))]
     public bool isPropActive = false;
+    public bool NetworkisPropActive { get => isPropActive; set { bool old = isPropActive; isPropActive = value; if (old != value) OnPropActiveChanged(old, value); } }
     public GameObject[] props;
 
     public Timer updateTimer = new Timer(1f);

@@ -82,6 +82,30 @@ public class PlayerLocalDataStorage : NetworkBehaviour
         mainQuestProgress = progress;
     }
 
+    /// <summary>
+    /// Keeps items in the dimension pocket: the owner's profile stores them (DimensionPocketCount and
+    /// DimensionPocket{i}_InstanceID/_EntityID/_Quantity) and the server's list takes them.
+    /// </summary>
+    public void SetDimensionPocket(List<ItemMetadata> items)
+    {
+        SaveManager.Current.SetInt("DimensionPocketCount", items.Count);
+        for (int i = 0; i < items.Count; i++)
+        {
+            SaveManager.Current.SetInt(string.Format("DimensionPocket{0}_InstanceID", i), items[i].instanceID);
+            SaveManager.Current.SetInt(string.Format("DimensionPocket{0}_EntityID", i), items[i].entityID);
+            SaveManager.Current.SetInt(string.Format("DimensionPocket{0}_Quantity", i), items[i].quantity);
+        }
+        SaveManager.Save();
+        CmdSetDimensionPocket(items.ToArray());
+    }
+
+    [Command]
+    void CmdSetDimensionPocket(ItemMetadata[] items)
+    {
+        dimensionPocketItem.Clear();
+        dimensionPocketItem.AddRange(items);
+    }
+
     /// <summary>The sapphires the player can spend now: saved, plus gained in the run, minus spent in it.</summary>
     public int GetSapphire()
     {

@@ -12,6 +12,7 @@ public class QuestRelatedObject : NetworkBehaviour
 
     [SyncVar(hook = nameof(HookValue))]
     public bool currentValue;
+    public bool NetworkcurrentValue { get => currentValue; set { bool old = currentValue; currentValue = value; if (old != value) HookValue(old, value); } }
 
     public override void OnStartServer()
     {

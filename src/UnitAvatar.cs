@@ -128,6 +128,7 @@ public class UnitAvatar : CombatBehaviour
     public Action<CharacterDebuff, string> OnAddedDebuffOnTarget;
     public Action<UnitAvatar> OnFollowerAddedServerside;
     public Action<UnitAvatar> OnFollowerRemovedServerside;
+    public Action<string> OnTradeBeginServerside;
     public Action<Vector3, bool> OnSetPositionServerside;
     public Action<Vector3, bool> OnSetPositionClientside;
     public Action OnEndSpawnerBattle;

@@ -1,5 +1,5 @@
-// Stand-in for FMOD's StudioEventEmitter: an event component that keeps whether it was played
-// (no sound).
+// Stand-in for FMOD's StudioEventEmitter: an event component that keeps whether it plays (no
+// sound).
 using UnityEngine;
 
 namespace FMODUnity
@@ -11,6 +11,11 @@ namespace FMODUnity
         public void Play()
         {
             playing = true;
+        }
+
+        public void Stop()
+        {
+            playing = false;
         }
 
         public bool IsPlaying()

@@ -1,7 +1,8 @@
-// Stand-in for Unity UI's Image: a UI image component; nothing is drawn.
+// Stand-in for Unity UI's Image: a UI image component that holds its sprite; nothing is drawn.
 namespace UnityEngine.UI
 {
     public class Image : MonoBehaviour
     {
+        public Sprite sprite { get; set; }
     }
 }

@@ -1,0 +1,7 @@
+/// <summary>
+/// What a quest reward gives.
+/// </summary>
+public enum EQuestRewardType
+{
+    Item,
+}
