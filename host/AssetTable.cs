@@ -20,6 +20,12 @@ public static class AssetTable
 
     static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
     static readonly List<(Component component, string root, string field, string value)> values = new List<(Component, string, string, string)>();
+    /// <summary>The data entries a field can name by id, which the databases hold once the loader woke.</summary>
+    static readonly Dictionary<Type, Func<string, object>> entries = new Dictionary<Type, Func<string, object>>
+    {
+        [typeof(LoreEntity)] = id => LoreDatabase.FindById(id),
+        [typeof(DestinyQuestEntity)] = id => QuestDatabase.FindDestinyQuestByID(int.Parse(id)),
+    };
 
     /// <summary>Builds the table's prefabs and scene objects; the scene's NetworkManager gets the player and the spawnable prefabs.</summary>
     public static void Build()
@@ -88,7 +94,7 @@ public static class AssetTable
             }
         }
 
-        foreach ((Component component, string from, string field, string value) in values) Set(component, field, value, from);
+        foreach ((Component component, string from, string field, string value) in values.Where(v => !IsEntry(v.component, v.field))) Set(component, field, value, from);
         foreach ((string path, GameObject prefab) in prefabs) Resources.Register(path, prefab);
         foreach (NetworkManager manager in sceneRoots.Select(go => go.GetComponent<NetworkManager>()).Where(m => m != null))
         {
@@ -96,7 +102,12 @@ public static class AssetTable
             manager.spawnPrefabs.AddRange(spawnable);
         }
         foreach (GameObject go in sceneRoots) go.SetActive(true);
+        foreach ((Component component, string from, string field, string value) in values.Where(v => IsEntry(v.component, v.field))) Set(component, field, value, from);
     }
+
+    /// <summary>Whether the field names a data entry (set once the databases are loaded).</summary>
+    static bool IsEntry(Component component, string name) =>
+        entries.ContainsKey(component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType ?? typeof(void));
 
     /// <summary>The table's object at path, or its component T.</summary>
     public static T Find<T>(string path) where T : Component => Objects[path] ? Objects[path].GetComponent<T>() : null;
@@ -177,8 +188,9 @@ public static class AssetTable
 
     /// <summary>
     /// A value of the field's type: numbers, booleans, text, enum names, "x,y[,z]" vectors and colours,
-    /// a LocalizedString's key, lists and arrays as "a;b", plain data as "(field=value,...)", and
-    /// objects by their table path ("." and "./child" within the entry's own root).
+    /// a LocalizedString's key, a blank sprite by its name, a data entry (lore, destiny quest) by its
+    /// id, lists and arrays as "a;b", plain data as "(field=value,...)", and objects by their table
+    /// path ("." and "./child" within the entry's own root).
     /// </summary>
     static object Parse(Type type, string value, string root)
     {
@@ -186,6 +198,8 @@ public static class AssetTable
         if (type.IsEnum) return Enum.Parse(type, value);
         if (type.IsPrimitive) return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         if (type == typeof(LocalizedString)) return new LocalizedString(value);
+        if (type == typeof(Sprite)) return new Sprite { name = value };
+        if (entries.TryGetValue(type, out Func<string, object> entry)) return entry(value) ?? throw new ArgumentException($"Assets.txt: no {type.Name} {value}");
         if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Color))
         {
             float[] n = value.Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();

@@ -1,8 +1,9 @@
 // The start: does the engine's part of the first scene (its objects and the assets the code loads
 // by path, from the asset table), goes the way a player goes from the title (a save profile is
 // chosen, the host starts, the player spawns in the lobby), runs frames through the engine
-// stand-in and prints what happens. With standard input redirected, it then reads controller
-// commands, one a line, standing in for the keyboard and gamepad.
+// stand-in and prints what happens (floors entered, UI panels opened, speech bubbles said). With
+// standard input redirected, it then reads controller commands, one a line, standing in for the
+// keyboard and gamepad.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,6 +45,7 @@ public static class Program
         {
             string floor = avatar.currentFloorGuid;
             List<UIBase> shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
+            Dictionary<UI_SpeechBubble, string> said = new Dictionary<UI_SpeechBubble, string>();
             for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
             {
                 Command(line.Trim(), input);
@@ -55,6 +57,15 @@ public static class Program
                     }
                 }
                 shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
+                foreach (UI_SpeechBubble bubble in UIManager.Instance.GetComponentsInChildren<UI_SpeechBubble>())
+                {
+                    string text = (bubble.nameText.text.Length > 0 ? bubble.nameText.text + ": " : "") + bubble.contextText.text;
+                    if (bubble.IsEOS && said.GetValueOrDefault(bubble) != text)
+                    {
+                        said[bubble] = text;
+                        Console.WriteLine($"Speech bubble over {(bubble.speaker ? bubble.speaker.name : "?")}: {text}");
+                    }
+                }
                 avatar = GameCamera.Instance.Observer;
                 if (avatar && avatar.currentFloorGuid != floor)
                 {

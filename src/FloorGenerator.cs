@@ -6,7 +6,8 @@ using UnityEngine;
 /// The component of a floor prefab: the floor's threat, reward event and whether it has an
 /// exploration area, which stages read when they lay out a map. DungeonManager instantiates it for
 /// a FloorData, Connects the data and then requests the generation, which names the floor, gives
-/// its props their random ids from the floor's seed, opens its hidden rooms (a hidden rift of the
+/// its props their random ids from the floor's seed, spawns the props that have a network identity
+/// of their own, opens its hidden rooms (a hidden rift of the
 /// main area linked to one inside the room, for each hidden room the data gives) and marks it
 /// generated (GenerateSuccess) so that travelling players can be put at its spawn points.
 /// Every live floor is listed in FloorGenerators.
@@ -90,6 +91,13 @@ public class FloorGenerator : NetworkBehaviour
             foreach (IRandomID prop in GetComponentsInChildren<IRandomID>(true))
             {
                 prop.SetRandomID(rand.Next());
+            }
+            foreach (NetworkIdentity prop in GetComponentsInChildren<NetworkIdentity>(true))
+            {
+                if (prop.gameObject != gameObject)
+                {
+                    NetworkServer.Spawn(prop.gameObject);
+                }
             }
             BreakableProp_HiddenPortal[] rifts = GetComponentsInChildren<BreakableProp_HiddenPortal>(true);
             BreakableProp_HiddenPortal[] origins = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromOriginToTarget);

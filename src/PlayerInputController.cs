@@ -6,7 +6,8 @@ using UnityEngine.InputSystem;
 /// move action gives the walking direction, which the avatar's PlayerLocalDataStorage carries to
 /// the server, the aim action the pointer in world units, which the avatar's aim object follows;
 /// attack, sub-attack, reload and dash reach the avatar and its weapon controller, and interact
-/// uses the highlighted Interactable: the nearest usable one within interactionRange. Nothing
+/// uses the highlighted Interactable: the nearest usable one within interactionRange; during a
+/// prop's bubble conversation interact goes on to its next line instead. Nothing
 /// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations).
 /// isTestMode turns on the developers' test shortcuts. SearchTargetNearestPoint finds the enemy of
 /// an avatar nearest to a point, for auto-aim.
@@ -42,7 +43,11 @@ public class PlayerInputController : MonoBehaviour
         reloadAction.started += _ => { if (Avatar) Avatar.GetComponent<WeaponControllerSimple>().ReloadButtonDown(AimDirection); };
         reloadAction.canceled += _ => { if (Avatar) Avatar.GetComponent<WeaponControllerSimple>().ReloadButtonUp(); };
         dashAction.started += _ => { if (Avatar) Avatar.Dash(Avatar.transform.position + (Vector3)moveAction.ReadValue<Vector2>()); };
-        interactAction.started += _ => { if (Avatar && Highlighted) Highlighted.Interactive(Avatar.gameObject); };
+        interactAction.started += _ =>
+        {
+            if (SImpleConversationProp.CurrentConversationProp) SImpleConversationProp.CurrentConversationProp.SkipCurrentSpeechBubble();
+            else if (Avatar && Highlighted) Highlighted.Interactive(Avatar.gameObject);
+        };
     }
 
     void OnDestroy()

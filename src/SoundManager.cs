@@ -1,9 +1,11 @@
 using FMOD.Studio;
+using FMODUnity;
 using UnityEngine;
 
 /// <summary>
 /// The game's music (Instance). CurrentPlayingBGM is the instance of the background music that
-/// plays, an invalid handle when none does; StopBGM fades it out and lets it go.
+/// plays, an invalid handle when none does; PlayBGM starts an event as the music in place of the
+/// one before, StopBGM fades it out and lets it go.
 /// </summary>
 public class SoundManager : MonoBehaviour
 {
@@ -22,6 +24,13 @@ public class SoundManager : MonoBehaviour
         {
             Instance = null;
         }
+    }
+
+    public void PlayBGM(EventReference bgm)
+    {
+        StopBGM();
+        CurrentPlayingBGM = RuntimeManager.CreateInstance(bgm);
+        CurrentPlayingBGM.start();
     }
 
     public void StopBGM()

@@ -68,8 +68,11 @@ namespace UnityEngine.Events
         {
             foreach (PersistentCall call in persistentCalls)
             {
-                if (call.target != null)
-                    call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(T0) })?.Invoke(call.target, new object[] { arg0 });
+                if (call.target == null) continue;
+                // A listener that takes the argument gets it; one without parameters is called bare.
+                MethodInfo method = call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(T0) });
+                if (method != null) method.Invoke(call.target, new object[] { arg0 });
+                else call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public, Type.EmptyTypes)?.Invoke(call.target, null);
             }
             foreach (UnityAction<T0> call in listeners.ToArray())
             {
