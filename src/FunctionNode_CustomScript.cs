@@ -105,7 +105,7 @@ public class FunctionNode_CustomScript : ConversationNode
                 // race if the network manager is an BratavexNetworkManager.
                 if (commands.Length == 2 && int.TryParse(commands[1], out var raceID))
                 {
-                    Race race = RaceDatabase.FindById(raceID);
+                    RaceEntity race = RaceDatabase.FindById(raceID);
 
                     if (race != null)
                     {

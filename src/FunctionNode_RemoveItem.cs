@@ -27,9 +27,9 @@ public class FunctionNode_RemoveItem : ConversationNode {
 
         UnitAvatar rece = GetInputValue("receive", receive);
 
-        // HasItem returns the grid index and x/y cell of the item, which ForceRemoveItem then
+        // HasItem returns the x/y cell of the item (and its quantity), which ForceRemoveItem then
         // uses. The whole check runs inside a GridInventory.Permission scope that is disposed when
         // the statement ends. If the item is absent, nothing changes.
-        using (new GridInventory.Permission(rece.Inventory)) if (rece.Inventory.HasItem(item, out sbyte gridIndex, out sbyte x, out sbyte y)) rece.Inventory.ForceRemoveItem(gridIndex, x, y);
+        using (new GridInventory.Permission(rece.Inventory)) if (rece.Inventory.HasItem(item, out sbyte x, out sbyte y, out sbyte _)) rece.Inventory.ForceRemoveItem(x, y);
     }
 }

@@ -16,6 +16,8 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     [SyncVar] public int sapphire;
     [SyncVar] public int defaultWeapon;
     [SyncVar] public int mainQuestProgress;
+    /// <summary>The level-1 potions a run starts with, from the owner's save (StartingPotionCount).</summary>
+    [SyncVar] public int lv1PotionCount;
     [SyncVar(hook = nameof(HookChapterChanged))] public int chapter;
     public event Action<int> OnChapterChangedClientside;
 
@@ -126,6 +128,21 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     void CmdSetMainQuestProgress(int progress)
     {
         mainQuestProgress = progress;
+    }
+
+    /// <summary>Reads the owner's starting potion count from its save again and syncs it.</summary>
+    public void UpdateLv1PotionCount()
+    {
+        if (isOwned && SaveManager.Current != null)
+        {
+            CmdSetLv1PotionCount(SaveManager.Current.GetInt("StartingPotionCount", 0));
+        }
+    }
+
+    [Command]
+    void CmdSetLv1PotionCount(int count)
+    {
+        lv1PotionCount = count;
     }
 
     public void ChangeChapter(int chapter)

@@ -7,6 +7,7 @@ using UnityEngine;
 /// prefab (a tutorial page) with one button; Yes (its click) closes the box, drops the copies and
 /// runs the given action. OpenYesNo asks a question with two buttons, No closing the box and running
 /// onNo; a question whose yes is the risky answer (isNegative) goes to UI_MessageBox_YesNo_Negative.
+/// OpenEarlyAccessPopup tells that the early access ends here.
 /// </summary>
 public class UI_MessageBoxHolder : UIBase
 {
@@ -44,6 +45,12 @@ public class UI_MessageBoxHolder : UIBase
         }
         OpenImageYes(title, null, null, onYes);
         this.onNo = onNo;
+    }
+
+    /// <summary>The one-button notice that the early access content ends here.</summary>
+    public void OpenEarlyAccessPopup()
+    {
+        OpenYes(Loc._("EarlyAccessEnd"), null);
     }
 
     public void No()

@@ -895,6 +895,13 @@ public class UnitAvatar : CombatBehaviour
         }
     }
 
+    /// <summary>Sets a variable of the run's dungeon environment (DungeonManager) on the server.</summary>
+    [Command]
+    public void CmdSetDungeonEnvironment(string id, int value)
+    {
+        DungeonManager.Instance.dungeonEnvironment[id] = value;
+    }
+
     private void RemoveBuff(CharacterBuff buff)
     {
         if (buffs.Remove(buff))

@@ -1,4 +1,5 @@
-// Stand-in for FMOD's RuntimeManager: one-shot events are fired and forgotten, instances handed out (no sound).
+// Stand-in for FMOD's RuntimeManager: one-shot events are fired and forgotten, instances handed out
+// and placed (no sound).
 using UnityEngine;
 
 namespace FMODUnity
@@ -13,6 +14,12 @@ namespace FMODUnity
         public static FMOD.Studio.EventInstance CreateInstance(EventReference eventReference)
         {
             return new FMOD.Studio.EventInstance(eventReference.Path);
+        }
+
+        /// <summary>Places the instance where the transform is (no sound follows it here).</summary>
+        public static void AttachInstanceToGameObject(FMOD.Studio.EventInstance instance, Transform transform, Rigidbody2D rigidbody2D)
+        {
+            instance.set3DAttributes(transform.position.To3DAttributes());
         }
     }
 }
