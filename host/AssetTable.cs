@@ -12,6 +12,7 @@ using System.Reflection;
 using Mirror;
 using UnityEngine;
 using UnityEngine.Events;
+using XNode;
 
 public static class AssetTable
 {
@@ -20,12 +21,23 @@ public static class AssetTable
 
     static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
     static readonly List<(Component component, string root, string field, string value)> values = new List<(Component, string, string, string)>();
+    /// <summary>The xNode graphs of the table by path.</summary>
+    static readonly Dictionary<string, NodeGraph> graphs = new Dictionary<string, NodeGraph>();
+    static readonly List<(Node node, string graph, string field, string value)> nodeValues = new List<(Node, string, string, string)>();
+    /// <summary>Database entries a node's value names by id; the loader has read them when the nodes get their values.</summary>
+    static readonly Dictionary<Type, Func<string, object>> entries = new Dictionary<Type, Func<string, object>>
+    {
+        [typeof(ItemEntity)] = id => ItemDatabase.FindItemById(int.Parse(id)),
+        [typeof(WeaponEntity)] = id => WeaponDatabase.FindWeaponById(int.Parse(id)),
+    };
 
     /// <summary>Builds the table's prefabs and scene objects; the scene's NetworkManager gets the player and the spawnable prefabs.</summary>
     public static void Build()
     {
         Objects.Clear();
         values.Clear();
+        graphs.Clear();
+        nodeValues.Clear();
         GameObject holder = new GameObject("Prefabs");
         holder.SetActive(false);
         List<GameObject> sceneRoots = new List<GameObject>(), spawnable = new List<GameObject>();
@@ -45,6 +57,13 @@ public static class AssetTable
             {
                 // "prefab PATH [spawn] [player]" or "scene NAME [inactive]"
                 root = tokens[1].Trim('"');
+                if (tokens[0] == "graph")
+                {
+                    // "graph PATH TYPE": an xNode graph, its nodes below it
+                    graphs[root] = (NodeGraph)ScriptableObject.CreateInstance(FindType(tokens[2]));
+                    graphs[root].name = root.Substring(root.LastIndexOf('/') + 1);
+                    continue;
+                }
                 GameObject go = new GameObject(root.Substring(root.LastIndexOf('/') + 1));
                 if (tokens[0] == "prefab")
                 {
@@ -61,6 +80,17 @@ public static class AssetTable
                 Objects[root] = go;
                 parents.Clear();
                 parents.Add((0, root));
+            }
+            else if (tokens[0] == "node")
+            {
+                // "node NAME TYPE [field=value ...]": a node of the graph above
+                Node node = graphs[root].AddNode(FindType(tokens[2]));
+                node.name = tokens[1];
+                foreach (string token in tokens.Skip(3))
+                {
+                    int eq = token.IndexOf('=');
+                    nodeValues.Add((node, root, token.Substring(0, eq), token.Substring(eq + 1).Trim('"')));
+                }
             }
             else if (tokens[0] == ">")
             {
@@ -96,6 +126,23 @@ public static class AssetTable
             manager.spawnPrefabs.AddRange(spawnable);
         }
         foreach (GameObject go in sceneRoots) go.SetActive(true);
+        foreach ((Node node, string graph, string field, string value) in nodeValues) SetNodeValue(node, field, value, graph);
+    }
+
+    /// <summary>An output port's value is the inputs it connects to ("NODE.port;..."), any other field's a value as elsewhere.</summary>
+    static void SetNodeValue(Node node, string field, string value, string graph)
+    {
+        NodePort output = node.GetOutputPort(field);
+        if (output == null)
+        {
+            Set(node, field, value, graph);
+            return;
+        }
+        foreach (string input in value.Split(';'))
+        {
+            string[] parts = input.Split('.');
+            output.Connect(graphs[graph].nodes.Find(n => n.name == parts[0]).GetPort(parts[1]));
+        }
     }
 
     /// <summary>The table's object at path, or its component T.</summary>
@@ -124,16 +171,16 @@ public static class AssetTable
         {
             foreach (Assembly assembly in new[] { typeof(GameDataLoader).Assembly, typeof(GameObject).Assembly })
             {
-                foreach (Type type in assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t)))
+                foreach (Type type in assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t) || typeof(ScriptableObject).IsAssignableFrom(t)))
                 {
                     types.TryAdd(type.Name, type);
                 }
             }
         }
-        return types.TryGetValue(name, out Type found) ? found : throw new ArgumentException("Assets.txt: no component type " + name);
+        return types.TryGetValue(name, out Type found) ? found : throw new ArgumentException("Assets.txt: no type " + name);
     }
 
-    static void Set(Component component, string name, string value, string root)
+    static void Set(UnityEngine.Object component, string name, string value, string root)
     {
         const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         for (Type type = component.GetType(); type != null; type = type.BaseType)
@@ -163,13 +210,13 @@ public static class AssetTable
     }
 
     /// <summary>"[path:]Type.Method;...": persistent calls to components of the same object or of the one at path, as the inspector stores them.</summary>
-    static void AddCalls(Component component, object unityEvent, string value, string root)
+    static void AddCalls(UnityEngine.Object component, object unityEvent, string value, string root)
     {
         List<PersistentCall> calls = (List<PersistentCall>)unityEvent.GetType().GetField("persistentCalls").GetValue(unityEvent);
         foreach (string call in value.Split(';'))
         {
             int colon = call.IndexOf(':');
-            GameObject target = colon < 0 ? component.gameObject : (GameObject)Parse(typeof(GameObject), call.Substring(0, colon), root);
+            GameObject target = colon < 0 ? ((Component)component).gameObject : (GameObject)Parse(typeof(GameObject), call.Substring(0, colon), root);
             string[] parts = call.Substring(colon + 1).Split('.');
             calls.Add(new PersistentCall { target = target.GetComponent(FindType(parts[0])), methodName = parts[1] });
         }
@@ -216,6 +263,8 @@ public static class AssetTable
             }
             return data;
         }
+        if (entries.TryGetValue(type, out Func<string, object> find)) return find(value);
+        if (graphs.TryGetValue(value, out NodeGraph graph)) return graph;
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {
             string path = value == "." ? root : value.StartsWith("./") ? root + value.Substring(1) : value;

@@ -44,7 +44,7 @@ public class FunctionNode_DropItem : ConversationNode
                 var quantity = item.Quantity;
 
                 // Indices are cast to sbyte here, so they must stay within -128 to 127.
-                inven.Inventory.ForceRemoveItem((sbyte)xIdx, (sbyte)yIdx);
+                using (new GridInventory.Permission(inven.Inventory)) inven.Inventory.ForceRemoveItem((sbyte)xIdx, (sbyte)yIdx);
                 
                 GameObject lootableItem = GameObject.Instantiate(
                     Resources.Load<GameObject>("LootableItem"),
