@@ -1,7 +1,8 @@
 // The engine's assets for the start and the tests: the prefabs the game loads by path or spawns, and
 // the first scene's objects, built from the plain table Assets.txt (its head says how to read it).
 // A prefab is registered under its path (Resources.Load) and waits under an inactive holder, so it
-// never wakes; a scene object wakes once all of them hold their values, in the table's order.
+// never wakes; a scene object wakes once all of them hold their values, in the table's order. The
+// xNode graphs they hold get their nodes' values and connections last, once the databases are read.
 using System;
 using System.Collections;
 using System.Collections.Generic;

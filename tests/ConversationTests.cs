@@ -65,9 +65,9 @@ public class ConversationTests : EngineTest
 
     static void Link(ConversationNode step, ConversationNode next) => step.GetOutputPort(step is FunctionNode_MessageBox_JustYes ? "yesNode" : "to").Connect(next.GetPort("from"));
 
-    void Talk(UnitAI_NewBasic npc = null)
+    void Talk()
     {
-        (npc ?? blacksmith).role = graph;
+        blacksmith.role = graph;
         input.interactAction.Set(1f);
         EngineLoop.RunFrame(Frame);
         input.interactAction.Set(0f);

@@ -10,9 +10,9 @@ namespace XNode
 {
     public abstract class Node : ScriptableObject
     {
-        public enum ShowBackingValue { Never, Unconnected, Always }
+        public enum ShowBackingValue { Never, Unconnected }
         public enum ConnectionType { Multiple, Override }
-        public enum TypeConstraint { None, Inherited, Strict }
+        public enum TypeConstraint { None, Strict }
 
         public NodeGraph graph;
 

@@ -24,10 +24,8 @@ namespace XNode
             this.node = node;
         }
 
-        public bool IsInput => direction == IO.Input;
         public bool IsOutput => direction == IO.Output;
         public bool IsConnected => connections.Count > 0;
-        public int ConnectionCount => connections.Count;
 
         /// <summary>The first connected port, null when none.</summary>
         public NodePort Connection => connections.FirstOrDefault();
