@@ -1,7 +1,8 @@
 // The engine's assets for the start and the tests: the prefabs the game loads by path or spawns, and
 // the first scene's objects, built from the plain table Assets.txt (its head says how to read it).
 // A prefab is registered under its path (Resources.Load) and waits under an inactive holder, so it
-// never wakes; a scene object wakes once all of them hold their values, in the table's order.
+// never wakes; a scene object wakes once all of them hold their values, in the table's order. The
+// xNode graphs they hold get their nodes' values and connections last, once the databases are read.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Reflection;
 using Mirror;
 using UnityEngine;
 using UnityEngine.Events;
+using XNode;
 
 public static class AssetTable
 {
@@ -20,11 +22,16 @@ public static class AssetTable
 
     static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
     static readonly List<(Component component, string root, string field, string value)> values = new List<(Component, string, string, string)>();
-    /// <summary>The data entries a field can name by id, which the databases hold once the loader woke.</summary>
+    /// <summary>The xNode graphs of the table by path.</summary>
+    static readonly Dictionary<string, NodeGraph> graphs = new Dictionary<string, NodeGraph>();
+    static readonly List<(Node node, string graph, string field, string value)> nodeValues = new List<(Node, string, string, string)>();
+    /// <summary>The data entries a value can name by id, which the databases hold once the loader woke.</summary>
     static readonly Dictionary<Type, Func<string, object>> entries = new Dictionary<Type, Func<string, object>>
     {
         [typeof(LoreEntity)] = id => LoreDatabase.FindById(id),
         [typeof(DestinyQuestEntity)] = id => QuestDatabase.FindDestinyQuestByID(int.Parse(id)),
+        [typeof(ItemEntity)] = id => ItemDatabase.FindItemById(int.Parse(id)),
+        [typeof(WeaponEntity)] = id => WeaponDatabase.FindWeaponById(int.Parse(id)),
     };
 
     /// <summary>Builds the table's prefabs and scene objects; the scene's NetworkManager gets the player and the spawnable prefabs.</summary>
@@ -32,6 +39,8 @@ public static class AssetTable
     {
         Objects.Clear();
         values.Clear();
+        graphs.Clear();
+        nodeValues.Clear();
         GameObject holder = new GameObject("Prefabs");
         holder.SetActive(false);
         List<GameObject> sceneRoots = new List<GameObject>(), spawnable = new List<GameObject>();
@@ -51,6 +60,13 @@ public static class AssetTable
             {
                 // "prefab PATH [spawn] [player]" or "scene NAME [inactive]"
                 root = tokens[1].Trim('"');
+                if (tokens[0] == "graph")
+                {
+                    // "graph PATH TYPE": an xNode graph, its nodes below it
+                    graphs[root] = (NodeGraph)ScriptableObject.CreateInstance(FindType(tokens[2]));
+                    graphs[root].name = root.Substring(root.LastIndexOf('/') + 1);
+                    continue;
+                }
                 GameObject go = new GameObject(root.Substring(root.LastIndexOf('/') + 1));
                 if (tokens[0] == "prefab")
                 {
@@ -67,6 +83,17 @@ public static class AssetTable
                 Objects[root] = go;
                 parents.Clear();
                 parents.Add((0, root));
+            }
+            else if (tokens[0] == "node")
+            {
+                // "node NAME TYPE [field=value ...]": a node of the graph above
+                Node node = graphs[root].AddNode(FindType(tokens[2]));
+                node.name = tokens[1];
+                foreach (string token in tokens.Skip(3))
+                {
+                    int eq = token.IndexOf('=');
+                    nodeValues.Add((node, root, token.Substring(0, eq), token.Substring(eq + 1).Trim('"')));
+                }
             }
             else if (tokens[0] == ">")
             {
@@ -103,11 +130,28 @@ public static class AssetTable
         }
         foreach (GameObject go in sceneRoots) go.SetActive(true);
         foreach ((Component component, string from, string field, string value) in values.Where(v => IsEntry(v.component, v.field))) Set(component, field, value, from);
+        foreach ((Node node, string graph, string field, string value) in nodeValues) SetNodeValue(node, field, value, graph);
     }
 
     /// <summary>Whether the field names a data entry (set once the databases are loaded).</summary>
     static bool IsEntry(Component component, string name) =>
         entries.ContainsKey(component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType ?? typeof(void));
+
+    /// <summary>An output port's value is the inputs it connects to ("NODE.port;..."), any other field's a value as elsewhere.</summary>
+    static void SetNodeValue(Node node, string field, string value, string graph)
+    {
+        NodePort output = node.GetOutputPort(field);
+        if (output == null)
+        {
+            Set(node, field, value, graph);
+            return;
+        }
+        foreach (string input in value.Split(';'))
+        {
+            string[] parts = input.Split('.');
+            output.Connect(graphs[graph].nodes.Find(n => n.name == parts[0]).GetPort(parts[1]));
+        }
+    }
 
     /// <summary>The table's object at path, or its component T.</summary>
     public static T Find<T>(string path) where T : Component => Objects[path] ? Objects[path].GetComponent<T>() : null;
@@ -135,16 +179,16 @@ public static class AssetTable
         {
             foreach (Assembly assembly in new[] { typeof(GameDataLoader).Assembly, typeof(GameObject).Assembly })
             {
-                foreach (Type type in assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t)))
+                foreach (Type type in assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t) || typeof(ScriptableObject).IsAssignableFrom(t)))
                 {
                     types.TryAdd(type.Name, type);
                 }
             }
         }
-        return types.TryGetValue(name, out Type found) ? found : throw new ArgumentException("Assets.txt: no component type " + name);
+        return types.TryGetValue(name, out Type found) ? found : throw new ArgumentException("Assets.txt: no type " + name);
     }
 
-    static void Set(Component component, string name, string value, string root)
+    static void Set(UnityEngine.Object component, string name, string value, string root)
     {
         const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         for (Type type = component.GetType(); type != null; type = type.BaseType)
@@ -174,13 +218,13 @@ public static class AssetTable
     }
 
     /// <summary>"[path:]Type.Method;...": persistent calls to components of the same object or of the one at path, as the inspector stores them.</summary>
-    static void AddCalls(Component component, object unityEvent, string value, string root)
+    static void AddCalls(UnityEngine.Object component, object unityEvent, string value, string root)
     {
         List<PersistentCall> calls = (List<PersistentCall>)unityEvent.GetType().GetField("persistentCalls").GetValue(unityEvent);
         foreach (string call in value.Split(';'))
         {
             int colon = call.IndexOf(':');
-            GameObject target = colon < 0 ? component.gameObject : (GameObject)Parse(typeof(GameObject), call.Substring(0, colon), root);
+            GameObject target = colon < 0 ? ((Component)component).gameObject : (GameObject)Parse(typeof(GameObject), call.Substring(0, colon), root);
             string[] parts = call.Substring(colon + 1).Split('.');
             calls.Add(new PersistentCall { target = target.GetComponent(FindType(parts[0])), methodName = parts[1] });
         }
@@ -188,9 +232,9 @@ public static class AssetTable
 
     /// <summary>
     /// A value of the field's type: numbers, booleans, text, enum names, "x,y[,z]" vectors and colours,
-    /// a LocalizedString's key, a blank sprite by its name, a data entry (lore, destiny quest) by its
-    /// id, lists and arrays as "a;b", plain data as "(field=value,...)", and objects by their table
-    /// path ("." and "./child" within the entry's own root).
+    /// a LocalizedString's key, a blank sprite by its name, a data entry (lore, destiny quest, item,
+    /// weapon) by its id, lists and arrays as "a;b", plain data as "(field=value,...)", graphs and
+    /// objects by their table path ("." and "./child" within the entry's own root).
     /// </summary>
     static object Parse(Type type, string value, string root)
     {
@@ -230,6 +274,7 @@ public static class AssetTable
             }
             return data;
         }
+        if (graphs.TryGetValue(value, out NodeGraph graph)) return graph;
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {
             string path = value == "." ? root : value.StartsWith("./") ? root + value.Substring(1) : value;
