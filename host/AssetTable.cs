@@ -33,6 +33,7 @@ public static class AssetTable
         GameObject player = null;
         List<(int indent, string path)> parents = new List<(int, string)>();
         string root = null;
+        Animator animator = null;
 
         using StreamReader reader = new StreamReader(typeof(AssetTable).Assembly.GetManifestResourceStream("Assets.txt"));
         for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
@@ -75,11 +76,18 @@ public static class AssetTable
                 Objects[path] = child;
                 parents.Add((indent, path));
             }
+            else if (tokens[0] == "clip")
+            {
+                // "clip STATE LENGTH [layer=N] [from=STATE|any] [on=TRIGGER|if=[!]BOOL] [loop] [speed=PARAM] Method[(arg)]@time ...":
+                // a state with its clip on the Animator above
+                animator.states.Add(Clip(tokens));
+            }
             else
             {
                 // "Component [field=value ...]" on the object above this indent
                 while (parents[^1].indent >= indent) parents.RemoveAt(parents.Count - 1);
                 Component component = Objects[parents[^1].path].AddComponent(FindType(tokens[0]));
+                if (component is Animator added) animator = added;
                 foreach (string token in tokens.Skip(1))
                 {
                     int eq = token.IndexOf('=');
@@ -100,6 +108,35 @@ public static class AssetTable
 
     /// <summary>The table's object at path, or its component T.</summary>
     public static T Find<T>(string path) where T : Component => Objects[path] ? Objects[path].GetComponent<T>() : null;
+
+    static AnimatorState Clip(List<string> tokens)
+    {
+        AnimatorState state = new AnimatorState { name = tokens[1], length = float.Parse(tokens[2], CultureInfo.InvariantCulture) };
+        foreach (string token in tokens.Skip(3))
+        {
+            int at = token.LastIndexOf('@'), eq = token.IndexOf('=');
+            if (at > 0)
+            {
+                int open = token.IndexOf('(');
+                state.events.Add(new AnimationEvent
+                {
+                    functionName = open < 0 ? token.Substring(0, at) : token.Substring(0, open),
+                    stringParameter = open < 0 ? null : token.Substring(open + 1, token.LastIndexOf(')') - open - 1),
+                    time = float.Parse(token.Substring(at + 1), CultureInfo.InvariantCulture),
+                });
+            }
+            else if (token == "loop") state.loop = true;
+            else if (token.StartsWith("layer=")) state.layer = int.Parse(token.Substring(eq + 1));
+            else if (token.StartsWith("from=")) state.from = token.Substring(eq + 1);
+            else if (token.StartsWith("speed=")) state.speedParameter = token.Substring(eq + 1);
+            else
+            {
+                state.condition = token.Substring(eq + 1);
+                state.isTrigger = token.StartsWith("on=");
+            }
+        }
+        return state;
+    }
 
     static List<string> Tokens(string text)
     {
@@ -162,7 +199,7 @@ public static class AssetTable
         throw new ArgumentException($"Assets.txt: {component.GetType().Name} has no field {name}");
     }
 
-    /// <summary>"[path:]Type.Method;...": persistent calls to components of the same object or of the one at path, as the inspector stores them.</summary>
+    /// <summary>"[path:]Type.Method[(argument)];...": persistent calls to components of the same object or of the one at path, as the inspector stores them.</summary>
     static void AddCalls(Component component, object unityEvent, string value, string root)
     {
         List<PersistentCall> calls = (List<PersistentCall>)unityEvent.GetType().GetField("persistentCalls").GetValue(unityEvent);
@@ -170,8 +207,10 @@ public static class AssetTable
         {
             int colon = call.IndexOf(':');
             GameObject target = colon < 0 ? component.gameObject : (GameObject)Parse(typeof(GameObject), call.Substring(0, colon), root);
-            string[] parts = call.Substring(colon + 1).Split('.');
-            calls.Add(new PersistentCall { target = target.GetComponent(FindType(parts[0])), methodName = parts[1] });
+            string[] parts = call.Substring(colon + 1).TrimEnd(')').Split('.', '(');
+            object argument = parts.Length < 3 ? null : bool.TryParse(parts[2], out bool b) ? b : int.TryParse(parts[2], out int i) ? i
+                : float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? (object)f : parts[2];
+            calls.Add(new PersistentCall { target = target.GetComponent(FindType(parts[0])), methodName = parts[1], argument = argument });
         }
     }
 
@@ -207,8 +246,8 @@ public static class AssetTable
         }
         if (value.StartsWith("("))
         {
-            // a [Serializable] class or struct: (field=value,...)
-            object data = Activator.CreateInstance(type);
+            // a [Serializable] class or struct, or a ScriptableObject asset: (field=value,...)
+            object data = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Activator.CreateInstance(type);
             foreach (string pair in value.Trim('(', ')').Split(','))
             {
                 FieldInfo field = type.GetField(pair.Substring(0, pair.IndexOf('=')));

@@ -43,6 +43,7 @@ public static class Program
         if (Console.IsInputRedirected)
         {
             string floor = avatar.currentFloorGuid;
+            foreach (UnitAvatar unit in UnitAvatar.AllUnits) unitHps[unit] = unit.hp;
             List<UIBase> shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
             for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
             {
@@ -120,10 +121,10 @@ public static class Program
             case "release": Action().Set(0f); break;
             case "press":
                 Action().Set(1f);
-                EngineLoop.RunFrame(Frame);
+                RunFrames(1);
                 Action().Set(0f);
                 break;
-            case "wait": EngineLoop.RunFrames(int.Parse(words[1]), Frame); break;
+            case "wait": RunFrames(int.Parse(words[1])); break;
             case "status": Console.WriteLine(Status()); break;
             case "click":
                 Button button = GameObject.Find(string.Join(" ", words.Skip(1)))?.GetComponent<Button>();
@@ -131,6 +132,24 @@ public static class Program
                 else Console.WriteLine("Nothing to click there");
                 break;
             default: Console.WriteLine("Unknown command: " + words[0]); break;
+        }
+    }
+
+    static readonly Dictionary<UnitAvatar, float> unitHps = new Dictionary<UnitAvatar, float>();
+
+    /// <summary>Runs count frames, printing each unit that appears and each change of a unit's HP.</summary>
+    static void RunFrames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            EngineLoop.RunFrame(Frame);
+            foreach (UnitAvatar unit in UnitAvatar.AllUnits)
+            {
+                bool known = unitHps.TryGetValue(unit, out float hp);
+                if (!known) Console.WriteLine($"Unit {unit.name} appears at {unit.transform.position}, HP {unit.hp}/{unit.MaxHp}");
+                else if (hp != unit.hp) Console.WriteLine($"Unit {unit.name} HP {hp} -> {unit.hp}/{unit.MaxHp}{(unit.IsDead ? ", dead" : "")}");
+                unitHps[unit] = unit.hp;
+            }
         }
     }
 

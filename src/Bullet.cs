@@ -1,20 +1,68 @@
 using FMODUnity;
+using Mirror;
 using UnityEngine;
 
 /// <summary>
 /// A flying projectile, spawned through Pool from the "Bullet" resources or any bullet prefab.
-/// When it hits, the clients play its attack-succeeded sound and effect (turned to the hit angle
-/// plus an offset and a random error within attackSucceededFxAngleError); its DestroyModule, if
-/// the prefab has one, shows its end.
+/// On the server it flies at speed toward its target position (the way it is turned) for
+/// lifeTime seconds, and ends at the first hit that lands. When it hits, the clients play its
+/// attack-succeeded sound and effect (turned to the hit angle plus an offset and a random error
+/// within attackSucceededFxAngleError); its DestroyModule, if the prefab has one, shows its end.
 /// </summary>
 public class Bullet : ProjectileBase
 {
     public static ProjectileSpawner<Bullet> Pool;
+
+    public float speed = 10f;
+    public float lifeTime = 1f;
+    /// <summary>Set by lightning effects: the bullet's hits chain to nearby units.</summary>
+    public bool turnOnChainLightning;
 
     public EventReference attackSucceededSoundEvent;
     public GameObject attackSucceededFxPrefab;
     public float attackSucceededFxAngleOffset;
     public float attackSucceededFxAngleError;
 
+    private float elapsed;
+
     public BulletDestroyModule DestroyModule => GetComponent<BulletDestroyModule>();
+
+    public override void OnSpawn()
+    {
+        base.OnSpawn();
+        elapsed = 0f;
+    }
+
+    private void Update()
+    {
+        if (!isServer || !IsSpawned)
+        {
+            return;
+        }
+
+        transform.position += transform.rotation * Vector3.right * speed * Time.deltaTime;
+        if (TryAttackOverlapped() > 0)
+        {
+            RpcAttackSucceeded(transform.position, transform.eulerAngles.z);
+            DestroySelf();
+        }
+        else if ((elapsed += Time.deltaTime) >= lifeTime)
+        {
+            DestroySelf();
+        }
+    }
+
+    [ClientRpc]
+    private void RpcAttackSucceeded(Vector3 position, float angle)
+    {
+        if (!attackSucceededSoundEvent.IsNull)
+        {
+            RuntimeManager.PlayOneShot(attackSucceededSoundEvent, position);
+        }
+        if (attackSucceededFxPrefab)
+        {
+            float error = Random.Range(-attackSucceededFxAngleError, attackSucceededFxAngleError);
+            SpriteFx.Pool.Spawn(attackSucceededFxPrefab, position).SetRotation(new Vector3(0f, 0f, angle + attackSucceededFxAngleOffset + error));
+        }
+    }
 }

@@ -15,6 +15,7 @@ public class DamageDummySpawner : NetworkBehaviour, IRandomID, IPower
 
     [SyncVar(hook = nameof(HookTurnOn))]
     public bool turnOn = true;
+    public bool NetworkturnOn { get => turnOn; set { bool old = turnOn; turnOn = value; if (old != value) HookTurnOn(old, value); } }
 
     public int RandomID { get; private set; }
 
@@ -41,7 +42,7 @@ public class DamageDummySpawner : NetworkBehaviour, IRandomID, IPower
         if (isServer == false)
             return;
 
-        turnOn = value;
+        NetworkturnOn = value;
     }
 
 

@@ -12,12 +12,12 @@ public class FSMTransitionMetadata
     public bool transitionOnEnd;
     public FSMTransitionCriteria transitionCriteria;
 
-    public FSMTransitionMetadata(string from, string to, FSMTransitionCriteria criteria, bool activateOnEnd = false)
+    public FSMTransitionMetadata(string nameOfSelf, string nameOfDestination, FSMTransitionCriteria transitionCriteria, bool activateOnEnd = false)
     {
-        fromState = from;
-        toState = to;
+        fromState = nameOfSelf;
+        toState = nameOfDestination;
         transitionOnEnd = activateOnEnd;
-        transitionCriteria = criteria;
+        this.transitionCriteria = transitionCriteria;
     }
 
     public FSMTransition ToTransition()

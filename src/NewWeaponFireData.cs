@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// One attack of a weapon or a unit: the projectile it creates (a melee hitbox or a bullet
-/// prefab), the swing effect shown with it, and the push it gives its attacker.
+/// One attack of a weapon or a unit, an asset: the projectile it creates (a melee hitbox or a
+/// bullet prefab), the swing effect shown with it, and the push it gives its attacker.
 /// </summary>
-[Serializable]
-public class NewWeaponFireData
+public class NewWeaponFireData : ScriptableObject
 {
     public GameObject projectilePrefab;
     public GameObject swingFxPrefab;

@@ -84,6 +84,8 @@ public class UnitAvatar : CombatBehaviour
     public float moveSpeed = 5f;
     public float runSpeedMultiplier = 1.5f;
     [SyncVar] public float moveSpeedMultiplier = 1f;
+    /// <summary>A second multiplier of the walking speed, for what the unit's own actions change (a weapon's slow while firing).</summary>
+    [SyncVar] public float localMoveSpeedMultiplier = 1f;
     /// <summary>A counter: movement by input is blocked while it is above 0.</summary>
     [SyncVar] public sbyte blockMoveByInput;
     public bool CanMove = true;
@@ -183,6 +185,7 @@ public class UnitAvatar : CombatBehaviour
     public string Networkfaction { get => faction; set => faction = value; }
     public sbyte NetworkcanBeTarget { get => canBeTarget; set => canBeTarget = value; }
     public float NetworkmoveSpeedMultiplier { get => moveSpeedMultiplier; set => moveSpeedMultiplier = value; }
+    public float NetworklocalMoveSpeedMultiplier { get => localMoveSpeedMultiplier; set => localMoveSpeedMultiplier = value; }
     public sbyte NetworkblockMoveByInput { get => blockMoveByInput; set => blockMoveByInput = value; }
     public UnitAvatar NetworkLeader { get => Leader; set => Leader = value; }
     public sbyte NetworkCanRun { get => CanRun; set => CanRun = value; }
@@ -342,7 +345,7 @@ public class UnitAvatar : CombatBehaviour
         return list;
     }
 
-    /// <summary>Stops what the unit is doing (server), then on every client.</summary>
+    /// <summary>Stops what the unit is doing (server), then on every client, with its stuck modules.</summary>
     public virtual void CancelCurrentAction()
     {
         Stop();
@@ -354,6 +357,10 @@ public class UnitAvatar : CombatBehaviour
     [ClientRpc]
     private void RpcCancelCurrentAction()
     {
+        foreach (IAvatarStuckModule module in GetComponents<IAvatarStuckModule>())
+        {
+            module.CancelAction();
+        }
         OnRpcCancelCurrentAction();
     }
 
@@ -483,7 +490,7 @@ public class UnitAvatar : CombatBehaviour
             return EApplyDamageResult.Fail;
         }
 
-        if (TryGuard(instance))
+        if (TryGuard(instance) || TryBlockBySubShields(instance))
         {
             return EApplyDamageResult.Fail;
         }
@@ -532,6 +539,7 @@ public class UnitAvatar : CombatBehaviour
         }
 
         OnDamagedServerside?.Invoke(instance);
+        RpcShowDamage(instance.damageResult, instance.isCriticalAttack, instance.useCustomColor, instance.color);
         if (attacker)
         {
             attacker.OnAttackUnit?.Invoke(this, instance);
@@ -603,6 +611,59 @@ public class UnitAvatar : CombatBehaviour
         }
         return true;
     }
+
+    /// <summary>
+    /// Shows the damage a hit did over the unit on every client: yellow when critical, else white,
+    /// unless the hit has a colour of its own.
+    /// </summary>
+    [ClientRpc]
+    private void RpcShowDamage(int damage, bool isCritical, bool useCustomColor, Color color)
+    {
+        if (UIManager.Instance && !UIManager.Instance.IsHidden && UIManager.Pool != null)
+        {
+            UI_DamageParticle particle = UIManager.Pool.Spawn<UI_DamageParticle>(transform.position);
+            particle?.SetDamage(damage.ToString(), useCustomColor ? color : isCritical ? Color.yellow : Color.white);
+        }
+    }
+
+    #region Sub shields
+    public readonly List<UnitSubShield> subShieldList = new List<UnitSubShield>();
+    public Action<UnitSubShield> OnAddSubShield;
+    public Action<UnitSubShield> OnRemoveSubShield;
+
+    /// <summary>The unit carries shield from now on, with its guard power whole.</summary>
+    public void AddSubShield(UnitSubShield shield)
+    {
+        if (!subShieldList.Contains(shield))
+        {
+            shield.ResetGuardPower();
+            subShieldList.Add(shield);
+            OnAddSubShield?.Invoke(shield);
+        }
+    }
+
+    public void RemoveSubShield(UnitSubShield shield)
+    {
+        if (subShieldList.Remove(shield))
+        {
+            OnRemoveSubShield?.Invoke(shield);
+        }
+    }
+
+    /// <summary>The first of the unit's sub shields that the hit comes at blocks it.</summary>
+    private bool TryBlockBySubShields(DamageInstance instance)
+    {
+        Vector2 toAttacker = instance.direction != Vector2.zero ? -instance.direction : instance.damagePoint - (Vector2)transform.position;
+        foreach (UnitSubShield shield in subShieldList.ToArray())
+        {
+            if (shield && shield.TryBlock(instance, toAttacker))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+    #endregion
 
     /// <summary>Adds a shield under id (replacing one of the same id) that takes hits before HP.</summary>
     public void AddShield(float amount, string id)
@@ -1048,7 +1109,7 @@ public class UnitAvatar : CombatBehaviour
         {
             return GetRunningVelocity();
         }
-        return (Vector3)(Input.normalized * moveSpeed * moveSpeedMultiplier);
+        return (Vector3)(Input.normalized * moveSpeed * moveSpeedMultiplier * localMoveSpeedMultiplier);
     }
 
     protected virtual Vector3 GetRunningVelocity()

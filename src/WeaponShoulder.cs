@@ -16,4 +16,10 @@ public class WeaponShoulder : MonoBehaviour
     {
         IsFront = !upside;
     }
+
+    /// <summary>Puts the shoulder at position on its holder.</summary>
+    public void SetPosition(Vector2 position)
+    {
+        transform.localPosition = position;
+    }
 }

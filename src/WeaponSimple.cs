@@ -9,7 +9,9 @@ using UnityEngine;
 /// and becomes its current weapon. The controller forwards input and animation events here;
 /// subclasses override the input and animation hooks. Attacks are the fire data of each
 /// swing: the projectile created for the owner with its standard damage, the swing effect and
-/// the attack dash.
+/// the attack dash. Each hit of a basic, dash or special attack goes to OnAttack_Basic/Dash/Special
+/// and the controller's events; each creation to onBasicAttackCreated, OnCreateDashAttackServerside
+/// or OnSpecialAttackCreated.
 /// </summary>
 public class WeaponSimple : NetworkBehaviour
 {
@@ -32,6 +34,13 @@ public class WeaponSimple : NetworkBehaviour
     [SyncVar] public int entityId = -1;
     [SyncVar] public float attackSpeedAmplify;
     public bool isRangedWeapon;
+    /// <summary>A counter: the weapon has a dash attack while it is at least 1.</summary>
+    public int isDashAttackAvailable = 1;
+    /// <summary>How much one swing weighs for the effects that proc per swing (1: a plain swing).</summary>
+    public float attackWeightPerSwing = 1f;
+    public List<WeaponAddon> addons = new List<WeaponAddon>();
+    /// <summary>Raised on the server for each basic attack projectile: (index, projectile).</summary>
+    public Action<int, ProjectileBase> onBasicAttackCreated;
     /// <summary>The owner's animator layer this weapon's motions are on (0: the base layer).</summary>
     public int animationLayer;
 
@@ -41,10 +50,21 @@ public class WeaponSimple : NetworkBehaviour
     public NewWeaponFireData[] specialAttacks = new NewWeaponFireData[0];
 
     [Header("Renderers")]
+    public WeaponBody mainWeaponBody;
     public SpriteRenderer mainWeaponRenderer;
     public SpriteRenderer subWeaponRenderer;
 
     public virtual bool CanCast => true;
+    public virtual float AttackWeightPerSwing => attackWeightPerSwing;
+    public virtual bool HasReloadInput => false;
+
+    protected virtual void Awake()
+    {
+    }
+
+    protected virtual void OnDestroy()
+    {
+    }
 
     public void SetEntity(int id)
     {
@@ -144,19 +164,39 @@ public class WeaponSimple : NetworkBehaviour
         return idx >= 0 && idx < specialAttacks.Length ? specialAttacks[idx] : null;
     }
 
-    public virtual Vector3 FirePosition_DashAttack()
+    public virtual Vector3 FirePosition()
     {
         return Networkowner.shoulder.swingPoint.position;
     }
 
+    public virtual Vector3 FirePosition_DashAttack()
+    {
+        return FirePosition();
+    }
+
     public virtual Vector3 FirePosition_SpecialAttack()
     {
-        return Networkowner.shoulder.swingPoint.position;
+        return FirePosition();
     }
 
     public void CreateBasicAttackSwingFx(int idx)
     {
         ShowSwingFx(GetBasicAttack(idx), Networkowner.shoulder.swingPoint.position, Networkowner.shoulder.transform.eulerAngles);
+    }
+
+    public void CreateBasicAttackSwingFxFullyManual(NewWeaponFireData data)
+    {
+        ShowSwingFx(data, Networkowner.shoulder.swingPoint.position, Networkowner.shoulder.transform.eulerAngles);
+    }
+
+    /// <summary>The swing effect of data at the swing point, turned by eulerAngles, following the owner when followOwner.</summary>
+    public void CreateSwingFx(NewWeaponFireData data, bool followOwner, Vector3 eulerAngles)
+    {
+        if (data != null)
+        {
+            data.CreateSwingFx(Networkowner.attackDirection.x < 0f, followOwner ? Networkowner.transform : null,
+                Networkowner.shoulder.swingPoint.position, eulerAngles, 1f);
+        }
     }
 
     public void CreateDashSwingFx(int idx, Vector3 position, Vector3 eulerAngles)
@@ -188,27 +228,78 @@ public class WeaponSimple : NetworkBehaviour
         List<CombatBehaviour> sharedTargets, float attackDashScale, int mpConsumed)
     {
         CreateAttack(data, "BasicAttack", position, direction, sharedTargets, attackDashScale, 1f, 0, 0,
-            Networkowner.OnBasicAttack, projectile => Networkowner.OnSwingCreated?.Invoke(true, projectile));
+            (target, damage, projectile) =>
+            {
+                OnAttack_Basic(target, damage, projectile);
+                Networkowner.OnBasicAttack?.Invoke(target, damage, projectile);
+            },
+            projectile =>
+            {
+                onBasicAttackCreated?.Invoke(idx, projectile);
+                Networkowner.OnSwingCreated?.Invoke(true, projectile);
+            });
     }
 
     public void CreateDashAttackProjectile(int idx, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
         float attackDashScale, float damageScale, int mpConsumed)
     {
         CreateAttack(idx >= 0 && idx < dashAttacks.Length ? dashAttacks[idx] : null, "DashAttack", position, direction, sharedTargets,
-            attackDashScale, damageScale, 0, 0, Networkowner.OnDashAttack, projectile => Networkowner.OnSwingCreated_Dash?.Invoke(projectile));
+            attackDashScale, damageScale, 0, 0,
+            (target, damage, projectile) =>
+            {
+                OnAttack_Dash(target, damage, projectile);
+                Networkowner.OnDashAttack?.Invoke(target, damage, projectile);
+            },
+            projectile => Networkowner.OnSwingCreated_Dash?.Invoke(projectile));
+        OnCreateDashAttackServerside(idx, position, direction);
     }
 
     public void CreateSpecialAttackProjectile(int idx, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
         float attackDashScale, int bonusDamage, int bonusDamagePercent, int mpConsumed)
     {
-        CreateSpecialAttackProjectileFullyManual(GetSpecialAttack(idx), position, direction, sharedTargets, attackDashScale, bonusDamage, bonusDamagePercent, mpConsumed);
+        CreateSpecialAttack(GetSpecialAttack(idx), idx, position, direction, sharedTargets, attackDashScale, bonusDamage, bonusDamagePercent);
     }
 
     public void CreateSpecialAttackProjectileFullyManual(NewWeaponFireData data, Vector3 position, Vector3 aimedDelta, List<CombatBehaviour> sharedTargets,
         float attackDashScale, int bonusDamage, int bonusDamagePercent, int mpConsumed)
     {
+        CreateSpecialAttack(data, -1, position, aimedDelta, sharedTargets, attackDashScale, bonusDamage, bonusDamagePercent);
+    }
+
+    private void CreateSpecialAttack(NewWeaponFireData data, int idx, Vector3 position, Vector3 aimedDelta, List<CombatBehaviour> sharedTargets,
+        float attackDashScale, int bonusDamage, int bonusDamagePercent)
+    {
         CreateAttack(data, "SpecialAttack", position, aimedDelta, sharedTargets, attackDashScale, 1f, bonusDamage, bonusDamagePercent,
-            Networkowner.OnSpecialAttack, projectile => Networkowner.OnSwingCreated_Special?.Invoke(projectile));
+            (target, damage, projectile) =>
+            {
+                OnAttack_Special(target, damage, projectile);
+                Networkowner.OnSpecialAttack?.Invoke(target, damage, projectile);
+            },
+            projectile =>
+            {
+                OnSpecialAttackCreated(idx, projectile);
+                Networkowner.OnSwingCreated_Special?.Invoke(projectile);
+            });
+    }
+
+    protected virtual void OnAttack_Basic(CombatBehaviour victim, DamageInstance damage, ProjectileBase projectile)
+    {
+    }
+
+    protected virtual void OnAttack_Dash(CombatBehaviour victim, DamageInstance damage, ProjectileBase projectile)
+    {
+    }
+
+    protected virtual void OnAttack_Special(CombatBehaviour victim, DamageInstance damage, ProjectileBase projectile)
+    {
+    }
+
+    protected virtual void OnSpecialAttackCreated(int idx, ProjectileBase projectile)
+    {
+    }
+
+    protected virtual void OnCreateDashAttackServerside(int idx, Vector3 position, Vector3 aimedDelta)
+    {
     }
 
     /// <summary>

@@ -49,20 +49,25 @@ public class WeaponSimple_Crossbow : WeaponSimple
     public int defaultMagazineCapacity = 6;
     [SyncVar(hook = "HookMagazineCapacity")]
     public int currentMagazineCapacity = 6;
+    public int NetworkcurrentMagazineCapacity { get => currentMagazineCapacity; set { int old = currentMagazineCapacity; currentMagazineCapacity = value; if (old != value) HookMagazineCapacity(old, value); } }
 
     [Header("Magazine Count")]
     public int defaultMagazineCount = 1;
     [SyncVar(hook = "HookMagazineCount")]
     public int remainingMagazineCount = 0;
+    public int NetworkremainingMagazineCount { get => remainingMagazineCount; set { int old = remainingMagazineCount; remainingMagazineCount = value; if (old != value) HookMagazineCount(old, value); } }
     [SyncVar(hook = "HookAmmoInCurrentMagazine")]
     public int ammoInCurrentMagazine = 0;
+    public int NetworkammoInCurrentMagazine { get => ammoInCurrentMagazine; set { int old = ammoInCurrentMagazine; ammoInCurrentMagazine = value; if (old != value) HookAmmoInCurrentMagazine(old, value); } }
 
     [Header("Reload")]
     public GameObject reloadFx;
     [SyncVar]
     public float reloadTimer = 0f;
+    public float NetworkreloadTimer { get => reloadTimer; set => reloadTimer = value; }
     [SyncVar(hook = "HookReloading")]
     public bool isReloading = false;
+    public bool NetworkisReloading { get => isReloading; set { bool old = isReloading; isReloading = value; if (old != value) HookReloading(old, value); } }
     public float reloadTime = 2f;
     public EventReference reloadSound;
     public EventReference reloadCompleteSound;
@@ -137,6 +142,7 @@ public class WeaponSimple_Crossbow : WeaponSimple
     private bool isSpeedDecreased = false;
     [SyncVar]
     public bool isFiring = false;
+    public bool NetworkisFiring { get => isFiring; set => isFiring = value; }
 
     /// <summary>
     /// Advanced by Time.deltaTime times the attack speed weight on every server frame and polled

@@ -63,6 +63,9 @@ public class WeaponSimple_Staff : WeaponSimple
   public override void AttackButtonUp()
   {
     base.AttackButtonUp();
+    // A cancel while firing has already given the slow back.
+    if (!this.isFiring)
+      return;
     this.isFiring = false;
     this.Networkowner.unitAvatar.NetworkmoveSpeedMultiplier = this.Networkowner.unitAvatar.moveSpeedMultiplier + 0.4f;
   }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Events: an event whose persistent listeners (an object and the name of
-// its method, as the inspector stores them) are serialized, so clones call their own objects; the
+// Stand-in for UnityEngine.Events: an event whose persistent listeners (an object, the name of its
+// method and its static argument if one is set, as the inspector stores them) are serialized, so clones call their own objects; the
 // listeners added by code (AddListener) are not serialized, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -31,7 +31,7 @@ namespace UnityEngine.Events
         {
             foreach (PersistentCall call in persistentCalls)
             {
-                if (call.target != null)
+                if (call.target != null && !call.InvokeWithArgument())
                     call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public, Type.EmptyTypes)?.Invoke(call.target, null);
             }
             foreach (UnityAction call in listeners.ToArray())
@@ -46,6 +46,15 @@ namespace UnityEngine.Events
     {
         public Object target;
         public string methodName;
+        /// <summary>The static argument set in the inspector (bool, int, float or string), passed instead of the event's own; null for none.</summary>
+        public object argument;
+
+        internal bool InvokeWithArgument()
+        {
+            if (argument == null) return false;
+            target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public, new[] { argument.GetType() })?.Invoke(target, new[] { argument });
+            return true;
+        }
     }
 
     [Serializable]
@@ -68,7 +77,7 @@ namespace UnityEngine.Events
         {
             foreach (PersistentCall call in persistentCalls)
             {
-                if (call.target != null)
+                if (call.target != null && !call.InvokeWithArgument())
                     call.target.GetType().GetMethod(call.methodName, BindingFlags.Instance | BindingFlags.Public, new[] { typeof(T0) })?.Invoke(call.target, new object[] { arg0 });
             }
             foreach (UnityAction<T0> call in listeners.ToArray())

@@ -1,0 +1,249 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+/// <summary>W01, W03-W06 and the guard: the weapons of Weapons.xml in the player's hands, on the training dummy of the lobby.</summary>
+public class WeaponTests : EngineTest
+{
+    readonly PlayerAvatar avatar;
+    readonly WeaponControllerSimple controller;
+    readonly PlayerInputController input;
+    readonly UnitAvatar dummy;
+
+    public WeaponTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        controller = avatar.GetComponent<WeaponControllerSimple>();
+        input = PlayerInputController.Instance;
+        dummy = UnitAvatar.AllUnits.First(unit => unit.monsterType == EMonsterType.Dummy);
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.2f, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+    }
+
+    void Equip(int weaponId)
+    {
+        controller.EquipWeapon(false, weaponId);
+        EngineLoop.RunFrames(10, Frame);
+    }
+
+    void Press(InputAction action, int framesAfter)
+    {
+        Hold(action, 1);
+        action.Set(0f);
+        EngineLoop.RunFrames(framesAfter, Frame);
+    }
+
+    void Hold(InputAction action, int frames)
+    {
+        action.Set(1f);
+        EngineLoop.RunFrames(frames, Frame);
+    }
+
+    [Theory]
+    [InlineData(0)]
+    [InlineData(4)]
+    [InlineData(5)]
+    [InlineData(6)]
+    [InlineData(3)]
+    public void EachWeaponKindHitsTheDummy(int weaponId)
+    {
+        Equip(weaponId);
+        Assert.Equal(weaponId, controller.currentWeapon.entityId);
+        Press(input.attackAction, 40);
+
+        Assert.Equal(190f, dummy.hp);
+        Assert.Equal(-1, controller.currentWeaponSwing);
+    }
+
+    [Fact]
+    public void ControllerRoutesComboDashAndSweepAndRefusesTownWeaponsToDefaultOnlyCostumes()
+    {
+        Equip(0);
+        int swings = 0, dashAttacks = 0;
+        controller.OnBaisAttackSwing += idx => swings++;
+        controller.OnBeginDashAttackAnimation += () => dashAttacks++;
+        Press(input.attackAction, 15);
+        Press(input.attackAction, 40);
+        Assert.Equal(2, swings);
+        Assert.Equal(180f, dummy.hp);
+
+        Equip(4);
+        Press(input.subAttackAction, 60);
+        Assert.False(((WeaponSimple_GreatSword)controller.currentWeapon).isTransformed);
+        Assert.Equal(170f, dummy.hp);
+
+        input.moveAction.Set(new Vector2(0f, 1f));
+        Press(input.dashAction, 0);
+        input.moveAction.Set(Vector2.zero);
+        Press(input.attackAction, 40);
+        Assert.Equal(1, dashAttacks);
+
+        controller.onlyCanUseDefaultWeapon = true;
+        WeaponControllerSimple.EWeaponEquipResult? result = null;
+        controller.OnWeaponEquippFailedClientside += r => result = r;
+        controller.EquipWeapon(true, 5);
+        Assert.Equal(WeaponControllerSimple.EWeaponEquipResult.Failed_OnlyCanUseDefaultWeapon, result);
+        Assert.Equal(4, controller.currentWeapon.entityId);
+    }
+
+    DamageInstance HitFrom(Vector2 offset)
+    {
+        return DamageInstance.GetDamage(dummy, "Test", (Vector2)avatar.transform.position + offset, dummy.GetHostileFactionLayers(), 10f,
+            EDamageType.Normal, EDamageFromType.DirectAttack, -offset.normalized);
+    }
+
+    [Fact]
+    public void GuardBlocksHitsFromTheFrontAndSidesAndTheShieldHoldsUntilBroken()
+    {
+        Equip(0);
+        Vector2 side = new Vector2(0.3f, 1f);
+        Hold(input.subAttackAction, 5);
+        DamageInstance blocked = HitFrom(side);
+        Assert.Equal(EApplyDamageResult.Fail, avatar.ApplyDamage(blocked));
+        Assert.Equal(EDamageFailType.Block, blocked.failed);
+
+        input.subAttackAction.Set(0f);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal(EApplyDamageResult.Success, avatar.ApplyDamage(HitFrom(side)));
+
+        UnitSubShield shield = avatar.subShieldList.Single();
+        int shieldBlocks = 0;
+        shield.OnGuardSucceeded += (hit, s) => shieldBlocks++;
+        for (int i = 0; i < 4; i++) avatar.ApplyDamage(HitFrom(Vector2.right));
+        Assert.Equal(3, shieldBlocks);
+        Assert.Equal(80f, avatar.hp);
+
+        Equip(5);
+        Assert.Empty(avatar.subShieldList);
+    }
+
+    [Fact]
+    public void CrossbowFiresWhileHeldThenReloadsAndItsSpecialCostsMp()
+    {
+        Equip(3);
+        WeaponSimple_Crossbow crossbow = (WeaponSimple_Crossbow)controller.currentWeapon;
+        Hold(input.attackAction, 60);
+        Press(input.attackAction, 10);
+        Assert.Equal(140f, dummy.hp);
+        Assert.True(crossbow.isReloading);
+        Assert.Equal(0, crossbow.ammoInCurrentMagazine);
+
+        EngineLoop.RunFrames(125, Frame);
+        Assert.False(crossbow.isReloading);
+        Assert.Equal(6, crossbow.ammoInCurrentMagazine);
+
+        Press(input.subAttackAction, 40);
+        Assert.Equal(40, avatar.MP);
+        Assert.Equal(130f, dummy.hp);
+    }
+
+    [Fact]
+    public void KatanaGuardsByReloadAndSmashesForMpAfterASwing()
+    {
+        Equip(5);
+        Press(input.reloadAction, 3);
+        Assert.Equal(EApplyDamageResult.Fail, avatar.ApplyDamage(HitFrom(Vector2.right)));
+        Press(input.reloadAction, 3);
+        Assert.Equal(EApplyDamageResult.Success, avatar.ApplyDamage(HitFrom(Vector2.right)));
+
+        Press(input.attackAction, 2);
+        Press(input.subAttackAction, 60);
+        Assert.Equal(40, avatar.MP);
+        Assert.Equal(180f, dummy.hp);
+
+        avatar.UseMp(35);
+        Press(input.attackAction, 2);
+        Press(input.subAttackAction, 60);
+        Assert.Equal(5, avatar.MP);
+    }
+
+    [Fact]
+    public void QuarterStaffSweepCostsMpAndItsFirstPhaseDodges()
+    {
+        Equip(6);
+        Press(input.subAttackAction, 1);
+        Assert.Equal(30, avatar.MP);
+        Assert.Equal(EApplyDamageResult.Fail, avatar.ApplyDamage(HitFrom(Vector2.right)));
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Equal(180f, dummy.hp);
+        Assert.Equal(EApplyDamageResult.Success, avatar.ApplyDamage(HitFrom(Vector2.right)));
+    }
+
+    [Fact]
+    public void StaffSlowsWhileFiringReloadsAfter24ShotsAndGivesTheSpeedBackOnce()
+    {
+        Equip(7);
+        WeaponSimple_Staff staff = (WeaponSimple_Staff)controller.currentWeapon;
+        Hold(input.attackAction, 10);
+        Assert.Equal(0.6f, avatar.moveSpeedMultiplier, 3);
+        EngineLoop.RunFrames(130, Frame);
+        Assert.Equal(0, staff.remainingAmmo);
+
+        avatar.CancelCurrentAction();
+        input.attackAction.Set(0f);
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal(1f, avatar.moveSpeedMultiplier, 3);
+        Assert.Equal(200f, dummy.hp);
+    }
+
+    [Fact]
+    public void IceCrossbowBuffStacksRenewsAndEndsWithItsStatus()
+    {
+        Equip(8);
+        CharacterBuff buff = null;
+        avatar.OnAddedBuff += added => buff = added;
+        Press(input.subAttackAction, 1);
+        Assert.Equal(1, avatar.GetCustomStatUnsafe("ICECROSSBOWBUFF"));
+        Assert.Equal(40, avatar.MP);
+
+        EngineLoop.RunFrames(150, Frame);
+        Press(input.subAttackAction, 1);
+        Assert.Equal(2, avatar.GetCustomStatUnsafe("ICECROSSBOWBUFF"));
+        Assert.Equal("2", avatar.EffectHUDs["Buff_IceCrossbow"].value);
+
+        Press(input.attackAction, 30);
+        Assert.Equal(190f, dummy.hp);
+
+        EngineLoop.RunFrames(250, Frame);
+        Assert.Equal(2, avatar.GetCustomStatUnsafe("ICECROSSBOWBUFF"));
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Equal(0, avatar.GetCustomStatUnsafe("ICECROSSBOWBUFF"));
+        Assert.False(avatar.EffectHUDs.ContainsKey("Buff_IceCrossbow"));
+        Assert.True(buff == null);
+    }
+
+    [Fact]
+    public void TrainingLeverRespawnsTheDummyAndTheBrokenBarrels()
+    {
+        Equip(0);
+        Press(input.attackAction, 40);
+        Assert.Equal(190f, dummy.hp);
+
+        FloorGenerator square = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+        PropSpawner barrels = square.transform.Find("PropSpawner").GetComponent<PropSpawner>();
+        avatar.SetPosition(square.transform.Find("TrainingLever").position + new Vector3(0f, 0.8f), true);
+        EngineLoop.RunFrame(Frame);
+        Press(input.interactAction, 2);
+        UnitAvatar newDummy = UnitAvatar.AllUnits.Single(unit => unit.monsterType == EMonsterType.Dummy);
+        Assert.NotSame(dummy, newDummy);
+        Assert.Equal(200f, newDummy.hp);
+        Assert.Equal(2, barrels.spawnedProps.Count);
+
+        GameObject first = barrels.spawnedProps[0], second = barrels.spawnedProps[1];
+        foreach (GameObject barrel in new[] { first, second })
+        {
+            avatar.SetPosition(barrel.transform.position + new Vector3(-1.2f, 0f), true);
+            input.aimAction.Set((Vector2)barrel.transform.position);
+            for (int i = 0; i < 2; i++) Press(input.attackAction, 40);
+            Assert.True(barrel.GetComponent<BreakableProp>().IsBroken);
+            avatar.SetPosition(square.transform.Find("TrainingLever").position + new Vector3(0f, 0.8f), true);
+            EngineLoop.RunFrame(Frame);
+            Press(input.interactAction, 2);
+        }
+        Assert.True(first == null && second == null);
+        Assert.Equal(2, barrels.spawnedProps.Count(p => p && !p.GetComponent<BreakableProp>().IsBroken));
+    }
+}
