@@ -246,4 +246,26 @@ public class WeaponTests : EngineTest
         Assert.True(first == null && second == null);
         Assert.Equal(2, barrels.spawnedProps.Count(p => p && !p.GetComponent<BreakableProp>().IsBroken));
     }
+
+    [Fact]
+    public void ShieldStencilFollowsTheShieldsSortingOrder()
+    {
+        Equip(0);
+        SubWeapon_Shield shield = controller.currentWeapon.GetComponentInChildren<SubWeapon_Shield>();
+        controller.SetSortingOrder_SubWeapon(3);
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal(-3, shield.weaponStencilRenderer.sortingOrder);
+    }
+
+    [Fact]
+    public void GreatswordBladeTransformsWhileSweepingAndTurnsBack()
+    {
+        Equip(4);
+        Animator2D_Basic blade = controller.currentWeapon.GetComponentInChildren<Animator2D_Basic>();
+        Assert.Equal("IDLE", blade.CurrentStateName);
+        Press(input.subAttackAction, 20);
+        Assert.Equal("TRANSFORMED", blade.CurrentStateName);
+        EngineLoop.RunFrames(40, Frame);
+        Assert.Equal("IDLE", blade.CurrentStateName);
+    }
 }
