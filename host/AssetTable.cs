@@ -33,6 +33,7 @@ public static class AssetTable
         GameObject player = null;
         List<(int indent, string path)> parents = new List<(int, string)>();
         string root = null;
+        Animator animator = null;
 
         using StreamReader reader = new StreamReader(typeof(AssetTable).Assembly.GetManifestResourceStream("Assets.txt"));
         for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
@@ -75,11 +76,17 @@ public static class AssetTable
                 Objects[path] = child;
                 parents.Add((indent, path));
             }
+            else if (tokens[0] == "clip")
+            {
+                // "clip STATE LENGTH Method@time ...": a state with its clip on the Animator above
+                animator.states.Add(Clip(tokens));
+            }
             else
             {
                 // "Component [field=value ...]" on the object above this indent
                 while (parents[^1].indent >= indent) parents.RemoveAt(parents.Count - 1);
                 Component component = Objects[parents[^1].path].AddComponent(FindType(tokens[0]));
+                if (component is Animator added) animator = added;
                 foreach (string token in tokens.Skip(1))
                 {
                     int eq = token.IndexOf('=');
@@ -101,7 +108,22 @@ public static class AssetTable
     /// <summary>The table's object at path, or its component T.</summary>
     public static T Find<T>(string path) where T : Component => Objects[path] ? Objects[path].GetComponent<T>() : null;
 
-    static List<string> Tokens(string text)
+    static AnimatorState Clip(List<string> tokens)
+    {
+        AnimatorState state = new AnimatorState { name = tokens[1], length = float.Parse(tokens[2], CultureInfo.InvariantCulture) };
+        foreach (string token in tokens.Skip(3))
+        {
+            int at = token.LastIndexOf('@');
+            state.events.Add(new AnimationEvent
+            {
+                functionName = token.Substring(0, at),
+                time = float.Parse(token.Substring(at + 1), CultureInfo.InvariantCulture),
+            });
+        }
+        return state;
+    }
+
+        static List<string> Tokens(string text)
     {
         List<string> tokens = new List<string>();
         bool quoted = false;
@@ -177,8 +199,9 @@ public static class AssetTable
 
     /// <summary>
     /// A value of the field's type: numbers, booleans, text, enum names, "x,y[,z]" vectors and colours,
-    /// a LocalizedString's key, lists and arrays as "a;b", plain data as "(field=value,...)", and
-    /// objects by their table path ("." and "./child" within the entry's own root).
+    /// a LocalizedString's key, lists and arrays as "a;b", plain data as "(field=value,...)", a sprite
+    /// by a name (blank art of that name), and objects by their table path ("." and "./child" within
+    /// the entry's own root).
     /// </summary>
     static object Parse(Type type, string value, string root)
     {
@@ -207,8 +230,8 @@ public static class AssetTable
         }
         if (value.StartsWith("("))
         {
-            // a [Serializable] class or struct: (field=value,...)
-            object data = Activator.CreateInstance(type);
+            // a [Serializable] class or struct, or a ScriptableObject asset: (field=value,...)
+            object data = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Activator.CreateInstance(type);
             foreach (string pair in value.Trim('(', ')').Split(','))
             {
                 FieldInfo field = type.GetField(pair.Substring(0, pair.IndexOf('=')));
@@ -216,6 +239,7 @@ public static class AssetTable
             }
             return data;
         }
+        if (type == typeof(Sprite)) return new Sprite { name = value };
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {
             string path = value == "." ? root : value.StartsWith("./") ? root + value.Substring(1) : value;

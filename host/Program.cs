@@ -134,14 +134,16 @@ public static class Program
         }
     }
 
-    /// <summary>One line: floor, position, HP, MP, gold, weapon, items held.</summary>
+    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon, items held and inventory slots.</summary>
     public static string Status()
     {
         PlayerAvatar avatar = GameCamera.Instance.Observer;
         WeaponSimple weapon = avatar.GetComponent<WeaponControllerSimple>().currentWeapon;
+        LevelController level = avatar.GetComponent<LevelController>();
         string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity}"));
         return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
-            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}]";
+            + $"level {level.currentLevel} (EXP {level.exp}), dice {avatar.rerollDice}, "
+            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots";
     }
 
     static string FloorName(string guid)

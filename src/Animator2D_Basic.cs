@@ -6,8 +6,9 @@ using UnityEngine;
 /// Sprite state machine of an actor or effect. SetTransition takes the named transitions of a
 /// SetAnimationTransition; the entry state is the first one a transition leaves ("ANY" stands for
 /// every state). Each frame the first transition out of the current state whose criteria holds is
-/// taken (one marked on-end only after the state has played a frame, as clips are not timed
-/// here), the state is played on the Animator beside it, and reaching "EXIT" raises onExit.
+/// taken (one marked on-end once the state's clip on the Animator beside it has played through, or
+/// after a frame for a state without a clip), the state is played on that Animator, and reaching
+/// "EXIT" raises onExit.
 /// </summary>
 public class Animator2D_Basic : MonoBehaviour
 {
@@ -65,13 +66,23 @@ public class Animator2D_Basic : MonoBehaviour
         {
             if ((transition.fromState == CurrentStateName || transition.fromState == AnyState)
                 && transition.toState != CurrentStateName
-                && (!transition.transitionOnEnd || framesInState > 1)
+                && (!transition.transitionOnEnd || StateEnded())
                 && (transition.transitionCriteria == null || transition.transitionCriteria()))
             {
                 ChangeState(transition.toState);
                 break;
             }
         }
+    }
+
+    /// <summary>The current state has played its clip through (a state without a clip, one frame).</summary>
+    private bool StateEnded()
+    {
+        if (TryGetComponent(out Animator unityAnimator) && unityAnimator.states.Exists(s => s.name == CurrentStateName))
+        {
+            return unityAnimator.GetPlayingState(0) != CurrentStateName;
+        }
+        return framesInState > 1;
     }
 
     private void ChangeState(string state)

@@ -12,6 +12,19 @@ public static class BratavexUtility
         return (float)System.Math.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
     }
 
+    /// <summary>The angle of a direction.</summary>
+    public static float GetAngle(Vector2 direction)
+    {
+        return GetAngleFromVector(direction);
+    }
+
+    /// <summary>The unit vector at an angle.</summary>
+    public static Vector3 GetVector3FromAngle(float angle)
+    {
+        float radian = angle * Mathf.Deg2Rad;
+        return new Vector3(Mathf.Cos(radian), Mathf.Sin(radian), 0f);
+    }
+
     /// <summary>The angle of the direction from origin to target.</summary>
     public static float GetAngle(Vector2 target, Vector2 origin)
     {

@@ -1,32 +1,80 @@
 using System;
+using System.Collections.Generic;
 using Mirror;
 using UnityEngine;
 
 /// <summary>
 /// A prop on the network that takes hits and breaks. On the server, ApplyDamage takes each hit
-/// that CheckCustomCondition accepts, while the prop can be broken (SetCanBeBroken), and removes
-/// GetClampedDamage of its damage from hp (maxHp at Awake). At 0 the prop breaks: OnBreak runs on
-/// the server, and RpcBreak raises OnBreak_ClientSide on the clients.
+/// that CheckCustomCondition accepts, while the prop can be broken (SetCanBeBroken) and, for a prop
+/// breakable by element (isBreakableByElemental), only hits of its elementalType; it removes
+/// GetClampedDamage of its damage from hp (maxHp at Awake) and raises OnDamaged. At 0 the prop
+/// breaks: OnBreak runs on the server, and RpcBreak raises OnBreak_ClientSide on the clients. Its
+/// drawing (TopdownActor, when it has one) plays the states GetTransition gives from Start; a prop
+/// that is destroyed on break (destroyOnBreak) is taken off the server destroyTimer after breaking.
 /// </summary>
-public class BreakableProp : CombatBehaviour
+public class BreakableProp : CombatBehaviour, IRandomID
 {
     public float maxHp = 10f;
     [SyncVar] public float hp;
     [SyncVar] bool isBroken;
     bool canBeBroken = true;
 
+    public bool isBreakableByElemental;
+    public EDamageElementalType elementalType;
+    public bool destroyOnBreak;
+    public Timer destroyTimer = new Timer(1f);
+
+    public TopdownActorRenderingMetadata TopdownActor { get; private set; }
+    protected Animator2D_Basic animator;
+
+    public int RandomID { get; private set; }
+
     public bool IsBroken => isBroken;
+    public float HPRatio => maxHp > 0f ? hp / maxHp : 0f;
 
     public event Action<BreakableProp> OnBreak;
     public event Action OnBreak_ClientSide;
+    public event Action<DamageInstance> OnDamaged;
 
     protected virtual void Awake()
     {
         hp = maxHp;
+        TopdownActor = GetComponent<TopdownActorRenderingMetadata>();
+        animator = TopdownActor ? TopdownActor.animator : null;
+    }
+
+    protected virtual void Start()
+    {
+        if (animator)
+        {
+            animator.SetTransition(GetTransition());
+        }
+    }
+
+    protected virtual void Update()
+    {
+        if (isServer && isBroken && destroyOnBreak && destroyTimer.Update(Time.deltaTime))
+        {
+            NetworkServer.Destroy(gameObject);
+        }
     }
 
     protected virtual void OnDrawGizmos()
     {
+    }
+
+    /// <summary>The drawing's states: IDLE until the prop breaks, then BROKEN.</summary>
+    protected virtual List<FSMTransitionMetadata> GetTransition()
+    {
+        return new List<FSMTransitionMetadata>
+        {
+            new FSMTransitionMetadata("IDLE", "BROKEN", () => IsBroken)
+        };
+    }
+
+    public void SetRandomID(int id)
+    {
+        RandomID = id;
     }
 
     public void SetCanBeBroken(bool canBeBroken)
@@ -46,7 +94,8 @@ public class BreakableProp : CombatBehaviour
 
     public override EApplyDamageResult ApplyDamage(DamageInstance instance)
     {
-        if (!isServer || isBroken || !canBeBroken || !CheckCustomCondition(instance))
+        if (!isServer || isBroken || !canBeBroken || !CheckCustomCondition(instance)
+            || isBreakableByElemental && !instance.IsSameElementalType(elementalType))
         {
             instance.failed = EDamageFailType.Deny;
             return EApplyDamageResult.Fail;
@@ -55,6 +104,7 @@ public class BreakableProp : CombatBehaviour
         float damage = GetClampedDamage(instance.damage);
         instance.damageResult = Mathf.RoundToInt(damage);
         hp = Mathf.Max(0f, hp - damage);
+        OnDamaged?.Invoke(instance);
         if (hp <= 0f)
         {
             isBroken = true;

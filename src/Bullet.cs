@@ -15,6 +15,8 @@ public class Bullet : ProjectileBase
     public GameObject attackSucceededFxPrefab;
     public float attackSucceededFxAngleOffset;
     public float attackSucceededFxAngleError;
+    /// <summary>Hits even with no owner (a trap's bullet).</summary>
+    public bool canAttackEvenIfOwnerIsNull;
 
     public BulletDestroyModule DestroyModule => GetComponent<BulletDestroyModule>();
 }

@@ -20,6 +20,11 @@ public class FSMTransitionMetadata
         transitionCriteria = criteria;
     }
 
+    /// <summary>The same without on-end, for the callers that name the criteria condition.</summary>
+    public FSMTransitionMetadata(string from, string to, FSMTransitionCriteria condition) : this(from, to, condition, false)
+    {
+    }
+
     public FSMTransition ToTransition()
     {
         return new FSMTransition(AnimHashContainer.Instance.GetHash(fromState), AnimHashContainer.Instance.GetHash(toState), transitionCriteria, transitionOnEnd);

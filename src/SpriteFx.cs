@@ -10,6 +10,8 @@ public class SpriteFx : Effect
     public static ObjectPoolingFactory<SpriteFx> Pool;
 
     public Animator2D_SpriteRenderer animator2D;
+    /// <summary>How fast its animation plays (1: as made).</summary>
+    public float animationSpeed = 1f;
 
     /// <param name="ownerIndex">1 for the local player's own effect, 0 for a party member's.</param>
     public void SetTransparentOnMultiplayer(bool isTransparent, int ownerIndex)

@@ -1,8 +1,9 @@
 /// <summary>
 /// One status put on a unit: its StatusEntity's stat keyword raised by Value while applied.
 /// MAX_HP raises max HP (the current HP keeps its ratio if the entity says so, or when the
-/// status is applied on load rather than at run time), MAX_MP raises max MP, and any other
-/// keyword is added to the unit's custom stat of that name. Apply and remove are idempotent.
+/// status is applied on load rather than at run time), MAX_MP raises max MP, INVENTORY_SLOT
+/// enlarges the inventory by that many slots, and any other keyword is added to the unit's custom
+/// stat of that name. Apply and remove are idempotent.
 /// </summary>
 public class StatusInstance
 {
@@ -69,6 +70,9 @@ public class StatusInstance
                 break;
             case "MAX_MP":
                 target.AddMaxMp(value);
+                break;
+            case "INVENTORY_SLOT":
+                target.Inventory.AddStorage((short)value);
                 break;
             default:
                 target.AddCustomStatUnsafe(entity.statKeyword, value);

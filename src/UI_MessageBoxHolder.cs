@@ -30,6 +30,20 @@ public class UI_MessageBoxHolder : UIBase
         Open();
     }
 
+    /// <summary>A title above pages of an image and a text each (a tutorial), with one button.</summary>
+    public void OpenMultiImageYes(string title, RectTransform[] imagePrefabs, RectTransform[] textPrefabs)
+    {
+        for (int i = 0; i < imagePrefabs.Length; i++)
+        {
+            Instantiate(imagePrefabs[i], content);
+            if (i < textPrefabs.Length)
+            {
+                Instantiate(textPrefabs[i], content);
+            }
+        }
+        OpenImageYes(title, null, null, null);
+    }
+
     public void OpenYes(string title, Action onYes)
     {
         OpenImageYes(title, null, null, onYes);

@@ -946,7 +946,26 @@ public class UnitAvatar : CombatBehaviour
         CurrentEmoji = emoji;
         emojiTimeLeft = EmojiTime;
     }
+
+    /// <summary>Floats text over position in a colour (an orb's "+1" slot); level is its size (0: plain).</summary>
+    public void ShowDamageParticle(Vector3 position, string text, Color color, int level)
+    {
+        UIManager.Pool.Spawn<UI_DamageParticle>(position).SetDamage(text, color);
+    }
+
+    /// <summary>Writes a line of this unit's doings to the game log.</summary>
+    public void WriteLog(string text, Color color)
+    {
+        GameLogWriter.Instance.WriteLog(text, color);
+    }
     #endregion
+
+    /// <summary>The items a mystic pot can give this unit at a rarity: the charms of it that may be rewards.</summary>
+    public ItemEntity[] GetMysticPotItems(EItemRarity rarity)
+    {
+        return ItemDatabase.GetAllItemID().Select(ItemDatabase.FindItemById)
+            .Where(item => item.type == EItemType.Charm && item.rarity == rarity && !item.cannotBeReward).ToArray();
+    }
 
     #region Money, leader, battle
     public void AddMoney(int amount)

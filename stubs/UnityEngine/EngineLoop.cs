@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop: a host runs frames with a given step. Each frame: Start for new
-// components, FixedUpdate per fixed step, Update, coroutines and Invokes, LateUpdate, end-of-frame
+// components, FixedUpdate per fixed step, Update, coroutines and Invokes, the animators, LateUpdate, end-of-frame
 // coroutines, then the destroys that are due. Life-cycle methods are found by reflection (any
 // visibility, nearest declaration in the class chain) and called as Unity does.
 using System;
@@ -60,6 +60,10 @@ namespace UnityEngine
                     || c.wait == Coroutine.Wait.Seconds && Time.scaledTime + Epsilon >= c.resumeTime
                     || c.wait == Coroutine.Wait.Realtime && Time.realTime + Epsilon >= c.resumeTime));
                 RunInvokes();
+                foreach (Behaviour b in behaviours.ToArray())
+                {
+                    if (b is Animator animator && b.enabledSeen && !b.destroyed) Animate(animator);
+                }
                 CallAll("LateUpdate");
                 Resume(c => c.wait == Coroutine.Wait.EndOfFrame && c.resumeFrame <= Time.frameCount);
                 for (int i = 0; i < delayedDestroys.Count; i++)
@@ -295,6 +299,19 @@ namespace UnityEngine
             try
             {
                 if (method.Invoke(target, null) is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+            }
+        }
+
+        /// <summary>The animation step, after Update: the animator's states advance and raise their events.</summary>
+        static void Animate(Animator animator)
+        {
+            try
+            {
+                animator.Update(Time.deltaTime);
             }
             catch (TargetInvocationException e)
             {

@@ -1,0 +1,14 @@
+// Stand-in for Unity UI's PointerEventData (UnityEngine.EventSystems): what a pointer event
+// carries; the game's files read only which pointer button it was.
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData
+    {
+        public enum InputButton
+        {
+            Left,
+            Right,
+            Middle
+        }
+    }
+}
