@@ -5,9 +5,9 @@ using UnityEngine;
 /// <summary>
 /// The component of a floor prefab: the floor's threat, reward event and whether it has an
 /// exploration area, which stages read when they lay out a map. DungeonManager instantiates it for
-/// a FloorData and Connects the data, which gives its props their random ids from the floor's seed
-/// before it is spawned (their server start rolls with them), then requests the generation, which
-/// names the floor, opens its hidden rooms (a hidden rift of the
+/// a FloorData, Connects the data and then requests the generation, which names the floor, gives
+/// its props their random ids from the floor's seed, spawns the props that have a network identity
+/// of their own, opens its hidden rooms (a hidden rift of the
 /// main area linked to one inside the room, for each hidden room the data gives) and marks it
 /// generated (GenerateSuccess) so that travelling players can be put at its spawn points.
 /// Every live floor is listed in FloorGenerators.
@@ -76,11 +76,6 @@ public class FloorGenerator : NetworkBehaviour
         this.seed = seed;
         this.itemBoxRoll = itemBoxRoll;
         this.pocketRoll = pocketRoll;
-        System.Random rand = new System.Random(seed);
-        foreach (IRandomID prop in GetComponentsInChildren<IRandomID>(true))
-        {
-            prop.SetRandomID(rand.Next());
-        }
     }
 
     void HookRequestGeneration(bool oldValue, bool newValue)
@@ -92,6 +87,18 @@ public class FloorGenerator : NetworkBehaviour
         if (DataOnServer != null)
         {
             name = $"{DataOnServer.name} ({guid})";
+            System.Random rand = new System.Random(seed);
+            foreach (IRandomID prop in GetComponentsInChildren<IRandomID>(true))
+            {
+                prop.SetRandomID(rand.Next());
+            }
+            foreach (NetworkIdentity prop in GetComponentsInChildren<NetworkIdentity>(true))
+            {
+                if (prop.gameObject != gameObject)
+                {
+                    NetworkServer.Spawn(prop.gameObject);
+                }
+            }
             BreakableProp_HiddenPortal[] rifts = GetComponentsInChildren<BreakableProp_HiddenPortal>(true);
             BreakableProp_HiddenPortal[] origins = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromOriginToTarget);
             BreakableProp_HiddenPortal[] rooms = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromTargetToOrigin);

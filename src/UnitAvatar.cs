@@ -418,7 +418,7 @@ public class UnitAvatar : CombatBehaviour
         Heal(MaxHp * percent / 100f, showFx);
     }
 
-    /// <summary>Raises max HP by value; with keepRatio HP keeps its share of it, else HP rises by as much.</summary>
+    /// <summary>Raises max HP by value; with keepRatio HP keeps its share of it, else HP keeps its value.</summary>
     public void AddMaxHp(float value, bool keepRatio = true)
     {
         ChangeMaxHp(() => addedMaxHp += value, keepRatio);
@@ -432,11 +432,10 @@ public class UnitAvatar : CombatBehaviour
     private void ChangeMaxHp(Action change, bool keepRatio)
     {
         float ratio = HpRatio;
-        float oldMax = MaxHp;
         change();
         if (!IsDead)
         {
-            SetHp(keepRatio ? MaxHp * ratio : hp + Mathf.Max(0f, MaxHp - oldMax));
+            SetHp(keepRatio ? MaxHp * ratio : hp);
         }
     }
 
