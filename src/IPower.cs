@@ -1,6 +1,6 @@
 /// <summary>
-/// Something a lever powers on or off: spawners and the lights at a door (a paid gate switches on
-/// the ones at its door, a battle switches those at its close-door points off and back on).
+/// Something a lever powers: a spawner or device that a lever, or a spawner's power points,
+/// switch on or off.
 /// </summary>
 public interface IPower
 {

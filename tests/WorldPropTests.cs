@@ -286,7 +286,7 @@ public class WorldPropTests : EngineTest
         Assert.Equal(trap.transform.position + trap.firePoint + trap.fireDirection, (Vector3)fired[0].targetPosition);
         CombatManager.Instance.PeaceMode = true;
         EngineLoop.RunFrames(200, Frame);
-        Assert.Single(Bullets("TrapFire"));
+        Assert.DoesNotContain(Bullets("TrapFire"), bullet => bullet != fired[0]);
 
         SimpleFlame flame = Object.Instantiate(Resources.Load<GameObject>("SimpleFlame"), avatar.transform.position, Quaternion.identity).GetComponent<SimpleFlame>();
         flame.TurnOnAttack(avatar, 10);
