@@ -123,7 +123,7 @@ public static class AssetTable
         return state;
     }
 
-        static List<string> Tokens(string text)
+    static List<string> Tokens(string text)
     {
         List<string> tokens = new List<string>();
         bool quoted = false;
