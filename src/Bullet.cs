@@ -22,6 +22,8 @@ public class Bullet : ProjectileBase
     public GameObject attackSucceededFxPrefab;
     public float attackSucceededFxAngleOffset;
     public float attackSucceededFxAngleError;
+    /// <summary>Hits even with no owner (a trap's bullet).</summary>
+    public bool canAttackEvenIfOwnerIsNull;
 
     private float elapsed;
 
