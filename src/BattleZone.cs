@@ -43,6 +43,7 @@ public class BattleZone : NetworkBehaviour, IXml
     private FloorGenerator floorGenerator;
     public DungeonStair stairAfterClear;
     [SyncVar(hook = "OnIsStairAfterClearEnabledChanged")] public bool isStairAfterClearEnabled;
+    public bool NetworkisStairAfterClearEnabled { get => isStairAfterClearEnabled; set { bool old = isStairAfterClearEnabled; isStairAfterClearEnabled = value; if (old != value) OnIsStairAfterClearEnabledChanged(old, value); } }
 
     public Action onClear;
 
@@ -171,7 +172,7 @@ public class BattleZone : NetworkBehaviour, IXml
             floorGenerator.AddQuestObjectiveProgress_BattleZoneClear();
 
         // 계단을 활성화
-        isStairAfterClearEnabled = true;
+        NetworkisStairAfterClearEnabled = true;
 
         var clientID = spawner.RandomID;
         // Seeded from the spawner's RandomID, so the same ID gives the same reward. The order of

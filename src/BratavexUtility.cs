@@ -18,6 +18,13 @@ public static class BratavexUtility
         return GetAngleFromVector(target - origin);
     }
 
+    /// <summary>The unit vector at angle.</summary>
+    public static Vector3 GetVector3FromAngle(float angle)
+    {
+        float radian = angle * Mathf.Deg2Rad;
+        return new Vector3((float)System.Math.Cos(radian), (float)System.Math.Sin(radian));
+    }
+
     /// <summary>Reads a float written with '.' as the decimal mark, whatever the culture.</summary>
     public static float ParseToFloat(string value)
     {

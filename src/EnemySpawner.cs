@@ -146,13 +146,16 @@ public class EnemySpawner : NetworkAreaProp, IXml, IRandomID
     /// </summary>
     [Header("Prevent Area")]
     [SyncVar] public Vector2 playerPreventArea_lb = Vector2.zero;
+    public Vector2 NetworkplayerPreventArea_lb { get => playerPreventArea_lb; set => playerPreventArea_lb = value; }
     [SyncVar] public Vector2 playerPreventArea_rt = Vector2.zero;
+    public Vector2 NetworkplayerPreventArea_rt { get => playerPreventArea_rt; set => playerPreventArea_rt = value; }
 
     /// <summary>
     /// Synced flag that is true from battle start until clear; clients read it to know whether to
     /// confine their observer.
     /// </summary>
     [SyncVar] public bool playerPrevent;
+    public bool NetworkplayerPrevent { get => playerPrevent; set => playerPrevent = value; }
     /// <summary>
     /// Client-only record that this client applied the slot 1 movement limit to its observer, so it
     /// is applied once and released once.

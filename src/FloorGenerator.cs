@@ -38,7 +38,11 @@ public class FloorGenerator : NetworkBehaviour
     /// </summary>
     public FloorData DataOnServer { get; private set; }
     public bool GenerateSuccess { get; private set; }
+    /// <summary>The quest-board event of the floor ("" for none) and whether its anvil is the first reward.</summary>
+    public string questBoardEventId => DataOnServer != null ? DataOnServer.questBoardEventId : "";
+    public bool isAnvilFirstReward => DataOnServer != null && DataOnServer.isAnvilFirstReward;
 
+    private int clearedBattles;
     private int itemBoxRoll;
     private int pocketRoll;
 
@@ -116,5 +120,18 @@ public class FloorGenerator : NetworkBehaviour
             }
         }
         return null;
+    }
+
+    /// <summary>
+    /// A battle of this floor was cleared: once every battle zone and enemy spawner of the floor
+    /// is, the floor's quest objective is met.
+    /// </summary>
+    public void AddQuestObjectiveProgress_BattleZoneClear()
+    {
+        clearedBattles++;
+        if (clearedBattles >= GetComponentsInChildren<BattleZone>(true).Length + GetComponentsInChildren<EnemySpawner>(true).Length)
+        {
+            isQuestObjectiveCompleted = true;
+        }
     }
 }

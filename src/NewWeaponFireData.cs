@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// One attack of a weapon or a unit: the projectile it creates (a melee hitbox or a bullet
-/// prefab), the swing effect shown with it, and the push it gives its attacker.
+/// One attack of a weapon or a unit, an asset: the projectile it creates (a melee hitbox or a
+/// bullet prefab), the swing effect shown with it, and the push it gives its attacker.
 /// </summary>
-[Serializable]
-public class NewWeaponFireData
+public class NewWeaponFireData : ScriptableObject
 {
     public GameObject projectilePrefab;
     public GameObject swingFxPrefab;
@@ -18,11 +17,11 @@ public class NewWeaponFireData
 
     /// <summary>
     /// Creates the projectile at startPosition, turned toward targetPosition and aimed at the
-    /// owner's hostile factions; onCreated gets each projectile with its index.
+    /// owner's hostile factions; onSpawned gets each projectile with its index.
     /// </summary>
     public virtual void CreateAttack(EDamageFromType fromType, float damage, string damageId, bool useGlobalScale, CombatBehaviour owner,
-        Vector3 startPosition, Vector3 targetPosition, float height = 0f, Action<int, ProjectileBase> onCreated = null,
-        List<CombatBehaviour> sharedTargets = null, float scale = 1f)
+        Vector3 startPosition, Vector3 targetPosition, float height = 0f, Action<int, ProjectileBase> onSpawned = null,
+        List<CombatBehaviour> hitList = null, float scale = 1f)
     {
         if (projectilePrefab == null)
         {
@@ -32,12 +31,12 @@ public class NewWeaponFireData
         long targetFactionLayers = owner is UnitAvatar avatar ? avatar.GetHostileFactionLayers(fromType) : 0;
         ProjectileBase projectile = projectilePrefab.GetComponent<Bullet>()
             ? Bullet.Pool.Spawn(projectilePrefab, startPosition, useGlobalScale, fromType, damageId, damage, staggeringLevel, externalForcePower,
-                owner, targetFactionLayers, height, startPosition, targetPosition, sharedTargets)
+                owner, targetFactionLayers, height, startPosition, targetPosition, hitList)
             : MeleeCollision.Pool.Spawn(projectilePrefab, startPosition, useGlobalScale, fromType, damageId, damage, staggeringLevel, externalForcePower,
-                owner, targetFactionLayers, height, startPosition, targetPosition, sharedTargets);
+                owner, targetFactionLayers, height, startPosition, targetPosition, hitList);
         projectile.transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(targetPosition, startPosition));
         projectile.transform.localScale *= scale;
-        onCreated?.Invoke(0, projectile);
+        onSpawned?.Invoke(0, projectile);
     }
 
     /// <summary>
@@ -58,5 +57,42 @@ public class NewWeaponFireData
         {
             fx.SetParent(parent);
         }
+    }
+
+    /// <summary>
+    /// The same at scale 1, not mirrored; showDecal asks for the swing's mark on the ground, which
+    /// the blank art does not draw.
+    /// </summary>
+    public void CreateSwingFx(bool showDecal, Transform parent, Vector3 position, Vector3 eulerAngles)
+    {
+        CreateSwingFx(false, parent, position, eulerAngles, 1f);
+    }
+
+    /// <summary>
+    /// The extent of the projectile's collider when fired at angle: x across the attack, y along
+    /// it (its collider's own x runs along the attack).
+    /// </summary>
+    public Vector2 GetProjectileSize(float angle = 0f)
+    {
+        if (projectilePrefab && projectilePrefab.TryGetComponent(out BoxCollider2D box))
+        {
+            return new Vector2(box.size.y, box.size.x);
+        }
+        if (projectilePrefab && projectilePrefab.TryGetComponent(out CircleCollider2D circle))
+        {
+            return Vector2.one * circle.radius * 2f;
+        }
+        return Vector2.zero;
+    }
+
+    /// <summary>How far the attacker's dash carries it: attackDashSpeed slowing to a stop over attackDashTime.</summary>
+    public float CalculateAttackDashDistance()
+    {
+        return attackDashSpeed * attackDashTime * 0.5f;
+    }
+
+    /// <summary>Editor drawing of the attack's area at position; nothing is drawn in play.</summary>
+    public void DrawGizmos(Vector3 position)
+    {
     }
 }

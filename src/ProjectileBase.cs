@@ -60,4 +60,13 @@ public abstract class ProjectileBase : NetworkBehaviour
     {
         Despawn();
     }
+
+    /// <summary>
+    /// The same, called by units ending their swings: immediately when the attack is cut short;
+    /// the base ends the same way either way.
+    /// </summary>
+    public virtual void DestroySelf(bool immediately)
+    {
+        DestroySelf();
+    }
 }

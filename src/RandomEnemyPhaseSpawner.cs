@@ -65,14 +65,17 @@ public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID
 	[Header("Detect&Prevent Area")]
 	[SyncVar]
 	public Vector2 detectArea_lb;
+	public Vector2 NetworkdetectArea_lb { get => detectArea_lb; set => detectArea_lb = value; }
 	[SyncVar]
 	public Vector2 detectArea_rt;
+	public Vector2 NetworkdetectArea_rt { get => detectArea_rt; set => detectArea_rt = value; }
 	/// <summary>
 	/// Set true by StartSpawn and false on clearing; clients use it to decide whether to lock their
 	/// observed player.
 	/// </summary>
 	[SyncVar]
 	public bool playerPrevent;
+	public bool NetworkplayerPrevent { get => playerPrevent; set => playerPrevent = value; }
 	/// <summary>
 	/// Client-local flag so the lock is applied once, released once, and undone in OnDestroy.
 	/// </summary>
@@ -86,6 +89,7 @@ public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID
 	public Vector2 spawnArea_rt;
 	[SyncVar]
 	public bool isSpawned;
+	public bool NetworkisSpawned { get => isSpawned; set => isSpawned = value; }
 	/// <summary>
 	/// True from StartSpawn until NextPhase runs past the last phase; while it is false and
 	/// isSpawned is true, Update only waits for the survivors to die.
@@ -94,6 +98,7 @@ public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID
 
 	[SyncVar]
 	public bool isCleared;
+	public bool NetworkisCleared { get => isCleared; set => isCleared = value; }
 	public string minimapElementName_Cleared = "BattleArea_Cleared";
 
 	public string hardBattleParameter = "";

@@ -4,11 +4,12 @@ using System.Xml.Linq;
 using UnityEngine;
 
 /// <summary>
-/// NPC identities by name, read from Resources/Data/SocialIDs.xml.
+/// NPC identities by name, read from Resources/Data/SocialIDs.xml, and the roles they name.
 /// </summary>
 public static class SocialIDDatabase
 {
     private static readonly Dictionary<string, SocialIDEntity> socialIDs = new Dictionary<string, SocialIDEntity>();
+    private static readonly Dictionary<string, RoleGraph> roles = new Dictionary<string, RoleGraph>();
 
     public static int Count => socialIDs.Count;
 
@@ -23,15 +24,20 @@ public static class SocialIDDatabase
             socialID.alignment = DatabaseFile.Enum(e, "alignment", EFactionAlignment.Neutral);
             socialID.startingFaction = ScriptableObject.CreateInstance<ScriptableObject>();
             socialID.startingFaction.name = (string)e.Attribute("faction") ?? "Neutral";
-            if (e.Attribute("role") != null)
+            string role = (string)e.Attribute("role");
+            if (role != null)
             {
-                socialID.npcRole = ScriptableObject.CreateInstance<RoleGraph>();
-                socialID.npcRole.name = (string)e.Attribute("role");
+                if (!roles.TryGetValue(role, out socialID.npcRole))
+                {
+                    socialID.npcRole = roles[role] = ScriptableObject.CreateInstance<RoleGraph>();
+                    socialID.npcRole.name = role;
+                }
             }
             socialID.proceduralMerchantType = DatabaseFile.Enum(e, "merchantType", EProceduralMerchantType.None);
             socialID.startingMoney = (int?)e.Attribute("startingMoney") ?? 0;
             socialID.startingItems.AddRange(DatabaseFile.List(e, "startingItems").Select(id => ItemDatabase.FindItemById(int.Parse(id))).Where(item => item));
             socialID.overridePeacrfulAIType = (bool?)e.Attribute("overridePeacefulAIType") ?? false;
+            socialID.peacefulAIType = DatabaseFile.Enum(e, "peacefulAIType", UnitAI_NewBasic.EPeacefulAIType.Wander);
             socialIDs[socialID.name] = socialID;
         }
     }
@@ -39,10 +45,17 @@ public static class SocialIDDatabase
     public static void Destroy()
     {
         socialIDs.Clear();
+        roles.Clear();
     }
 
     public static SocialIDEntity FindByName(string name)
     {
         return socialIDs.GetValueOrDefault(name);
+    }
+
+    /// <summary>The role that social ids name, or null.</summary>
+    public static RoleGraph FindRoleByName(string name)
+    {
+        return roles.GetValueOrDefault(name);
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// A named NPC identity: its personality and alignment, the avatar prefab spawned for it, the
 /// faction it starts in, its role, the goods it sells, its starting money and items and whether
-/// it overrides its peaceful AI. Loaded by SocialIDDatabase; its name is the
+/// it overrides its peaceful AI (with peacefulAIType). Loaded by SocialIDDatabase; its name is the
 /// identity's name.
 /// </summary>
 public class SocialIDEntity : ScriptableObject
@@ -20,4 +20,5 @@ public class SocialIDEntity : ScriptableObject
     public int startingMoney;
     public List<ItemEntity> startingItems = new List<ItemEntity>();
     public bool overridePeacrfulAIType;
+    public UnitAI_NewBasic.EPeacefulAIType peacefulAIType;
 }

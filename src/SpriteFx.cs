@@ -26,4 +26,10 @@ public class SpriteFx : Effect
             renderer.color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, alpha);
         }
     }
+
+    /// <summary>Plays the effect again from its entry state.</summary>
+    public void SetEntryState()
+    {
+        animator2D.SetEntryState();
+    }
 }

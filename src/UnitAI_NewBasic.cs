@@ -3,24 +3,79 @@ using Mirror;
 using UnityEngine;
 
 /// <summary>
-/// The AI base of NPC and monster units, beside the unit's UnitAvatar (Avatar). An NPC is given
-/// its social identity through SetSocialID: its id (socialID), shown name, personality (whom the
-/// unit attacks), alignment, role, merchant kind, and its starting money and items.
+/// The AI base of NPC and monster units, beside the unit's UnitAvatar (Avatar). On the server,
+/// each frame while the unit lives: it keeps a target, the nearest unit it is hostile to within
+/// sightRange (lost past loseSightRange, on death, when it can't be targeted or in peace mode),
+/// turns the unit's aim at it and keeps a path toward it, then runs OnAIUpdate_FoundEnemy; with no
+/// target it follows its leader (OnAIUpdate_FollowLeader) or idles (OnAIUpdate_PeacefulState,
+/// short random walks). Subclasses decide how to approach and when to attack. An NPC is given its
+/// social identity through SetSocialID: its id (socialID), shown name, personality (whom the unit
+/// attacks), alignment, role, merchant kind, and its starting money and items.
 /// </summary>
 public class UnitAI_NewBasic : NetworkBehaviour
 {
+    /// <summary>What an idle unit does without a target: short random walks, or standing.</summary>
+    public enum EPeacefulAIType
+    {
+        Wander,
+        Stand,
+    }
+
+    private const float PathCellSize = 0.5f;
+    private const int PathSearchLimit = 2000;
+
+    private static readonly List<UnitAI_NewBasic> allAIs = new List<UnitAI_NewBasic>();
+
     public string socialID;
     public LocalizedString socialName = new LocalizedString();
     public EFactionAlignment alignment;
     public string roleName = "";
     public EProceduralMerchantType merchantType;
     public readonly List<ItemEntity> items = new List<ItemEntity>();
+    public LocalizedString aggressiveGreeting;
+
+    [Header("Target")]
+    public float sightRange = 12f;
+    public float loseSightRange = 18f;
+    public EPeacefulAIType peacefulAIType = EPeacefulAIType.Wander;
+
+    /// <summary>Idle walking: a walk starts each time idleMoveTimer fills and lasts idleMovingTimer.</summary>
+    public Timer idleMoveTimer = new Timer(3f, true, false, true);
+    public Timer idleMovingTimer = new Timer(0.5f);
+    private bool isIdleMoving;
+
+    private readonly Timer pathTimer = new Timer(0.5f, true, true);
+    private readonly List<Vector3> path = new List<Vector3>();
+    private readonly Collider2D[] cellHits = new Collider2D[1];
+    private int pathIndex;
 
     public UnitAvatar Avatar { get; private set; }
+    public TopdownActor TopdownActor => Avatar ? Avatar.TopdownActor : null;
+    public UnitAvatar CurrentTarget { get; private set; }
+
+    /// <summary>Whether a path is known and not yet walked to its end.</summary>
+    public bool IsPathAvailable => pathIndex < path.Count;
+    public Vector3 CurrentPathNode => IsPathAvailable ? path[pathIndex] : transform.position;
 
     protected virtual void Awake()
     {
         Avatar = GetComponent<UnitAvatar>();
+        allAIs.Add(this);
+    }
+
+    protected virtual void Start()
+    {
+    }
+
+    protected virtual void OnDestroy()
+    {
+        allAIs.Remove(this);
+    }
+
+    /// <summary>The AI of the NPC whose social id is socialID, or null.</summary>
+    public static UnitAI_NewBasic FindByName(string socialID)
+    {
+        return allAIs.Find(ai => ai && ai.socialID == socialID);
     }
 
     public void SetSocialID(string socialID, string nameKey, EPersonality personality, EFactionAlignment alignment, string roleName, EProceduralMerchantType merchantType, int money, List<ItemEntity> startingItems)
@@ -38,4 +93,216 @@ public class UnitAI_NewBasic : NetworkBehaviour
             items.AddRange(startingItems);
         }
     }
+
+    /// <summary>The line the unit says when it first finds a target.</summary>
+    public void SetAggressiveGreeting(LocalizedString greeting)
+    {
+        aggressiveGreeting = greeting;
+    }
+
+    /// <summary>How this unit acts toward target, by their factions and this unit's personality.</summary>
+    public ERelationBehaviour GetRelation(UnitAvatar target)
+    {
+        return RuntimeFactionManager.Instance.GetRelationBehaviour(Avatar.faction, target.faction, Avatar.attackableTargetSelector);
+    }
+
+    #region AI update
+    protected virtual void Update()
+    {
+        if (!isServer || !Avatar || Avatar.IsDead)
+        {
+            return;
+        }
+
+        if (CurrentTarget && !IsValidTarget(CurrentTarget, loseSightRange))
+        {
+            CurrentTarget = null;
+            path.Clear();
+            Avatar.Stop();
+            OnLostTarget();
+        }
+        if (!CurrentTarget)
+        {
+            UnitAvatar found = FindTarget();
+            if (found)
+            {
+                CurrentTarget = found;
+                isIdleMoving = false;
+                pathTimer.Ratio = 1f;
+                OnFoundTarget(true);
+            }
+        }
+
+        if (CurrentTarget)
+        {
+            Avatar.Aim(GetAimPositionOnFoundEnemy());
+            if (pathTimer.Update(Time.deltaTime))
+            {
+                CalculatePath(GetPathDestinationOnFoundEnemy());
+            }
+            OnAIUpdate_FoundEnemy();
+        }
+        else if (Avatar.Leader)
+        {
+            OnAIUpdate_FollowLeader(Avatar.Leader);
+        }
+        else
+        {
+            OnAIUpdate_PeacefulState();
+        }
+    }
+
+    private bool IsValidTarget(UnitAvatar unit, float range)
+    {
+        return unit && unit != Avatar && !unit.IsDead && unit.canBeTarget > 0
+            && !(CombatManager.Instance && CombatManager.Instance.PeaceMode)
+            && Vector2.Distance(unit.transform.position, transform.position) <= range
+            && GetRelation(unit) == ERelationBehaviour.Hostile;
+    }
+
+    /// <summary>The nearest unit this one is hostile to, within sightRange.</summary>
+    private UnitAvatar FindTarget()
+    {
+        UnitAvatar nearest = null;
+        float nearestDistance = float.MaxValue;
+        foreach (UnitAvatar unit in UnitAvatar.AllUnits)
+        {
+            if (IsValidTarget(unit, sightRange))
+            {
+                float distance = Vector2.Distance(unit.transform.position, transform.position);
+                if (distance < nearestDistance)
+                {
+                    nearest = unit;
+                    nearestDistance = distance;
+                }
+            }
+        }
+        return nearest;
+    }
+
+    /// <summary>Runs each frame while the unit has a target; the base does nothing more.</summary>
+    protected virtual void OnAIUpdate_FoundEnemy()
+    {
+    }
+
+    /// <summary>Walks after the leader while farther than 3 units from it.</summary>
+    protected virtual void OnAIUpdate_FollowLeader(UnitAvatar leader)
+    {
+        Vector2 toLeader = leader.transform.position - transform.position;
+        if (toLeader.magnitude > 3f)
+        {
+            Avatar.Move(toLeader);
+        }
+        else
+        {
+            Avatar.Stop();
+        }
+    }
+
+    /// <summary>A wandering unit walks a short way in a random direction every few seconds.</summary>
+    protected virtual void OnAIUpdate_PeacefulState()
+    {
+        if (peacefulAIType != EPeacefulAIType.Wander)
+        {
+            return;
+        }
+        if (isIdleMoving)
+        {
+            if (idleMovingTimer.Update(Time.deltaTime))
+            {
+                isIdleMoving = false;
+                Avatar.Stop();
+            }
+        }
+        else if (idleMoveTimer.Update(Time.deltaTime))
+        {
+            isIdleMoving = true;
+            idleMovingTimer.SetTimer();
+            Avatar.Move(Random.insideUnitCircle.normalized);
+        }
+    }
+
+    protected virtual void OnFoundTarget(bool exMark)
+    {
+    }
+
+    protected virtual void OnLostTarget()
+    {
+    }
+
+    protected virtual Vector3 GetPathDestinationOnFoundEnemy()
+    {
+        return CurrentTarget.transform.position;
+    }
+
+    protected virtual Vector3 GetAimPositionOnFoundEnemy()
+    {
+        return CurrentTarget.transform.position;
+    }
+    #endregion
+
+    #region Path
+    /// <summary>
+    /// A path to destination around what blocks characters: straight when nothing is in the way,
+    /// else found over a grid of 0.5-unit cells; none when the search finds no way.
+    /// </summary>
+    public void CalculatePath(Vector3 destination)
+    {
+        path.Clear();
+        pathIndex = 0;
+        Vector2 start = transform.position;
+        Vector2 toDestination = (Vector2)destination - start;
+        if (!Physics2D.Raycast(start, toDestination.normalized, toDestination.magnitude, CombatManager.BlockCharacterLayerMask))
+        {
+            path.Add(destination);
+            return;
+        }
+
+        (int x, int y) goal = Cell(destination);
+        Dictionary<(int x, int y), (int x, int y)> cameFrom = new Dictionary<(int x, int y), (int x, int y)>();
+        Dictionary<(int x, int y), float> cost = new Dictionary<(int x, int y), float> { [Cell(start)] = 0f };
+        List<(int x, int y)> open = new List<(int x, int y)> { Cell(start) };
+        float Estimate((int x, int y) cell) => cost[cell] + System.MathF.Sqrt((goal.x - cell.x) * (goal.x - cell.x) + (goal.y - cell.y) * (goal.y - cell.y));
+        while (open.Count > 0 && cost.Count < PathSearchLimit)
+        {
+            open.Sort((a, b) => Estimate(a).CompareTo(Estimate(b)));
+            (int x, int y) current = open[0];
+            open.RemoveAt(0);
+            if (current == goal)
+            {
+                for ((int x, int y) cell = goal; cameFrom.ContainsKey(cell); cell = cameFrom[cell])
+                {
+                    path.Insert(0, new Vector3(cell.x * PathCellSize, cell.y * PathCellSize));
+                }
+                path[path.Count - 1] = destination;
+                return;
+            }
+            for (int dx = -1; dx <= 1; dx++)
+            {
+                for (int dy = -1; dy <= 1; dy++)
+                {
+                    (int x, int y) next = (current.x + dx, current.y + dy);
+                    float nextCost = cost[current] + System.MathF.Sqrt(dx * dx + dy * dy);
+                    if ((dx != 0 || dy != 0) && (!cost.TryGetValue(next, out float known) || nextCost < known)
+                        && (next == goal || Physics2D.OverlapCircleNonAlloc(new Vector2(next.x, next.y) * PathCellSize, PathCellSize * 0.5f, cellHits, CombatManager.BlockCharacterLayerMask) == 0))
+                    {
+                        cost[next] = nextCost;
+                        cameFrom[next] = current;
+                        open.Add(next);
+                    }
+                }
+            }
+        }
+    }
+
+    public void MoveNextPathNode()
+    {
+        pathIndex++;
+    }
+
+    private static (int x, int y) Cell(Vector2 position)
+    {
+        return (Mathf.RoundToInt(position.x / PathCellSize), Mathf.RoundToInt(position.y / PathCellSize));
+    }
+    #endregion
 }

@@ -1,19 +1,22 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 
 /// <summary>
 /// What units are made from: buff and debuff prefabs by ID (the prefabs registered under the
-/// resource folders "Buff" and "Debuff") and the boss hard-mode entries (key to the status effects
-/// they apply), read from Resources/Data/Units.xml.
+/// resource folders "Buff" and "Debuff"), the spawn entries that spawners name (their unit prefabs
+/// by resource path, super armor and social names) and the boss hard-mode entries (key to the
+/// status effects they apply), read from Resources/Data/Units.xml.
 /// </summary>
 public static class UnitDatabase
 {
     private static readonly Dictionary<string, CharacterBuff> buffs = new Dictionary<string, CharacterBuff>();
     private static readonly Dictionary<string, CharacterDebuff> debuffs = new Dictionary<string, CharacterDebuff>();
     private static readonly Dictionary<string, string[]> bossHardEffects = new Dictionary<string, string[]>();
+    private static readonly Dictionary<string, AvatarSpawnEntity> spawnEntities = new Dictionary<string, AvatarSpawnEntity>();
 
-    public static int Count => buffs.Count + debuffs.Count + bossHardEffects.Count;
+    public static int Count => buffs.Count + debuffs.Count + bossHardEffects.Count + spawnEntities.Count;
 
     public static void Initialize()
     {
@@ -31,6 +34,16 @@ public static class UnitDatabase
         {
             bossHardEffects[(string)e.Attribute("id")] = DatabaseFile.List(e, "effects");
         }
+        foreach (XElement e in DatabaseFile.Load("Units").Elements("Spawn"))
+        {
+            AvatarSpawnEntity entity = DatabaseFile.Create<AvatarSpawnEntity>(e);
+            entity.spawnTargets = DatabaseFile.List(e, "prefabs").Select(Resources.Load<GameObject>).ToArray();
+            entity.superArmorPercent = (int?)e.Attribute("superArmor") ?? 0;
+            entity.canHaveSocialId = (bool?)e.Attribute("socialId") ?? false;
+            entity.randomNames.AddRange(DatabaseFile.List(e, "names").Select(key => new LocalizedString(key)));
+            entity.randomAggressiveGreetings.AddRange(DatabaseFile.List(e, "greetings").Select(key => new LocalizedString(key)));
+            spawnEntities[entity.name] = entity;
+        }
     }
 
     public static void Destroy()
@@ -38,6 +51,13 @@ public static class UnitDatabase
         buffs.Clear();
         debuffs.Clear();
         bossHardEffects.Clear();
+        spawnEntities.Clear();
+    }
+
+    /// <summary>The spawn entry of that name, or null.</summary>
+    public static AvatarSpawnEntity GetSpawnEntity(string name)
+    {
+        return name == null ? null : spawnEntities.GetValueOrDefault(name);
     }
 
     public static CharacterBuff GetBuff(string id)

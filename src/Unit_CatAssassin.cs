@@ -149,12 +149,12 @@ public class Unit_CatAssassin : UnitAvatar
         List<FSMTransitionMetadata> base_t = base.SetAnimationTransition();
         // Units only move between IDLE and JUMP through IsJumping, which is only assigned in
         // RpcSetJump.
-        base_t.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => IsAvailableMoveByInput, false)));
-        base_t.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => !IsAvailableMoveByInput, false)));
-        base_t.Add(new FSMTransitionMetadata("MOVE", "JUMP", new FSMTransitionCriteria(() => IsJumping, false)));
-        base_t.Add(new FSMTransitionMetadata("IDLE", "JUMP", new FSMTransitionCriteria(() => IsJumping, false)));
-        base_t.Add(new FSMTransitionMetadata("JUMP", "ATTACK", new FSMTransitionCriteria(() => attackAnimationTrigger.IsTriggered(), false)));
-        base_t.Add(new FSMTransitionMetadata("ATTACK", "IDLE", new FSMTransitionCriteria(() => TopdownRigidbody.IsGrounded, true)));
+        base_t.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => IsAvailableMoveByInput), false));
+        base_t.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => !IsAvailableMoveByInput), false));
+        base_t.Add(new FSMTransitionMetadata("MOVE", "JUMP", new FSMTransitionCriteria(() => IsJumping), false));
+        base_t.Add(new FSMTransitionMetadata("IDLE", "JUMP", new FSMTransitionCriteria(() => IsJumping), false));
+        base_t.Add(new FSMTransitionMetadata("JUMP", "ATTACK", new FSMTransitionCriteria(() => attackAnimationTrigger.IsTriggered()), false));
+        base_t.Add(new FSMTransitionMetadata("ATTACK", "IDLE", new FSMTransitionCriteria(() => TopdownRigidbody.IsGrounded), true));
 
         return base_t;
     }

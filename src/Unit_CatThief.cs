@@ -101,14 +101,14 @@ public class Unit_CatThief : UnitAvatar
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {
         List<FSMTransitionMetadata> base_t = base.SetAnimationTransition();
-        base_t.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => IsAvailableMoveByInput, false)));
-        base_t.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => !IsAvailableMoveByInput, false)));
-        base_t.Add(new FSMTransitionMetadata("MOVE", "JUMP", new FSMTransitionCriteria(() => jumpingAnimation, false)));
-        base_t.Add(new FSMTransitionMetadata("IDLE", "JUMP", new FSMTransitionCriteria(() => jumpingAnimation, false)));
+        base_t.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => IsAvailableMoveByInput), false));
+        base_t.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => !IsAvailableMoveByInput), false));
+        base_t.Add(new FSMTransitionMetadata("MOVE", "JUMP", new FSMTransitionCriteria(() => jumpingAnimation), false));
+        base_t.Add(new FSMTransitionMetadata("IDLE", "JUMP", new FSMTransitionCriteria(() => jumpingAnimation), false));
         // The swing starts on landing rather than on a timer; ATTACK returns to IDLE
         // unconditionally.
-        base_t.Add(new FSMTransitionMetadata("JUMP", "ATTACK", new FSMTransitionCriteria(() => TopdownRigidbody.IsGrounded, false)));
-        base_t.Add(new FSMTransitionMetadata("ATTACK", "IDLE", new FSMTransitionCriteria(() => true, true)));
+        base_t.Add(new FSMTransitionMetadata("JUMP", "ATTACK", new FSMTransitionCriteria(() => TopdownRigidbody.IsGrounded), false));
+        base_t.Add(new FSMTransitionMetadata("ATTACK", "IDLE", new FSMTransitionCriteria(() => true), true));
 
         return base_t;
     }

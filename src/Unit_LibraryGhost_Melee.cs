@@ -22,11 +22,14 @@ public class Unit_LibraryGhost_Melee : UnitAvatar
 
     [SyncVar]
     public bool isThrow;
+    public bool NetworkisThrow { get => isThrow; set => isThrow = value; }
 
     [SyncVar]
     public Vector2 chairTargetPos = Vector2.zero;
+    public Vector2 NetworkchairTargetPos { get => chairTargetPos; set => chairTargetPos = value; }
     [SyncVar]
     public Vector2 chairPos = Vector2.zero;
+    public Vector2 NetworkchairPos { get => chairPos; set => chairPos = value; }
     [Header("Charge")] 
     public MeleeCollision collisionPrefab;
     /// <summary>
@@ -36,6 +39,7 @@ public class Unit_LibraryGhost_Melee : UnitAvatar
 
     [SyncVar]
     public bool isCharging;
+    public bool NetworkisCharging { get => isCharging; set => isCharging = value; }
     
     
     private UI_AOEWarning_MeleeAttackLine warningInstance;

@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using Mirror;
+using UnityEngine;
+
+/// <summary>
+/// A melee soldier. StartAttack (server) stops it and turns it to its aim; every client shows a
+/// warning strip that way for attackWarningTime, then the server swings fireData (the attacker
+/// dashing as the fire data says) and the soldier recovers for attackRecoverTime before it is
+/// Idle again. A hit that staggers it, or its death, cancels the attack.
+/// </summary>
+public class Unit_Soldier : UnitAvatar
+{
+    [Header("Soldier")]
+    public NewWeaponFireData fireData;
+    public float attackWarningTime = 0.5f;
+    public float attackRecoverTime = 0.5f;
+
+    private readonly Timer attackTimer = new Timer(0f, false);
+    private readonly Trigger attackAnimationTrigger = new Trigger();
+    private Vector2 attackDir;
+    private UI_AOEWarning_MeleeAttackLine attackWarning;
+
+    public USSoldierState CurrentState { get; private set; }
+    public bool IsAttacking => CurrentState != USSoldierState.Idle;
+
+    protected override void Update()
+    {
+        base.Update();
+        if (!isServer || CurrentState == USSoldierState.Idle || !attackTimer.Update(Time.deltaTime))
+        {
+            return;
+        }
+
+        if (attackPhase == EMonsterAttackPhase.Ready)
+        {
+            attackPhase = EMonsterAttackPhase.EndOfAttack;
+            if (fireData)
+            {
+                fireData.CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", false, this,
+                    transform.position, transform.position + (Vector3)attackDir * 3f, TopdownActor ? TopdownActor.CenterYPos : 0f);
+                if (fireData.attackDashTime > 0f)
+                {
+                    SetAttackDash(attackDir * fireData.attackDashSpeed, EAttackDashCurveType.Deceleration, fireData.attackDashTime);
+                }
+            }
+            attackTimer.time = attackRecoverTime;
+            attackTimer.SetTimer();
+        }
+        else
+        {
+            EndAttack();
+        }
+    }
+
+    public override List<FSMTransitionMetadata> SetAnimationTransition()
+    {
+        List<FSMTransitionMetadata> list = base.SetAnimationTransition();
+        list.Add(new FSMTransitionMetadata("IDLE", "MOVE", () => IsAvailableMoveByInput));
+        list.Add(new FSMTransitionMetadata("MOVE", "IDLE", () => !IsAvailableMoveByInput));
+        list.Add(new FSMTransitionMetadata("IDLE", "ATTACK", attackAnimationTrigger.IsTriggered));
+        list.Add(new FSMTransitionMetadata("MOVE", "ATTACK", attackAnimationTrigger.IsTriggered));
+        list.Add(new FSMTransitionMetadata("ATTACK", "IDLE", () => !IsAttacking, true));
+        return list;
+    }
+
+    public override void CancelCurrentAction()
+    {
+        base.CancelCurrentAction();
+        EndAttack();
+    }
+
+    protected override void OnRpcCancelCurrentAction()
+    {
+        base.OnRpcCancelCurrentAction();
+        if (attackWarning && attackWarning.IsSpawned)
+        {
+            attackWarning.Despawn();
+        }
+        attackWarning = null;
+    }
+
+    public void StartAttack()
+    {
+        if (IsAttacking || IsDead)
+        {
+            return;
+        }
+
+        CurrentState = USSoldierState.Attack;
+        attackPhase = EMonsterAttackPhase.Ready;
+        CanMove = false;
+        steeringSpeed = 0f;
+        Stop();
+        attackDir = (CurrentLookingPosition - (Vector2)transform.position).normalized;
+        attackTimer.time = attackWarningTime;
+        attackTimer.SetTimer();
+        RpcStartAttack(attackDir);
+    }
+
+    [ClientRpc]
+    private void RpcStartAttack(Vector2 direction)
+    {
+        attackAnimationTrigger.SetValue(true);
+        if (fireData && (!CombatManager.Instance || CombatManager.Instance.CheckAttackWarningVisible(this)))
+        {
+            float angle = BratavexUtility.GetAngleFromVector(direction);
+            Vector2 size = fireData.GetProjectileSize(angle);
+            attackWarning = AOEWarningFactory.CreateAoe_MeleeAttackLine(transform.position, new Vector2(size.x, fireData.CalculateAttackDashDistance() + size.y),
+                angle, attackWarningTime, 0.5f, AOEWarningFactory.HostileWarningColor);
+        }
+    }
+
+    private void EndAttack()
+    {
+        if (IsAttacking)
+        {
+            CurrentState = USSoldierState.Idle;
+            attackPhase = EMonsterAttackPhase.None;
+            CanMove = true;
+            steeringSpeed = 1f;
+        }
+    }
+}
