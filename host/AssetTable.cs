@@ -1,7 +1,9 @@
 // The engine's assets for the start and the tests: the prefabs the game loads by path or spawns, and
 // the first scene's objects, built from the plain table Assets.txt (its head says how to read it).
 // A prefab is registered under its path (Resources.Load) and waits under an inactive holder, so it
-// never wakes; a scene object wakes once all of them hold their values, in the table's order.
+// never wakes; a scene object wakes once all of them hold their values, in the table's order. A
+// prop saved as XML by the map editor (IXml) takes its "xml=" settings once the scene is awake,
+// as the databases its settings name are loaded then.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +11,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Mirror;
 using UnityEngine;
 using UnityEngine.Events;
@@ -20,12 +23,14 @@ public static class AssetTable
 
     static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
     static readonly List<(Component component, string root, string field, string value)> values = new List<(Component, string, string, string)>();
+    static readonly List<(IXml component, string xml)> imports = new List<(IXml, string)>();
 
     /// <summary>Builds the table's prefabs and scene objects; the scene's NetworkManager gets the player and the spawnable prefabs.</summary>
     public static void Build()
     {
         Objects.Clear();
         values.Clear();
+        imports.Clear();
         GameObject holder = new GameObject("Prefabs");
         holder.SetActive(false);
         List<GameObject> sceneRoots = new List<GameObject>(), spawnable = new List<GameObject>();
@@ -83,7 +88,8 @@ public static class AssetTable
                 foreach (string token in tokens.Skip(1))
                 {
                     int eq = token.IndexOf('=');
-                    values.Add((component, root, token.Substring(0, eq), token.Substring(eq + 1).Trim('"')));
+                    if (token.StartsWith("xml=")) imports.Add(((IXml)component, token.Substring(eq + 1).Trim('"')));
+                    else values.Add((component, root, token.Substring(0, eq), token.Substring(eq + 1).Trim('"')));
                 }
             }
         }
@@ -96,6 +102,7 @@ public static class AssetTable
             manager.spawnPrefabs.AddRange(spawnable);
         }
         foreach (GameObject go in sceneRoots) go.SetActive(true);
+        foreach ((IXml component, string xml) in imports) component.Import(XElement.Parse("<settings>" + xml + "</settings>"));
     }
 
     /// <summary>The table's object at path, or its component T.</summary>
@@ -175,9 +182,28 @@ public static class AssetTable
         }
     }
 
+    /// <summary>The parts of value between the separators outside parentheses, so plain data can nest.</summary>
+    static List<string> Split(string value, char separator)
+    {
+        List<string> parts = new List<string>();
+        int depth = 0, start = 0;
+        for (int i = 0; i <= value.Length; i++)
+        {
+            if (i == value.Length || value[i] == separator && depth == 0)
+            {
+                parts.Add(value.Substring(start, i - start));
+                start = i + 1;
+            }
+            else if (value[i] == '(') depth++;
+            else if (value[i] == ')') depth--;
+        }
+        return parts;
+    }
+
     /// <summary>
     /// A value of the field's type: numbers, booleans, text, enum names, "x,y[,z]" vectors and colours,
-    /// a LocalizedString's key, lists and arrays as "a;b", plain data as "(field=value,...)", and
+    /// a LocalizedString's key, lists and arrays as "a;b", plain data as "(field=value,...)" (nesting,
+    /// vectors inside it as "(x=..,y=..)"), and
     /// objects by their table path ("." and "./child" within the entry's own root).
     /// </summary>
     static object Parse(Type type, string value, string root)
@@ -186,7 +212,7 @@ public static class AssetTable
         if (type.IsEnum) return Enum.Parse(type, value);
         if (type.IsPrimitive) return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         if (type == typeof(LocalizedString)) return new LocalizedString(value);
-        if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Color))
+        if ((type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Color)) && !value.StartsWith("("))
         {
             float[] n = value.Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             if (type == typeof(Color)) return new Color(n[0], n[1], n[2], n.Length > 3 ? n[3] : 1f);
@@ -196,7 +222,7 @@ public static class AssetTable
         if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
         {
             Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-            object[] items = value.Split(';').Select(item => Parse(element, item, root)).ToArray();
+            object[] items = Split(value, ';').Select(item => Parse(element, item, root)).ToArray();
             IList list = type.IsArray ? Array.CreateInstance(element, items.Length) : (IList)Activator.CreateInstance(type);
             for (int i = 0; i < items.Length; i++)
             {
@@ -207,9 +233,9 @@ public static class AssetTable
         }
         if (value.StartsWith("("))
         {
-            // a [Serializable] class or struct: (field=value,...)
-            object data = Activator.CreateInstance(type);
-            foreach (string pair in value.Trim('(', ')').Split(','))
+            // a [Serializable] class or struct, or a ScriptableObject asset: (field=value,...)
+            object data = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Activator.CreateInstance(type);
+            foreach (string pair in Split(value.Substring(1, value.Length - 2), ','))
             {
                 FieldInfo field = type.GetField(pair.Substring(0, pair.IndexOf('=')));
                 field.SetValue(data, Parse(field.FieldType, pair.Substring(pair.IndexOf('=') + 1), root));

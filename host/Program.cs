@@ -103,7 +103,7 @@ public static class Program
         return GameCamera.Instance.Observer;
     }
 
-    /// <summary>One controller command: move X Y, aim X Y, press/hold/release ACTION, wait N, click NAME or status.</summary>
+    /// <summary>One controller command: move X Y, aim X Y, press/hold/release ACTION, wait N, click NAME, status or units.</summary>
     static void Command(string line, PlayerInputController input)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -125,6 +125,7 @@ public static class Program
                 break;
             case "wait": EngineLoop.RunFrames(int.Parse(words[1]), Frame); break;
             case "status": Console.WriteLine(Status()); break;
+            case "units": Console.WriteLine(Units()); break;
             case "click":
                 Button button = GameObject.Find(string.Join(" ", words.Skip(1)))?.GetComponent<Button>();
                 if (button && button.interactable) button.onClick.Invoke();
@@ -142,6 +143,14 @@ public static class Program
         string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity}"));
         return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
             + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}]";
+    }
+
+    /// <summary>One line: the other units alive within 20 units of the avatar, with HP and position.</summary>
+    public static string Units()
+    {
+        Vector3 position = GameCamera.Instance.Observer.transform.position;
+        return "Units [" + string.Join(", ", CombatManager.Instance.AllCreatures.Where(u => !(u is PlayerAvatar) && Vector3.Distance(u.transform.position, position) < 20f)
+            .Select(u => $"{u.name.Replace("(Clone)", "")} {u.hp}/{u.MaxHp} at {u.transform.position}{(u.attackPhase != EMonsterAttackPhase.None ? " attacking" : "")}")) + "]";
     }
 
     static string FloorName(string guid)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Mirror;
 using UnityEngine;
 
@@ -6,7 +7,9 @@ using UnityEngine;
 /// The component of a floor prefab: the floor's threat, reward event and whether it has an
 /// exploration area, which stages read when they lay out a map. DungeonManager instantiates it for
 /// a FloorData, Connects the data and then requests the generation, which names the floor, gives
-/// its props their random ids from the floor's seed, opens its hidden rooms (a hidden rift of the
+/// its props their random ids from the floor's seed, gives its battle zones their monster groups
+/// and the stage's enemy bonuses, has its reward spawners place the reward of its event (the
+/// node's, which Connect takes over), opens its hidden rooms (a hidden rift of the
 /// main area linked to one inside the room, for each hidden room the data gives) and marks it
 /// generated (GenerateSuccess) so that travelling players can be put at its spawn points.
 /// Every live floor is listed in FloorGenerators.
@@ -76,6 +79,7 @@ public class FloorGenerator : NetworkBehaviour
     {
         DataOnServer = data;
         guid = data.guid;
+        floorMainEventType = data.mainEventType;
         this.seed = seed;
         this.itemBoxRoll = itemBoxRoll;
         this.pocketRoll = pocketRoll;
@@ -95,6 +99,16 @@ public class FloorGenerator : NetworkBehaviour
             {
                 prop.SetRandomID(rand.Next());
             }
+            StageEntity stage = DungeonManager.Instance.FindStage(DataOnServer.stageName);
+            foreach (BattleZone zone in GetComponentsInChildren<BattleZone>(true))
+            {
+                zone.SetSpawnData(this, PickSpawnPhases(zone.phaseCount, rand), DataOnServer.disturbance, 0, stage ? stage.additionalHP : 0,
+                    stage ? stage.additionalATK : 0, stage ? stage.additionalDEF + DungeonManager.Instance.GetHardModeDefense(stage.name) : 0);
+            }
+            foreach (NodeBasedRewardSpawner reward in GetComponentsInChildren<NodeBasedRewardSpawner>(true))
+            {
+                reward.SpawnReward(this, rand);
+            }
             BreakableProp_HiddenPortal[] rifts = GetComponentsInChildren<BreakableProp_HiddenPortal>(true);
             BreakableProp_HiddenPortal[] origins = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromOriginToTarget);
             BreakableProp_HiddenPortal[] rooms = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromTargetToOrigin);
@@ -105,6 +119,25 @@ public class FloorGenerator : NetworkBehaviour
             }
         }
         GenerateSuccess = true;
+    }
+
+    /// <summary>
+    /// Monster groups of the stage for this floor's battle, drawn with rand until they hold at
+    /// least phaseCount phases: the groups of the floor's difficulty (one more with the
+    /// DIFFICULTY_UP disturbance), else of the highest difficulty below it.
+    /// </summary>
+    private List<MonsterSpawnPhases> PickSpawnPhases(int phaseCount, System.Random rand)
+    {
+        List<MonsterSpawnPhases> groups = UnitDatabase.GetSpawnPhases(DataOnServer.stageName);
+        int difficulty = DataOnServer.difficulty + (DataOnServer.disturbance == "DIFFICULTY_UP" ? 1 : 0);
+        int nearest = groups.Where(g => g.difficulty <= difficulty).Select(g => g.difficulty).DefaultIfEmpty(-1).Max();
+        groups = groups.Where(g => g.difficulty == nearest).ToList();
+        List<MonsterSpawnPhases> picked = new List<MonsterSpawnPhases>();
+        while (groups.Count > 0 && picked.Sum(g => g.phases.Count) < phaseCount)
+        {
+            picked.Add(groups.GetRandom(rand));
+        }
+        return picked;
     }
 
     /// <summary>

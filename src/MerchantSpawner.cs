@@ -11,6 +11,7 @@ public class MerchantSpawner : NetworkBehaviour, IRandomID
 
     [SyncVar(hook = nameof(HookEmptyMatSpawned))]
     public bool emptyMatSpawned = false;
+    public bool NetworkemptyMatSpawned { get => emptyMatSpawned; set { bool old = emptyMatSpawned; emptyMatSpawned = value; if (old != value) HookEmptyMatSpawned(old, value); } }
 
     public int RandomID { get; private set; }
 
@@ -38,7 +39,7 @@ public class MerchantSpawner : NetworkBehaviour, IRandomID
         {
             if (DungeonManager.Instance && DungeonManager.Instance.dungeonEnvironment.TryGetValue("RedMerchant", out int count) && count > 0)
             {
-                emptyMatSpawned = true;
+                NetworkemptyMatSpawned = true;
             }
             else
             {

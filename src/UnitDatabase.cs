@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// What units are made from: buff and debuff prefabs by ID (the prefabs registered under the
 /// resource folders "Buff" and "Debuff"), the spawn entries that spawners name (their unit prefabs
-/// by resource path, super armor and social names) and the boss hard-mode entries (key to the
+/// by resource path, super armor and social names), the monster groups of each stage's battles
+/// (their difficulty and phases, each phase's clear rule and units) and the boss hard-mode entries (key to the
 /// status effects they apply), read from Resources/Data/Units.xml.
 /// </summary>
 public static class UnitDatabase
@@ -15,6 +16,7 @@ public static class UnitDatabase
     private static readonly Dictionary<string, CharacterDebuff> debuffs = new Dictionary<string, CharacterDebuff>();
     private static readonly Dictionary<string, string[]> bossHardEffects = new Dictionary<string, string[]>();
     private static readonly Dictionary<string, AvatarSpawnEntity> spawnEntities = new Dictionary<string, AvatarSpawnEntity>();
+    private static readonly List<(string stage, MonsterSpawnPhases group)> spawnGroups = new List<(string, MonsterSpawnPhases)>();
 
     public static int Count => buffs.Count + debuffs.Count + bossHardEffects.Count + spawnEntities.Count;
 
@@ -44,6 +46,18 @@ public static class UnitDatabase
             entity.randomAggressiveGreetings.AddRange(DatabaseFile.List(e, "greetings").Select(key => new LocalizedString(key)));
             spawnEntities[entity.name] = entity;
         }
+        foreach (XElement e in DatabaseFile.Load("Units").Elements("Phases"))
+        {
+            MonsterSpawnPhases group = new MonsterSpawnPhases { difficulty = (int?)e.Attribute("difficulty") ?? 0, ambush = (bool?)e.Attribute("ambush") ?? false };
+            foreach (XElement p in e.Elements("Phase"))
+            {
+                MonsterSpawnPhase phase = new MonsterSpawnPhase { clearType = DatabaseFile.Enum(p, "clear", SpawnPhaseClearType.CLEAR) };
+                phase.spawnDatas.AddRange(p.Elements("Unit").Select(u => new MonsterSpawnData(GetSpawnEntity((string)u.Attribute("id")), (int?)u.Attribute("count") ?? 1,
+                    Vector2.zero, 0f, EMonsterType.Normal) { moneyDropPercent = (int?)u.Attribute("money") ?? 0 }));
+                group.phases.Add(phase);
+            }
+            spawnGroups.Add(((string)e.Attribute("stage"), group));
+        }
     }
 
     public static void Destroy()
@@ -52,6 +66,13 @@ public static class UnitDatabase
         debuffs.Clear();
         bossHardEffects.Clear();
         spawnEntities.Clear();
+        spawnGroups.Clear();
+    }
+
+    /// <summary>The monster groups of the stage's battles.</summary>
+    public static List<MonsterSpawnPhases> GetSpawnPhases(string stageName)
+    {
+        return spawnGroups.Where(g => g.stage == stageName).Select(g => g.group).ToList();
     }
 
     /// <summary>The spawn entry of that name, or null.</summary>
