@@ -180,7 +180,7 @@ public class BattleZone : NetworkBehaviour, IXml
         System.Random random = new System.Random(clientID);
 
         bool hasReward = false;
-        if (rewardPrefabs.Count > 0 && random.NextDouble() > rewardChance)
+        if (rewardPrefabs.Count > 0 && random.NextDouble() < rewardChance)
         {
             hasReward = true;
             var prefab = rewardPrefabs.GetRandom(random);

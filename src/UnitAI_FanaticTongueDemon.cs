@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class UnitAI_FanaticTongueDemon : UnitAI_NewBasic
 {
-    public float tryAttackRange = 3f;
+    public float tryAttackRange = 2f;
     public Timer tryAttackTimer = new Timer(3f);
 
     private Unit_FanaticTongueDemon tongueDemon;

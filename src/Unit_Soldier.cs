@@ -4,9 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// A melee soldier. StartAttack (server) stops it and turns it to its aim; every client shows a
-/// warning strip that way for attackWarningTime, then the server swings fireData (the attacker
-/// dashing as the fire data says) and the soldier recovers for attackRecoverTime before it is
-/// Idle again. A hit that staggers it, or its death, cancels the attack.
+/// warning strip that way for attackWarningTime, then the server swings fireData (after dashing
+/// along the aim first when the fire data has a dash: a charge) and the soldier recovers for
+/// attackRecoverTime before it is Idle again. A hit that staggers it, or its death, cancels the attack.
 /// </summary>
 public class Unit_Soldier : UnitAvatar
 {
@@ -31,17 +31,20 @@ public class Unit_Soldier : UnitAvatar
             return;
         }
 
-        if (attackPhase == EMonsterAttackPhase.Ready)
+        if (attackPhase == EMonsterAttackPhase.Ready && fireData && fireData.attackDashTime > 0f)
+        {
+            attackPhase = EMonsterAttackPhase.Fire;
+            SetAttackDash(attackDir * fireData.attackDashSpeed, EAttackDashCurveType.Deceleration, fireData.attackDashTime);
+            attackTimer.time = fireData.attackDashTime;
+            attackTimer.SetTimer();
+        }
+        else if (attackPhase == EMonsterAttackPhase.Ready || attackPhase == EMonsterAttackPhase.Fire)
         {
             attackPhase = EMonsterAttackPhase.EndOfAttack;
             if (fireData)
             {
                 fireData.CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", false, this,
                     transform.position, transform.position + (Vector3)attackDir * 3f, TopdownActor ? TopdownActor.CenterYPos : 0f);
-                if (fireData.attackDashTime > 0f)
-                {
-                    SetAttackDash(attackDir * fireData.attackDashSpeed, EAttackDashCurveType.Deceleration, fireData.attackDashTime);
-                }
             }
             attackTimer.time = attackRecoverTime;
             attackTimer.SetTimer();

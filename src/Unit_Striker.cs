@@ -96,8 +96,8 @@ public class Unit_Striker : UnitAvatar
 
 	public void BeginRunAnimation()
     {
-		// Proceeds only while the phase is None, so the hit is created once per run.
-		if (attackPhase == EMonsterAttackPhase.None)
+		// Proceeds only while the phase is Ready (set by StartAttack), so the hit is created once per run.
+		if (attackPhase == EMonsterAttackPhase.Ready)
 		{
 			attackPhase = EMonsterAttackPhase.Fire;
 			runningIntervalTimer.SetTimer(999);

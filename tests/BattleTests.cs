@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// U01-U04, U07-U09, U11, U13 the spawners, arenas and battle props on the floors of the table;
+/// U15, U21 the enemies of Units/ finding, warning and attacking the avatar, and dying. The
+/// avatar's weapon (issue 10) and the clips' events are not here yet: a kill is a hit applied as
+/// a weapon's would, and an attack's clip events are called as its clip would.
+/// </summary>
+public class BattleTests : EngineTest
+{
+    readonly PlayerAvatar avatar;
+
+    public BattleTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+    }
+
+    /// <summary>The floor prefab spawned and generated as DungeonManager.FloorAlloc does, for a Tower1 node.</summary>
+    static FloorGenerator Floor(string name, EFloorMainEventType mainEvent = EFloorMainEventType.Unknown)
+    {
+        GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
+        FloorGenerator floor = go.GetComponent<FloorGenerator>();
+        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", mainEventType = mainEvent }, 7, 0, 0);
+        NetworkServer.Spawn(go);
+        floor.NetworkrequestGeneration = true;
+        return floor;
+    }
+
+    static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
+
+    static UnitAvatar[] Enemies() => CombatManager.Instance.AllCreatures.Where(u => u.faction == "Monster").ToArray();
+
+    void Kill(UnitAvatar unit) => unit.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", unit.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+
+    /// <summary>Kills every enemy there is, again as new ones come, until done says the battle is over.</summary>
+    void FightUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 40 && !done(); i++)
+        {
+            Array.ForEach(Enemies(), Kill);
+            Run(1f);
+        }
+        Assert.True(done());
+    }
+
+    [Theory]
+    [InlineData(1f, 1)]
+    [InlineData(0f, 0)]
+    public void ZoneAmbushSpawnsPhaseByPhaseAndClearsIntoStairsAndReward(float rewardChance, int rewards)
+    {
+        FloorGenerator floor = Floor("Tower1_Battle1");
+        BattleZone zone = floor.GetComponentInChildren<BattleZone>();
+        zone.rewardChance = rewardChance;
+        Run(1f);
+        Assert.Empty(Enemies());
+
+        avatar.transform.position = zone.transform.position;
+        Run(1f);
+        Assert.True(zone.spawner.isSpawned && avatar.IsInBattle);
+        Assert.True(UIManager.Instance.GetElement<UI_BattleAlert>().IsOpened);
+        UnitAvatar[] first = Enemies();
+        Assert.NotEmpty(first);
+
+        // The first phase (FEWREMAINING) lets the next come with one of its units still standing.
+        Array.ForEach(first.Skip(1).ToArray(), Kill);
+        Run(1.5f);
+        Assert.Contains(Enemies(), unit => !first.Contains(unit));
+
+        FightUntil(() => zone.spawner.isCleared);
+        Run(0.5f);
+        Assert.True(zone.stairAfterClear.gameObject.activeSelf && floor.isQuestObjectiveCompleted && !avatar.IsInBattle);
+        Assert.Equal(rewards, floor.floorRelatedNetworkObjects.Count(o => o && o.GetComponent<DiceSpawner>()));
+    }
+
+    [Fact]
+    public void TrapsBlastTheirRectanglesWhileTheZoneFights()
+    {
+        BattleZone zone = Floor("Tower1_Battle1").GetComponentInChildren<BattleZone>();
+        avatar.transform.position = zone.transform.position + new Vector3(-4, -3);
+        int blasts = 0;
+        avatar.OnDamagedServerside += hit => blasts += hit.id == "WideAreaExplosion" && hit.damage == 10 ? 1 : 0;
+        Run(10.5f);
+        Assert.Equal(1, blasts);
+        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning_Rectangle>(true), w => w.size == new Vector2(3, 8));
+    }
+
+    [Fact]
+    public void AmbushSpawnerAndGateSpawnerClearTheirPhasesTheAmbushDroppingSephirite()
+    {
+        FloorGenerator floor = Floor("Tower1_HardBattle1");
+        EnemySpawner ambush = floor.GetComponentInChildren<EnemySpawner>();
+        avatar.transform.position = ambush.transform.position;
+        Run(1f);
+        Assert.True(ambush.playerPrevent);
+        FightUntil(() => ambush.isMapElementUsed);
+        Run(1f);
+        Sephirite reward = NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Single(s => s);
+        Assert.Equal(avatar.connectionToClient, reward.connectionToClient);
+
+        CommonEnemySpawner gate = floor.GetComponentInChildren<CommonEnemySpawner>();
+        bool cleared = false;
+        gate.OnClear += () => cleared = true;
+        gate.ServerBattleBegin();
+        Run(2f);
+        Assert.Single(Enemies());
+        FightUntil(() => cleared);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void MerchantStandsWhereItsSpawnerIsUnlessTheRedMerchantCame(bool redMerchant)
+    {
+        if (redMerchant)
+        {
+            DungeonManager.Instance.dungeonEnvironment["RedMerchant"] = 1;
+        }
+        SocialAvatarSpawer spawner = Floor("Tower1_Shop").GetComponentInChildren<SocialAvatarSpawer>();
+        Run(0.5f);
+        Assert.Equal(!redMerchant, spawner.SpawnedCharacter);
+        Assert.Equal(redMerchant, spawner.GetComponent<MerchantSpawner>().emptyMatSpawned && spawner.transform.Find("EmptyMat(Clone)") != null);
+        if (!redMerchant)
+        {
+            Assert.Equal(spawner.transform.position, spawner.SpawnedCharacter.transform.position);
+            Assert.Equal("Merchant_Duck", spawner.SpawnedCharacter.socialID);
+        }
+    }
+
+    [Fact]
+    public void RewardRoomsPlaceTheirPropsAndTheTravelerStands()
+    {
+        FloorGenerator floor = Floor("Tower1_Battle2", EFloorMainEventType.EXP);
+        Run(0.1f);
+        Vector3 room = floor.GetComponentInChildren<NodeBasedRewardSpawner>().transform.position;
+        Assert.Contains(floor.floorRelatedNetworkObjects, o => o.name == "EXPChest(Clone)" && o.transform.position == room);
+        Vector3 door = floor.GetComponentInChildren<DoorChoiceRoomRewardSpawner>().transform.position;
+        string[] props = { "AltarOfEnchant_Dual(Clone)", "SephiriteSpawner-StoneTablet(Clone)", "MaxHPDispenser(Clone)", "EXPChest(Clone)" };
+        Assert.Single(NetworkServer.spawned.Values, i => i.transform.position == door && props.Contains(i.name));
+        Assert.Equal("Traveler_Cat", floor.GetComponentInChildren<SocialAvatarSpawer>().SpawnedCharacter.socialID);
+    }
+
+    [Fact]
+    public void DiceSpawnerGivesEachPlayerTheirDiceOnceAndTheHiveBreaks()
+    {
+        GameObject dispenser = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prop/DiceSpawner"), avatar.transform.position, Quaternion.identity);
+        NetworkServer.Spawn(dispenser);
+        Interactable interactable = dispenser.GetComponent<Interactable>();
+        interactable.Interactive(avatar.gameObject);
+        interactable.Interactive(avatar.gameObject);
+        Dice[] dice = NetworkServer.spawned.Values.Select(i => i.GetComponent<Dice>()).Where(d => d).ToArray();
+        Assert.Equal(2, dice.Length);
+        Assert.All(dice, d => Assert.Equal(avatar, d.target));
+
+        MushroomHive hive = Floor("Tower1_Battle1").GetComponentInChildren<MushroomHive>();
+        Run(0.1f);
+        hive.GetComponent<BreakableProp>().ApplyDamage(DamageInstance.GetDamage(avatar, "Test", hive.transform.position, -1, 99, EDamageType.Normal, EDamageFromType.DirectAttack));
+        Run(0.1f);
+        Assert.All(hive.mushrooms, m => Assert.Equal("BROKEN", m.CurrentStateName));
+        Assert.All(hive.shadows, s => Assert.False(s.activeSelf));
+    }
+
+    /// <summary>The clip events each kind's attack runs through, called as the clip would once it attacks ("Method:argument").</summary>
+    static readonly Dictionary<string, string[]> Clips = new Dictionary<string, string[]>
+    {
+        ["Striker"] = new[] { "BeginRunAnimation" },
+        ["KnightDemon"] = new[] { "CreateWarningAni:0", "FireAni:0", "EndAtkAni" },
+        ["OinkWarrior"] = new[] { "BeginFireAnimation" },
+        ["CatThief"] = new[] { "BeginAttackAnimation", "BeginFireAnimation" },
+        ["FanaticDemonSoldier"] = new[] { "CreateAttack" },
+        ["FanaticTongueDemon"] = new[] { "StartAttakMove", "CreateAttack", "CreateAttack" },
+        ["LibraryGhostMelee"] = new[] { "Fire", "StartCharge" },
+    };
+
+    [Theory]
+    [InlineData("Soldier", true)]
+    [InlineData("FanaticSuicider", true)]
+    [InlineData("LizardAxeman", true)]
+    [InlineData("LizardSkeleton", true)]
+    [InlineData("MouseFanatic", true)]
+    [InlineData("GolemCow", true)]
+    [InlineData("LibraryLivingStatue", true)]
+    [InlineData("Striker", false)]
+    [InlineData("KnightDemon", true)]
+    [InlineData("OinkWarrior", true)]
+    [InlineData("CatThief", true)]
+    [InlineData("FanaticDemonSoldier", true)]
+    [InlineData("FanaticTongueDemon", true)]
+    [InlineData("LibraryGhostMelee", true)]
+    public void EnemyFindsWarnsAndStrikesAtTheAvatarThenDiesAndStops(string kind, bool warns)
+    {
+        UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
+        NetworkServer.Spawn(unit.gameObject);
+        ProjectileBase attack = null;
+        for (int frame = 0; frame < 900 && !attack; frame++)
+        {
+            EngineLoop.RunFrame(Frame);
+            if (Clips.TryGetValue(kind, out string[] clip) && Attacking(unit))
+            {
+                Array.ForEach(clip, e => Raise(unit, e));
+                clip = null;
+            }
+            attack = Attacks(unit).FirstOrDefault();
+        }
+
+        Assert.Equal(avatar, unit.GetComponent<UnitAI_NewBasic>().CurrentTarget);
+        Assert.Equal(warns, UIManager.Instance.GetComponentsInChildren<UI_AOEWarning>(true).Any());
+        Assert.NotNull(attack);
+        Assert.True(CombatManager.ContainsAttackableFaction(attack.targetFactionLayers, "Player"));
+        Assert.True(DistanceToSegment(avatar.transform.position, attack.transform.position, attack.targetPosition) < 2.5f);
+
+        Kill(unit);
+        ProjectileBase[] before = Attacks(unit).ToArray();
+        Run(4f);
+        Assert.True(unit.IsDead);
+        Assert.DoesNotContain(Attacks(unit), p => !before.Contains(p));
+    }
+
+    [Theory]
+    [InlineData("Slime")]
+    [InlineData("Rogue")]
+    [InlineData("StrikerShield")]
+    [InlineData("Scarecrow")]
+    public void PlainKindsTakeTheAvatarAsTargetAndDie(string kind)
+    {
+        UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
+        NetworkServer.Spawn(unit.gameObject);
+        Run(2f);
+        Assert.Equal(avatar, unit.GetComponent<UnitAI_NewBasic>().CurrentTarget);
+        Assert.Equal((Vector2)avatar.transform.position, unit.AimedPosition);
+        Kill(unit);
+        Assert.True(unit.IsDead);
+    }
+
+    static IEnumerable<ProjectileBase> Attacks(UnitAvatar unit) =>
+        NetworkServer.spawned.Values.Select(i => i.GetComponent<ProjectileBase>()).Where(p => p && p.owner == unit);
+
+    static bool Attacking(UnitAvatar unit) => unit.attackPhase != EMonsterAttackPhase.None
+        || unit is Unit_KnightDemon knight && knight.state == Unit_KnightDemon.EState.Attack
+        || unit is Unit_CatThief cat && cat.isAttackingServerside
+        || unit.GetType().GetProperty("IsAttacking")?.GetValue(unit) is true;
+
+    /// <summary>An animation event on the unit, or on the weapon relay whose animator plays it.</summary>
+    static void Raise(UnitAvatar unit, string animationEvent)
+    {
+        string[] parts = animationEvent.Split(':');
+        Component target = (Component)unit.GetComponentInChildren<Unit_KnightDemonAnimation>() ?? unit;
+        target.GetType().GetMethod(parts[0]).Invoke(target, parts.Length > 1 ? new object[] { int.Parse(parts[1]) } : null);
+    }
+
+    static float DistanceToSegment(Vector2 point, Vector2 from, Vector2 to)
+    {
+        Vector2 segment = to - from;
+        float length = segment.magnitude;
+        float t = length > 0f ? Mathf.Clamp01(((point.x - from.x) * segment.x + (point.y - from.y) * segment.y) / (length * length)) : 0f;
+        return Vector2.Distance(point, from + segment * t);
+    }
+}
