@@ -1,8 +1,8 @@
 /// <summary>
-/// Something a lever powers (a door, a dispenser): spawners switch it off while they fight and on
-/// again when cleared.
+/// Something a lever powers: a spawner or device that a lever, or a spawner's power points,
+/// switch on or off.
 /// </summary>
 public interface IPower
 {
-    void SetPowerByLever(bool power);
+    void SetPowerByLever(bool value);
 }

@@ -1,7 +1,7 @@
 /// <summary>
 /// A melee hitbox, spawned through Pool from the "MeleeCollision" resources or any melee prefab.
 /// </summary>
-public partial class MeleeCollision : ProjectileBase
+public class MeleeCollision : ProjectileBase
 {
     public static ProjectileSpawner<MeleeCollision> Pool;
 }

@@ -11,7 +11,6 @@ public class UI_BattleAlert : UIBase
 
     public void AmbushAlert()
     {
-        Debug.Log("AmbushAlert");
         shownTime = 0f;
         Open();
     }

@@ -8,7 +8,7 @@ using UnityEngine;
 /// sightRange (lost past loseSightRange, on death, when it can't be targeted or in peace mode),
 /// turns the unit's aim at it and keeps a path toward it, then runs OnAIUpdate_FoundEnemy; with no
 /// target it follows its leader (OnAIUpdate_FollowLeader) or idles (OnAIUpdate_PeacefulState,
-/// short random walks). Subclasses decide how to approach and when to attack. An NPC is given its
+/// short random walks around where it started). Subclasses decide how to approach and when to attack. An NPC is given its
 /// social identity through SetSocialID: its id (socialID), shown name, personality (whom the unit
 /// attacks), alignment, role, merchant kind, and its starting money and items.
 /// </summary>
@@ -42,7 +42,9 @@ public class UnitAI_NewBasic : NetworkBehaviour
     /// <summary>Idle walking: a walk starts each time idleMoveTimer fills and lasts idleMovingTimer.</summary>
     public Timer idleMoveTimer = new Timer(3f, true, false, true);
     public Timer idleMovingTimer = new Timer(0.5f);
+    public float idleMoveRange = 3f;
     private bool isIdleMoving;
+    private Vector3 idleHome;
 
     private readonly Timer pathTimer = new Timer(0.5f, true, true);
     private readonly List<Vector3> path = new List<Vector3>();
@@ -65,6 +67,7 @@ public class UnitAI_NewBasic : NetworkBehaviour
 
     protected virtual void Start()
     {
+        idleHome = transform.position;
     }
 
     protected virtual void OnDestroy()
@@ -199,7 +202,10 @@ public class UnitAI_NewBasic : NetworkBehaviour
         }
     }
 
-    /// <summary>A wandering unit walks a short way in a random direction every few seconds.</summary>
+    /// <summary>
+    /// A wandering unit walks a short way every few seconds: in a random direction, or back toward
+    /// where it started once it is farther than idleMoveRange from there.
+    /// </summary>
     protected virtual void OnAIUpdate_PeacefulState()
     {
         if (peacefulAIType != EPeacefulAIType.Wander)
@@ -218,7 +224,8 @@ public class UnitAI_NewBasic : NetworkBehaviour
         {
             isIdleMoving = true;
             idleMovingTimer.SetTimer();
-            Avatar.Move(Random.insideUnitCircle.normalized);
+            Vector2 toHome = idleHome - transform.position;
+            Avatar.Move(toHome.magnitude > idleMoveRange ? toHome : Random.insideUnitCircle.normalized);
         }
     }
 
