@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Mirror;
 using UnityEngine;
 
@@ -7,7 +8,9 @@ using UnityEngine;
 /// exploration area, which stages read when they lay out a map. DungeonManager instantiates it for
 /// a FloorData, Connects the data and then requests the generation, which names the floor, gives
 /// its props their random ids from the floor's seed, spawns the props that have a network identity
-/// of their own, opens its hidden rooms (a hidden rift of the
+/// of their own, gives its battle zones their monster groups and the stage's enemy bonuses, has
+/// its reward spawners place the reward of its event (the node's, which Connect takes over),
+/// opens its hidden rooms (a hidden rift of the
 /// main area linked to one inside the room, for each hidden room the data gives) and marks it
 /// generated (GenerateSuccess) so that travelling players can be put at its spawn points.
 /// Every live floor is listed in FloorGenerators.
@@ -39,7 +42,11 @@ public class FloorGenerator : NetworkBehaviour
     /// </summary>
     public FloorData DataOnServer { get; private set; }
     public bool GenerateSuccess { get; private set; }
+    /// <summary>The quest-board event of the floor ("" for none) and whether its anvil is the first reward.</summary>
+    public string questBoardEventId => DataOnServer != null ? DataOnServer.questBoardEventId : "";
+    public bool isAnvilFirstReward => DataOnServer != null && DataOnServer.isAnvilFirstReward;
 
+    private int clearedBattles;
     private int itemBoxRoll;
     private int pocketRoll;
 
@@ -73,6 +80,7 @@ public class FloorGenerator : NetworkBehaviour
     {
         DataOnServer = data;
         guid = data.guid;
+        floorMainEventType = data.mainEventType;
         this.seed = seed;
         this.itemBoxRoll = itemBoxRoll;
         this.pocketRoll = pocketRoll;
@@ -99,6 +107,16 @@ public class FloorGenerator : NetworkBehaviour
                     NetworkServer.Spawn(prop.gameObject);
                 }
             }
+            StageEntity stage = DungeonManager.Instance.FindStage(DataOnServer.stageName);
+            foreach (BattleZone zone in GetComponentsInChildren<BattleZone>(true))
+            {
+                zone.SetSpawnData(this, PickSpawnPhases(zone.phaseCount, rand), DataOnServer.disturbance, 0, stage ? stage.additionalHP : 0,
+                    stage ? stage.additionalATK : 0, stage ? stage.additionalDEF + DungeonManager.Instance.GetHardModeDefense(stage.name) : 0);
+            }
+            foreach (NodeBasedRewardSpawner reward in GetComponentsInChildren<NodeBasedRewardSpawner>(true))
+            {
+                reward.SpawnReward(this, rand);
+            }
             BreakableProp_HiddenPortal[] rifts = GetComponentsInChildren<BreakableProp_HiddenPortal>(true);
             BreakableProp_HiddenPortal[] origins = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromOriginToTarget);
             BreakableProp_HiddenPortal[] rooms = System.Array.FindAll(rifts, rift => rift.PassageDir == HiddenPortalSide.FromTargetToOrigin);
@@ -109,6 +127,25 @@ public class FloorGenerator : NetworkBehaviour
             }
         }
         GenerateSuccess = true;
+    }
+
+    /// <summary>
+    /// Monster groups of the stage for this floor's battle, drawn with rand until they hold at
+    /// least phaseCount phases: the groups of the floor's difficulty (one more with the
+    /// DIFFICULTY_UP disturbance), else of the highest difficulty below it.
+    /// </summary>
+    private List<MonsterSpawnPhases> PickSpawnPhases(int phaseCount, System.Random rand)
+    {
+        List<MonsterSpawnPhases> groups = UnitDatabase.GetSpawnPhases(DataOnServer.stageName);
+        int difficulty = DataOnServer.difficulty + (DataOnServer.disturbance == "DIFFICULTY_UP" ? 1 : 0);
+        int nearest = groups.Where(g => g.difficulty <= difficulty).Select(g => g.difficulty).DefaultIfEmpty(-1).Max();
+        groups = groups.Where(g => g.difficulty == nearest).ToList();
+        List<MonsterSpawnPhases> picked = new List<MonsterSpawnPhases>();
+        while (groups.Count > 0 && picked.Sum(g => g.phases.Count) < phaseCount)
+        {
+            picked.Add(groups.GetRandom(rand));
+        }
+        return picked;
     }
 
     /// <summary>
@@ -124,5 +161,18 @@ public class FloorGenerator : NetworkBehaviour
             }
         }
         return null;
+    }
+
+    /// <summary>
+    /// A battle of this floor was cleared: once every battle zone and enemy spawner of the floor
+    /// is, the floor's quest objective is met.
+    /// </summary>
+    public void AddQuestObjectiveProgress_BattleZoneClear()
+    {
+        clearedBattles++;
+        if (clearedBattles >= GetComponentsInChildren<BattleZone>(true).Length + GetComponentsInChildren<EnemySpawner>(true).Length)
+        {
+            isQuestObjectiveCompleted = true;
+        }
     }
 }
