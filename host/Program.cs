@@ -54,7 +54,7 @@ public static class Program
                 {
                     if (panel.IsOpened && !shown.Contains(panel))
                     {
-                        Console.WriteLine($"UI opens {panel.GetType().Name}: buttons [{string.Join(", ", panel.GetComponentsInChildren<Button>().Where(b => b.interactable).Select(b => b.name))}]");
+                        Console.WriteLine($"UI opens {panel.GetType().Name}: buttons [{string.Join(", ", panel.GetComponentsInChildren<Button>().Where(b => b.interactable).Select(b => b.name))}]{(Time.timeScale == 0f ? ", the game paused" : "")}");
                     }
                 }
                 shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();

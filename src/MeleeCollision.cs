@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// A melee hitbox, spawned through Pool from the "MeleeCollision" resources or any melee prefab.
-/// For lifeTime seconds the server hits what its colliders overlap, then it despawns.
+/// For lifeTime seconds (or until despawned) the server hits what its colliders overlap, keeping
+/// its place beside its owner as the owner moves (a charge sweeps its path), then it despawns.
 /// </summary>
 public class MeleeCollision : ProjectileBase
 {
@@ -10,11 +11,13 @@ public class MeleeCollision : ProjectileBase
 
     public float lifeTime = 0.1f;
     private float elapsed;
+    private Vector3 offsetFromOwner;
 
     public override void OnSpawn()
     {
         base.OnSpawn();
         elapsed = 0f;
+        offsetFromOwner = owner ? transform.position - owner.transform.position : Vector3.zero;
     }
 
     private void Update()
@@ -24,6 +27,10 @@ public class MeleeCollision : ProjectileBase
             return;
         }
 
+        if (owner)
+        {
+            transform.position = owner.transform.position + offsetFromOwner;
+        }
         TryAttackOverlapped();
         if ((elapsed += Time.deltaTime) >= lifeTime)
         {

@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A melee soldier. StartAttack (server) stops it and turns it to its aim; every client shows a
-/// warning strip that way for attackWarningTime, then the server swings fireData (after dashing
-/// along the aim first when the fire data has a dash: a charge) and the soldier recovers for
+/// warning strip that way for attackWarningTime, then the server swings fireData (dashing along
+/// the aim with its hitbox when the fire data has a dash: a charge) and the soldier recovers for
 /// attackRecoverTime before it is Idle again. A hit that staggers it, or its death, cancels the attack.
 /// </summary>
 public class Unit_Soldier : UnitAvatar
@@ -31,21 +31,25 @@ public class Unit_Soldier : UnitAvatar
             return;
         }
 
-        if (attackPhase == EMonsterAttackPhase.Ready && fireData && fireData.attackDashTime > 0f)
+        if (attackPhase == EMonsterAttackPhase.Ready)
         {
-            attackPhase = EMonsterAttackPhase.Fire;
-            SetAttackDash(attackDir * fireData.attackDashSpeed, EAttackDashCurveType.Deceleration, fireData.attackDashTime);
-            attackTimer.time = fireData.attackDashTime;
-            attackTimer.SetTimer();
-        }
-        else if (attackPhase == EMonsterAttackPhase.Ready || attackPhase == EMonsterAttackPhase.Fire)
-        {
-            attackPhase = EMonsterAttackPhase.EndOfAttack;
+            bool charge = fireData && fireData.attackDashTime > 0f;
             if (fireData)
             {
                 fireData.CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", false, this,
                     transform.position, transform.position + (Vector3)attackDir * 3f, TopdownActor ? TopdownActor.CenterYPos : 0f);
             }
+            if (charge)
+            {
+                SetAttackDash(attackDir * fireData.attackDashSpeed, EAttackDashCurveType.Deceleration, fireData.attackDashTime);
+            }
+            attackPhase = charge ? EMonsterAttackPhase.Fire : EMonsterAttackPhase.EndOfAttack;
+            attackTimer.time = charge ? fireData.attackDashTime : attackRecoverTime;
+            attackTimer.SetTimer();
+        }
+        else if (attackPhase == EMonsterAttackPhase.Fire)
+        {
+            attackPhase = EMonsterAttackPhase.EndOfAttack;
             attackTimer.time = attackRecoverTime;
             attackTimer.SetTimer();
         }

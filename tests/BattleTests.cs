@@ -7,9 +7,8 @@ using Xunit;
 
 /// <summary>
 /// U01-U04, U07-U09, U11, U13 the spawners, arenas and battle props on the floors of the table;
-/// U15, U21 the enemies of Units/ finding, warning and attacking the avatar, and dying. The
-/// avatar's weapon (issue 10) and the clips' events are not here yet: a kill is a hit applied as
-/// a weapon's would, and an attack's clip events are called as its clip would.
+/// U15, U21 the enemies of Units/ finding, warning and hurting the avatar through their own
+/// attacks (their clips' events included), and dying. A kill is a hit applied as a weapon's would.
 /// </summary>
 public class BattleTests : EngineTest
 {
@@ -88,7 +87,8 @@ public class BattleTests : EngineTest
         avatar.OnDamagedServerside += hit => blasts += hit.id == "WideAreaExplosion" && hit.damage == 10 ? 1 : 0;
         Run(10.5f);
         Assert.Equal(1, blasts);
-        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning_Rectangle>(true), w => w.size == new Vector2(3, 8));
+        // A first-pattern strip (3 by 8) or, one draw in four, a second-pattern band (10 by 2).
+        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning_Rectangle>(true), w => w.size == new Vector2(3, 8) || w.size == new Vector2(10, 2));
     }
 
     [Fact]
@@ -166,18 +166,6 @@ public class BattleTests : EngineTest
         Assert.All(hive.shadows, s => Assert.False(s.activeSelf));
     }
 
-    /// <summary>The clip events each kind's attack runs through, called as the clip would once it attacks ("Method:argument").</summary>
-    static readonly Dictionary<string, string[]> Clips = new Dictionary<string, string[]>
-    {
-        ["Striker"] = new[] { "BeginRunAnimation" },
-        ["KnightDemon"] = new[] { "CreateWarningAni:0", "FireAni:0", "EndAtkAni" },
-        ["OinkWarrior"] = new[] { "BeginFireAnimation" },
-        ["CatThief"] = new[] { "BeginAttackAnimation", "BeginFireAnimation" },
-        ["FanaticDemonSoldier"] = new[] { "CreateAttack" },
-        ["FanaticTongueDemon"] = new[] { "StartAttakMove", "CreateAttack", "CreateAttack" },
-        ["LibraryGhostMelee"] = new[] { "Fire", "StartCharge" },
-    };
-
     [Theory]
     [InlineData("Soldier", true)]
     [InlineData("FanaticSuicider", true)]
@@ -193,27 +181,20 @@ public class BattleTests : EngineTest
     [InlineData("FanaticDemonSoldier", true)]
     [InlineData("FanaticTongueDemon", true)]
     [InlineData("LibraryGhostMelee", true)]
-    public void EnemyFindsWarnsAndStrikesAtTheAvatarThenDiesAndStops(string kind, bool warns)
+    public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
         NetworkServer.Spawn(unit.gameObject);
-        ProjectileBase attack = null;
-        for (int frame = 0; frame < 900 && !attack; frame++)
+        int hits = 0;
+        avatar.OnDamagedServerside += hit => hits += hit.origin == unit ? 1 : 0;
+        for (int frame = 0; frame < 900 && hits < 2; frame++)
         {
             EngineLoop.RunFrame(Frame);
-            if (Clips.TryGetValue(kind, out string[] clip) && Attacking(unit))
-            {
-                Array.ForEach(clip, e => Raise(unit, e));
-                clip = null;
-            }
-            attack = Attacks(unit).FirstOrDefault();
         }
 
         Assert.Equal(avatar, unit.GetComponent<UnitAI_NewBasic>().CurrentTarget);
         Assert.Equal(warns, UIManager.Instance.GetComponentsInChildren<UI_AOEWarning>(true).Any());
-        Assert.NotNull(attack);
-        Assert.True(CombatManager.ContainsAttackableFaction(attack.targetFactionLayers, "Player"));
-        Assert.True(DistanceToSegment(avatar.transform.position, attack.transform.position, attack.targetPosition) < 2.5f);
+        Assert.InRange(hits, 2, 99);
 
         Kill(unit);
         ProjectileBase[] before = Attacks(unit).ToArray();
@@ -240,25 +221,4 @@ public class BattleTests : EngineTest
 
     static IEnumerable<ProjectileBase> Attacks(UnitAvatar unit) =>
         NetworkServer.spawned.Values.Select(i => i.GetComponent<ProjectileBase>()).Where(p => p && p.owner == unit);
-
-    static bool Attacking(UnitAvatar unit) => unit.attackPhase != EMonsterAttackPhase.None
-        || unit is Unit_KnightDemon knight && knight.state == Unit_KnightDemon.EState.Attack
-        || unit is Unit_CatThief cat && cat.isAttackingServerside
-        || unit.GetType().GetProperty("IsAttacking")?.GetValue(unit) is true;
-
-    /// <summary>An animation event on the unit, or on the weapon relay whose animator plays it.</summary>
-    static void Raise(UnitAvatar unit, string animationEvent)
-    {
-        string[] parts = animationEvent.Split(':');
-        Component target = (Component)unit.GetComponentInChildren<Unit_KnightDemonAnimation>() ?? unit;
-        target.GetType().GetMethod(parts[0]).Invoke(target, parts.Length > 1 ? new object[] { int.Parse(parts[1]) } : null);
-    }
-
-    static float DistanceToSegment(Vector2 point, Vector2 from, Vector2 to)
-    {
-        Vector2 segment = to - from;
-        float length = segment.magnitude;
-        float t = length > 0f ? Mathf.Clamp01(((point.x - from.x) * segment.x + (point.y - from.y) * segment.y) / (length * length)) : 0f;
-        return Vector2.Distance(point, from + segment * t);
-    }
 }
