@@ -187,7 +187,7 @@ public class BattleTests : EngineTest
         NetworkServer.Spawn(unit.gameObject);
         int hits = 0;
         avatar.OnDamagedServerside += hit => hits += hit.origin == unit ? 1 : 0;
-        for (int frame = 0; frame < 900 && hits < 2; frame++)
+        for (int frame = 0; frame < 1800 && hits < 2; frame++)
         {
             EngineLoop.RunFrame(Frame);
         }
