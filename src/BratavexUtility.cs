@@ -25,6 +25,12 @@ public static class BratavexUtility
         return new Vector3(Mathf.Cos(radian), Mathf.Sin(radian), 0f);
     }
 
+    /// <summary>The unit vector at an angle.</summary>
+    public static Vector2 GetVector2FromAngle(float angle)
+    {
+        return GetVector3FromAngle(angle);
+    }
+
     /// <summary>The angle of the direction from origin to target.</summary>
     public static float GetAngle(Vector2 target, Vector2 origin)
     {

@@ -4,8 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// A flying projectile, spawned through Pool from the "Bullet" resources or any bullet prefab.
-/// On the server it flies at speed toward its target position (the way it is turned) for
-/// lifeTime seconds, and ends at the first hit that lands. When it hits, the clients play its
+/// On the server it flies at speed toward its target position (turned that way when it spawns)
+/// for lifeTime seconds, and ends at the first hit that lands; given a HomingTargetPos, it turns to
+/// that point once it has reached its target position. When it hits, the clients play its
 /// attack-succeeded sound and effect (turned to the hit angle plus an offset and a random error
 /// within attackSucceededFxAngleError); its DestroyModule, if the prefab has one, shows its end.
 /// </summary>
@@ -26,6 +27,18 @@ public class Bullet : ProjectileBase
     public bool canAttackEvenIfOwnerIsNull;
 
     private float elapsed;
+    private bool homing;
+    private Vector3 homingTargetPos;
+
+    /// <summary>The point the bullet heads for once it has reached its target position.</summary>
+    public Vector3 HomingTargetPos
+    {
+        set
+        {
+            homingTargetPos = value;
+            homing = true;
+        }
+    }
 
     public BulletDestroyModule DestroyModule => GetComponent<BulletDestroyModule>();
 
@@ -33,6 +46,11 @@ public class Bullet : ProjectileBase
     {
         base.OnSpawn();
         elapsed = 0f;
+        homing = false;
+        if (targetPosition != startPosition)
+        {
+            transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(targetPosition, startPosition));
+        }
     }
 
     private void Update()
@@ -42,6 +60,11 @@ public class Bullet : ProjectileBase
             return;
         }
 
+        if (homing && elapsed * speed >= Vector2.Distance(startPosition, targetPosition))
+        {
+            homing = false;
+            transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(homingTargetPos, transform.position));
+        }
         transform.position += transform.rotation * Vector3.right * speed * Time.deltaTime;
         if (TryAttackOverlapped() > 0)
         {

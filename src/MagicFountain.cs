@@ -75,6 +75,7 @@ public class MagicFountain : NetworkBehaviour
 
     [SyncVar(hook = nameof(OnRewardWaitPhaseChanged))]
     public int rewardWaitPhase;
+    public int NetworkrewardWaitPhase { get => rewardWaitPhase; set { int old = rewardWaitPhase; rewardWaitPhase = value; if (old != value) OnRewardWaitPhaseChanged(old, value); } }
     // 0 : use fountain 
     // 1 : reward calculation 
     // 2 : rewarded
@@ -82,6 +83,7 @@ public class MagicFountain : NetworkBehaviour
 
     [SyncVar(hook = nameof(OnRewardTypeChanged))]
     public int rewardType;
+    public int NetworkrewardType { get => rewardType; set { int old = rewardType; rewardType = value; if (old != value) OnRewardTypeChanged(old, value); } }
     // 1 : gold reward
     // 2 : exp reward
     // 3 : dice reward
@@ -99,7 +101,7 @@ public class MagicFountain : NetworkBehaviour
         if (isServer == true && rewardWaitPhase == 1 && rewardWaitTimer.Update(Time.deltaTime) == true)
         {
             rewardWaitPhase = 2;
-            rewardType = Random.Range(0, 5);
+            NetworkrewardType = Random.Range(0, 5);
 
             switch (rewardType)
             {
@@ -292,7 +294,7 @@ public class MagicFountain : NetworkBehaviour
             }
         }
 
-        rewardWaitPhase = 3;
+        NetworkrewardWaitPhase = 3;
     }
 
     private void OnRewardWaitPhaseChanged(int oldValue, int newValue)

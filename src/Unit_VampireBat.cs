@@ -132,6 +132,7 @@ public class Unit_VampireBat : UnitAvatar
     }
 
     [SyncVar(hook = nameof(OnStateChanged))] public EState state;
+    public EState Networkstate { get => state; set { EState old = state; state = value; if (old != value) OnStateChanged(old, value); } }
     /// <summary>
     /// Only non-Idle states set a trigger. The return to IDLE comes from the exit-time transitions,
     /// not from this hook.
@@ -155,7 +156,7 @@ public class Unit_VampireBat : UnitAvatar
         if (state != EState.Idle)
             return;
 
-        state = EState.BasicAttack;
+        Networkstate = EState.BasicAttack;
     }
 
     public void BeginBasicAttackAnimation()
@@ -214,7 +215,7 @@ public class Unit_VampireBat : UnitAvatar
         if (state != EState.Idle)
             return;
 
-        state = EState.BulletHell;
+        Networkstate = EState.BulletHell;
         bulletHellTarget = target;
     }
 
@@ -251,7 +252,7 @@ public class Unit_VampireBat : UnitAvatar
         if (state != EState.Idle)
             return;
 
-        state = EState.RangedAttack;
+        Networkstate = EState.RangedAttack;
     }
 
     public void BeginRangedAttackAnimation()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Mirror;
 using UnityEngine;
@@ -5,9 +6,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// G24-G29, G31, G32, G35, G36: pickups, EXP sources, healing stations, inventory growth,
-/// breakables, the town's repair, the anvil, the paid gate, the mystic pot and the traps, on the
-/// floors the start builds. Hits come as a weapon's would: a DamageInstance from the avatar.
+/// G24-G29, G31-G36: pickups, EXP sources, healing stations, inventory growth, breakables, the
+/// town's repair, the anvil, the paid gate, the iron maiden, the magic fountain, the mystic pot and
+/// the traps, on the floors the start builds. Hits come as a weapon's would: a DamageInstance from the avatar.
 /// </summary>
 public class WorldPropTests : EngineTest
 {
@@ -294,5 +295,80 @@ public class WorldPropTests : EngineTest
         Assert.Equal(100, avatar.hp);
         EngineLoop.RunFrames(70, Frame);
         Assert.False(flame);
+    }
+
+    static Sephirite[] Sephirites() =>
+        NetworkServer.spawned.Values.Select(id => id.GetComponent<Sephirite>()).Where(s => s).ToArray();
+
+    [Fact]
+    public void IronMaidenTakesAThirdOfTheHpForACharmSephiriteOnce()
+    {
+        IronMaiden maiden = Floor("Tower1_Shop").GetComponentInChildren<IronMaiden>();
+        EngineLoop.RunFrames(70, Frame);
+        avatar.SetHp(30);
+        Interact(maiden.interactable);
+        Assert.Equal("You do not have enough HP.", Message);
+
+        avatar.SetHp(100);
+        Interact(maiden.interactable, 150);
+        Sephirite reward = Sephirites().Single();
+        Assert.Equal(("Sephirite_Charm(Clone)", maiden.RandomID + avatar.RandomID), (reward.name, reward.randomID));
+        Assert.Equal((67f, avatar.connectionToClient), (avatar.hp, reward.connectionToClient));
+        Assert.Equal(1, SaveManager.Current.GetInt("Used_IronMaiden", 0));
+        Assert.False(maiden.interactable.IsInteractable(avatar.gameObject));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void IronMaidenRefusesWhileItsBatIsInBattleOrDead(bool dead)
+    {
+        IronMaiden maiden = Floor("Tower1_Shop").GetComponentInChildren<IronMaiden>();
+        EngineLoop.RunFrames(70, Frame);
+        Unit_VampireBat bat = maiden.ownerVampireBat;
+        if (dead)
+        {
+            bat.ApplyDamage(DamageInstance.GetDamage(null, "Trap", bat.transform.position, -1, 9999, EDamageType.Normal, EDamageFromType.Trap));
+        }
+        else
+        {
+            bat.StartBattle();
+        }
+        EngineLoop.RunFrames(70, Frame);
+        Interact(maiden.interactable, 150);
+        Assert.Equal(100, avatar.hp);
+        Assert.Empty(Sephirites());
+        Assert.Equal(!dead, maiden.interactable.IsInteractable(avatar.gameObject));
+        Assert.Equal(!dead, Message == "The iron maiden's keeper is not here.");
+    }
+
+    [Fact]
+    public void MagicFountainGivesGoldExpDiceDemonsOrNothingASecondAfterADrink()
+    {
+        string[] texts = { "Nothing happens.", "The fountain gives every player 100 gold.", "The fountain gives every player 200 EXP.",
+            "The fountain gives every player 2 dice.", "Demons rise from the fountain!" };
+        HashSet<int> seen = new HashSet<int>();
+        for (int i = 0; i < 60 && seen.Count < 5; i++)
+        {
+            FloorGenerator floor = Floor("Tower1_Entrance");
+            MagicFountain fountain = floor.GetComponentInChildren<MagicFountain>();
+            (int, int, int) before = (avatar.Money, level.exp, avatar.rerollDice);
+            Interact(fountain.interactable, 50);
+            Assert.Equal((1, before), (fountain.rewardWaitPhase, (avatar.Money, level.exp, avatar.rerollDice)));
+            Assert.False(fountain.interactable.IsInteractable(avatar.gameObject));
+
+            EngineLoop.RunFrames(15, Frame);
+            int reward = fountain.rewardType;
+            Assert.Equal((2, before.Item1 + (reward == 1 ? 100 : 0), before.Item2 + (reward == 2 ? 200 : 0), before.Item3 + (reward == 3 ? 2 : 0)),
+                (fountain.rewardWaitPhase, avatar.Money, level.exp, avatar.rerollDice));
+            Assert.Equal(reward == 4, fountain.enemySpawner.playerPrevent);
+            Assert.Equal(texts[reward], GameLogWriter.Instance.lines.Last().Key);
+            Assert.Equal(reward != 0, Message == texts[reward]);
+            Assert.Equal(reward is 1 or 2 or 3, UIManager.Instance.GetElement<UI_FlashScreen>().CurrentColor.a > 0);
+            seen.Add(reward);
+            NetworkServer.Destroy(floor.gameObject);
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.Equal(5, seen.Count);
     }
 }
