@@ -1,55 +1,22 @@
-using UnityEngine;
-
 /// <summary>
-/// Drives a cat thief: it walks along its path to within tryAttackRange of its target, then stands and leaps at it to strike each time its attack-speed-scaled timer fills.
+/// Drives a cat thief, which leaps at its target to strike: UnitAI_ApproachAndAttack, striking from up to 5 units.
 /// </summary>
-public class UnitAI_CatThief : UnitAI_NewBasic
+public class UnitAI_CatThief : UnitAI_ApproachAndAttack
 {
-    public float tryAttackRange = 5f;
-    public Timer tryAttackTimer = new Timer(3f);
-
     private Unit_CatThief catThief;
+
+    public UnitAI_CatThief()
+    {
+        tryAttackRange = 5f;
+    }
+
+    protected override bool IsAttacking => catThief.isAttackingServerside;
+
+    protected override void StartAttack() => catThief.JumpAttack();
 
     protected override void Awake()
     {
         base.Awake();
         catThief = GetComponent<Unit_CatThief>();
-        // A random start keeps units spawned together from attacking in step.
-        tryAttackTimer.Ratio = Random.Range(0f, 0.7f);
-    }
-
-    protected override void OnAIUpdate_FoundEnemy()
-    {
-        base.OnAIUpdate_FoundEnemy();
-        Vector2 toTarget = CurrentTarget.transform.position - transform.position;
-        if (catThief.isAttackingServerside)
-        {
-            Avatar.Stop();
-            return;
-        }
-
-        if (toTarget.magnitude > tryAttackRange)
-        {
-            if (!IsPathAvailable)
-            {
-                Avatar.Move(toTarget);
-            }
-            else if (((Vector2)(CurrentPathNode - transform.position)).magnitude < 0.5f)
-            {
-                MoveNextPathNode();
-            }
-            else
-            {
-                Avatar.Move(CurrentPathNode - transform.position);
-            }
-            return;
-        }
-
-        Avatar.Stop();
-        if (tryAttackTimer.Update(Time.deltaTime * (100 + Avatar.GetBonusAttackSpeed()) / 100f))
-        {
-            tryAttackTimer.Ratio = Random.Range(0f, 0.3f);
-            catThief.JumpAttack();
-        }
     }
 }
