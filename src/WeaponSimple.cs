@@ -92,6 +92,22 @@ public class WeaponSimple : NetworkBehaviour
     {
     }
 
+    /// <summary>
+    /// Starts the owner's dash attack when a dash attack is asked for and available and no swing
+    /// plays, else its attack when no swing plays or the swing buffers the next attack.
+    /// </summary>
+    protected void TriggerAttack(int dashAttack)
+    {
+        if (dashAttack > 0 && isDashAttackAvailable >= 1 && Networkowner.currentWeaponSwing == -1)
+        {
+            Networkowner.SetAnimationTrigger(AnimHashContainer.Instance.DashAttackHash);
+        }
+        else if (Networkowner.currentWeaponSwing == -1 || Networkowner.allowedInputBufferName.Equals("ATTACK", System.StringComparison.OrdinalIgnoreCase))
+        {
+            Networkowner.SetAnimationTrigger(AnimHashContainer.Instance.AttackHash);
+        }
+    }
+
     public virtual void AttackButtonUp()
     {
     }

@@ -12,14 +12,7 @@ public class WeaponSimple_GreatSword : WeaponSimple
     public override void AttackButtonDown(int dashAttack)
     {
         base.AttackButtonDown(dashAttack);
-        if (dashAttack > 0 && isDashAttackAvailable >= 1 && Networkowner.currentWeaponSwing == -1)
-        {
-            Networkowner.SetAnimationTrigger(AnimHashContainer.Instance.DashAttackHash);
-        }
-        else if (Networkowner.currentWeaponSwing == -1 || Networkowner.allowedInputBufferName.Equals("ATTACK", System.StringComparison.OrdinalIgnoreCase))
-        {
-            Networkowner.SetAnimationTrigger(AnimHashContainer.Instance.AttackHash);
-        }
+        TriggerAttack(dashAttack);
     }
 
     public override void SubAttackButtonDown()
