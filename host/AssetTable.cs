@@ -167,9 +167,6 @@ public static class AssetTable
         }
     }
 
-    /// <summary>The table's object at path, or its component T.</summary>
-    public static T Find<T>(string path) where T : Component => Objects[path] ? Objects[path].GetComponent<T>() : null;
-
     static AnimatorState Clip(List<string> tokens)
     {
         AnimatorState state = new AnimatorState { name = tokens[1], length = float.Parse(tokens[2], CultureInfo.InvariantCulture) };
