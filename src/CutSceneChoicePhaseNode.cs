@@ -15,7 +15,7 @@ public class CutSceneChoicePhaseNode : CutSceneNode
 {
     [Input(typeConstraint = TypeConstraint.Strict)] public TopdownActorRenderingMetadata target;
     [Input(typeConstraint = TypeConstraint.Strict)] public CutSceneEmpty from;
-    public CutSceneChoiceOutput choices;
+    [Output] public CutSceneChoiceOutput choices;
 
     /// <summary>
     /// Filled by DoMicroEvent in the same order the panel shows the entries, so a callback index

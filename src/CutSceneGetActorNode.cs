@@ -6,7 +6,7 @@ using XNode;
 [CreateNodeMenu("Get/Get 컷씬 배우", 1000)]
 public class CutSceneGetActorNode : Node
 {
-    public TopdownActorRenderingMetadata actor;
+    [Output] public TopdownActorRenderingMetadata actor;
     public string actorID = "";
 
     /// <summary>

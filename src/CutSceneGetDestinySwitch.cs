@@ -6,7 +6,7 @@ using XNode;
 public class CutSceneGetDestinySwitch : Node
 {
     [Input(ShowBackingValue.Unconnected, ConnectionType.Override, TypeConstraint.Strict)] public string destinySwitchName = "";
-    public bool switchValue = false;
+    [Output] public bool switchValue = false;
     [Input(ShowBackingValue.Unconnected, ConnectionType.Override, TypeConstraint.Strict)] public bool fallbackValue;
 
     public override object GetValue(NodePort port)

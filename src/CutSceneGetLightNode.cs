@@ -7,7 +7,7 @@ using XNode;
 [CreateNodeMenu("Get/Get 컷씬 라이트", 1000)]
 public class CutSceneGetLightNode : Node
 {
-    public Light2D light;
+    [Output] public Light2D light;
     public string lightID = "";
 
     /// <summary>

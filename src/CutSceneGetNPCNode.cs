@@ -5,7 +5,7 @@ using XNode;
 [CreateNodeMenu("Get/Get NPC", 1000)]
 public class CutSceneGetNPCNode : Node
 {
-    public TopdownActorRenderingMetadata actor;
+    [Output] public TopdownActorRenderingMetadata actor;
     public string socialID = "";
 
     /// <summary>

@@ -5,7 +5,7 @@ using XNode;
 [CreateNodeMenu("Get/Get NPC 포지션", 1000)]
 public class CutSceneGetNPCPositionNode : Node
 {
-    public Transform positionTransform;
+    [Output] public Transform positionTransform;
     public string socialID = "";
 
     /// <summary>

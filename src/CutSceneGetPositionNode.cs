@@ -6,7 +6,7 @@ using XNode;
 [CreateNodeMenu("Get/Get 컷씬 포지션", 1000)]
 public class CutSceneGetPositionNode : Node
 {
-    public Transform positionTransform;
+    [Output] public Transform positionTransform;
     public string positionID = "";
 
     /// <summary>

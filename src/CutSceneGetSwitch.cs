@@ -6,7 +6,7 @@ using XNode;
 public class CutSceneGetSwitch : Node
 {
     [Input(ShowBackingValue.Unconnected, ConnectionType.Override, TypeConstraint.Strict)] public string switchName = "";
-    public bool switchValue = false;
+    [Output] public bool switchValue = false;
     [Input(ShowBackingValue.Unconnected, ConnectionType.Override, TypeConstraint.Strict)] public bool fallbackValue;
 
     public override object GetValue(NodePort port)

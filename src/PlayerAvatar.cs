@@ -1992,6 +1992,12 @@ public class PlayerAvatar : UnitAvatar
     }
 
     [Command]
+    public void CmdRevive(float reviveHp)
+    {
+        Revive(reviveHp);
+    }
+
+    [Command]
     void CmdReviveAnotherPlayer(PlayerAvatar patient)
     {
         int reviveHp = Mathf.CeilToInt(hp * 0.5f);

@@ -5,13 +5,15 @@ using UnityEngine;
 /// <summary>
 /// The game's music (Instance). CurrentPlayingBGM is the instance of the background music that
 /// plays, an invalid handle when none does; PlayBGM starts an event as the music in place of the
-/// one before, StopBGM fades it out and lets it go.
+/// one before, StopBGM fades it out and lets it go. PlayAmbience starts an event as the place's
+/// ambient sound (CurrentPlayingAmbience) in place of the one before.
 /// </summary>
 public class SoundManager : MonoBehaviour
 {
     public static SoundManager Instance { get; private set; }
 
     public EventInstance CurrentPlayingBGM { get; private set; }
+    public EventInstance CurrentPlayingAmbience { get; private set; }
 
     void Awake()
     {
@@ -31,6 +33,17 @@ public class SoundManager : MonoBehaviour
         StopBGM();
         CurrentPlayingBGM = RuntimeManager.CreateInstance(bgm);
         CurrentPlayingBGM.start();
+    }
+
+    public void PlayAmbience(EventReference ambience)
+    {
+        if (CurrentPlayingAmbience.isValid())
+        {
+            CurrentPlayingAmbience.stop(STOP_MODE.ALLOWFADEOUT);
+            CurrentPlayingAmbience.release();
+        }
+        CurrentPlayingAmbience = RuntimeManager.CreateInstance(ambience);
+        CurrentPlayingAmbience.start();
     }
 
     public void StopBGM()

@@ -1,5 +1,5 @@
 // Stand-in for FMOD Studio's EventInstance: a handle to one instance of a sound event that keeps
-// its state (started, released, parameters, 3D place); no sound. Copies of a handle share it.
+// its state (started, released, volume, parameters, 3D place); no sound. Copies of a handle share it.
 using System.Collections.Generic;
 
 namespace FMOD.Studio
@@ -11,6 +11,7 @@ namespace FMOD.Studio
             public string path;
             public bool playing;
             public bool released;
+            public float volume = 1f;
             public ATTRIBUTES_3D attributes;
             public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         }
@@ -30,6 +31,22 @@ namespace FMOD.Studio
         public void set3DAttributes(ATTRIBUTES_3D attributes)
         {
             state.attributes = attributes;
+        }
+
+        public void setVolume(float volume)
+        {
+            state.volume = volume;
+        }
+
+        /// <summary>The volume set on the instance; with no sound, the final volume is the same.</summary>
+        public void getVolume(out float volume, out float finalvolume)
+        {
+            volume = finalvolume = state.volume;
+        }
+
+        public void getPlaybackState(out PLAYBACK_STATE playbackState)
+        {
+            playbackState = state.playing ? PLAYBACK_STATE.PLAYING : PLAYBACK_STATE.STOPPED;
         }
 
         public void start()

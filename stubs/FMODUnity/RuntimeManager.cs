@@ -17,7 +17,7 @@ namespace FMODUnity
         }
 
         /// <summary>Places the instance where the transform is (no sound follows it here).</summary>
-        public static void AttachInstanceToGameObject(FMOD.Studio.EventInstance instance, Transform transform, Rigidbody2D rigidbody2D)
+        public static void AttachInstanceToGameObject(FMOD.Studio.EventInstance instance, Transform transform, Rigidbody2D rigidbody2D = null)
         {
             instance.set3DAttributes(transform.position.To3DAttributes());
         }

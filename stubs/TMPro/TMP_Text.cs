@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro's TMP_Text: a text component that holds its text (no rendering).
+// Stand-in for TextMeshPro's TMP_Text: a text component that holds its text and colour (no rendering).
 using UnityEngine;
 
 namespace TMPro
@@ -6,5 +6,6 @@ namespace TMPro
     public class TMP_Text : MonoBehaviour
     {
         public string text { get; set; } = "";
+        public Color color { get; set; } = Color.white;
     }
 }

@@ -15,6 +15,8 @@ namespace XNode
         public enum TypeConstraint { None, Strict }
 
         public NodeGraph graph;
+        /// <summary>Where the node stands in the graph's editor.</summary>
+        public Vector2 position;
 
         [NonSerialized] Dictionary<string, NodePort> ports;
 
@@ -115,6 +117,12 @@ namespace XNode
                 this.menuName = menuName;
                 this.order = order;
             }
+        }
+
+        /// <summary>A graph holds at most one node of the marked type.</summary>
+        [AttributeUsage(AttributeTargets.Class)]
+        public class DisallowMultipleNodesAttribute : Attribute
+        {
         }
 
         [AttributeUsage(AttributeTargets.Class)]

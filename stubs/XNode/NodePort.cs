@@ -30,6 +30,10 @@ namespace XNode
         /// <summary>The first connected port, null when none.</summary>
         public NodePort Connection => connections.FirstOrDefault();
 
+        public int ConnectionCount => connections.Count;
+
+        public NodePort GetConnection(int i) => connections[i];
+
         public List<NodePort> GetConnections() => new List<NodePort>(connections);
 
         /// <summary>Connects this port to port (an output to an input), then tells both nodes.</summary>
