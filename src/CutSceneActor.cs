@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// An actor of a cut-scene's place under its id.
 /// </summary>
