@@ -4,15 +4,16 @@ using UnityEngine;
 
 /// <summary>
 /// The message box of the UI root. OpenImageYes shows a title above copies of an image and a text
-/// prefab (a tutorial page) with one button; Yes (its click) closes the box, drops the copies and
-/// runs the given action. OpenYesNo asks a question with two buttons, No closing the box and running
-/// onNo; a question whose yes is the risky answer (isNegative) goes to UI_MessageBox_YesNo_Negative.
-/// OpenEarlyAccessPopup tells that the early access ends here.
+/// prefab (a tutorial page) with one button, the No button hidden; Yes (its click) closes the box,
+/// drops the copies and runs the given action. OpenYesNo asks a question with both buttons, No
+/// closing the box and running onNo; a question whose yes is the risky answer (isNegative) goes to
+/// UI_MessageBox_YesNo_Negative. OpenEarlyAccessPopup tells that the early access ends here.
 /// </summary>
 public class UI_MessageBoxHolder : UIBase
 {
     public TextMeshProUGUI titleText;
     public RectTransform content;
+    public GameObject noButton;
 
     private Action onYes;
     private Action onNo;
@@ -28,6 +29,7 @@ public class UI_MessageBoxHolder : UIBase
             }
         }
         this.onYes = onYes;
+        noButton.SetActive(false);
         Open();
     }
 
@@ -58,6 +60,7 @@ public class UI_MessageBoxHolder : UIBase
             return;
         }
         OpenImageYes(title, null, null, onYes);
+        noButton.SetActive(true);
         this.onNo = onNo;
     }
 

@@ -173,6 +173,7 @@ public class ConversationTests : EngineTest
         Talk();
         Assert.True(UIManager.Instance.GetElement<UI_TalkingPanel>().IsOpened);
         Assert.True(input.BlockAvatarInput);
+        Assert.Null(GameObject.Find("No"));
 
         Click("Yes");
         EngineLoop.RunFrame(Frame);

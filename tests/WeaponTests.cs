@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>W01, W03-W06 and the guard: the weapons of Weapons.xml in the player's hands, on the training dummy of the lobby.</summary>
+/// <summary>W01, W03-W06 and the guard: the weapons of Weapons.xml, taken up from the lobby's NPCs, in the player's hands, on the training dummy of the lobby.</summary>
 public class WeaponTests : EngineTest
 {
     readonly PlayerAvatar avatar;
@@ -23,9 +23,16 @@ public class WeaponTests : EngineTest
         input.aimAction.Set((Vector2)dummy.transform.position);
     }
 
+    /// <summary>The avatar talks to the square's NPC whose conversation equips that weapon, then comes back to the dummy.</summary>
     void Equip(int weaponId)
     {
-        controller.EquipWeapon(false, weaponId);
+        Vector3 back = avatar.transform.position;
+        UnitAI_NewBasic giver = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).GetComponentsInChildren<UnitAI_NewBasic>()
+            .Single(npc => npc.role && npc.role.nodes.OfType<FunctionNode_EquipWeapon>().Any(node => node.weapon.id == weaponId));
+        avatar.SetPosition(giver.transform.position + new Vector3(0f, 0.8f), true);
+        EngineLoop.RunFrame(Frame);
+        Press(input.interactAction, 2);
+        avatar.SetPosition(back, true);
         EngineLoop.RunFrames(10, Frame);
     }
 

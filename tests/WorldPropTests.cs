@@ -156,8 +156,11 @@ public class WorldPropTests : EngineTest
         Bullet[] tnt = Bullets("TNT");
         Assert.Equal(10, tnt.Length);
         Assert.All(tnt, b => Assert.Equal((EDamageFromType.Trap, 15f), (b.fromType, b.damage)));
+        avatar.transform.position = tnt[0].targetPosition;
         EngineLoop.RunFrames(70, Frame);
         Assert.False(box);
+        Assert.True(avatar.hp <= 85 && (100 - avatar.hp) % 15 == 0, "the bombs flying through the avatar hurt it");
+        avatar.hp = 100;
 
         BreakableProp barrel = floor.transform.Find("Barrel").GetComponent<BreakableProp>();
         avatar.transform.position = barrel.transform.position;
@@ -211,17 +214,19 @@ public class WorldPropTests : EngineTest
         Assert.False(panel.IsOpened);
 
         WeaponControllerSimple weapons = avatar.GetComponent<WeaponControllerSimple>();
-        weapons.EquipWeapon(true, 0);
+        weapons.EquipWeapon(true, 1);
         Interact(anvil);
         Assert.True(panel.IsOpened);
-        Assert.Equal(new[] { 1, 2 }, anvil.localWeaponList.Select(e => e.enhanced.id).OrderBy(id => id));
+        Assert.Equal(new[] { 9, 10 }, anvil.localWeaponList.Select(e => e.enhanced.id).OrderBy(id => id));
         avatar.AddDice(1);
         panel.Reroll();
         EngineLoop.RunFrame(Frame);
         Assert.Equal((0, 2), (avatar.rerollDice, anvil.localWeaponList.Count));
 
-        Click("ShortSword_Frost");
-        Assert.Equal(2, weapons.currentWeapon.entityId);
+        Click("ShortSword_Heavy");
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal(9, weapons.currentWeapon.entityId);
+        Assert.Equal("HeavySlash", weapons.currentWeapon.GetBasicAttack(0).projectilePrefab.name);
         Assert.True(anvil.enhanced && !panel.IsOpened);
         Interact(anvil);
         Assert.False(panel.IsOpened);
@@ -285,6 +290,10 @@ public class WorldPropTests : EngineTest
         Assert.Single(fired);
         Assert.True(fired[0].canAttackEvenIfOwnerIsNull && fired[0].fromType == EDamageFromType.Trap);
         Assert.Equal(trap.transform.position + trap.firePoint + trap.fireDirection, (Vector3)fired[0].targetPosition);
+        avatar.transform.position = fired[0].transform.position + trap.fireDirection;
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(80, avatar.hp);
+        avatar.hp = 100;
         CombatManager.Instance.PeaceMode = true;
         EngineLoop.RunFrames(200, Frame);
         Assert.DoesNotContain(Bullets("TrapFire"), bullet => bullet != fired[0]);
