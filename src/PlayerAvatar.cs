@@ -726,6 +726,18 @@ public class PlayerAvatar : UnitAvatar
         base.CancelCurrentAction();
     }
 
+    /// <summary>
+    /// Once every player is down while dying is game over, the run is over: the game-over label
+    /// opens, and the host waits for everyone to leave (DungeonManager.RequestLeaveOnHost).
+    /// </summary>
+    protected override void DieClientside()
+    {
+        base.DieClientside();
+        if (dieIsGameOver.IsFalse() || PlayerSpawner.MultiplayerList.Exists(player => !player.PlayerAvatar.IsDead)) return;
+        if (isServer) DungeonManager.Instance.RequestLeaveOnHost();
+        UIManager.Instance.GetElement<UI_GameOverLabel>().Open();
+    }
+
     protected override void OnRpcCancelCurrentAction()
     {
         base.OnRpcCancelCurrentAction();

@@ -128,6 +128,13 @@ public class PlayerLocalDataStorage : NetworkBehaviour
         isInputReceived = received;
     }
 
+    /// <summary>The owner chose to leave the ended run.</summary>
+    [Command]
+    public void CmdSetReadyToLeave()
+    {
+        readyToLeave = true;
+    }
+
     public void StopRun(bool keepVelocity)
     {
         isRunning = false;

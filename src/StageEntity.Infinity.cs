@@ -619,7 +619,7 @@ public class StageEntity_Infinity : StageEntity
         // 이벤트 받았으면 프리팹 바꿔주기
         var rand_uniquePrefab = new System.Random(seed + 22);
         // Only nodes that received a unique event with an entry in dictUnique are swapped. The new
-        // prefab's asset id and threat are copied over. A non-exploration prefab also clears the
+        // prefab's name, asset id and threat are copied over. A non-exploration prefab also clears the
         // disturbance, marks the node as a no-merchant floor and takes it out of the hidden-room
         // and mini-boss pools.
         foreach (FloorData node in uniqueNodes)
@@ -629,6 +629,7 @@ public class StageEntity_Infinity : StageEntity
                 var nodeChangedTo = dictUnique[node.mainEventType].GetRandom(rand_uniquePrefab);
                 var nodeChangedToGenerator = nodeChangedTo.GetComponent<FloorGenerator>();
 
+                node.name = nodeChangedTo.name;
                 node.prefabAssetId = nodeChangedTo.GetComponent<NetworkIdentity>().assetId;
                 node.threatType = nodeChangedToGenerator.floorThreatType;
                 if (!nodeChangedToGenerator.ExplorationActivated)
@@ -696,7 +697,9 @@ public class StageEntity_Infinity : StageEntity
             var node = nodesAppearAfterMiniBoss.GetRandom(rand_miniboss);
             node.threatType = EFloorThreatType.MiniBoss;
             node.disturbance = "";
-            node.prefabAssetId = minibossFloorPrefabs.GetRandom(rand_miniboss).GetComponent<NetworkIdentity>().assetId;
+            GameObject miniBossPrefab = minibossFloorPrefabs.GetRandom(rand_miniboss);
+            node.name = miniBossPrefab.name;
+            node.prefabAssetId = miniBossPrefab.GetComponent<NetworkIdentity>().assetId;
         }
 
         // 다 만들어지면 연결 관계(guid) 정하기

@@ -1,9 +1,11 @@
+using System;
 using System.Linq;
 using Mirror;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-/// <summary>G20 and G21: leaving the lobby starts the run on the race's first stage; a seed always lays out the same map.</summary>
+/// <summary>G20, G21 and G37: leaving the lobby starts the run on the race's first stage, whose floors lead to its mini-boss and the chapter's end; a seed always lays out the same map.</summary>
 public class RunTests : EngineTest
 {
     [Fact]
@@ -32,6 +34,89 @@ public class RunTests : EngineTest
         Assert.Equal(floors, DungeonManager.Instance.generatedFloors.Count);
         Assert.Equal(floor, avatar.currentFloorGuid);
         Assert.Equal("0", DungeonManager.Instance.GetGlobalItemStatValue(12345, "Bound"));
+    }
+
+    static UnitAvatar[] Enemies() => CombatManager.Instance.AllCreatures.Where(u => u.faction == "Monster" && !u.IsDead).ToArray();
+
+    /// <summary>Clicks the named buttons that are shown, as a player answers the boxes that open.</summary>
+    static void Answer(params string[] names)
+    {
+        foreach (Button button in names.Select(name => GameObject.Find(name)?.GetComponent<Button>()).Where(b => b && b.interactable && b.gameObject.activeInHierarchy))
+        {
+            button.onClick.Invoke();
+        }
+    }
+
+    /// <summary>The player walks up to target and presses interact.</summary>
+    static void Interact(PlayerAvatar avatar, Component target)
+    {
+        avatar.transform.position = target.transform.position + new Vector3(0, -0.5f);
+        EngineLoop.RunFrame(Frame);
+        PlayerInputController.Instance.interactAction.Set(1f);
+        PlayerInputController.Instance.interactAction.Set(0f);
+        EngineLoop.RunFrames(120, Frame);
+    }
+
+    [Fact]
+    public void TheRunWalksFloorByFloorToTheMiniBossWhoseEndingRestartsTheGame()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
+        EngineLoop.RunFrames(150, Frame);
+        PlayerInputController.Instance.moveAction.Set(Vector2.zero);
+        Answer("OK");
+        Answer("OK");
+        EngineLoop.RunFrames(240, Frame);
+        FloorData miniBoss = DungeonManager.Instance.generatedFloors.Values.Single(f => f.threatType == EFloorThreatType.MiniBoss);
+        Assert.Equal("Tower1_MiniBoss", miniBoss.name);
+        FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+        Interact(avatar, floor.GetComponentInChildren<QuestSelectionBoard>());
+
+        for (int step = 0; step < 4 && floor.DataOnServer != miniBoss; step++)
+        {
+            // The world map: the mini-boss's floor, else one that leads there, else any way on.
+            UI_NewWorldMapPanel map = UIManager.Instance.GetElement<UI_NewWorldMapPanel>();
+            Assert.True(map.IsOpened);
+            FloorData next = map.floors.Where(f => Array.IndexOf(map.CurrentFloor.connectionToOtherFloors, f.guid) >= 0)
+                .OrderBy(f => f == miniBoss ? 0 : f.connectionToOtherFloors.Contains(miniBoss.guid) ? 1 : 2).First();
+            map.MoveTo(next.guid);
+            EngineLoop.RunFrames(240, Frame);
+            floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+            Assert.Same(next, floor.DataOnServer);
+            foreach (MonoBehaviour battle in floor.GetComponentsInChildren<BattleZone>().Select(z => (MonoBehaviour)z.spawner).Concat(floor.GetComponentsInChildren<EnemySpawner>()))
+            {
+                avatar.transform.position = battle.transform.position;
+                EngineLoop.RunFrames(60, Frame);
+                Assert.NotEmpty(Enemies());
+                for (int i = 0; i < 40 && avatar.IsInBattle; i++)
+                {
+                    foreach (UnitAvatar enemy in Enemies())
+                    {
+                        enemy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", enemy.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+                    }
+                    EngineLoop.RunFrames(60, Frame);
+                    // the first fight's tutorial box
+                    Answer("Yes");
+                }
+            }
+            if (floor.DataOnServer != miniBoss)
+            {
+                Interact(avatar, floor.GetComponentInChildren<DungeonStair>());
+            }
+        }
+
+        Assert.Same(miniBoss, floor.DataOnServer);
+        Interact(avatar, floor.GetComponentInChildren<KillPlayer>());
+        Answer("Yes");
+        Assert.True(avatar.IsDead && SwitchManager.GetDestinySwitch("Chapter1Clear"));
+        Assert.True(UIManager.Instance.GetElement<UI_GameOverLabel>().IsOpened);
+        Answer("Leave");
+        EngineLoop.RunFrames(120, Frame);
+        Assert.Equal(1, SaveManager.Current.GetInt("DeathCount", 0));
+        Assert.Equal("RabbitTown_Square", DungeonManager.Instance.generatedFloors[GameCamera.Instance.Observer.currentFloorGuid].name);
+        Assert.False(GameCamera.Instance.Observer.IsDead);
     }
 
     [Fact]
