@@ -165,7 +165,7 @@ public static class Program
         }
     }
 
-    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon, items held and inventory slots.</summary>
+    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon, items held, inventory slots and miracles.</summary>
     public static string Status()
     {
         PlayerAvatar avatar = GameCamera.Instance.Observer;
@@ -174,7 +174,8 @@ public static class Program
         string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity}"));
         return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
             + $"level {level.currentLevel} (EXP {level.exp}), dice {avatar.rerollDice}, "
-            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots";
+            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots, "
+            + $"miracles [{string.Join(", ", avatar.GetComponent<MiracleController>().miracles)}]";
     }
 
     /// <summary>One line: the other units alive within 20 units of the avatar, with HP and position.</summary>

@@ -21,7 +21,7 @@ public class TravelTests : EngineTest
     {
         GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
         FloorGenerator floor = go.GetComponent<FloorGenerator>();
-        floor.Connect(new FloorData { guid = name, name = name, hiddenRoomCount = hiddenRooms }, 7, 0, 0);
+        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", hiddenRoomCount = hiddenRooms }, 7, 0, 0);
         NetworkServer.Spawn(go);
         floor.NetworkrequestGeneration = true;
         return floor;
@@ -53,6 +53,18 @@ public class TravelTests : EngineTest
         Interact(door);
         Assert.Equal("RabbitTown_Home", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
         Assert.Equal(Current(avatar).FindSpawnPoint("FLOORSTARTING").SpawnPoint, avatar.transform.position);
+    }
+
+    [Fact]
+    public void MemorysWayBackPlaysItsSceneThenLeadsToTheSquare()
+    {
+        DungeonManager.Instance.MoveFloor(avatar, DungeonManager.Instance.FindFloorByName("RabbitTown_Memory").guid, "FLOORSTARTING", 0, true, true, false, false);
+        EngineLoop.RunFrames(200, Frame);
+        Interact(Current(avatar).GetComponentInChildren<PortalToAnotherFloor_FirstDeath>());
+        Assert.Equal("RabbitTown_Memory", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.Equal("RabbitTown_Square", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+        Assert.True(SwitchManager.GetDestinySwitch("DisableFirstDeathScene"));
     }
 
     [Fact]
@@ -90,8 +102,10 @@ public class TravelTests : EngineTest
         Interact(tree.interactable);
         UI_MiraclePanel panel = UIManager.Instance.GetElement<UI_MiraclePanel>();
         Assert.True(panel.IsOpened);
-        Click(panel.Offered[0].id);
+        string chosen = panel.Offered[0].id;
+        Click(chosen);
         Assert.Equal(2, miracles.miracles.Count);
+        Assert.Equal(chosen, miracles.miracles[1]);
         Assert.False(panel.IsOpened);
         Interact(tree.interactable);
         Assert.False(panel.IsOpened);
