@@ -2004,6 +2004,12 @@ public class PlayerAvatar : UnitAvatar
     }
 
     [Command]
+    public void CmdRevive(float reviveHp)
+    {
+        Revive(reviveHp);
+    }
+
+    [Command]
     void CmdReviveAnotherPlayer(PlayerAvatar patient)
     {
         int reviveHp = Mathf.CeilToInt(hp * 0.5f);

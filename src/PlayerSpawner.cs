@@ -83,7 +83,10 @@ public class PlayerSpawner : NetworkBehaviour
         }
     }
 
-    /// <summary>The mid-save of this player's state in the run: HP, MP, money, level, dice and floor, under Player{idx}_.</summary>
+    /// <summary>
+    /// The mid-save of this player's state in the run: HP, MP, money, level, dice, floor, the
+    /// equipped weapon and the inventory's items (instance id, entity, quantity and place), under Player{idx}_.
+    /// </summary>
     public void SaveCurrentSessionData()
     {
         PlayerAvatar avatar = PlayerAvatar;
@@ -99,9 +102,21 @@ public class PlayerSpawner : NetworkBehaviour
             SaveManager.CurrentRun.SetInt(key + "Level", level.currentLevel);
             SaveManager.CurrentRun.SetInt(key + "Exp", level.exp);
         }
+        WeaponSimple weapon = GetComponent<WeaponControllerSimple>().currentWeapon;
+        SaveManager.CurrentRun.SetInt(key + "Weapon", weapon ? weapon.entityId : -1);
+        List<NewItemOwnInstance> items = new List<NewItemOwnInstance>(avatar.Inventory.inventoryMatrix.Values);
+        SaveManager.CurrentRun.SetInt(key + "ItemCount", items.Count);
+        for (int i = 0; i < items.Count; i++)
+        {
+            SaveManager.CurrentRun.SetInt(key + $"Item{i}_InstanceID", items[i].InstanceID);
+            SaveManager.CurrentRun.SetInt(key + $"Item{i}_EntityID", items[i].EntityID);
+            SaveManager.CurrentRun.SetInt(key + $"Item{i}_Quantity", items[i].Quantity);
+            SaveManager.CurrentRun.SetInt(key + $"Item{i}_X", items[i].XIdx);
+            SaveManager.CurrentRun.SetInt(key + $"Item{i}_Y", items[i].YIdx);
+        }
     }
 
-    /// <summary>Puts back what SaveCurrentSessionData kept of this player; gives the floor it stood on, "" when none was saved.</summary>
+    /// <summary>Puts back what SaveCurrentSessionData kept of this player (the weapon equipped, the items at their places); gives the floor it stood on, "" when none was saved.</summary>
     [Server]
     public string LoadCurrentSessionData()
     {
@@ -116,6 +131,17 @@ public class PlayerSpawner : NetworkBehaviour
         {
             level.currentLevel = SaveManager.CurrentRun.GetInt(key + "Level", level.currentLevel);
             level.exp = SaveManager.CurrentRun.GetInt(key + "Exp", level.exp);
+        }
+        int weaponId = SaveManager.CurrentRun.GetInt(key + "Weapon", -1);
+        if (weaponId >= 0)
+        {
+            GetComponent<WeaponControllerSimple>().EquipWeapon(false, weaponId);
+        }
+        for (int i = 0; i < SaveManager.CurrentRun.GetInt(key + "ItemCount", 0); i++)
+        {
+            ItemMetadata item = new ItemMetadata(SaveManager.CurrentRun.GetInt(key + $"Item{i}_InstanceID", 0), SaveManager.CurrentRun.GetInt(key + $"Item{i}_EntityID", 0),
+                (sbyte)SaveManager.CurrentRun.GetInt(key + $"Item{i}_Quantity", 1));
+            avatar.Inventory.AddItemAtPosition(item, new ItemPosition(SaveManager.CurrentRun.GetInt(key + $"Item{i}_X", 0), SaveManager.CurrentRun.GetInt(key + $"Item{i}_Y", 0)), 0, false);
         }
         return SaveManager.CurrentRun.GetString(key + "FloorGuid", "");
     }

@@ -1,4 +1,5 @@
 /// <summary>
+<<<<<<< HEAD
 /// The label shown when the whole party is down: Leave (its button's click) tells the host that
 /// the local player is ready to leave the run; once all are, the host restarts the game.
 /// </summary>
@@ -9,4 +10,10 @@ public class UI_GameOverLabel : UIBase
         GameCamera.Instance.Observer.localDataStorage.CmdSetReadyToLeave();
         Close();
     }
+=======
+/// The label over the screen once the local player's death ends the game.
+/// </summary>
+public class UI_GameOverLabel : UIBase
+{
+>>>>>>> main
 }

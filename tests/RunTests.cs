@@ -9,12 +9,19 @@ using Xunit;
 public class RunTests : EngineTest
 {
     [Fact]
-    public void WalkingOffTheLobbyLoadsTheFirstStageAndASecondStartResumesIt()
+    public void WalkingOffTheLobbyLoadsTheFirstStageAndASecondStartResumesItWithTheGear()
     {
         Program.Boot();
         PlayerAvatar avatar = Program.ChooseProfile(1);
         EngineLoop.RunFrames(90, Frame);
         DungeonManager.Instance.BoundOnServer(12345, 0);
+        // the blacksmith's sword and the villager's charm
+        Transform square = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform;
+        Talk(avatar, square.Find("Blacksmith"));
+        Talk(avatar, square.Find("Villager"));
+        EngineLoop.RunFrames(60, Frame);
+        NewItemOwnInstance charm = avatar.Inventory.inventoryMatrix.Values.Single();
+        avatar.transform.position = new Vector3(3, 4);
         PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
         EngineLoop.RunFrames(150, Frame);
         PlayerInputController.Instance.moveAction.Set(Vector2.zero);
@@ -33,6 +40,10 @@ public class RunTests : EngineTest
         EngineLoop.RunFrames(90, Frame);
         Assert.Equal(floors, DungeonManager.Instance.generatedFloors.Count);
         Assert.Equal(floor, avatar.currentFloorGuid);
+        Assert.Equal(1, avatar.GetComponent<WeaponControllerSimple>().currentWeapon.entityId);
+        NewItemOwnInstance kept = avatar.Inventory.inventoryMatrix.Values.Single();
+        Assert.Equal((charm.InstanceID, charm.EntityID, charm.Position), (kept.InstanceID, kept.EntityID, kept.Position));
+        Assert.NotNull(kept.Charm);
         Assert.Equal("0", DungeonManager.Instance.GetGlobalItemStatValue(12345, "Bound"));
     }
 
@@ -55,6 +66,20 @@ public class RunTests : EngineTest
         PlayerInputController.Instance.interactAction.Set(1f);
         PlayerInputController.Instance.interactAction.Set(0f);
         EngineLoop.RunFrames(120, Frame);
+    }
+
+    /// <summary>The player talks to npc, pressing interact through its lines, and says yes to its offer.</summary>
+    static void Talk(PlayerAvatar avatar, Component npc)
+    {
+        Interact(avatar, npc);
+        for (int i = 0; i < 4 && !GameObject.Find("Yes"); i++)
+        {
+            Answer("OK");
+            PlayerInputController.Instance.interactAction.Set(1f);
+            PlayerInputController.Instance.interactAction.Set(0f);
+            EngineLoop.RunFrames(100, Frame);
+        }
+        Answer("Yes");
     }
 
     [Fact]
@@ -123,6 +148,7 @@ public class RunTests : EngineTest
     public void TheSameSeedLaysOutTheSameMapWithNewGuids()
     {
         Program.Boot();
+        SaveManager.Load("SLOT1");
         foreach (StageEntity stage in new[] { RaceDatabase.FindById(0).stages[0], RaceDatabase.FindById(1).stages[0] })
         {
             FloorData[] first = stage.GenerateStage(DungeonManager.Instance, 42, 1, true, true, false, "", 0);
