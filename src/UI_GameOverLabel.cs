@@ -1,7 +1,7 @@
 /// <summary>
-<<<<<<< HEAD
-/// The label shown when the whole party is down: Leave (its button's click) tells the host that
-/// the local player is ready to leave the run; once all are, the host restarts the game.
+/// The label over the screen once the death of the whole party ends the game: Leave (its button's
+/// click) tells the host that the local player is ready to leave the run; once all are, the host
+/// restarts the game.
 /// </summary>
 public class UI_GameOverLabel : UIBase
 {
@@ -10,10 +10,4 @@ public class UI_GameOverLabel : UIBase
         GameCamera.Instance.Observer.localDataStorage.CmdSetReadyToLeave();
         Close();
     }
-=======
-/// The label over the screen once the local player's death ends the game.
-/// </summary>
-public class UI_GameOverLabel : UIBase
-{
->>>>>>> main
 }
