@@ -35,6 +35,9 @@ public class Charm_Basic : NetworkBehaviour
     /// <summary>The inventory slot that holds this charm.</summary>
     public NewItemOwnInstance Item => Inventory ? Inventory.FindItemByCharm(this) : null;
 
+    /// <summary>The weapon controller of the connected avatar.</summary>
+    public WeaponControllerSimple WeaponController => NetworkAvatar ? NetworkAvatar.GetComponent<WeaponControllerSimple>() : null;
+
     public static Color GetPositiveColor(int virtualLevelOffset)
     {
         return virtualLevelOffset > 0 ? Color.green : Color.white;
@@ -65,6 +68,12 @@ public class Charm_Basic : NetworkBehaviour
         NetworkAvatar = unitAvatar;
         this.instanceID = instanceID;
         OnConnected(instanceID);
+        WeaponControllerSimple controller = WeaponController;
+        if (controller)
+        {
+            controller.OnWeaponEquippeedServerside += ActivateWeapon;
+            ActivateWeapon(controller.currentWeapon);
+        }
     }
 
     public void Disconnect()
@@ -75,6 +84,10 @@ public class Charm_Basic : NetworkBehaviour
             OnDisabledEffect();
         }
         OnDisconnected();
+        if (WeaponController)
+        {
+            WeaponController.OnWeaponEquippeedServerside -= ActivateWeapon;
+        }
         NetworkAvatar = null;
     }
 
@@ -110,6 +123,10 @@ public class Charm_Basic : NetworkBehaviour
         {
             IsEffectEnabled = true;
             OnEnabledEffect();
+            if (WeaponController && WeaponController.currentWeapon)
+            {
+                OnWeaponActivated(WeaponController.currentWeapon);
+            }
         }
     }
 
@@ -124,6 +141,19 @@ public class Charm_Basic : NetworkBehaviour
     public IEnumerable<string> GetPossibleCategory(ItemEntity entity)
     {
         return entity.categories;
+    }
+
+    /// <summary>The effect line idx of the item text: the item's description with this charm's keywords.</summary>
+    public virtual string GetEffectString(int idx, int level, int virtualLevelOffset, bool showAllLevel)
+    {
+        NewItemOwnInstance item = Item;
+        return item != null ? Loc.Convert(item.Entity.aFlavorText.ToString(), BuildKeywords(NetworkAvatar, level, virtualLevelOffset, showAllLevel, false)) : "";
+    }
+
+    /// <summary>The cells a partner charm must fill; null when there is none to show.</summary>
+    public virtual CharmConnectionData[] GetConnectedCharmPositions()
+    {
+        return null;
     }
 
     public virtual Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
@@ -198,6 +228,19 @@ public class Charm_Basic : NetworkBehaviour
     }
 
     protected virtual void OnUpdate()
+    {
+    }
+
+    /// <summary>Called with the avatar's weapon when it is equipped or changed; the effect hears of it while enabled.</summary>
+    protected virtual void ActivateWeapon(WeaponSimple weapon)
+    {
+        if (IsEffectEnabled && weapon)
+        {
+            OnWeaponActivated(weapon);
+        }
+    }
+
+    protected virtual void OnWeaponActivated(WeaponSimple weapon)
     {
     }
 
