@@ -165,16 +165,18 @@ public static class Program
         }
     }
 
-    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon, items held and inventory slots.</summary>
+    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon, items held, inventory slots, move speed multiplier and custom stats.</summary>
     public static string Status()
     {
         PlayerAvatar avatar = GameCamera.Instance.Observer;
         WeaponSimple weapon = avatar.GetComponent<WeaponControllerSimple>().currentWeapon;
         LevelController level = avatar.GetComponent<LevelController>();
         string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity}"));
+        var stats = (Dictionary<string, int>)typeof(UnitAvatar).GetField("customStats", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(avatar);
         return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
             + $"level {level.currentLevel} (EXP {level.exp}), dice {avatar.rerollDice}, "
-            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots";
+            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots, "
+            + $"move x{avatar.moveSpeedMultiplier:0.##}, stats [{string.Join(", ", stats.Where(stat => stat.Value != 0).Select(stat => $"{stat.Key} {stat.Value}"))}]";
     }
 
     /// <summary>One line: the other units alive within 20 units of the avatar, with HP and position.</summary>

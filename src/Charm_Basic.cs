@@ -117,7 +117,10 @@ public class Charm_Basic : NetworkBehaviour
         {
             int oldLevel = currentLevel;
             currentLevel = level;
-            OnUpdatedLevel(oldLevel, level);
+            if (IsEffectEnabled)
+            {
+                OnUpdatedLevel(oldLevel, level);
+            }
         }
         if (!IsEffectEnabled && enable)
         {

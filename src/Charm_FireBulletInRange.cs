@@ -198,8 +198,7 @@ public class Charm_FireBulletInRange : Charm_Active
                                 NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None),
                                 startPosition: NetworkAvatar.transform.position,
                                 targetPosition: bulletPos,
-                                elementalDamageType: elementalTypes[randIndex],
-                                isMaster: true);
+                                elementalType: elementalTypes[randIndex]);
 
             RpcFireFx();
 

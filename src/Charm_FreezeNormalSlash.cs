@@ -137,7 +137,7 @@ public class Charm_FreezeNormalSlash : Charm_Basic
 			Vector2 vector2 = (Vector2)victim.transform.position + Random.insideUnitCircle * 0.2f;
 			// Spawned as physical, then switched to ice on the next line and given the avatar's
 			// weapon critical bonuses.
-			MeleeCollision meleeCollision = MeleeCollision.Pool.Spawn(collisionPrefab.gameObject, vector2, flipX: false, EDamageFromType.None, damageId, num4, staggeringLevel, externalForcePower, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0f, vector2, vector2 + vector, null, null, num5, EDamageElementalType.Physical, createAttackFx: true);
+			MeleeCollision meleeCollision = MeleeCollision.Pool.Spawn(collisionPrefab.gameObject, vector2, useGlobalScale: false, EDamageFromType.None, damageId, num4, staggeringLevel, externalForcePower, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0f, vector2, vector2 + vector, null, null, num5, EDamageElementalType.Physical, createAttackFx: true);
 			meleeCollision.elementalType = EDamageElementalType.Ice;
 			meleeCollision.additionalCriticalChancePercent += NetworkAvatar.GetCustomStatUnsafe("WEAPONCRITICAL");
 			meleeCollision.additionalCriticalDamageRate += NetworkAvatar.GetCustomStatUnsafe("WEAPONCRITICALDAMAGE");

@@ -163,7 +163,7 @@ public class Charm_NearMagicBullet : Charm_Basic
 			// Each shot leaves the avatar aimed at the struck object. A firework-homing bullet
 			// also gets a fake target at a random point within 3 units of the avatar.
 			Vector3 vector = NetworkAvatar.transform.position + (Vector3)(UnityEngine.Random.insideUnitCircle * 3f);
-			if (Bullet.Pool.Spawn(bulletPrefab, NetworkAvatar.transform.position, doActivate: true, EDamageFromType.None, damageId, num, 0, 0f, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0.45f, NetworkAvatar.transform.position, behaviour.transform.position, null, null, 0f, dmgElemType).MoveModule is BulletMoveModule_FireworkHoming bulletMoveModule_FireworkHoming)
+			if (Bullet.Pool.Spawn(bulletPrefab, NetworkAvatar.transform.position, useGlobalScale: true, EDamageFromType.None, damageId, num, 0, 0f, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0.45f, NetworkAvatar.transform.position, behaviour.transform.position, null, null, 0f, dmgElemType).MoveModule is BulletMoveModule_FireworkHoming bulletMoveModule_FireworkHoming)
 			{
 				bulletMoveModule_FireworkHoming.TurnOnFakeTarget(vector);
 			}

@@ -130,7 +130,7 @@ public class Charm_PallasCard : Charm_Basic
 			// Each card has a 20% chance to be big, and a big card deals double the per-card
 			// share. With bulletDamage 20, a small card deals about 6.7 and a big one about 13.3.
 			bool flag = UnityEngine.Random.Range(0f, 1f) < 0.2f;
-			Bullet bullet = Bullet.Pool.Spawn(flag ? bulletBigPrefab.GetRandom() : bulletSmallPrefab.GetRandom(), NetworkAvatar.transform.position, doActivate: true, EDamageFromType.None, damageId, bulletDamage / (float)num2 * (flag ? 2f : 1f), staggeringLevel, externalForcePower, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), NetworkAvatar.TopdownActor.CenterYPos, vector2, vector3);
+			Bullet bullet = Bullet.Pool.Spawn(flag ? bulletBigPrefab.GetRandom() : bulletSmallPrefab.GetRandom(), NetworkAvatar.transform.position, useGlobalScale: true, EDamageFromType.None, damageId, bulletDamage / (float)num2 * (flag ? 2f : 1f), staggeringLevel, externalForcePower, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), NetworkAvatar.TopdownActor.CenterYPos, vector2, vector3);
 			bullet.TurnOnHoming(noChase: true, null, UnityEngine.Random.Range(0.1f, 0.5f));
 			Vector3 destPos = NetworkAvatar.transform.position + (Vector3)(UnityEngine.Random.insideUnitCircle * 3f);
 			if (bullet.MoveModule is BulletMoveModule_FireworkHoming bulletMoveModule_FireworkHoming)

@@ -9,7 +9,7 @@ public class Hitbox : MonoBehaviour
 {
     public CombatBehaviour combatBehaviour;
 
-    public CombatBehaviour GetCombatBehaviour()
+    public CombatBehaviour GetCombatBehaviour(int idx = 0)
     {
         return combatBehaviour;
     }

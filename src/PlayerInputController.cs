@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -8,7 +9,8 @@ using UnityEngine.InputSystem;
 /// attack, sub-attack, reload and dash reach the avatar and its weapon controller, and interact
 /// uses the highlighted Interactable: the nearest usable one within interactionRange; during a
 /// prop's bubble conversation interact goes on to its next line instead. Nothing
-/// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations).
+/// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations). The quick
+/// slot casts the first active charm bound to it (IActiveCasting) at the aimed point.
 /// isTestMode turns on the developers' test shortcuts. SearchTargetNearestPoint finds the enemy of
 /// an avatar nearest to a point, for auto-aim.
 /// </summary>
@@ -23,6 +25,7 @@ public class PlayerInputController : MonoBehaviour
     public readonly InputAction reloadAction = new InputAction("Reload");
     public readonly InputAction dashAction = new InputAction("Dash");
     public readonly InputAction interactAction = new InputAction("Interact");
+    public readonly InputAction quickSlotAction = new InputAction("QuickSlot");
     public bool BlockAvatarInput;
     public bool isTestMode;
     public float interactionRange = 1.5f;
@@ -31,7 +34,8 @@ public class PlayerInputController : MonoBehaviour
     readonly Collider2D[] nearby = new Collider2D[32];
 
     PlayerAvatar Avatar => !BlockAvatarInput && GameCamera.Instance ? GameCamera.Instance.Observer : null;
-    Vector2 AimDirection => (aimAction.ReadValue<Vector2>() != Vector2.zero ? aimAction.ReadValue<Vector2>() : Avatar.CurrentLookingPosition) - (Vector2)Avatar.transform.position;
+    Vector2 AimPoint => aimAction.ReadValue<Vector2>() != Vector2.zero ? aimAction.ReadValue<Vector2>() : Avatar.CurrentLookingPosition;
+    Vector2 AimDirection => AimPoint - (Vector2)Avatar.transform.position;
 
     void Awake()
     {
@@ -43,6 +47,7 @@ public class PlayerInputController : MonoBehaviour
         reloadAction.started += _ => { if (Avatar) Avatar.GetComponent<WeaponControllerSimple>().ReloadButtonDown(AimDirection); };
         reloadAction.canceled += _ => { if (Avatar) Avatar.GetComponent<WeaponControllerSimple>().ReloadButtonUp(); };
         dashAction.started += _ => { if (Avatar) Avatar.Dash(Avatar.transform.position + (Vector3)moveAction.ReadValue<Vector2>()); };
+        quickSlotAction.started += _ => { if (Avatar) Avatar.Inventory.charms.Values.OfType<IActiveCasting>().FirstOrDefault(c => c.autoBindQuickSlotClientside)?.FireCasting(AimPoint, null); };
         interactAction.started += _ =>
         {
             if (SImpleConversationProp.CurrentConversationProp) SImpleConversationProp.CurrentConversationProp.SkipCurrentSpeechBubble();

@@ -9,3 +9,11 @@ namespace Febucci.UI
     {
     }
 }
+
+namespace Febucci.UI.Core
+{
+    /// <summary>The typewriter that shows a text animator's letters one by one.</summary>
+    public class TypewriterCore : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,100 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>C01-C13: the charms of Items.xml put into the player's inventory, as the charm keeper gives them, and taken out.</summary>
+public class CharmTests : EngineTest
+{
+    readonly PlayerAvatar avatar;
+    readonly PlayerInputController input;
+    readonly UnitAvatar dummy;
+
+    public CharmTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        input = PlayerInputController.Instance;
+        dummy = UnitAvatar.AllUnits.First(unit => unit.monsterType == EMonsterType.Dummy);
+    }
+
+    NewItemOwnInstance Give(string charm)
+    {
+        int id = Enumerable.Range(1101, 100).First(i => ItemDatabase.FindItemById(i)?.name == charm);
+        avatar.Inventory.AddItemsWithGenerateInstanceID(id, new[] { new ItemMetadata(-1, id, 1) });
+        EngineLoop.RunFrames(2, Frame);
+        return avatar.Inventory.inventoryMatrix.Values.Single(item => item.EntityID == id);
+    }
+
+    void Take(NewItemOwnInstance item)
+    {
+        using (new GridInventory.Permission(avatar.Inventory))
+        {
+            avatar.Inventory.ForceRemoveItem(item.Position);
+        }
+        EngineLoop.RunFrames(2, Frame);
+    }
+
+    void QuickSlot(Vector2 aim, int framesAfter)
+    {
+        input.aimAction.Set(aim);
+        input.quickSlotAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.quickSlotAction.Set(0f);
+        EngineLoop.RunFrames(framesAfter, Frame);
+    }
+
+    [Fact]
+    public void ActiveCharmCastsFromTheQuickSlotOnlyWhileEnabledAndOffCooldown()
+    {
+        Give("Charm_FireBulletInRange");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
+        avatar.Inventory.GlobalDisable();
+        QuickSlot(dummy.transform.position, 60);
+        Assert.Equal(Loc._("SystemMessage_UseSkillFailed_Common"), UIManager.Instance.GetElement<UI_SystemMessage>().Message);
+        Assert.Equal(200f, dummy.hp);
+
+        avatar.Inventory.GlobalEnable();
+        QuickSlot(dummy.transform.position, 90);
+        float afterVolley = dummy.hp;
+        Assert.True(afterVolley <= 190f, $"dummy at {afterVolley}");
+        QuickSlot(dummy.transform.position, 60);
+        Assert.Equal(afterVolley, dummy.hp);
+        EngineLoop.RunFrames(180, Frame);
+        QuickSlot(dummy.transform.position, 90);
+        Assert.True(dummy.hp < afterVolley);
+    }
+
+    [Fact]
+    public void UtilityCastsHealMpAndPlantAFlagThatSpeedsTheOwnerNearIt()
+    {
+        NewItemOwnInstance heal = Give("Charm_MpHeal");
+        avatar.UseMp(40);
+        QuickSlot(avatar.transform.position, 5);
+        Assert.Equal(35, avatar.MP);
+        Take(heal);
+
+        Give("Charm_TheFlagOfCheer");
+        QuickSlot(avatar.transform.position, 5);
+        Assert.Equal(1.1f, avatar.moveSpeedMultiplier, 3);
+        EngineLoop.RunFrames(15 * 60, Frame);
+        Assert.Equal(1f, avatar.moveSpeedMultiplier, 3);
+    }
+
+    [Fact]
+    public void StatCharmAddsWhileHeldSwapsOnLevelAndIsTakenBackOnRemoval()
+    {
+        NewItemOwnInstance hp = Give("Charm_IncreaseHP");
+        Assert.Equal(110, avatar.MaxHp);
+        avatar.Inventory.Enchant(hp.Position);
+        Assert.Equal(120, avatar.MaxHp);
+        Take(hp);
+        Assert.Equal(100, avatar.MaxHp);
+
+        NewItemOwnInstance carrot = Give("Charm_CarrotCharm");
+        GameObject heart = UIManager.Instance.GetElement<UI_HPBar>().carrotHeart;
+        Assert.Equal((105, 55, true), (avatar.MaxHp, avatar.MaxMp, heart.activeSelf));
+        Take(carrot);
+        Assert.Equal((100, 50, false), (avatar.MaxHp, avatar.MaxMp, heart.activeSelf));
+    }
+}
