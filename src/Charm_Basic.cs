@@ -7,8 +7,10 @@ using UnityEngine;
 /// it lies in a GridInventory. The inventory connects it to the avatar, places it at (xIdx, yIdx)
 /// and refreshes it after each write. Its level is the inventory's level at its cell, capped at
 /// maxLevel; its effect is on while the inventory's charms are globally active and its cell is not
-/// disabled. Subclasses put their effect in OnEnabledEffect, OnDisabledEffect and OnUpdatedLevel,
-/// their per-frame work in OnUpdate (server) and Update_Client, and describe it in BuildKeywords.
+/// disabled. Subclasses put their effect in OnEnabledEffect, OnDisabledEffect and OnUpdatedLevel
+/// (called while the effect is on), their per-frame work in OnUpdate (server, while the effect is
+/// on) and Update_Client, their hold on the avatar's weapon in ActivateWeapon and
+/// OnWeaponActivated, and describe it in BuildKeywords.
 /// </summary>
 public class Charm_Basic : NetworkBehaviour
 {
@@ -253,7 +255,7 @@ public class Charm_Basic : NetworkBehaviour
 
     protected virtual void Update()
     {
-        if (isServer && NetworkAvatar)
+        if (isServer && NetworkAvatar && IsEffectEnabled)
         {
             OnUpdate();
         }

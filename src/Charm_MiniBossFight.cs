@@ -14,6 +14,7 @@ public class Charm_MiniBossFight : Charm_Basic
     /// </summary>
     [SyncVar]
     public int                      added;
+    public int Networkadded { get => added; set => added = value; }
     Timer updateTimer = new Timer(1f);
     int currentCount;
     int currentIdx;

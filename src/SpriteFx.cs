@@ -12,6 +12,8 @@ public class SpriteFx : Effect
     public Animator2D_SpriteRenderer animator2D;
     /// <summary>How fast its animation plays (1: as made).</summary>
     public float animationSpeed = 1f;
+    /// <summary>An animation of its own that plays instead of the plain one and ends it when asked (a circle that closes).</summary>
+    public MonoBehaviour overrideAnimationTransition;
 
     /// <param name="ownerIndex">1 for the local player's own effect, 0 for a party member's.</param>
     public void SetTransparentOnMultiplayer(bool isTransparent, int ownerIndex)

@@ -861,6 +861,11 @@ public class UnitAvatar : CombatBehaviour
         AddCustomStatUnsafe(StatKeyword(stat), value);
     }
 
+    public void AddCustomStat(string keyword, int value)
+    {
+        AddCustomStatUnsafe(keyword, value);
+    }
+
     /// <summary>The stat under a keyword (in any case), 0 if it was never added.</summary>
     public int GetCustomStatUnsafe(string keyword)
     {

@@ -97,4 +97,59 @@ public class CharmTests : EngineTest
         Take(carrot);
         Assert.Equal((100, 50, false), (avatar.MaxHp, avatar.MaxMp, heart.activeSelf));
     }
+
+    int Stat(string keyword) => avatar.GetCustomStatUnsafe(keyword);
+
+    void Hurt(float damage)
+    {
+        avatar.ApplyDamage(DamageInstance.GetDamage(dummy, "Test", avatar.transform.position, uint.MaxValue, damage, EDamageType.Projectile));
+        EngineLoop.RunFrames(2, Frame);
+    }
+
+    [Fact]
+    public void FireIceFollowsItsColumnInTheGrid()
+    {
+        NewItemOwnInstance fireIce = Give("Charm_FireIce");
+        Assert.Equal((22, 18), (Stat("FireDamage"), Stat("IceDamage")));
+        avatar.Inventory.Swap(fireIce.XIdx, fireIce.YIdx, 4, 0);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal((18, 22), (Stat("FireDamage"), Stat("IceDamage")));
+        Take(avatar.Inventory.inventoryMatrix.Values.Single());
+        Assert.Equal((20, 20), (Stat("FireDamage"), Stat("IceDamage")));
+    }
+
+    [Fact]
+    public void ConditionCharmsFollowHealthAndPeace()
+    {
+        NewItemOwnInstance peaceful = Give("Charm_IncreasePeacefulMoveSpeed");
+        Assert.Equal(1.1f, avatar.moveSpeedMultiplier, 3);
+        Take(peaceful);
+        Assert.Equal(1f, avatar.moveSpeedMultiplier, 3);
+
+        Give("Charm_IncreaseAllDamageByHP");
+        UI_BlueRingEffect ring = UIManager.Instance.GetElement<UI_BlueRingEffect>();
+        Assert.Equal((10, true), (Stat("AllDamageBonus"), ring.IsOpened));
+        Hurt(30f);
+        Assert.Equal((0, false), (Stat("AllDamageBonus"), ring.IsOpened));
+    }
+
+    [Fact]
+    public void TokenChargesAndIsSpentByAHit()
+    {
+        NewItemOwnInstance fireFly = Give("Charm_FireFly");
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Equal(22, Stat("LightningDamage"));
+        Hurt(5f);
+        Assert.Equal(20, Stat("LightningDamage"));
+        EngineLoop.RunFrames(7 * 60, Frame);
+        Assert.Equal(22, Stat("LightningDamage"));
+        Take(fireFly);
+        Assert.Equal(20, Stat("LightningDamage"));
+
+        Give("Charm_BrokenSapphire");
+        EngineLoop.RunFrames(15 * 60, Frame);
+        Assert.Equal(0, Stat("ABSOLUTEEVASION"));
+        EngineLoop.RunFrames(2 * 60, Frame);
+        Assert.Equal(100, Stat("ABSOLUTEEVASION"));
+    }
 }
