@@ -178,7 +178,7 @@ public class Charm_WaterBag : Charm_Basic
             instance = null;
         }
 
-        if (currentStack <= 0)
+        if (this.currentStack <= 0)
         {
             return;
         }

@@ -48,6 +48,8 @@ public class WeaponSimple : NetworkBehaviour
     public NewWeaponFireData[] basicAttacks = new NewWeaponFireData[0];
     public NewWeaponFireData[] dashAttacks = new NewWeaponFireData[0];
     public NewWeaponFireData[] specialAttacks = new NewWeaponFireData[0];
+    /// <summary>The basic attack that ends the combo: the last one.</summary>
+    public int finalComboIdx => basicAttacks.Length - 1;
 
     [Header("Renderers")]
     public WeaponBody mainWeaponBody;
@@ -252,7 +254,7 @@ public class WeaponSimple : NetworkBehaviour
             projectile =>
             {
                 onBasicAttackCreated?.Invoke(idx, projectile);
-                Networkowner.OnSwingCreated?.Invoke(true, projectile);
+                Networkowner.OnSwingCreated?.Invoke(idx == finalComboIdx, projectile);
             });
     }
 

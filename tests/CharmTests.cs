@@ -152,4 +152,54 @@ public class CharmTests : EngineTest
         EngineLoop.RunFrames(2 * 60, Frame);
         Assert.Equal(100, Stat("ABSOLUTEEVASION"));
     }
+
+    [Fact]
+    public void MpSpentStacksMaxMpOncePerGateAndTheStackGoesWithTheCharm()
+    {
+        NewItemOwnInstance waterBag = Give("Charm_WaterBag");
+        avatar.UseMp(5);
+        EngineLoop.RunFrames(2, Frame);
+        avatar.UseMp(5);
+        Assert.Equal(51, avatar.MaxMp);
+        EngineLoop.RunFrames(5 * 60, Frame);
+        avatar.UseMp(5);
+        Assert.Equal(52, avatar.MaxMp);
+        Take(waterBag);
+        Assert.Equal(50, avatar.MaxMp);
+    }
+
+    void SwingAtTheDummy(float distance, int swings)
+    {
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
+        EngineLoop.RunFrames(10, Frame);
+        avatar.SetPosition(dummy.transform.position + new Vector3(-distance, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+        for (int i = 0; i < swings; i++)
+        {
+            input.attackAction.Set(1f);
+            EngineLoop.RunFrame(Frame);
+            input.attackAction.Set(0f);
+            EngineLoop.RunFrames(16, Frame);
+        }
+        EngineLoop.RunFrames(30, Frame);
+    }
+
+    [Fact]
+    public void CloseHitsDealMore()
+    {
+        Give("Charm_TooCloseDamage");
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal(190f, dummy.hp);
+        SwingAtTheDummy(0.8f, 1);
+        Assert.Equal(179f, dummy.hp);
+    }
+
+    [Fact]
+    public void TheLastSwingOfTheComboDealsMoreUnderTheCrown()
+    {
+        Give("Charm_IncreaseLastAttackDamage_SwordAndShield");
+        Assert.NotNull(GameObject.Find("CharmCrown(Clone)"));
+        SwingAtTheDummy(1.2f, 2);
+        Assert.Equal(178f, dummy.hp);
+    }
 }
