@@ -7,8 +7,10 @@ using UnityEngine;
 /// it lies in a GridInventory. The inventory connects it to the avatar, places it at (xIdx, yIdx)
 /// and refreshes it after each write. Its level is the inventory's level at its cell, capped at
 /// maxLevel; its effect is on while the inventory's charms are globally active and its cell is not
-/// disabled. Subclasses put their effect in OnEnabledEffect, OnDisabledEffect and OnUpdatedLevel,
-/// their per-frame work in OnUpdate (server) and Update_Client, and describe it in BuildKeywords.
+/// disabled. Subclasses put their effect in OnEnabledEffect, OnDisabledEffect and OnUpdatedLevel
+/// (called while the effect is on), their per-frame work in OnUpdate (server, while the effect is
+/// on) and Update_Client, their hold on the avatar's weapon in ActivateWeapon and
+/// OnWeaponActivated, and describe it in BuildKeywords.
 /// </summary>
 public class Charm_Basic : NetworkBehaviour
 {
@@ -34,6 +36,9 @@ public class Charm_Basic : NetworkBehaviour
 
     /// <summary>The inventory slot that holds this charm.</summary>
     public NewItemOwnInstance Item => Inventory ? Inventory.FindItemByCharm(this) : null;
+
+    /// <summary>The weapon controller of the connected avatar.</summary>
+    public WeaponControllerSimple WeaponController => NetworkAvatar ? NetworkAvatar.GetComponent<WeaponControllerSimple>() : null;
 
     public static Color GetPositiveColor(int virtualLevelOffset)
     {
@@ -65,6 +70,12 @@ public class Charm_Basic : NetworkBehaviour
         NetworkAvatar = unitAvatar;
         this.instanceID = instanceID;
         OnConnected(instanceID);
+        WeaponControllerSimple controller = WeaponController;
+        if (controller)
+        {
+            controller.OnWeaponEquippeedServerside += ActivateWeapon;
+            ActivateWeapon(controller.currentWeapon);
+        }
     }
 
     public void Disconnect()
@@ -75,6 +86,10 @@ public class Charm_Basic : NetworkBehaviour
             OnDisabledEffect();
         }
         OnDisconnected();
+        if (WeaponController)
+        {
+            WeaponController.OnWeaponEquippeedServerside -= ActivateWeapon;
+        }
         NetworkAvatar = null;
     }
 
@@ -104,12 +119,19 @@ public class Charm_Basic : NetworkBehaviour
         {
             int oldLevel = currentLevel;
             currentLevel = level;
-            OnUpdatedLevel(oldLevel, level);
+            if (IsEffectEnabled)
+            {
+                OnUpdatedLevel(oldLevel, level);
+            }
         }
         if (!IsEffectEnabled && enable)
         {
             IsEffectEnabled = true;
             OnEnabledEffect();
+            if (WeaponController && WeaponController.currentWeapon)
+            {
+                OnWeaponActivated(WeaponController.currentWeapon);
+            }
         }
     }
 
@@ -124,6 +146,19 @@ public class Charm_Basic : NetworkBehaviour
     public IEnumerable<string> GetPossibleCategory(ItemEntity entity)
     {
         return entity.categories;
+    }
+
+    /// <summary>The effect line idx of the item text: the item's description with this charm's keywords.</summary>
+    public virtual string GetEffectString(int idx, int level, int virtualLevelOffset, bool showAllLevel)
+    {
+        NewItemOwnInstance item = Item;
+        return item != null ? Loc.Convert(item.Entity.aFlavorText.ToString(), BuildKeywords(NetworkAvatar, level, virtualLevelOffset, showAllLevel, false)) : "";
+    }
+
+    /// <summary>The cells a partner charm must fill; null when there is none to show.</summary>
+    public virtual CharmConnectionData[] GetConnectedCharmPositions()
+    {
+        return null;
     }
 
     public virtual Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
@@ -201,13 +236,26 @@ public class Charm_Basic : NetworkBehaviour
     {
     }
 
+    /// <summary>Called with the avatar's weapon when it is equipped or changed; the effect hears of it while enabled.</summary>
+    protected virtual void ActivateWeapon(WeaponSimple weapon)
+    {
+        if (IsEffectEnabled && weapon)
+        {
+            OnWeaponActivated(weapon);
+        }
+    }
+
+    protected virtual void OnWeaponActivated(WeaponSimple weapon)
+    {
+    }
+
     protected virtual void Update_Client()
     {
     }
 
     protected virtual void Update()
     {
-        if (isServer && NetworkAvatar)
+        if (isServer && NetworkAvatar && IsEffectEnabled)
         {
             OnUpdate();
         }
