@@ -468,7 +468,7 @@ public class UnitAvatar : CombatBehaviour
     #region Damage and death
     /// <summary>
     /// Takes a hit on the server. It fails on a dead, untargetable or invulnerable unit, on one
-    /// whose faction the hit does not target, when evaded or guarded; otherwise the attacker's
+    /// whose faction the hit does not target, when evaded or guarded (a fall is not); otherwise the attacker's
     /// and this unit's events may change it, a critical roll multiplies it, DamageReduction
     /// lowers it, and the rounded result (at least 1) comes off the shields, then HP. A stagger
     /// above staggerResist, with no super armor left, stuns the unit; HP at 0 kills it.
@@ -490,7 +490,7 @@ public class UnitAvatar : CombatBehaviour
             return EApplyDamageResult.Fail;
         }
 
-        if (TryGuard(instance) || TryBlockBySubShields(instance))
+        if (instance.damageType != EDamageType.Fall && (TryGuard(instance) || TryBlockBySubShields(instance)))
         {
             return EApplyDamageResult.Fail;
         }

@@ -52,7 +52,7 @@ public class RunTests : EngineTest
     /// <summary>Clicks the named buttons that are shown, as a player answers the boxes that open.</summary>
     static void Answer(params string[] names)
     {
-        foreach (Button button in names.Select(name => GameObject.Find(name)?.GetComponent<Button>()).Where(b => b && b.interactable && b.gameObject.activeInHierarchy))
+        foreach (Button button in UIManager.Instance.GetComponentsInChildren<Button>().Where(b => names.Contains(b.name) && b.interactable && b.gameObject.activeInHierarchy).ToArray())
         {
             button.onClick.Invoke();
         }
@@ -72,7 +72,7 @@ public class RunTests : EngineTest
     static void Talk(PlayerAvatar avatar, Component npc)
     {
         Interact(avatar, npc);
-        for (int i = 0; i < 4 && !GameObject.Find("Yes"); i++)
+        for (int i = 0; i < 4 && !UIManager.Instance.GetElement<UI_MessageBoxHolder>().IsOpened; i++)
         {
             Answer("OK");
             PlayerInputController.Instance.interactAction.Set(1f);
@@ -80,6 +80,7 @@ public class RunTests : EngineTest
             EngineLoop.RunFrames(100, Frame);
         }
         Answer("Yes");
+        EngineLoop.RunFrames(30, Frame);
     }
 
     [Fact]
@@ -88,6 +89,9 @@ public class RunTests : EngineTest
         Program.Boot();
         PlayerAvatar avatar = Program.ChooseProfile(1);
         EngineLoop.RunFrames(90, Frame);
+        // with the blacksmith's sword, whose shield does not stop the ending's fall
+        Talk(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("Blacksmith"));
+        Assert.True(avatar.GetComponent<WeaponControllerSimple>().currentWeapon);
         PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
         EngineLoop.RunFrames(150, Frame);
         PlayerInputController.Instance.moveAction.Set(Vector2.zero);
