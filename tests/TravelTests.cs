@@ -17,11 +17,11 @@ public class TravelTests : EngineTest
     }
 
     /// <summary>The floor prefab spawned as DungeonManager.FloorAlloc does, with that many hidden rooms.</summary>
-    static FloorGenerator Floor(string name, int hiddenRooms = 0)
+    static FloorGenerator Floor(string name, int hiddenRooms = 0, EFloorMainEventType mainEvent = EFloorMainEventType.Unknown)
     {
         GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
         FloorGenerator floor = go.GetComponent<FloorGenerator>();
-        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", hiddenRoomCount = hiddenRooms }, 7, 0, 0);
+        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", hiddenRoomCount = hiddenRooms, mainEventType = mainEvent }, 7, 0, 0);
         NetworkServer.Spawn(go);
         floor.NetworkrequestGeneration = true;
         return floor;
@@ -84,6 +84,20 @@ public class TravelTests : EngineTest
         Interact(rift.interactable);
         Vector2 room = rifts.First(r => r != rift).GetExitPosition();
         Assert.Equal(room, (Vector2)avatar.transform.position);
+    }
+
+    [Theory]
+    [InlineData("Tower1_Anvil")]
+    [InlineData("Tower1_Battle1")]
+    [InlineData("Tower1_HardBattle1")]
+    public void AnAnvilEventsFloorCarriesTheAnvilAndItsWayOn(string name)
+    {
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(true, 0);
+        FloorGenerator floor = Floor(name, 0, EFloorMainEventType.Anvil);
+        EngineLoop.RunFrame(Frame);
+        Interact(floor.GetComponentInChildren<Anvil>());
+        Assert.True(UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>().IsOpened);
+        Assert.NotNull(floor.GetComponentInChildren<DungeonStair>(true));
     }
 
     [Fact]
