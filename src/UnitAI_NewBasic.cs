@@ -179,6 +179,7 @@ public class UnitAI_NewBasic : NetworkBehaviour
             {
                 CurrentTarget = found;
                 isIdleMoving = false;
+                Avatar.Stop();
                 pathTimer.Ratio = 1f;
                 OnFoundTarget(true);
             }

@@ -147,6 +147,11 @@ public class ConversationTests : EngineTest
         EngineLoop.RunFrames(15, Frame);
         Assert.Same(avatar, boy.Avatar.Leader);
         Assert.Equal(avatar.faction, boy.Avatar.faction);
+        float from = boy.transform.position.x;
+        input.moveAction.Set(new Vector2(1, 0));
+        EngineLoop.RunFrames(60, Frame);
+        input.moveAction.Set(Vector2.zero);
+        Assert.True(boy.transform.position.x > from + 2f, "the boy walks after the player");
 
         Transform knight = TalkTo("WoundedKnight");
         Click("Yes");
