@@ -9,6 +9,7 @@ using UnityEngine;
 /// that point once it has reached its target position. When it hits, the clients play its
 /// attack-succeeded sound and effect (turned to the hit angle plus an offset and a random error
 /// within attackSucceededFxAngleError); its DestroyModule, if the prefab has one, shows its end.
+/// A MoveModule on the prefab moves it instead (a laser, a lobbed shell) and says when it hits.
 /// </summary>
 public class Bullet : ProjectileBase
 {
@@ -41,6 +42,7 @@ public class Bullet : ProjectileBase
     }
 
     public BulletDestroyModule DestroyModule => GetComponent<BulletDestroyModule>();
+    public BulletMoveModule MoveModule => GetComponent<BulletMoveModule>();
 
     public override void OnSpawn()
     {
@@ -53,6 +55,15 @@ public class Bullet : ProjectileBase
         }
     }
 
+    public override void OnDespawn()
+    {
+        if (isServer && DestroyModule is BulletDestroyModule_Explode explode)
+        {
+            explode.Explode(this);
+        }
+        base.OnDespawn();
+    }
+
     private void Update()
     {
         if (!isServer || !IsSpawned)
@@ -60,18 +71,30 @@ public class Bullet : ProjectileBase
             return;
         }
 
-        if (homing && elapsed * speed >= Vector2.Distance(startPosition, targetPosition))
+        BulletMoveModule module = MoveModule;
+        if (module)
         {
-            homing = false;
-            transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(homingTargetPos, transform.position));
+            module.Move(elapsed);
         }
-        transform.position += transform.rotation * Vector3.right * speed * Time.deltaTime;
-        if (TryAttackOverlapped() > 0)
+        else
+        {
+            if (homing && elapsed * speed >= Vector2.Distance(startPosition, targetPosition))
+            {
+                homing = false;
+                transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(homingTargetPos, transform.position));
+            }
+            transform.position += transform.rotation * Vector3.right * speed * Time.deltaTime;
+        }
+        if ((!module || module.CanAttack) && TryAttackOverlapped() > 0)
         {
             RpcAttackSucceeded(transform.position, transform.eulerAngles.z);
-            DestroySelf();
+            if (!module || module.EndsOnHit)
+            {
+                DestroySelf();
+                return;
+            }
         }
-        else if ((elapsed += Time.deltaTime) >= lifeTime)
+        if ((elapsed += Time.deltaTime) >= lifeTime)
         {
             DestroySelf();
         }
