@@ -24,13 +24,13 @@ public static class AOEWarningFactory
         return warning;
     }
 
-    public static UI_AOEWarning_MeleeAttackLine_Windmill CreateAoe_MeleeAttackLine_Windmill(Vector2 position, Vector2 size, float angle, float time, float scaleTime, Color color)
+    public static UI_AOEWarning_MeleeAttackLine_Windmill CreateAoe_MeleeAttackLine_Windmill(Vector2 position, Vector2 size, float angle, float warningSec, float attackSec, Color color)
     {
         UI_AOEWarning_MeleeAttackLine_Windmill warning = UIManager.Pool.Spawn<UI_AOEWarning_MeleeAttackLine_Windmill>(position);
-        warning.Initialize(color, time);
+        warning.Initialize(color, warningSec);
         warning.size = size;
         warning.angle = angle;
-        warning.scaleTime = scaleTime;
+        warning.scaleTime = attackSec;
         return warning;
     }
 
@@ -39,6 +39,15 @@ public static class AOEWarningFactory
         UI_AOEWarning_Rectangle warning = UIManager.Pool.Spawn<UI_AOEWarning_Rectangle>((from + to) * 0.5f);
         warning.Initialize(color, time);
         warning.size = size;
+        return warning;
+    }
+
+    public static UI_AOEWarning_Ellipse CreateAoe_Ellipse(Vector2 from, Vector2 to, Color color, float radius, float time)
+    {
+        UI_AOEWarning_Ellipse warning = UIManager.Pool.Spawn<UI_AOEWarning_Ellipse>(to);
+        warning.Initialize(color, time);
+        warning.from = from;
+        warning.radius = radius;
         return warning;
     }
 }

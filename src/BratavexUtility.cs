@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public static class BratavexUtility
 {
-    public static float GetAngleFromVector(Vector2 direction)
+    public static float GetAngleFromVector(this Vector2 direction)
     {
         return (float)System.Math.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
     }

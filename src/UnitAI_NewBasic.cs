@@ -350,9 +350,13 @@ public class UnitAI_NewBasic : NetworkBehaviour
         }
     }
 
-    public void MoveNextPathNode()
+    /// <summary>
+    /// Goes on to the next node; true when the path has no more nodes.
+    /// </summary>
+    public bool MoveNextPathNode()
     {
         pathIndex++;
+        return !IsPathAvailable;
     }
 
     private static (int x, int y) Cell(Vector2 position)

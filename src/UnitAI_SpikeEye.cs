@@ -22,7 +22,7 @@ public class UnitAI_SpikeEye : UnitAI_NewBasic
     protected override void OnAIUpdate_FoundEnemy()
     {
         base.OnAIUpdate_FoundEnemy();
-        if (spikeEye.CurrentAction != SpikeEyeAction.Idle) return;
+        if (spikeEye.CurrentAction != Unit_SpikeEye.ECurrentAction.None) return;
 
         float attackSpeed = (100 + Avatar.GetBonusAttackSpeed()) / 100f;
         // A bonus of 25 gives 1.25, so the 1.5 s timer fires after 1.2 s.

@@ -57,7 +57,7 @@ public class UnitAI_Tentacle : UnitAI_NewBasic
                     // Skips the tentacle's own body and any hit without a UnitAvatar.
                     if (unitAvatar && hits[i].transform != tentacle.transform)
                     {
-                        if (GetRelation(unitAvatar) == RELATION.ENEMY)
+                        if (GetRelation(unitAvatar) == ERelationBehaviour.Hostile)
                         {
                             canMeleeAttack = true;
                             break;

@@ -19,6 +19,7 @@ public class Unit_TurtlePotion : UnitAvatar
 
     [Header("Shell")]
     [SyncVar] public bool isInShell = false;
+    public bool NetworkisInShell { get => isInShell; set => isInShell = value; }
     public BoingToHit bth;
 
     //Attack

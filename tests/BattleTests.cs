@@ -181,6 +181,20 @@ public class BattleTests : EngineTest
     [InlineData("FanaticDemonSoldier", true)]
     [InlineData("FanaticTongueDemon", true)]
     [InlineData("LibraryGhostMelee", true)]
+    [InlineData("Grenadier", true)]
+    [InlineData("HandBomber", true)]
+    [InlineData("LibraryDrone", true)]
+    [InlineData("LibraryGhostLaser", true)]
+    [InlineData("LibraryMissileGolem", true)]
+    [InlineData("DuckMerchant", true)]
+    [InlineData("SoulWeaponArcher", true)]
+    [InlineData("SkelFlower", true)]
+    [InlineData("HedgehogMercenary", true)]
+    [InlineData("Howitzer", true)]
+    [InlineData("CapybaraFanatic", false)]
+    [InlineData("OinkTotem", true)]
+    [InlineData("BoneDemon", true)]
+    [InlineData("TurtlePotion", false)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
