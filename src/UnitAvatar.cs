@@ -195,6 +195,7 @@ public class UnitAvatar : CombatBehaviour
     #region Properties
     public bool HasFlameGround() => GetFlameGround();
     public UnitElemental_FlameGround GetFlameGround() => GetComponent<UnitElemental_FlameGround>();
+    public UnitElemental_FlameGround NetworkflameGround => GetFlameGround();
     public virtual string Name => name;
     public virtual Sprite MiniFaceChipSprite => miniFaceChipSprite;
     public bool IsDead => isDead;

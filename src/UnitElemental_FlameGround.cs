@@ -15,6 +15,12 @@ public class UnitElemental_FlameGround : NetworkBehaviour
 
     public Action OnFlameGroundSuccess;
 
+    /// <summary>Sets the ground alight at position for this unit (DungeonManager).</summary>
+    public void CreateFlameGround(Vector2 position, float radius, int tickDuration)
+    {
+        DungeonManager.Instance.CreateFlameGround(GetComponent<UnitAvatar>(), position, radius, tickDuration);
+    }
+
     [ClientRpc]
     public void SendFlameGroundSuccess()
     {

@@ -11,6 +11,8 @@ public class WeaponShoulder : MonoBehaviour
     public Vector2 aimedPosition;
 
     public bool IsFront { get; private set; } = true;
+    /// <summary>Where the shoulder sits on its holder.</summary>
+    public Vector2 Position => transform.localPosition;
 
     public void Aim(bool upside)
     {

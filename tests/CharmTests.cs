@@ -202,4 +202,37 @@ public class CharmTests : EngineTest
         SwingAtTheDummy(1.2f, 2);
         Assert.Equal(178f, dummy.hp);
     }
+
+    [Fact]
+    public void HitsProcAnExtraIceStrike()
+    {
+        Give("Charm_FrostiumRing");
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal(180f, dummy.hp);
+    }
+
+    [Fact]
+    public void SweepThrowsABulletThatBurnsAndTheBladeFlamesWhileHeld()
+    {
+        Give("Charm_CreateBulletOnSweep");
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 4);
+        EngineLoop.RunFrames(10, Frame);
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.5f, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+        input.subAttackAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.subAttackAction.Set(0f);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.hp < 170f, $"dummy at {dummy.hp}");
+        Assert.Contains(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
+
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
+        EngineLoop.RunFrames(10, Frame);
+        NewItemOwnInstance flame = Give("Charm_FlameWeapon");
+        WeaponBody blade = avatar.GetComponent<WeaponControllerSimple>().currentWeapon.mainWeaponBody;
+        Assert.NotNull(blade.GetComponentInChildren<ParticleSystem>());
+        Take(flame);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Null(blade.GetComponentInChildren<ParticleSystem>());
+    }
 }
