@@ -28,6 +28,11 @@ public class Charm_IceHammer : Charm_StatusInstance
 	/// A value of 1 shows hammerBody on every client through HookAttackState, and 0 hides it.
 	/// </summary>
 	[SyncVar(hook = nameof(HookAttackState))] public int attackState;
+	public int NetworkattackState
+	{
+		get => attackState;
+		set { int old = attackState; attackState = value; if (old != value) HookAttackState(old, value); }
+	}
 
 	public GameObject hammerBody;
 	public GameObject hammer;

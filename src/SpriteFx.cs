@@ -18,6 +18,12 @@ public class SpriteFx : Effect
     /// <param name="ownerIndex">1 for the local player's own effect, 0 for a party member's.</param>
     public void SetTransparentOnMultiplayer(bool isTransparent, int ownerIndex)
     {
+        SetTransparentOnMultiplayer(gameObject, isTransparent, ownerIndex);
+    }
+
+    /// <summary>Makes the sprites under obj see-through as the options ask (see above).</summary>
+    public static void SetTransparentOnMultiplayer(GameObject obj, bool isTransparent, int ownerIndex)
+    {
         int option = 0;
         if (isTransparent && OptionsBinding.Instance != null)
         {
@@ -25,7 +31,7 @@ public class SpriteFx : Effect
                 : ownerIndex == 1 ? OptionsBinding.Instance.Options.GetInt("MyFX", 0) : 0;
         }
         float alpha = option == 1 ? 0.5f : option == 2 ? 0.15f : option == 3 ? 0f : 1f;
-        foreach (SpriteRenderer renderer in GetComponentsInChildren<SpriteRenderer>(true))
+        foreach (SpriteRenderer renderer in obj.GetComponentsInChildren<SpriteRenderer>(true))
         {
             renderer.color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, alpha);
         }

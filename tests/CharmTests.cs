@@ -235,4 +235,20 @@ public class CharmTests : EngineTest
         EngineLoop.RunFrames(2, Frame);
         Assert.Null(blade.GetComponentInChildren<ParticleSystem>());
     }
+
+    [Fact]
+    public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
+    {
+        Give("Charm_AirSlash");
+        Give("Charm_IceSword");
+        EngineLoop.RunFrames(4 * 60, Frame);
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal((180f, 46), (dummy.hp, avatar.MP));
+        Assert.NotNull(GameObject.Find("CharmIceSword(Clone)"));
+
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal((170f, 46), (dummy.hp, avatar.MP));
+        EngineLoop.RunFrames(5 * 60, Frame);
+        Assert.Null(GameObject.Find("CharmIceSword(Clone)"));
+    }
 }

@@ -1,0 +1,6 @@
+/// <summary>
+/// A weapon attack whose projectile is a bullet.
+/// </summary>
+public class NewWeaponFireData_Bullet : NewWeaponFireData
+{
+}
