@@ -204,6 +204,16 @@ public class CharmTests : EngineTest
     }
 
     [Fact]
+    public void OnlyTheFinalComboSwingGetsTheCriticalBonus()
+    {
+        Give("Charm_FinalComboCritical");
+        var swings = new System.Collections.Generic.List<(bool, float)>();
+        avatar.GetComponent<WeaponControllerSimple>().OnSwingCreated += (final, projectile) => swings.Add((final, projectile.additionalCriticalChancePercent));
+        SwingAtTheDummy(1.2f, 2);
+        Assert.Equal(new[] { (false, 0f), (true, 10f) }, swings);
+    }
+
+    [Fact]
     public void HitsProcAnExtraIceStrike()
     {
         Give("Charm_FrostiumRing");
