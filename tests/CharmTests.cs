@@ -47,7 +47,8 @@ public class CharmTests : EngineTest
     [Fact]
     public void ActiveCharmCastsFromTheQuickSlotOnlyWhileEnabledAndOffCooldown()
     {
-        Give("Charm_FireBulletInRange");
+        NewItemOwnInstance volley = Give("Charm_FireBulletInRange");
+        Assert.Contains("- Cast it from the quick slot; it recovers in 3 s.", volley.Charm.GetEffectString(0, 0, 0, false));
         avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
         avatar.Inventory.GlobalDisable();
         QuickSlot(dummy.transform.position, 60);
