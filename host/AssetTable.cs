@@ -45,6 +45,8 @@ public static class AssetTable
         graphs.Clear();
         nodeValues.Clear();
         imports.Clear();
+        // The project's layer settings: the layer that units' hitboxes are on.
+        LayerMask.SetLayerName(8, "Topdown1F");
         GameObject holder = new GameObject("Prefabs");
         holder.SetActive(false);
         List<GameObject> sceneRoots = new List<GameObject>(), spawnable = new List<GameObject>();
@@ -102,7 +104,7 @@ public static class AssetTable
             }
             else if (tokens[0] == ">")
             {
-                // "> NAME [x,y[,z]] [inactive]": a child of the object above this indent
+                // "> NAME [x,y[,z]] [inactive] [layer=NAME]": a child of the object above this indent
                 while (parents[^1].indent >= indent) parents.RemoveAt(parents.Count - 1);
                 string name = tokens[1].Trim('"');
                 string path = parents[^1].path + "/" + name;
@@ -110,6 +112,8 @@ public static class AssetTable
                 child.transform.SetParent(Objects[parents[^1].path].transform, false);
                 if (tokens.Count > 2 && char.IsDigit(tokens[2].TrimStart('-')[0])) child.transform.localPosition = (Vector3)Parse(typeof(Vector3), tokens[2], root);
                 if (tokens.Contains("inactive")) child.SetActive(false);
+                string layer = tokens.FirstOrDefault(token => token.StartsWith("layer="));
+                if (layer != null) child.layer = LayerMask.NameToLayer(layer.Substring(6));
                 Objects[path] = child;
                 parents.Add((indent, path));
             }

@@ -67,6 +67,17 @@ public class CharmTests : EngineTest
     }
 
     [Fact]
+    public void ThunderousStepsSetTheUnitsOnTheirWayAlightOnce()
+    {
+        Give("Charm_ThunderousSteps");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-2.4f, 0f), true);
+        QuickSlot(dummy.transform.position, 30);
+        Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+    }
+
+    [Fact]
     public void UtilityCastsHealMpAndPlantAFlagThatSpeedsTheOwnerNearIt()
     {
         NewItemOwnInstance heal = Give("Charm_MpHeal");
