@@ -1055,6 +1055,11 @@ public partial class GridInventory : NetworkBehaviour
 
         inventoryMatrix.Add(new ItemPosition(x, y),
             new NewItemOwnInstance(instanceID, item.id, x, y, quantity, charm: c, stoneTablet: tablet));
+        if (c)
+        {
+            // A charm takes back what the run's mid-save kept of it (by its item's instance id).
+            c.LoadItemOnServer(SaveManager.CurrentRun);
+        }
     }
 
     [Server]

@@ -85,7 +85,8 @@ public class PlayerSpawner : NetworkBehaviour
 
     /// <summary>
     /// The mid-save of this player's state in the run: HP, MP, money, level, dice, floor, the
-    /// equipped weapon and the inventory's items (instance id, entity, quantity and place), under Player{idx}_.
+    /// equipped weapon and the inventory's items (instance id, entity, quantity and place, and what
+    /// each charm keeps of itself), under Player{idx}_.
     /// </summary>
     public void SaveCurrentSessionData()
     {
@@ -113,6 +114,10 @@ public class PlayerSpawner : NetworkBehaviour
             SaveManager.CurrentRun.SetInt(key + $"Item{i}_Quantity", items[i].Quantity);
             SaveManager.CurrentRun.SetInt(key + $"Item{i}_X", items[i].XIdx);
             SaveManager.CurrentRun.SetInt(key + $"Item{i}_Y", items[i].YIdx);
+            if (items[i].Charm)
+            {
+                items[i].Charm.SaveItemOnServer(SaveManager.CurrentRun);
+            }
         }
     }
 

@@ -166,7 +166,7 @@ public class CharmTests : EngineTest
     }
 
     [Fact]
-    public void MpSpentStacksMaxMpOncePerGateAndTheStackGoesWithTheCharm()
+    public void MpSpentStacksMaxMpOncePerGateAndTheMidSaveKeepsTheStack()
     {
         NewItemOwnInstance waterBag = Give("Charm_WaterBag");
         avatar.UseMp(5);
@@ -176,8 +176,12 @@ public class CharmTests : EngineTest
         EngineLoop.RunFrames(5 * 60, Frame);
         avatar.UseMp(5);
         Assert.Equal(52, avatar.MaxMp);
+        avatar.spawner.SaveCurrentSessionData();
         Take(waterBag);
         Assert.Equal(50, avatar.MaxMp);
+
+        avatar.Inventory.AddItemAtPosition(new ItemMetadata(waterBag.InstanceID, waterBag.EntityID, 1), waterBag.Position, 0, false);
+        Assert.Equal(52, avatar.MaxMp);
     }
 
     void SwingAtTheDummy(float distance, int swings)
