@@ -10,4 +10,10 @@ public abstract class CharacterDebuff : CharacterBuff
 
     public UnitAvatar NetworkAttacker { get => Attacker; set => Attacker = value; }
     public UnitAvatar NetworkTarget { get => Target; set => Target = value; }
+
+    /// <summary>One more stack, credited to the attacker who put the debuff on.</summary>
+    public void AddStack()
+    {
+        AddStack(Attacker);
+    }
 }

@@ -41,9 +41,10 @@ public class NewWeaponFireData : ScriptableObject
 
     /// <summary>
     /// Shows the swing effect at position, turned by eulerAngles, mirrored vertically when flip,
-    /// following parent when one is given.
+    /// following parent when one is given (sortingIndex and centerY order its drawing, which the
+    /// blank art does not draw).
     /// </summary>
-    public void CreateSwingFx(bool flip, Transform parent, Vector3 position, Vector3 eulerAngles, float scale)
+    public void CreateSwingFx(bool flip, Transform parent, Vector3 position, Vector3 eulerAngles, float scale, int sortingIndex = -1, float centerY = 0f)
     {
         if (swingFxPrefab == null)
         {

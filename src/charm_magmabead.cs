@@ -46,7 +46,7 @@ public class Charm_MagmaBead : Charm_StatusInstance
     void OnAddedDebuffOnTarget(CharacterDebuff debuff, string id)
     {
         if (NetworkAvatar.IsDead) return;
-        if (IsEffectEnabled.Value == false) return;
+        if (IsEffectEnabled == false) return;
         // Only a burn whose ID matches the prefab can ignite.
         if (burnDebuffPrefab == null || burnDebuffPrefab.ID != id) return;
         if (isChanceIgnite == false) return;
@@ -59,7 +59,7 @@ public class Charm_MagmaBead : Charm_StatusInstance
         if (burnLevel > 0 && debuff.NetworkTarget)
         {
             // The damage amount is the BURNIGNITE stat value itself, tagged as elemental fire.
-            DamageInstance damage = DamageInstance.GetDamage(NetworkAvatar, damageId, debuff.NetworkTarget.transform.position, EDamageType.ElementalEffectDamage, burnLevel, EDamageFromType.None, Vector2.zero, 0, 0);
+            DamageInstance damage = DamageInstance.GetDamage(NetworkAvatar, damageId, debuff.NetworkTarget.transform.position, NetworkAvatar.GetHostileFactionLayers(), burnLevel, EDamageType.ElementalEffectDamage, EDamageFromType.None, Vector2.zero, 0, 0);
             damage.elementalType = EDamageElementalType.Fire;
 
             debuff.NetworkTarget.ApplyDamage(damage);

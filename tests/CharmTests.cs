@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>C01-C13: the charms of Items.xml put into the player's inventory, as the charm keeper gives them, and taken out.</summary>
-public class CharmTests : EngineTest
+public partial class CharmTests : EngineTest
 {
     readonly PlayerAvatar avatar;
     readonly PlayerInputController input;
@@ -20,7 +20,7 @@ public class CharmTests : EngineTest
 
     NewItemOwnInstance Give(string charm)
     {
-        int id = Enumerable.Range(1101, 100).First(i => ItemDatabase.FindItemById(i)?.name == charm);
+        int id = Enumerable.Range(1101, 200).First(i => ItemDatabase.FindItemById(i)?.name == charm);
         avatar.Inventory.AddItemsWithGenerateInstanceID(id, new[] { new ItemMetadata(-1, id, 1) });
         EngineLoop.RunFrames(2, Frame);
         return avatar.Inventory.inventoryMatrix.Values.Single(item => item.EntityID == id);
