@@ -11,6 +11,9 @@ public class ConversationListenBehaviour : MonoBehaviour
 {
     public UnitAI_NewBasic Speaker { get; private set; }
 
+    /// <summary>Whether this talk opened the local player's panel (the player may be replaced before it ends).</summary>
+    bool openedPanel;
+
     bool IsLocal => GameCamera.Instance && GameCamera.Instance.Observer && GameCamera.Instance.Observer.gameObject == gameObject;
 
     public UI_TalkingPanel Listen(UnitAI_NewBasic speaker)
@@ -20,6 +23,7 @@ public class ConversationListenBehaviour : MonoBehaviour
         {
             return null;
         }
+        openedPanel = true;
         PlayerInputController.Instance.BlockAvatarInput = true;
         UI_TalkingPanel panel = UIManager.Instance.GetElement<UI_TalkingPanel>();
         panel.Open(speaker.socialName.ToString());
@@ -29,10 +33,11 @@ public class ConversationListenBehaviour : MonoBehaviour
     public void StopListening()
     {
         Speaker = null;
-        if (!IsLocal)
+        if (!openedPanel)
         {
             return;
         }
+        openedPanel = false;
         PlayerInputController.Instance.BlockAvatarInput = false;
         UIManager.Instance.GetElement<UI_TalkingPanel>().Close();
         if (GameCamera.Instance.targetTracker)

@@ -327,10 +327,15 @@ public class CutSceneTests : EngineTest
     [Fact]
     public void G45_FirstVisitOfTheChapter2TownPlaysOnceWithItsChoice()
     {
-        SaveManager.Current.SetBool("FirstVisitChapter2Town", true);
-        SaveManager.Save();
-        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 1);
-        EngineLoop.RunFrames(120, Frame);
+        // The ferryman on the square marks the town's first visit and changes the race.
+        avatar.transform.position = GameObject.Find("Ferryman").transform.position + new Vector3(0, -0.7f);
+        EngineLoop.RunFrame(Frame);
+        PlayerInputController.Instance.interactAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        PlayerInputController.Instance.interactAction.Set(0f);
+        GameObject.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        for (int i = 0; i < 300 && CutScenePlayer.Current == null; i++) EngineLoop.RunFrame(Frame);
+        EngineLoop.RunFrames(60, Frame);
 
         Assert.False(SaveManager.Current.GetBool("FirstVisitChapter2Town", true));
         CutScenePlayer town = CutScenePlayer.Current;
