@@ -93,6 +93,9 @@ public class UnitAvatar : CombatBehaviour
     [SyncVar] public sbyte CanRun = 1;
     public NestedBoolean CanDash = NestedBoolean.True;
     public bool IsCreateDashFxEnabled = true;
+    /// <summary>A charm's move and run (dash) effects in place of the unit's own; null: its own.</summary>
+    public GameObject CustomMoveFxPrefab { get; private set; }
+    public GameObject[] CustomRunFxPrefabs { get; private set; }
     /// <summary>Whether this side moves the transform (the server).</summary>
     public bool transformAuthority = true;
     /// <summary>With useSteeringAim, the share of the way to the aimed point turned each Aim.</summary>
@@ -1041,7 +1044,28 @@ public class UnitAvatar : CombatBehaviour
             .Where(item => item.type == EItemType.Charm && item.rarity == rarity && !item.cannotBeReward).ToArray();
     }
 
+    public void SetCustomMoveFx(GameObject prefab)
+    {
+        CustomMoveFxPrefab = prefab;
+    }
+
+    public void SetCustomRunFx(GameObject[] prefabs)
+    {
+        CustomRunFxPrefabs = prefabs;
+    }
+
     #region Money, leader, battle
+    /// <summary>
+    /// Shows a message from the server on the owner's screen: "KEY/argument", the text of KEY with
+    /// its {0} filled by the argument.
+    /// </summary>
+    [TargetRpc]
+    public void TargetSendCustomMessage(NetworkConnection connection, string message)
+    {
+        string[] parts = message.Split('/');
+        UIManager.Instance.GetElement<UI_SystemMessage>().Open(string.Format(Loc._(parts[0]), parts.Length > 1 ? parts[1] : ""));
+    }
+
     public void AddMoney(int amount)
     {
         money += amount;

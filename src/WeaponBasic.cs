@@ -16,6 +16,8 @@ public class WeaponBasic : MonoBehaviour
     public float subWeaponAngelAimOffset;
     public WeaponSkillSubAction subActionPrefab;
     public NewWeaponFireData[] fireData = new NewWeaponFireData[0];
+    /// <summary>What charms add to the ends of the weapon's damage range.</summary>
+    public float additionalMinimumDamage, additionalMaximumDamage;
 
     public WeaponEntity Entity { get; private set; }
     public WeaponController Owner { get; private set; }

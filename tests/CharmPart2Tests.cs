@@ -53,4 +53,52 @@ public partial class CharmTests
         Assert.Equal(100f, avatar.hp);
         Assert.Equal(200f - 26f - 20f, dummy.hp);
     }
+
+    [Fact]
+    public void TheWishJewelRevivesOnceAndIsSpent()
+    {
+        Give("Charm_Chintamani");
+        Hurt(150f);
+        Assert.False(avatar.IsDead);
+        Assert.Equal(50f, avatar.hp);
+        Assert.Empty(avatar.Inventory.inventoryMatrix.Values);
+        EngineLoop.RunFrames(5 * 60, Frame);
+        Hurt(150f);
+        Assert.True(avatar.IsDead);
+    }
+
+    [Fact]
+    public void TheFirstTradeWithEachMerchantPays()
+    {
+        Give("Charm_TradeMoney");
+        avatar.OnTradeBeginServerside("Merchant_A");
+        avatar.OnTradeBeginServerside("Merchant_A");
+        avatar.OnTradeBeginServerside("Merchant_B");
+        Assert.Equal(200, avatar.Money);
+        Assert.Equal("100 gold from your first trade with this merchant", UIManager.Instance.GetElement<UI_SystemMessage>().Message);
+    }
+
+    [Fact]
+    public void CosmeticCharmsSwapTheDashEffectsAndRaiseWings()
+    {
+        Give("Charm_FlameDash");
+        Give("Charm_SwordOfLight");
+        Assert.False(avatar.IsCreateDashFxEnabled);
+        avatar.OnDashServerside(new Vector2(0f, 1f), true);
+        Assert.NotNull(GameObject.Find("FlameDashUp(Clone)"));
+        Assert.NotNull(GameObject.Find("CharmWing(Clone)"));
+    }
+
+    [Fact]
+    public void MarkerCharmsCarryTheirStatusTablesAndInertOnesChangeNothing()
+    {
+        NewItemOwnInstance allDamage = Give("Charm_IncreaseAllDamage");
+        Assert.Equal(5, Stat("AllDamageBonus"));
+        Take(allDamage);
+        Give("Charm_SwordDamage");
+        Give("Charm_MinimumLightning");
+        Assert.Equal((0, 20), (Stat("AllDamageBonus"), Stat("LightningDamage")));
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal(190f, dummy.hp);
+    }
 }
