@@ -8,6 +8,12 @@ public class Animator2D_SpriteRenderer : Animator2D_Basic
 {
     public SpriteRenderer spriteRenderer;
 
+    /// <summary>Makes its sprites see-through as the options ask (SpriteFx's rule).</summary>
+    public void SetTransparentOnMultiplayer(bool isTransparent, int ownerIndex)
+    {
+        SpriteFx.SetTransparentOnMultiplayer(gameObject, isTransparent, ownerIndex);
+    }
+
     public Vector2 GetSize()
     {
         return spriteRenderer.size;

@@ -13,6 +13,7 @@ public class Charm_FireChakram : Charm_Basic
     [Header("Angle")]
     [SyncVar]
     public float angle = 0.0f;
+    public float Networkangle { get => angle; set => angle = value; }
     /// <summary>
     /// Orbit speed in degrees per second.
     /// </summary>
@@ -31,8 +32,19 @@ public class Charm_FireChakram : Charm_Basic
     static RaycastHit2D[] hits = new RaycastHit2D[10];
     [SyncVar]
     public float orbitRadius = 2.0f;
+    public float NetworkorbitRadius { get => orbitRadius; set => orbitRadius = value; }
     [SyncVar(hook = nameof(OnCurrentChakramCountChanged))]
     public int currentChakramCount = 0;
+    public int NetworkcurrentChakramCount
+    {
+        get => currentChakramCount;
+        set
+        {
+            int old = currentChakramCount;
+            currentChakramCount = value;
+            if (old != value) OnCurrentChakramCountChanged(old, value);
+        }
+    }
     public GameObject slashFxPrefab;
     public EventReference slashSoundEvent;
     List<GameObject> chakrams = new ();
@@ -139,7 +151,7 @@ public class Charm_FireChakram : Charm_Basic
                             damageInstance.elementalType = EDamageElementalType.Lightning;
                             // Effects play only when the damage result is OK. The debuff roll and
                             // the cooldown entry below happen whatever the result.
-                            if (combat.ApplyDamage(damageInstance) == EDamageResult.OK)
+                            if (combat.ApplyDamage(damageInstance) == EApplyDamageResult.Success)
                             {
                                 RpcHit(hits[j].point, (int)combat.BodyMaterial);
                             }

@@ -23,6 +23,20 @@ public class Charm_FireFeather : Charm_StatusInstance
 	[SyncVar(hook = "OnFeatherEnabledChanged")]
 	public bool isFeatherEnabled;
 
+	public bool NetworkisFeatherEnabled
+	{
+		get => isFeatherEnabled;
+		set
+		{
+			bool old = isFeatherEnabled;
+			isFeatherEnabled = value;
+			if (old != value)
+			{
+				OnFeatherEnabledChanged(old, value);
+			}
+		}
+	}
+
 	public GameObject bulletPrefab;
 
 	public float featherDamage;
@@ -79,7 +93,7 @@ public class Charm_FireFeather : Charm_StatusInstance
 	protected override void OnDisabledEffect()
 	{
 		base.OnDisabledEffect();
-		isFeatherEnabled = false;
+		NetworkisFeatherEnabled = false;
 		NetworkAvatar.OnSetPositionClientside -= OnSetPositionClientside;
 	}
 
@@ -108,7 +122,7 @@ public class Charm_FireFeather : Charm_StatusInstance
 		{
 			if (featherEnableTimer.Update(Time.deltaTime))
 			{
-				isFeatherEnabled = true;
+				NetworkisFeatherEnabled = true;
 			}
 		}
 		else if (searchEnemyTimer.Update(Time.deltaTime))
@@ -123,7 +137,7 @@ public class Charm_FireFeather : Charm_StatusInstance
 			// Reads the position before clearing the flag, because the flag's hook can destroy
 			// featherObject.
 			Vector3 position = featherObject.transform.position;
-			isFeatherEnabled = false;
+			NetworkisFeatherEnabled = false;
 			int num = ArrayExtensions.SafeRandomAccess(numberOfTargetByLevel, CurrentLevelToIdx());
 			for (int i = 0; i < num; i++)
 			{

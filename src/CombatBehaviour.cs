@@ -6,4 +6,7 @@ using Mirror;
 public abstract class CombatBehaviour : NetworkBehaviour
 {
     public abstract EApplyDamageResult ApplyDamage(DamageInstance instance);
+
+    /// <summary>What its body is made of, which picks the sound of a hit on it.</summary>
+    public int BodyMaterial;
 }

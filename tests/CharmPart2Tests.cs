@@ -101,4 +101,22 @@ public partial class CharmTests
         SwingAtTheDummy(1.2f, 1);
         Assert.Equal(190f, dummy.hp);
     }
+
+    [Fact]
+    public void OrbitingBladesAndTheFeatherHitFoesWithoutInput()
+    {
+        NewItemOwnInstance chakram = Give("Charm_FireChakram");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.5f, 0f), true);
+        EngineLoop.RunFrames(120, Frame);
+        float afterBlades = dummy.hp;
+        Assert.True(afterBlades < 200f, $"dummy at {afterBlades}");
+        Take(chakram);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.Equal(afterBlades, dummy.hp);
+
+        Give("Charm_FireFeather");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-4f, 0f), true);
+        EngineLoop.RunFrames(4 * 60, Frame);
+        Assert.True(dummy.hp < afterBlades, $"dummy at {dummy.hp}");
+    }
 }
