@@ -195,6 +195,8 @@ public class BattleTests : EngineTest
     [InlineData("OinkTotem", true)]
     [InlineData("BoneDemon", true)]
     [InlineData("TurtlePotion", false)]
+    [InlineData("MageDemon", true)]
+    [InlineData("Tentacle", true)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
