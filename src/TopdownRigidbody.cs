@@ -25,7 +25,7 @@ public class TopdownRigidbody : MonoBehaviour
     }
 
     private const float Gravity = -25f;
-    private const int PreventAreaCount = 4;
+    private const int PreventAreaCount = 5;
 
     private static List<TopdownRigidbody> enabledBodies;
 

@@ -21,7 +21,7 @@ public class UnitAI_PoisonDemon : UnitAI_NewBasic
     {
         base.OnAIUpdate_FoundEnemy();
 
-        if (poisonDemon.currentState != Unit_PoisonDemon.State.Idle)
+        if (poisonDemon.currentState != Unit_PoisonDemon.EState.Idle)
         {
             return;
         }

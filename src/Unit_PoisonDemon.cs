@@ -25,6 +25,16 @@ public class Unit_PoisonDemon : UnitAvatar
     /// </summary>
     [SyncVar(hook = nameof(OnStateChanged))]
     public EState currentState;
+    public EState NetworkcurrentState
+    {
+        get => currentState;
+        set
+        {
+            EState old = currentState;
+            currentState = value;
+            if (old != value) OnStateChanged(old, value);
+        }
+    }
     public Trigger attackAnimationTrigger = new Trigger();
     public Timer fireBulletTimer = new Timer(0.064f);
     public Timer attackWaitingTimer = new Timer(1f);
@@ -185,7 +195,7 @@ public class Unit_PoisonDemon : UnitAvatar
             return;
         }
 
-        currentState = EState.Attack;
+        NetworkcurrentState = EState.Attack;
         fireBulletPhase = 0;
         attackWaitingTimer.SetTimer(0f);
         summoned = false;

@@ -1,0 +1,6 @@
+/// <summary>
+/// A lantern demon, which trails its most wounded ally (UnitAI_LanternDemon).
+/// </summary>
+public class Unit_LanternDemon : UnitAvatar
+{
+}
