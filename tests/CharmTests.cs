@@ -47,7 +47,8 @@ public class CharmTests : EngineTest
     [Fact]
     public void ActiveCharmCastsFromTheQuickSlotOnlyWhileEnabledAndOffCooldown()
     {
-        Give("Charm_FireBulletInRange");
+        NewItemOwnInstance volley = Give("Charm_FireBulletInRange");
+        Assert.Contains("- Cast it from the quick slot; it recovers in 3 s.", volley.Charm.GetEffectString(0, 0, 0, false));
         avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
         avatar.Inventory.GlobalDisable();
         QuickSlot(dummy.transform.position, 60);
@@ -63,6 +64,17 @@ public class CharmTests : EngineTest
         EngineLoop.RunFrames(180, Frame);
         QuickSlot(dummy.transform.position, 90);
         Assert.True(dummy.hp < afterVolley);
+    }
+
+    [Fact]
+    public void ThunderousStepsSetTheUnitsOnTheirWayAlightOnce()
+    {
+        Give("Charm_ThunderousSteps");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-2.4f, 0f), true);
+        QuickSlot(dummy.transform.position, 30);
+        Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
     }
 
     [Fact]
@@ -154,7 +166,7 @@ public class CharmTests : EngineTest
     }
 
     [Fact]
-    public void MpSpentStacksMaxMpOncePerGateAndTheStackGoesWithTheCharm()
+    public void MpSpentStacksMaxMpOncePerGateAndTheMidSaveKeepsTheStack()
     {
         NewItemOwnInstance waterBag = Give("Charm_WaterBag");
         avatar.UseMp(5);
@@ -164,8 +176,12 @@ public class CharmTests : EngineTest
         EngineLoop.RunFrames(5 * 60, Frame);
         avatar.UseMp(5);
         Assert.Equal(52, avatar.MaxMp);
+        avatar.spawner.SaveCurrentSessionData();
         Take(waterBag);
         Assert.Equal(50, avatar.MaxMp);
+
+        avatar.Inventory.AddItemAtPosition(new ItemMetadata(waterBag.InstanceID, waterBag.EntityID, 1), waterBag.Position, 0, false);
+        Assert.Equal(52, avatar.MaxMp);
     }
 
     void SwingAtTheDummy(float distance, int swings)
@@ -201,5 +217,64 @@ public class CharmTests : EngineTest
         Assert.NotNull(GameObject.Find("CharmCrown(Clone)"));
         SwingAtTheDummy(1.2f, 2);
         Assert.Equal(178f, dummy.hp);
+    }
+
+    [Fact]
+    public void OnlyTheFinalComboSwingGetsTheCriticalBonus()
+    {
+        Give("Charm_FinalComboCritical");
+        var swings = new System.Collections.Generic.List<(bool, float)>();
+        avatar.GetComponent<WeaponControllerSimple>().OnSwingCreated += (final, projectile) => swings.Add((final, projectile.additionalCriticalChancePercent));
+        SwingAtTheDummy(1.2f, 2);
+        Assert.Equal(new[] { (false, 0f), (true, 10f) }, swings);
+    }
+
+    [Fact]
+    public void HitsProcAnExtraIceStrike()
+    {
+        Give("Charm_FrostiumRing");
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal(180f, dummy.hp);
+    }
+
+    [Fact]
+    public void SweepThrowsABulletThatBurnsAndTheBladeFlamesWhileHeld()
+    {
+        Give("Charm_CreateBulletOnSweep");
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 4);
+        EngineLoop.RunFrames(10, Frame);
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.5f, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+        input.subAttackAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.subAttackAction.Set(0f);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.hp < 170f, $"dummy at {dummy.hp}");
+        Assert.Contains(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
+
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
+        EngineLoop.RunFrames(10, Frame);
+        NewItemOwnInstance flame = Give("Charm_FlameWeapon");
+        WeaponBody blade = avatar.GetComponent<WeaponControllerSimple>().currentWeapon.mainWeaponBody;
+        Assert.NotNull(blade.GetComponentInChildren<ParticleSystem>());
+        Take(flame);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Null(blade.GetComponentInChildren<ParticleSystem>());
+    }
+
+    [Fact]
+    public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
+    {
+        Give("Charm_AirSlash");
+        Give("Charm_IceSword");
+        EngineLoop.RunFrames(4 * 60, Frame);
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal((180f, 46), (dummy.hp, avatar.MP));
+        Assert.NotNull(GameObject.Find("CharmIceSword(Clone)"));
+
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal((170f, 46), (dummy.hp, avatar.MP));
+        EngineLoop.RunFrames(5 * 60, Frame);
+        Assert.Null(GameObject.Find("CharmIceSword(Clone)"));
     }
 }
