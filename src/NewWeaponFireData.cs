@@ -17,11 +17,14 @@ public class NewWeaponFireData : ScriptableObject
 
     /// <summary>
     /// Creates the projectile at startPosition, turned toward targetPosition and aimed at the
-    /// owner's hostile factions; onSpawned gets each projectile with its index.
+    /// owner's hostile factions; onSpawned gets each projectile with its index, onAttack each of
+    /// its hits. The damage is scaled by damageMultiplier and the stagger raised by
+    /// additionalStaggeringLevel.
     /// </summary>
     public virtual void CreateAttack(EDamageFromType fromType, float damage, string damageId, bool useGlobalScale, CombatBehaviour owner,
         Vector3 startPosition, Vector3 targetPosition, float height = 0f, Action<int, ProjectileBase> onSpawned = null,
-        List<CombatBehaviour> hitList = null, float scale = 1f)
+        List<CombatBehaviour> hitList = null, float scale = 1f, Action<CombatBehaviour, DamageInstance, ProjectileBase> onAttack = null,
+        bool useGlobalRange = false, float rangeBonus = 0f, float damageMultiplier = 1f, int additionalStaggeringLevel = 0)
     {
         if (projectilePrefab == null)
         {
@@ -30,20 +33,21 @@ public class NewWeaponFireData : ScriptableObject
 
         long targetFactionLayers = owner is UnitAvatar avatar ? avatar.GetHostileFactionLayers(fromType) : 0;
         ProjectileBase projectile = projectilePrefab.GetComponent<Bullet>()
-            ? Bullet.Pool.Spawn(projectilePrefab, startPosition, useGlobalScale, fromType, damageId, damage, staggeringLevel, externalForcePower,
-                owner, targetFactionLayers, height, startPosition, targetPosition, hitList)
-            : MeleeCollision.Pool.Spawn(projectilePrefab, startPosition, useGlobalScale, fromType, damageId, damage, staggeringLevel, externalForcePower,
-                owner, targetFactionLayers, height, startPosition, targetPosition, hitList);
+            ? Bullet.Pool.Spawn(projectilePrefab, startPosition, useGlobalScale, fromType, damageId, damage * damageMultiplier, staggeringLevel + additionalStaggeringLevel,
+                externalForcePower, owner, targetFactionLayers, height, startPosition, targetPosition, hitList, onAttack, rangeBonus)
+            : MeleeCollision.Pool.Spawn(projectilePrefab, startPosition, useGlobalScale, fromType, damageId, damage * damageMultiplier, staggeringLevel + additionalStaggeringLevel,
+                externalForcePower, owner, targetFactionLayers, height, startPosition, targetPosition, hitList, onAttack, rangeBonus);
         projectile.transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(targetPosition, startPosition));
         projectile.transform.localScale *= scale;
         onSpawned?.Invoke(0, projectile);
     }
 
     /// <summary>
-    /// Shows the swing effect at position, turned by eulerAngles, mirrored vertically when flip,
-    /// following parent when one is given.
+    /// Shows the swing effect at position, turned by eulerAngles and scaled, following parent when
+    /// one is given; showDecal asks for the swing's mark on the ground, which the blank art does
+    /// not draw.
     /// </summary>
-    public void CreateSwingFx(bool flip, Transform parent, Vector3 position, Vector3 eulerAngles, float scale)
+    public void CreateSwingFx(bool showDecal, Transform parent, Vector3 position, Vector3 eulerAngles, float scale = 1f)
     {
         if (swingFxPrefab == null)
         {
@@ -52,20 +56,11 @@ public class NewWeaponFireData : ScriptableObject
 
         SpriteFx fx = SpriteFx.Pool.Spawn(swingFxPrefab, position);
         fx.SetRotation(eulerAngles);
-        fx.SetScale(new Vector3(scale, flip ? -scale : scale, 1f));
+        fx.SetScale(new Vector3(scale, scale, 1f));
         if (parent)
         {
             fx.SetParent(parent);
         }
-    }
-
-    /// <summary>
-    /// The same at scale 1, not mirrored; showDecal asks for the swing's mark on the ground, which
-    /// the blank art does not draw.
-    /// </summary>
-    public void CreateSwingFx(bool showDecal, Transform parent, Vector3 position, Vector3 eulerAngles)
-    {
-        CreateSwingFx(false, parent, position, eulerAngles, 1f);
     }
 
     /// <summary>

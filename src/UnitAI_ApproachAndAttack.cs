@@ -14,6 +14,12 @@ public abstract class UnitAI_ApproachAndAttack : UnitAI_NewBasic
 
     protected abstract void StartAttack();
 
+    /// <summary>Starts one of the unit's attacks, drawn at random.</summary>
+    protected static void StartOneOf(params System.Action[] attacks)
+    {
+        attacks[Random.Range(0, attacks.Length)]();
+    }
+
     protected virtual void WhileAttacking(Vector2 toTarget)
     {
         Avatar.Stop();

@@ -41,6 +41,8 @@ public class UnitAvatar : CombatBehaviour
 
     [Header("Unit")]
     public EMonsterType monsterType = EMonsterType.Normal;
+    /// <summary>A mini-boss given the enhanced bonus (a harder kind of its attacks).</summary>
+    public bool HasEnhancedMiniBossBonus;
     public string followerDamageId;
     public Sprite miniFaceChipSprite;
     public GameObject moveFxPrefab;

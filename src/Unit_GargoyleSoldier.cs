@@ -66,12 +66,14 @@ public class Unit_GargoyleSoldier : UnitAvatar
     /// </summary>
     [SyncVar]
     public int flyPhase = 0;
+    public int NetworkflyPhase { get => flyPhase; set => flyPhase = value; }
     /// <summary>
     /// Reused buffer for the landing raycasts; only the first hit is read.
     /// </summary>
     private RaycastHit2D[] hits = new RaycastHit2D[2];
     [SyncVar] 
     public Vector2 flySmashLandingPos = Vector2.zero;
+    public Vector2 NetworkflySmashLandingPos { get => flySmashLandingPos; set => flySmashLandingPos = value; }
     /// <summary>
     /// Offset from the position at the start of the fall to the landing spot, fixed when phase 3
     /// begins so the fall covers it exactly once.
@@ -82,6 +84,7 @@ public class Unit_GargoyleSoldier : UnitAvatar
     /// Backing SyncVar for IsFlyingSmashAttacking, true from FlyingSmash until EndAttackAnimation.
     /// </summary>
     [SyncVar] public bool isFlyingSmashLanding;
+    public bool NetworkisFlyingSmashLanding { get => isFlyingSmashLanding; set => isFlyingSmashLanding = value; }
     #region 공격경고
 
     [Header("공격 경고")]
