@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A mage of the town: a unit that stands and walks (IDLE and MOVE); variants add their own
+/// animations to these transitions.
+/// </summary>
+public class Unit_Mage : UnitAvatar
+{
+    public override List<FSMTransitionMetadata> SetAnimationTransition()
+    {
+        List<FSMTransitionMetadata> customTransitionList = base.SetAnimationTransition();
+        customTransitionList.Add(new FSMTransitionMetadata("IDLE", "MOVE", () => IsAvailableMoveByInput));
+        customTransitionList.Add(new FSMTransitionMetadata("MOVE", "IDLE", () => !IsAvailableMoveByInput));
+        return customTransitionList;
+    }
+}

@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// U18-U20, from the back of the enemies' issue: the town NPCs of the lobby as the player meets
+/// them, the doppelganger and the elites on the floors of the table.
+/// </summary>
+public class TownAndEliteEnemyTests : EngineTest
+{
+    readonly PlayerInputController input;
+    readonly PlayerAvatar avatar;
+    readonly Transform square;
+
+    public TownAndEliteEnemyTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        input = PlayerInputController.Instance;
+        EngineLoop.RunFrames(90, Frame);
+        square = FloorGenerator.FloorGenerators.Find(f => f.name.StartsWith("RabbitTown_Square")).transform;
+    }
+
+    static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
+
+    /// <summary>The player walks up to the NPC and presses interact.</summary>
+    Transform TalkTo(string npc)
+    {
+        Transform target = square.Find(npc);
+        avatar.transform.position = target.position + new Vector3(0, -0.7f);
+        EngineLoop.RunFrame(Frame);
+        input.interactAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.interactAction.Set(0f);
+        return target;
+    }
+
+    [Fact]
+    public void U20_TheVillagerWandersArmedTheGuardGoesDownOnceTheDoorOpensAndValterActs()
+    {
+        Unit_Villager villager = square.Find("Villager").GetComponent<Unit_Villager>();
+        foreach (ECustomStat stat in new[] { ECustomStat.PhysicalDamage, ECustomStat.FireDamage, ECustomStat.IceDamage, ECustomStat.LightningDamage })
+        {
+            Assert.Equal(villager.attack, villager.GetCustomStat(stat));
+        }
+        Animator2D_Basic villagerBody = villager.GetComponent<Animator2D_Basic>();
+        HashSet<string> played = new HashSet<string>();
+        for (int i = 0; i < 300; i++)
+        {
+            EngineLoop.RunFrame(Frame);
+            played.Add(villagerBody.CurrentStateName);
+        }
+        Assert.Equal(new[] { "IDLE", "MOVE" }, played.OrderBy(s => s));
+
+        // The guard's talk opens the basement door: it walks to the quest point's corner, and
+        // follows the point only while the door stays open.
+        Transform guard = TalkTo("SalonGuard");
+        GameObject.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        Run(3f);
+        Assert.True(SwitchManager.GetSwitch("SalonBasementDoorOpen"));
+        Transform questPoint = square.Find("ConorSalonQuestPoint_2");
+        Assert.True(Vector2.Distance(guard.position, questPoint.position + new Vector3(-1, -1)) < 0.3f, $"guard at {guard.position}");
+        SwitchManager.SetSwitch("SalonBasementDoorOpen", false);
+        questPoint.position += new Vector3(6, 0);
+        Run(3f);
+        Assert.True(Vector2.Distance(guard.position, questPoint.position + new Vector3(-1, -1)) > 3f, $"guard at {guard.position}");
+
+        Animator2D_Basic valter = TalkTo("Valter").GetComponent<Animator2D_Basic>();
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal("ACTION", valter.CurrentStateName);
+        Run(1.2f);
+        Assert.Equal("IDLE", valter.CurrentStateName);
+    }
+}
