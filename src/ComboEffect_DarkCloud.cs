@@ -1,5 +1,6 @@
 /// <summary>
-/// The DARKCLOUD combo effect: it gathers dark clouds, which lightning effects add (AddCloud).
+/// The DARKCLOUD combo effect: it gathers dark clouds, which lightning effects add (AddCloud)
+/// and use up (UseCloud).
 /// </summary>
 public class ComboEffect_DarkCloud : ComboEffectBase
 {
@@ -8,5 +9,11 @@ public class ComboEffect_DarkCloud : ComboEffectBase
     public void AddCloud(int count)
     {
         CloudCount += count;
+    }
+
+    /// <summary>Uses up to count clouds (a companion's or the owner's).</summary>
+    public void UseCloud(bool byCompanion, int count = 1)
+    {
+        CloudCount = System.Math.Max(0, CloudCount - count);
     }
 }

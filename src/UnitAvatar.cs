@@ -459,6 +459,11 @@ public class UnitAvatar : CombatBehaviour
         OnMpUsedServerside?.Invoke(cost);
     }
 
+    public void HealMp(int amount)
+    {
+        mp = Mathf.Min(maxMp, mp + amount);
+    }
+
     public void HealMpPercent(float percent)
     {
         mp = Mathf.Min(maxMp, mp + Mathf.RoundToInt(maxMp * percent / 100f));
@@ -576,6 +581,14 @@ public class UnitAvatar : CombatBehaviour
     public void InactivateGuard()
     {
         isGuarding = false;
+    }
+
+    /// <summary>
+    /// Drops a guard's own aim, after which a guard faces the unit's aim again. A guard here always
+    /// faces the unit's aim, so there is nothing to drop.
+    /// </summary>
+    public void InactivateGuardCustomAim()
+    {
     }
 
     public Sprite GuardAngleUICustomSprite { get; private set; }

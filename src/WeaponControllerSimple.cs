@@ -656,6 +656,7 @@ public class WeaponControllerSimple : NetworkBehaviour, IAvatarStuckModule, ICas
             if (currentWeapon)
             {
                 currentWeapon.StartBasicAttackAnimation(fireId);
+                currentWeapon.OnStartAttackServerside?.Invoke(fireId);
             }
         }
 

@@ -33,6 +33,11 @@ public class WeaponSimple : NetworkBehaviour
 
     [SyncVar] public int entityId = -1;
     [SyncVar] public float attackSpeedAmplify;
+    public float NetworkattackSpeedAmplify
+    {
+        get => attackSpeedAmplify;
+        set => attackSpeedAmplify = value;
+    }
     public bool isRangedWeapon;
     /// <summary>A counter: the weapon has a dash attack while it is at least 1.</summary>
     public int isDashAttackAvailable = 1;
@@ -41,6 +46,10 @@ public class WeaponSimple : NetworkBehaviour
     public List<WeaponAddon> addons = new List<WeaponAddon>();
     /// <summary>Raised on the server for each basic attack projectile: (index, projectile).</summary>
     public Action<int, ProjectileBase> onBasicAttackCreated;
+    /// <summary>Raised on the server as a basic attack animation starts: its swing index.</summary>
+    public Action<int> OnStartAttackServerside;
+    /// <summary>The weapon actions an add-on changed, by name: the add-on and its parameter.</summary>
+    public readonly Dictionary<string, (WeaponAddon source, string parameter)> changedWeaponActions = new Dictionary<string, (WeaponAddon, string)>();
     /// <summary>The owner's animator layer this weapon's motions are on (0: the base layer).</summary>
     public int animationLayer;
 
@@ -64,8 +73,13 @@ public class WeaponSimple : NetworkBehaviour
     {
     }
 
+    /// <summary>The add-ons end with the weapon, taking back what they gave its owner.</summary>
     protected virtual void OnDestroy()
     {
+        if (Networkowner)
+        {
+            addons.ForEach(addon => addon.DisableAddon());
+        }
     }
 
     public void SetEntity(int id)
@@ -83,10 +97,35 @@ public class WeaponSimple : NetworkBehaviour
             newOwner.SetWeaponAnimationLayer(animationLayer);
         }
         OnInitialized(newOwner);
+        if (newOwner && isServer)
+        {
+            addons.ForEach(addon => addon.EnableAddon());
+        }
     }
 
     protected virtual void OnInitialized(WeaponControllerSimple controller)
     {
+    }
+
+    /// <summary>A named value of the weapon's state for add-ons and charms (0 when it has none).</summary>
+    public virtual int GetWeaponParameter(string parameterName)
+    {
+        return 0;
+    }
+
+    public void ChangeWeaponActionFromServer(string actionName, WeaponAddon source, string parameter)
+    {
+        changedWeaponActions[actionName] = (source, parameter);
+    }
+
+    public void ResetWeaponActionFromServer(string actionName)
+    {
+        changedWeaponActions.Remove(actionName);
+    }
+
+    public void ChangeWeaponFormOnServer(string form)
+    {
+        Networkowner.currentWeaponForm = form;
     }
 
     #region Input

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Katana with a guard toggle, hold-to-repeat attacks and an MP-costing smash that can only be
 /// requested mid-swing or during a smash-ready window.
 /// </summary>
-public class WeaponSimple_Katana_New : WeaponSimple
+public class WeaponSimple_Katana_New : WeaponSimple_Katana
 {
   private bool isAttackButtonDown;
   [Header(header:"Smash Ready")]

@@ -10,6 +10,11 @@ public class WeaponSimple_SwordAndShield : WeaponSimple
 {
     public UnitSubShield shield;
     public bool isGuardAnimationTurnedOn;
+    /// <summary>The sword-and-shield forms that its add-ons switch.</summary>
+    public bool isSweepAvailable = true;
+    public bool chargedSweep;
+    public bool shieldThrowing;
+    public bool guardSweep;
 
     private UnitAvatar shieldOwner;
 
