@@ -53,7 +53,7 @@ public class ChargingCharm : MonoBehaviour
         chargeTime = defaultChargeTimer * 100f / (100f + Mathf.Max(recovery, 0));
     }
 
-    public void ActivateChargingCharm(float damageMultiplier)
+    public void ActivateChargingCharm(float damageMultiplier = 1f)
     {
         if (!isAvailable)
         {

@@ -493,6 +493,11 @@ public class UnitAvatar : CombatBehaviour
         {
             instance.failed = EDamageFailType.Deny;
             OnEvade?.Invoke(instance);
+            if (dodgeInvincibles.Contains(EDodgeInvincibleType.Parry))
+            {
+                // A hit that lands in a weapon's parry window is parried.
+                OnParry?.Invoke(instance);
+            }
             return EApplyDamageResult.Fail;
         }
 

@@ -1,4 +1,5 @@
 using Mirror;
+using Mirror.RemoteCalls;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -284,7 +284,8 @@ public class WeaponSimple : NetworkBehaviour
     public void CreateBasicAttackProjectileFullyManual(NewWeaponFireData data, int idx, Vector3 position, Vector3 direction,
         List<CombatBehaviour> sharedTargets, float attackDashScale, int mpConsumed)
     {
-        CreateAttack(data, "BasicAttack", position, direction, sharedTargets, attackDashScale, 1f, 0, 0,
+        CreateAttack(data, "BasicAttack", position, direction, sharedTargets, attackDashScale, 1f, 0,
+            Networkowner.unitAvatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus),
             (target, damage, projectile) =>
             {
                 OnAttack_Basic(target, damage, projectile);
@@ -301,7 +302,7 @@ public class WeaponSimple : NetworkBehaviour
         float attackDashScale, float damageScale, int mpConsumed)
     {
         CreateAttack(idx >= 0 && idx < dashAttacks.Length ? dashAttacks[idx] : null, "DashAttack", position, direction, sharedTargets,
-            attackDashScale, damageScale, 0, 0,
+            attackDashScale, damageScale, 0, Networkowner.unitAvatar.GetCustomStat(ECustomStat.DashAttackDamageBonus),
             (target, damage, projectile) =>
             {
                 OnAttack_Dash(target, damage, projectile);
@@ -326,7 +327,8 @@ public class WeaponSimple : NetworkBehaviour
     private void CreateSpecialAttack(NewWeaponFireData data, int idx, Vector3 position, Vector3 aimedDelta, List<CombatBehaviour> sharedTargets,
         float attackDashScale, int bonusDamage, int bonusDamagePercent)
     {
-        CreateAttack(data, "SpecialAttack", position, aimedDelta, sharedTargets, attackDashScale, 1f, bonusDamage, bonusDamagePercent,
+        CreateAttack(data, "SpecialAttack", position, aimedDelta, sharedTargets, attackDashScale, 1f, bonusDamage,
+            bonusDamagePercent + Networkowner.unitAvatar.GetCustomStat(ECustomStat.SpecialAttackDamageBonus),
             (target, damage, projectile) =>
             {
                 OnAttack_Special(target, damage, projectile);
@@ -360,7 +362,8 @@ public class WeaponSimple : NetworkBehaviour
     }
 
     /// <summary>
-    /// The owner's standard damage × damageScale, toward position + direction; each hit raises
+    /// The owner's standard damage × damageScale, raised by bonusDamagePercent (the owner's bonus for
+    /// the attack's kind with the caller's), toward position + direction; each hit raises
     /// onHit on the controller. Then the attack dash pushes the owner along the direction.
     /// </summary>
     private void CreateAttack(NewWeaponFireData data, string damageId, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
