@@ -41,6 +41,8 @@ public class UnitAvatar : CombatBehaviour
 
     [Header("Unit")]
     public EMonsterType monsterType = EMonsterType.Normal;
+    /// <summary>A mini-boss given the enhanced bonus (a harder kind of its attacks).</summary>
+    public bool HasEnhancedMiniBossBonus;
     public string followerDamageId;
     public Sprite miniFaceChipSprite;
     public GameObject moveFxPrefab;
@@ -463,6 +465,11 @@ public class UnitAvatar : CombatBehaviour
         OnMpUsedServerside?.Invoke(cost);
     }
 
+    public void HealMp(int amount)
+    {
+        mp = Mathf.Min(maxMp, mp + amount);
+    }
+
     public void HealMpPercent(float percent)
     {
         mp = Mathf.Min(maxMp, mp + Mathf.RoundToInt(maxMp * percent / 100f));
@@ -491,6 +498,11 @@ public class UnitAvatar : CombatBehaviour
         {
             instance.failed = EDamageFailType.Deny;
             OnEvade?.Invoke(instance);
+            if (dodgeInvincibles.Contains(EDodgeInvincibleType.Parry))
+            {
+                // A hit that lands in a weapon's parry window is parried.
+                OnParry?.Invoke(instance);
+            }
             return EApplyDamageResult.Fail;
         }
 
@@ -580,6 +592,14 @@ public class UnitAvatar : CombatBehaviour
     public void InactivateGuard()
     {
         isGuarding = false;
+    }
+
+    /// <summary>
+    /// Drops a guard's own aim, after which a guard faces the unit's aim again. A guard here always
+    /// faces the unit's aim, so there is nothing to drop.
+    /// </summary>
+    public void InactivateGuardCustomAim()
+    {
     }
 
     public Sprite GuardAngleUICustomSprite { get; private set; }
