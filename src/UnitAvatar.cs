@@ -13,7 +13,9 @@ using UnityEngine;
 /// moveSpeed * moveSpeedMultiplier while it CanMove, Aim turns AimedPosition toward a point.
 /// Subclasses add their animation transitions through SetAnimationTransition and stop their
 /// actions in CancelCurrentAction / OnRpcCancelCurrentAction.
+/// Every unit stands on a TopdownActor (its height), which the searches for targets read.
 /// </summary>
+[RequireComponent(typeof(TopdownActor))]
 public class UnitAvatar : CombatBehaviour
 {
     public enum EEmoji

@@ -119,4 +119,22 @@ public partial class CharmTests
         EngineLoop.RunFrames(4 * 60, Frame);
         Assert.True(dummy.hp < afterBlades, $"dummy at {dummy.hp}");
     }
+
+    [Fact]
+    public void SummonedFriendsComeWithTheCharmAndTheBatShootsInBattle()
+    {
+        NewItemOwnInstance bell = Give("Charm_SummonUnit");
+        UnitAvatar soldier = UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar);
+        Assert.Equal(avatar.faction, soldier.faction);
+        Take(bell);
+        Assert.DoesNotContain(UnitAvatar.AllUnits, unit => unit.Leader == avatar);
+
+        Give("Charm_SummonRedPlanet");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-3f, 0f), true);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Equal(200f, dummy.hp);
+        avatar.StartBattle();
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+    }
 }
