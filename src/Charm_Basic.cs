@@ -156,6 +156,9 @@ public class Charm_Basic : NetworkBehaviour
     }
 
     /// <summary>The cells a partner charm must fill; null when there is none to show.</summary>
+    /// <summary>The weapon skill the charm grants, if any.</summary>
+    public virtual WeaponSkillEntity ContainsWeaponSkill => null;
+
     public virtual CharmConnectionData[] GetConnectedCharmPositions()
     {
         return null;

@@ -137,4 +137,17 @@ public partial class CharmTests
         EngineLoop.RunFrames(60, Frame);
         Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
     }
+
+    [Fact]
+    public void TheSkillBookPutsItsSkillInTheControllerWhileHeld()
+    {
+        NewItemOwnInstance book = Give("Charm_WeaponSkill");
+        WeaponSkillController skills = avatar.GetComponent<WeaponSkillController>();
+        Charm_WeaponSkill charm = (Charm_WeaponSkill)skills.equippedSkills.Single().charm;
+        charm.AdditionalCost = 50;
+        Assert.Equal((45, EWeaponType.ShortSword), (charm.CurrentCost, charm.GetWeaponType()));
+        Assert.Equal(0, charm.GetSkillSubActionObject().Level);
+        Take(book);
+        Assert.Empty(skills.equippedSkills);
+    }
 }
