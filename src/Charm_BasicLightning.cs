@@ -114,7 +114,7 @@ public class Charm_BasicLightning : Charm_Basic
             damage = 0f;
             if ((bool)NetworkAvatar && (bool)NetworkAvatar.Inventory)
             {
-                ComboEffectBase comboEffectBase = NetworkAvatar.Inventory.FindComboEffect("DarkCloud");
+                ComboEffectBase comboEffectBase = NetworkAvatar.Inventory.FindComboEffect("DARKCLOUD");
                 if (comboEffectBase != null && comboEffectBase.isEnabled && comboEffectBase is ComboEffect_DarkCloud comboEffect_DarkCloud)
                 {
                     comboEffect_DarkCloud.AddCloud(1);

@@ -150,4 +150,23 @@ public partial class CharmTests
         Take(book);
         Assert.Empty(skills.equippedSkills);
     }
+
+    [Fact]
+    public void BlowsGatherTheDarkCloudThatCompanionLightningSpends()
+    {
+        Give("Charm_BasicLightning");
+        Give("Charm_CompanionCloud");
+        ComboEffect_DarkCloud cloud = (ComboEffect_DarkCloud)avatar.Inventory.FindComboEffect("DARKCLOUD");
+        SwingAtTheDummy(1.2f, 2);
+        Assert.Equal(1, cloud.CloudCount);
+
+        GameObject soldier = Object.Instantiate(Resources.Load<GameObject>("Units/Soldier"), avatar.transform.position, Quaternion.identity);
+        NetworkServer.Spawn(soldier);
+        UnitAvatar follower = soldier.GetComponent<UnitAvatar>();
+        follower.SetLeader(avatar, true);
+        DamageInstance bolt = DamageInstance.GetDamage(follower, "Test", dummy.transform.position, uint.MaxValue, 5f, EDamageType.Projectile);
+        bolt.elementalType = EDamageElementalType.Lightning;
+        dummy.ApplyDamage(bolt);
+        Assert.Equal(0, cloud.CloudCount);
+    }
 }
