@@ -169,4 +169,17 @@ public partial class CharmTests
         dummy.ApplyDamage(bolt);
         Assert.Equal(0, cloud.CloudCount);
     }
+
+    [Fact]
+    public void TheWhitePaperTakesTheKindBothNeighboursShare()
+    {
+        avatar.Inventory.AddItemsWithGenerateInstanceID(1001, new[] { new ItemMetadata(-1, 1001, 1) });
+        NewItemOwnInstance paper = Give("Charm_WhitePaper");
+        avatar.Inventory.AddItemsWithGenerateInstanceID(1003, new[] { new ItemMetadata(-1, 1003, 1) });
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal(new[] { "Fire" }, paper.Charm.GetItemCategory());
+
+        Take(avatar.Inventory.inventoryMatrix.Values.Single(item => item.EntityID == 1003));
+        Assert.Empty(paper.Charm.GetItemCategory());
+    }
 }
