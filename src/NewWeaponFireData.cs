@@ -44,10 +44,10 @@ public class NewWeaponFireData : ScriptableObject
 
     /// <summary>
     /// Shows the swing effect at position, turned by eulerAngles and scaled, following parent when
-    /// one is given; showDecal asks for the swing's mark on the ground, which the blank art does
-    /// not draw.
+    /// one is given; showDecal asks for the swing's mark on the ground, and sortingIndex and
+    /// centerY order its drawing, which the blank art does not draw.
     /// </summary>
-    public void CreateSwingFx(bool showDecal, Transform parent, Vector3 position, Vector3 eulerAngles, float scale = 1f)
+    public void CreateSwingFx(bool showDecal, Transform parent, Vector3 position, Vector3 eulerAngles, float scale = 1f, int sortingIndex = -1, float centerY = 0f)
     {
         if (swingFxPrefab == null)
         {

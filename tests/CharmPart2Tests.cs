@@ -1,0 +1,122 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+/// <summary>C14-C27, U14: the charms of Items.xml from 1201, given as the second charm keeper gives them.</summary>
+public partial class CharmTests
+{
+    T Prefab<T>(string path) where T : Component => Resources.Load<GameObject>(path).GetComponent<T>();
+
+    [Fact]
+    public void DebuffsPutOnFoesFeedTheFrostAndIgniteCharms()
+    {
+        Give("Charm_FrozenMemory");
+        Give("Charm_MagmaBead");
+        EngineLoop.RunFrames(40, Frame);
+        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Frostbite"), avatar);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal(21, Stat("IceDamage"));
+
+        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Burn"), avatar);
+        Assert.Equal(195f, dummy.hp);
+        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Burn"), avatar);
+        Assert.Equal(195f, dummy.hp);
+    }
+
+    [Fact]
+    public void KillingABurningFoeBlastsThoseBesideIt()
+    {
+        Give("Charm_BurnExplosion");
+        GameObject other = Object.Instantiate(Resources.Load<GameObject>("Unit/TrainingDummy"), dummy.transform.position + new Vector3(0.5f, 0f), Quaternion.identity);
+        NetworkServer.Spawn(other);
+        EngineLoop.RunFrames(2, Frame);
+        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Burn"), avatar);
+        dummy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", dummy.transform.position, uint.MaxValue, 500f, EDamageType.Normal));
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal(190f, other.GetComponent<UnitAvatar>().hp);
+    }
+
+    [Fact]
+    public void AParryStrikesBackAtTheAttacker()
+    {
+        Give("Charm_VenomSporePouch");
+        Give("Charm_GuardCounter");
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.2f, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+        input.subAttackAction.Set(1f);
+        EngineLoop.RunFrames(3, Frame);
+        avatar.ApplyDamage(DamageInstance.GetDamage(dummy, "Test", dummy.transform.position, dummy.GetHostileFactionLayers(), 10f,
+            EDamageType.Normal, EDamageFromType.DirectAttack, new Vector2(-1f, 0f)));
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(100f, avatar.hp);
+        Assert.Equal(200f - 26f - 20f, dummy.hp);
+    }
+
+    [Fact]
+    public void TheWishJewelRevivesOnceAndIsSpent()
+    {
+        Give("Charm_Chintamani");
+        Hurt(150f);
+        Assert.False(avatar.IsDead);
+        Assert.Equal(50f, avatar.hp);
+        Assert.Empty(avatar.Inventory.inventoryMatrix.Values);
+        EngineLoop.RunFrames(5 * 60, Frame);
+        Hurt(150f);
+        Assert.True(avatar.IsDead);
+    }
+
+    [Fact]
+    public void TheFirstTradeWithEachMerchantPays()
+    {
+        Give("Charm_TradeMoney");
+        avatar.OnTradeBeginServerside("Merchant_A");
+        avatar.OnTradeBeginServerside("Merchant_A");
+        avatar.OnTradeBeginServerside("Merchant_B");
+        Assert.Equal(200, avatar.Money);
+        Assert.Equal("100 gold from your first trade with this merchant", UIManager.Instance.GetElement<UI_SystemMessage>().Message);
+    }
+
+    [Fact]
+    public void CosmeticCharmsSwapTheDashEffectsAndRaiseWings()
+    {
+        Give("Charm_FlameDash");
+        Give("Charm_SwordOfLight");
+        Assert.False(avatar.IsCreateDashFxEnabled);
+        avatar.OnDashServerside(new Vector2(0f, 1f), true);
+        Assert.NotNull(GameObject.Find("FlameDashUp(Clone)"));
+        Assert.NotNull(GameObject.Find("CharmWing(Clone)"));
+    }
+
+    [Fact]
+    public void MarkerCharmsCarryTheirStatusTablesAndInertOnesChangeNothing()
+    {
+        NewItemOwnInstance allDamage = Give("Charm_IncreaseAllDamage");
+        Assert.Equal(5, Stat("AllDamageBonus"));
+        Take(allDamage);
+        Give("Charm_SwordDamage");
+        Give("Charm_MinimumLightning");
+        Assert.Equal((0, 20), (Stat("AllDamageBonus"), Stat("LightningDamage")));
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal(190f, dummy.hp);
+    }
+
+    [Fact]
+    public void OrbitingBladesAndTheFeatherHitFoesWithoutInput()
+    {
+        NewItemOwnInstance chakram = Give("Charm_FireChakram");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.5f, 0f), true);
+        EngineLoop.RunFrames(120, Frame);
+        float afterBlades = dummy.hp;
+        Assert.True(afterBlades < 200f, $"dummy at {afterBlades}");
+        Take(chakram);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.Equal(afterBlades, dummy.hp);
+
+        Give("Charm_FireFeather");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-4f, 0f), true);
+        EngineLoop.RunFrames(4 * 60, Frame);
+        Assert.True(dummy.hp < afterBlades, $"dummy at {dummy.hp}");
+    }
+}
