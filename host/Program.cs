@@ -165,7 +165,7 @@ public static class Program
         }
     }
 
-    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon, items held, inventory slots, miracles, move speed multiplier and custom stats.</summary>
+    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon (with its add-ons' texts), items held, inventory slots, miracles, move speed multiplier and custom stats.</summary>
     public static string Status()
     {
         PlayerAvatar avatar = GameCamera.Instance.Observer;
@@ -175,7 +175,8 @@ public static class Program
         var stats = (Dictionary<string, int>)typeof(UnitAvatar).GetField("customStats", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(avatar);
         return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
             + $"level {level.currentLevel} (EXP {level.exp}), dice {avatar.rerollDice}, "
-            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}, items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots, "
+            + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}"
+            + (weapon && weapon.addons.Count > 0 ? $" ({string.Join(" ", weapon.addons.Select(addon => addon.GetEffectText()))})" : "") + $", items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots, "
             + $"miracles [{string.Join(", ", avatar.GetComponent<MiracleController>().miracles)}], "
             + $"move x{avatar.moveSpeedMultiplier:0.##}, stats [{string.Join(", ", stats.Where(stat => stat.Value != 0).Select(stat => $"{stat.Key} {stat.Value}"))}]";
     }
