@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>W01, W03-W06 and the guard: the weapons of Weapons.xml, taken up from the lobby's NPCs, in the player's hands, on the training dummy of the lobby.</summary>
+/// <summary>W01, W03-W06, the guard and the add-ons (A01-A06): the weapons of Weapons.xml, taken up from the lobby's NPCs or the anvil, in the player's hands, on the training dummy of the lobby.</summary>
 public class WeaponTests : EngineTest
 {
     readonly PlayerAvatar avatar;
@@ -274,5 +274,119 @@ public class WeaponTests : EngineTest
         Assert.Equal("TRANSFORMED", blade.CurrentStateName);
         EngineLoop.RunFrames(40, Frame);
         Assert.Equal("IDLE", blade.CurrentStateName);
+    }
+
+    // A01-A06: the anvil's add-on forms of Weapons.xml (21-28)
+    /// <summary>The weapon becomes an enhancement as the anvil's panel makes it.</summary>
+    void Enhance(int weaponId)
+    {
+        controller.EquipWeapon(false, weaponId, true);
+        EngineLoop.RunFrames(10, Frame);
+    }
+
+    [Fact]
+    public void StatAddOnsHoldWhileTheirWeaponIsHeldAndGoWithIt()
+    {
+        Enhance(27);
+        WeaponSimple_Crossbow crossbow = (WeaponSimple_Crossbow)controller.currentWeapon;
+        Assert.Equal(0.5f, crossbow.attackSpeedAmplify);
+        Assert.Equal(4, avatar.GetCustomStatUnsafe("CROSSBOWAMMO"));
+        Assert.Equal(10, crossbow.currentMagazineCapacity);
+        Assert.Equal("Magazine +4 bolts.", crossbow.addons[1].GetEffectText());
+
+        Equip(3);
+        Assert.Equal(0f, controller.currentWeapon.attackSpeedAmplify);
+        Assert.Equal(0, avatar.GetCustomStatUnsafe("CROSSBOWAMMO"));
+
+        Enhance(26);
+        Assert.Equal(20, avatar.GetCustomStat(ECustomStat.AttackSpeed));
+        Equip(6);
+        Assert.Equal(0, avatar.GetCustomStat(ECustomStat.AttackSpeed));
+    }
+
+    [Fact]
+    public void SwitchAddOnsChangeTheirWeaponsFormAndDamage()
+    {
+        Enhance(22);
+        WeaponSimple_SwordAndShield sword = (WeaponSimple_SwordAndShield)controller.currentWeapon;
+        Assert.False(sword.isSweepAvailable);
+        Press(input.attackAction, 40);
+        Assert.Equal(184f, dummy.hp);
+
+        Enhance(24);
+        Assert.True(((WeaponSimple_GreatSword)controller.currentWeapon).quickSweep);
+        Assert.Equal(30, avatar.GetCustomStat(ECustomStat.SpecialAttackDamageBonus));
+        Equip(4);
+        Assert.Equal(0, avatar.GetCustomStat(ECustomStat.SpecialAttackDamageBonus));
+        Assert.Equal(0, avatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus));
+    }
+
+    [Fact]
+    public void OnHitAddOnsAddTheirElementalHitAndDebuff()
+    {
+        Enhance(24);
+        Press(input.attackAction, 60);
+        Assert.Equal(180f, dummy.hp);
+
+        Enhance(22);
+        Press(input.attackAction, 40);
+        Assert.Contains(dummy.Debuffs, d => d is CharacterDebuff_Burn);
+    }
+
+    [Fact]
+    public void BoneBloodKeepsTheBladeTransformedAndTradesHpForDamage()
+    {
+        Enhance(23);
+        WeaponSimple_GreatSword sword = (WeaponSimple_GreatSword)controller.currentWeapon;
+        Assert.True(sword.isTransformed);
+        float lowestHp = avatar.hp;
+        avatar.OnHpChangedServerside += hp => lowestHp = Mathf.Min(lowestHp, hp);
+        Press(input.attackAction, 60);
+        Assert.Equal(90f, lowestHp);
+        Assert.Equal(173f, dummy.hp);
+        Assert.Equal(5, avatar.GetCustomStat(ECustomStat.AttackSpeed));
+
+        EngineLoop.RunFrames(80, Frame);
+        Assert.Equal(0, avatar.GetCustomStat(ECustomStat.AttackSpeed));
+        Equip(4);
+        Assert.False(((WeaponSimple_GreatSword)controller.currentWeapon).isTransformed);
+    }
+
+    [Fact]
+    public void GuardAddOnsReflectGuardedHitsAndParriesRefundMp()
+    {
+        Enhance(21);
+        Assert.Equal(50, avatar.GetCustomStat(ECustomStat.GuardResist));
+        input.subAttackAction.Set(1f);
+        EngineLoop.RunFrames(5, Frame);
+        DamageInstance hit = DamageInstance.GetDamage(dummy, "Test", (Vector2)avatar.transform.position + Vector2.right, dummy.GetHostileFactionLayers(), 10f,
+            EDamageType.Normal, EDamageFromType.DirectAttack, -Vector2.right);
+        Assert.Equal(EApplyDamageResult.Fail, avatar.ApplyDamage(hit));
+        Assert.Equal(170f, dummy.hp);
+        input.subAttackAction.Set(0f);
+
+        Enhance(26);
+        avatar.UseMp(20);
+        Press(input.subAttackAction, 1);
+        avatar.ApplyDamage(DamageInstance.GetDamage(dummy, "Test", (Vector2)avatar.transform.position + Vector2.right, dummy.GetHostileFactionLayers(), 10f,
+            EDamageType.Normal, EDamageFromType.DirectAttack, -Vector2.right));
+        Assert.Equal(10 + 10, avatar.MP);
+    }
+
+    [Fact]
+    public void KatanaGhostFollowsTheKatanaAndNastrondDropsIceOnTheNearestEnemy()
+    {
+        Enhance(25);
+        KatanaGhost ghost = GameObject.Find("KatanaGhost(Clone)").GetComponent<KatanaGhost>();
+        Assert.True(ghost.CanDashAttack);
+
+        EngineLoop.RunFrames(200, Frame);
+        controller.BeginSpecialAttackAnimation(9999);
+        controller.BeginAttackAnimation(0);
+        EngineLoop.RunFrames(30, Frame);
+        Assert.Equal(170f, dummy.hp);
+
+        Equip(5);
+        Assert.Null(GameObject.Find("KatanaGhost(Clone)"));
     }
 }
