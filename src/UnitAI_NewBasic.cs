@@ -16,7 +16,7 @@ using UnityEngine;
 /// (CurrentTalkingAvatar): a copy of the graph runs for this unit (Self) until it ends, and the
 /// listener's ConversationListenBehaviour holds the local player and the talking panel meanwhile.
 /// </summary>
-public class UnitAI_NewBasic : NetworkBehaviour
+public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
 {
     /// <summary>What an idle unit does without a target: short random walks, or standing.</summary>
     public enum EPeacefulAIType
@@ -276,6 +276,11 @@ public class UnitAI_NewBasic : NetworkBehaviour
             Vector2 toHome = idleHome - transform.position;
             Avatar.Move(toHome.magnitude > idleMoveRange ? toHome : Random.insideUnitCircle.normalized);
         }
+    }
+
+    /// <summary>Stops what the AI itself runs when the unit's action is cancelled; the base runs nothing.</summary>
+    public virtual void CancelAction()
+    {
     }
 
     protected virtual void OnFoundTarget(bool exMark)

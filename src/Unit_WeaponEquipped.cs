@@ -396,13 +396,13 @@ public class Unit_WeaponEquipped : UnitAvatar
                         // The warning uses meleeWarningArea, the angle toward the target,
                         // meleeWarningTime and 0.5f. With the defaults that is a 2 by 3 area
                         // lasting 1.5 time units.
-                        meleeWarning = AOEWarningFactory.CreateAoe_MeleeAttackLine(transform.position, meleeWarningArea, BratavexUtility.GetAngle(toTarget), meleeWarningTime, 0.5f, AOEWarningFactory.HostileWarningColor);
+                        warningInstance = meleeWarning = AOEWarningFactory.CreateAoe_MeleeAttackLine(transform.position, meleeWarningArea, BratavexUtility.GetAngle(toTarget), meleeWarningTime, 0.5f, AOEWarningFactory.HostileWarningColor);
 
                         break;
                     case AttackType.Range:
                         // expectedReleaseTriggerTime is used only here. If the target sits on the
                         // unit, normalized returns zero and the line collapses to a point.
-                        rangeWarning = AOEWarningFactory.CreateAoe_RangeAttackLine(transform.position, transform.position + toTarget.normalized * 3f, AOEWarningFactory.HostileWarningColor, expectedReleaseTriggerTime);
+                        warningInstance = rangeWarning = AOEWarningFactory.CreateAoe_RangeAttackLine(transform.position, transform.position + toTarget.normalized * 3f, AOEWarningFactory.HostileWarningColor, expectedReleaseTriggerTime);
 
                         break;
                 }

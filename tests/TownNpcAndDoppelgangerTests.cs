@@ -1,20 +1,21 @@
 using System.Collections.Generic;
 using System.Linq;
+using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// U18-U20, from the back of the enemies' issue: the town NPCs of the lobby as the player meets
-/// them, the doppelganger and the elites on the floors of the table.
+/// U19-U20, from the back of the enemies' issue: the town NPCs of the lobby as the player meets
+/// them, and the doppelganger as a battle spawns it.
 /// </summary>
-public class TownAndEliteEnemyTests : EngineTest
+public class TownNpcAndDoppelgangerTests : EngineTest
 {
     readonly PlayerInputController input;
     readonly PlayerAvatar avatar;
     readonly Transform square;
 
-    public TownAndEliteEnemyTests()
+    public TownNpcAndDoppelgangerTests()
     {
         Program.Boot();
         avatar = Program.ChooseProfile(1);
@@ -72,5 +73,32 @@ public class TownAndEliteEnemyTests : EngineTest
         Assert.Equal("ACTION", valter.CurrentStateName);
         Run(1.2f);
         Assert.Equal("IDLE", valter.CurrentStateName);
+    }
+
+    [Fact]
+    public void U19_TheDoppelgangerSweepsFirstThenSwingsThePlayersQuarterstaffAndDropsItOutOfCombat()
+    {
+        UnitAvatar doppelganger = UnitDatabase.GetSpawnEntity("Doppelganger").Spawn(0, avatar.transform.position + new Vector3(5, 0), null);
+        NetworkServer.Spawn(doppelganger.gameObject);
+        WeaponControllerSimple hands = doppelganger.GetComponent<WeaponControllerSimple>();
+        Assert.IsType<WeaponSimple_QuartterStaff>(hands.currentWeapon);
+        int swings = 0, sweeps = 0;
+        hands.OnBeginAttackAnimation += _ => swings++;
+        hands.OnBeginSpecialAttackAnimation += _ => { if (swings == 0) sweeps++; };
+        float hp = avatar.hp;
+        for (int i = 0; i < 1800 && (swings < 3 || avatar.hp == hp); i++)
+        {
+            EngineLoop.RunFrame(Frame);
+        }
+
+        // The special attack, ready first, went before the basic combos of three swings.
+        Assert.True(sweeps > 0 && swings >= 3);
+        Assert.True(doppelganger.mp < doppelganger.MaxMp && avatar.hp < hp);
+        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning>(true), w => w is UI_AOEWarning_MeleeAttackLine);
+
+        // Out of sight the fight ends: the attack is released mid-combo.
+        avatar.transform.position += new Vector3(60, 0);
+        Run(1f);
+        Assert.Equal(EMonsterAttackPhase.None, doppelganger.attackPhase);
     }
 }
