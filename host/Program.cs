@@ -13,6 +13,7 @@ using System.Reflection;
 using Mirror;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program
@@ -139,8 +140,15 @@ public static class Program
             case "status": Console.WriteLine(Status()); break;
             case "units": Console.WriteLine(Units()); break;
             case "click":
-                Button button = GameObject.Find(string.Join(" ", words.Skip(1)))?.GetComponent<Button>();
+                GameObject clicked = GameObject.Find(string.Join(" ", words.Skip(1)));
+                Button button = clicked?.GetComponent<Button>();
+                PointerEventData pointer = new PointerEventData { button = PointerEventData.InputButton.Left };
                 if (button && button.interactable) button.onClick.Invoke();
+                else if (clicked && clicked.GetComponents<MonoBehaviour>().Any(c => c is IPointerDownHandler || c is IPointerClickHandler))
+                {
+                    foreach (IPointerDownHandler handler in clicked.GetComponents<MonoBehaviour>().OfType<IPointerDownHandler>()) handler.OnPointerDown(pointer);
+                    foreach (IPointerClickHandler handler in clicked.GetComponents<MonoBehaviour>().OfType<IPointerClickHandler>()) handler.OnPointerClick(pointer);
+                }
                 else Console.WriteLine("Nothing to click there");
                 break;
             default: Console.WriteLine("Unknown command: " + words[0]); break;

@@ -6,7 +6,9 @@ using UnityEngine.InputSystem;
 /// Reads the local player's controls (Instance) and drives the camera's observer with them: the
 /// move action gives the walking direction, which the avatar's PlayerLocalDataStorage carries to
 /// the server, the aim action the pointer in world units, which the avatar's aim object follows;
-/// attack, sub-attack, reload and dash reach the avatar and its weapon controller, and interact
+/// attack, sub-attack, reload and dash reach the avatar and its weapon controller, pause opens or
+/// closes the pause menu (while the UI allows it), inventory the inventory (the character status
+/// panel), and interact
 /// uses the highlighted Interactable: the nearest usable one within interactionRange; during a
 /// prop's bubble conversation interact goes on to its next line instead. Nothing
 /// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations). The quick
@@ -25,6 +27,8 @@ public class PlayerInputController : MonoBehaviour
     public readonly InputAction reloadAction = new InputAction("Reload");
     public readonly InputAction dashAction = new InputAction("Dash");
     public readonly InputAction interactAction = new InputAction("Interact");
+    public readonly InputAction pauseAction = new InputAction("Pause");
+    public readonly InputAction inventoryAction = new InputAction("Inventory");
     public readonly InputAction quickSlotAction = new InputAction("QuickSlot");
     public bool BlockAvatarInput;
     public bool isTestMode;
@@ -53,6 +57,15 @@ public class PlayerInputController : MonoBehaviour
             if (SImpleConversationProp.CurrentConversationProp) SImpleConversationProp.CurrentConversationProp.SkipCurrentSpeechBubble();
             else if (Avatar && Highlighted) Highlighted.Interactive(Avatar.gameObject);
         };
+        pauseAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_PausePanel>(), UIManager.Instance.AllowPausePanelOpening);
+        inventoryAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_CharacterStatusPanel>(), Avatar);
+    }
+
+    /// <summary>Closes the panel if it is open, else opens it if allowed.</summary>
+    static void TogglePanel(UIBase panel, bool allowOpening)
+    {
+        if (panel.IsOpened) panel.Close();
+        else if (allowOpening) panel.Open();
     }
 
     void OnDestroy()

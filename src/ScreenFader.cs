@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 
@@ -21,6 +22,9 @@ public class ScreenFader : MonoBehaviour
     public float SampleDemoBuildTime = 1800f;
     public bool DemoBuild;
     public bool IsTestMode;
+
+    /// <summary>The Steam faces of the players by Steam id, as they load.</summary>
+    public readonly Dictionary<ulong, Texture2D> avatars = new Dictionary<ulong, Texture2D>();
 
     public enum ScreenType
     {

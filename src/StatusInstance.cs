@@ -43,6 +43,18 @@ public class StatusInstance
         }
     }
 
+    /// <summary>One line of a stat sheet: the stat and its signed value ("MAX_HP +6"); with
+    /// richText the value is coloured green (gain) or red (loss).</summary>
+    public string ToString(bool richText, bool percent, bool withSign)
+    {
+        string value = (withSign && Value >= 0 ? "+" : "") + Value + (percent ? "%" : "");
+        if (richText)
+        {
+            value = (Value >= 0 ? "<color=green>" : "<color=red>") + value + "</color>";
+        }
+        return entity.statKeyword + " " + value;
+    }
+
     public void ApplyStatus(bool fromRuntime)
     {
         if (!applied && target)

@@ -18,7 +18,7 @@ public class UI_MessageBoxHolder : UIBase
     private Action onYes;
     private Action onNo;
 
-    public void OpenImageYes(string title, RectTransform imagePrefab, RectTransform textPrefab, Action onYes)
+    public void OpenImageYes(string title, RectTransform imagePrefab, RectTransform textPrefab, Action onYes = null)
     {
         titleText.text = title;
         foreach (RectTransform prefab in new[] { imagePrefab, textPrefab })

@@ -1,7 +1,8 @@
 // Stand-in for Heathen's LobbyData: a Steam lobby, here a record in this process's lobby table
 // (owner, members, whether it is joinable, its data by key, the users kicked from it); a lobby id
 // converts to it. A default LobbyData is no lobby. The data of an in-process lobby is at hand at
-// once, so RequestData only tells whether the lobby exists.
+// once, so RequestData only tells whether the lobby exists. A lobby manager converts to the lobby it
+// holds (none for no manager). The owner kicks a member with KickMember.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -25,6 +26,7 @@ namespace HeathenEngineering.SteamworksIntegration
         internal Record record => lobbies.TryGetValue(id, out Record r) ? r : null;
 
         public static implicit operator LobbyData(ulong id) => new LobbyData { id = id };
+        public static implicit operator LobbyData(LobbyManager manager) => manager ? manager.Lobby : default;
 
         public static bool operator ==(LobbyData x, LobbyData y) => x.id == y.id;
         public static bool operator !=(LobbyData x, LobbyData y) => x.id != y.id;
@@ -32,7 +34,7 @@ namespace HeathenEngineering.SteamworksIntegration
         public override int GetHashCode() => id.GetHashCode();
 
         public bool IsValid => record != null;
-        public UserData Owner => record != null ? record.owner : default;
+        public LobbyMemberData Owner => new LobbyMemberData { lobby = this, user = record != null ? record.owner : default };
         public bool IsOwner => record != null && record.owner.id == UserData.Me.id;
 
         /// <summary>The lobby's data under key; "" when unset.</summary>
@@ -53,6 +55,11 @@ namespace HeathenEngineering.SteamworksIntegration
         public bool RequestData()
         {
             return IsValid;
+        }
+
+        public void KickMember(UserData user)
+        {
+            new LobbyMemberData { lobby = this, user = user }.Kick();
         }
 
         public void RemoveFromKickList(UserData user)

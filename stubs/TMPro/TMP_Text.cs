@@ -1,4 +1,5 @@
-// Stand-in for TextMeshPro's TMP_Text: a text component that holds its text and colour (no rendering).
+// Stand-in for TextMeshPro's TMP_Text: a text component that holds its text, colour, font and font
+// size (no rendering).
 using UnityEngine;
 
 namespace TMPro
@@ -7,5 +8,7 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
+        public TMP_FontAsset font { get; set; }
+        public float fontSize { get; set; } = 36f;
     }
 }

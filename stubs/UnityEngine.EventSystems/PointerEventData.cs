@@ -1,8 +1,8 @@
 // Stand-in for Unity UI's PointerEventData (UnityEngine.EventSystems): what a pointer event
-// carries; the game's files read only which pointer button it was.
+// carries; the game's files read which pointer button it was.
 namespace UnityEngine.EventSystems
 {
-    public class PointerEventData
+    public class PointerEventData : BaseEventData
     {
         public enum InputButton
         {
@@ -10,5 +10,7 @@ namespace UnityEngine.EventSystems
             Right,
             Middle
         }
+
+        public InputButton button;
     }
 }

@@ -1,10 +1,27 @@
-// Stand-in for Unity UI's Image: a UI image component that holds its sprite and colour; nothing is
-// drawn.
+// Stand-in for Unity UI's Image: a UI image component that holds its sprite, colour and material;
+// its rect is its object's RectTransform and its preferred size the sprite's pixel size (zero with
+// no sprite); nothing is drawn.
 namespace UnityEngine.UI
 {
     public class Image : MonoBehaviour
     {
+        private Material currentMaterial;
+
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
+
+        /// <summary>The material drawn with when none is set.</summary>
+        public Material defaultMaterial { get; } = new Material();
+
+        public Material material
+        {
+            get { return currentMaterial ? currentMaterial : defaultMaterial; }
+            set { currentMaterial = value; }
+        }
+
+        public RectTransform rectTransform => GetComponent<RectTransform>();
+
+        public float preferredWidth => sprite ? sprite.rect.width : 0f;
+        public float preferredHeight => sprite ? sprite.rect.height : 0f;
     }
 }
