@@ -179,7 +179,7 @@ public static class Program
         PlayerAvatar avatar = GameCamera.Instance.Observer;
         WeaponSimple weapon = avatar.GetComponent<WeaponControllerSimple>().currentWeapon;
         LevelController level = avatar.GetComponent<LevelController>();
-        string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity}"));
+        string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.OrderBy(item => item.YIdx).ThenBy(item => item.XIdx).Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity} @{item.XIdx},{item.YIdx}"));
         var stats = (Dictionary<string, int>)typeof(UnitAvatar).GetField("customStats", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(avatar);
         return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
             + $"level {level.currentLevel} (EXP {level.exp}), dice {avatar.rerollDice}, "

@@ -24,6 +24,7 @@ public class CombatManager : MonoBehaviour
     public bool PeaceMode;
     /// <summary>The material that lights sprites, for effects that turn lit.</summary>
     public Material spriteLitMaterial;
+    public Sprite[] itemLevelMiniSprites = new Sprite[0];
 
     /// <summary>Every living unit.</summary>
     public UnitAvatar[] AllCreatures => UnitAvatar.AllUnits.Where(u => u && !u.IsDead).ToArray();
@@ -50,6 +51,12 @@ public class CombatManager : MonoBehaviour
     public IEnumerable<UnitAvatar> GetAllCreatureInFaction(string faction)
     {
         return AllCreatures.Where(u => u.faction == faction);
+    }
+
+    /// <summary>The small level mark of an item at level (of maxLevel); none without marks.</summary>
+    public Sprite GetItemLevelMiniSprite(int level, int maxLevel)
+    {
+        return itemLevelMiniSprites.Length == 0 ? null : itemLevelMiniSprites[Mathf.Clamp(Mathf.Min(level, maxLevel), 0, itemLevelMiniSprites.Length - 1)];
     }
 
     public bool IsTile(GameObject target)

@@ -10,6 +10,9 @@ public class GameTimeManager
 
     public static GameTimeManager Instance => instance ??= new GameTimeManager();
 
+    /// <summary>The frame's time in real seconds, which a pause does not stop.</summary>
+    public static float UnscaledDeltaTime => Time.unscaledDeltaTime;
+
     public void Pause()
     {
         Time.timeScale = 0f;

@@ -1729,6 +1729,7 @@ public partial class GridInventory : NetworkBehaviour
             if (metadata.instanceID == tileInstance.InstanceID)
             {
                 Debug.LogError($"임시 스토리지 중복 불허용 : {metadata.instanceID}");
+                alreadyExist = true;
                 break;
             }
         }

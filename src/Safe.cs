@@ -5,7 +5,8 @@ using UnityEngine;
 /// A merchant's safe: the stock (Inventory, the GridInventory beside it) that players trade with,
 /// or steal from once the merchant is dead. connectedMerchant is the merchant who keeps it. Trade
 /// begins a trade of the actor with the merchant: the actor's avatar is told on the server
-/// (OnTradeBeginServerside, with the merchant's social id, empty without a merchant). GameDataLoader
+/// (OnTradeBeginServerside, with the merchant's social id, empty without a merchant), and the
+/// trading player's screen shows the stock (UI_InventoryViewer) to take items from. GameDataLoader
 /// calls Initialize and Destroy around the game's run; no state shared by all safes exists yet for
 /// them to set up.
 /// </summary>
@@ -34,6 +35,10 @@ public class Safe : NetworkBehaviour
         if (isServer && actor.TryGetComponent(out UnitAvatar avatar))
         {
             avatar.OnTradeBeginServerside?.Invoke(connectedMerchant ? connectedMerchant.socialID : "");
+        }
+        if (actor.TryGetComponent(out PlayerAvatar player) && player.isLocalPlayer)
+        {
+            UIManager.Instance.GetElement<UI_InventoryViewer>().Open(this, player);
         }
     }
 }

@@ -11,6 +11,8 @@ public class UIBase : MonoBehaviour
 
     public bool IsOpened { get; private set; }
 
+    public RectTransform rectTransform => (RectTransform)transform;
+
     protected virtual void Awake()
     {
     }

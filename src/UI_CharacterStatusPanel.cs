@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// The character status panel: the observed player's inventory, one icon per item (a copy of
@@ -18,6 +19,13 @@ public class UI_CharacterStatusPanel : UIBase
 
     public UI_ItemIcon itemIconPrefab;
     public Transform content;
+    public UI_NewInventoryIcon cellPrefab;
+    public Transform grid;
+    public Color highlightColor = Color.yellow;
+
+    public readonly Dictionary<int, Vector3> tempPositions = new Dictionary<int, Vector3>();
+    private readonly List<UI_NewInventoryIcon> cells = new List<UI_NewInventoryIcon>();
+    private GridInventory shownInventory;
 
     public MysticPot MysticPotBinding { get; set; }
     public EInventoryMode InventoryMode { get; private set; }
@@ -33,10 +41,22 @@ public class UI_CharacterStatusPanel : UIBase
     public override void OnOpened()
     {
         RefreshItems();
+        CreateCells();
     }
 
     public override void OnClosed()
     {
+        UIManager.Instance.GetElement<UI_NewItemPicker_Controller>().PickItemIcon(null, false);
+        if (shownInventory)
+        {
+            shownInventory.OnItemUpdatedForClient -= OnCellUpdated;
+            if (shownInventory.temporaryInventory.Count > 0)
+            {
+                shownInventory.CmdThrowAllTempStorage(shownInventory.transform.position);
+            }
+            shownInventory = null;
+        }
+        tempPositions.Clear();
         ClearMysticPotBinding();
         InventoryMode = EInventoryMode.None;
         if (combined)
@@ -90,6 +110,73 @@ public class UI_CharacterStatusPanel : UIBase
         if (InventoryMode == EInventoryMode.MysticPot && MysticPotBinding)
         {
             MysticPotBinding.SetSelectedItem(item);
+        }
+    }
+
+    private void CreateCells()
+    {
+        foreach (UI_NewInventoryIcon cell in cells)
+        {
+            Destroy(cell.gameObject);
+        }
+        cells.Clear();
+        if (!GameCamera.Instance.Observer)
+        {
+            return;
+        }
+        shownInventory = GameCamera.Instance.Observer.Inventory;
+        shownInventory.OnItemUpdatedForClient += OnCellUpdated;
+        for (sbyte y = 0; y < shownInventory.Height; y++)
+        {
+            for (sbyte x = 0; x < shownInventory.Width; x++)
+            {
+                UI_NewInventoryIcon cell = Instantiate(cellPrefab, grid);
+                cell.name = $"Cell_{x}_{y}";
+                cell.SetItemReference(shownInventory, x, y);
+                cell.OnClick += OnCellClick;
+                cells.Add(cell);
+            }
+        }
+    }
+
+    private void OnCellUpdated(NewItemOwnInstance item, ItemPosition pos)
+    {
+        cells.Find(cell => cell.X == pos.x && cell.Y == pos.y)?.UpdateIcon();
+        RefreshItems();
+    }
+
+    private void OnCellClick(PointerEventData.InputButton button, UI_NewInventoryIcon cell)
+    {
+        UI_NewItemPicker_Controller picker = UIManager.Instance.GetElement<UI_NewItemPicker_Controller>();
+        UI_NewInventoryIcon picked = picker.CurrentPickedUp;
+        if (!picked)
+        {
+            if (cell.Item != null)
+            {
+                picker.PickItemIcon(cell, true);
+            }
+            return;
+        }
+        if (picked != cell)
+        {
+            cell.Inventory.Swap(picked.X, picked.Y, cell.X, cell.Y);
+        }
+        picker.PickItemIcon(null, false);
+    }
+
+    public void HighlightUniquePair(int instanceID)
+    {
+        foreach (UI_NewInventoryIcon cell in cells)
+        {
+            cell.iconImage.color = cell.Item != null && cell.Item.InstanceID == instanceID ? highlightColor : Color.white;
+        }
+    }
+
+    public void UnhighlightUniquePair()
+    {
+        foreach (UI_NewInventoryIcon cell in cells)
+        {
+            cell.iconImage.color = Color.white;
         }
     }
 }

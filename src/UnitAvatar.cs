@@ -742,6 +742,33 @@ public class UnitAvatar : CombatBehaviour
     {
     }
 
+    /// <summary>Takes the item in the safe's cell (x, y) into this unit's inventory, if it has room for it.</summary>
+    [Command]
+    public void CmdAcquireItemFromSafe(Safe safe, sbyte x, sbyte y)
+    {
+        NewItemOwnInstance item = safe.Inventory.FindItem(x, y);
+        ItemAdditionCheckResult result = item == null ? ItemAdditionCheckResult.ItemNotFound : Inventory.CanAddItem(item.Entity, item.Quantity);
+        if (result != ItemAdditionCheckResult.Success && result != ItemAdditionCheckResult.Success_Stack)
+        {
+            return;
+        }
+        using (new GridInventory.Permission(safe.Inventory))
+        {
+            safe.Inventory.ForceRemoveItem(x, y);
+        }
+        Inventory.AddItem(new ItemMetadata(item.InstanceID, item.EntityID, item.Quantity));
+    }
+
+    /// <summary>Takes every item of the safe that fits into this unit's inventory.</summary>
+    [Command]
+    public void CmdAcquireAllItemFromSafe(Safe safe)
+    {
+        foreach (ItemPosition pos in safe.Inventory.inventoryMatrix.Keys.ToList())
+        {
+            CmdAcquireItemFromSafe(safe, pos.x, pos.y);
+        }
+    }
+
     /// <summary>Kills the unit whatever protects it.</summary>
     public void ForceDie()
     {

@@ -83,3 +83,75 @@ public class UITests : EngineTest
         Assert.True(saved.GetBool("Volume_MuteBackgroundAudio"));
     }
 }
+
+/// <summary>G49, G44: the inventory screen moves and drops items; the merchant stall's safe is viewed and taken from.</summary>
+public class InventoryScreenTests : EngineTest
+{
+    PlayerAvatar avatar;
+
+    public InventoryScreenTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(10, Frame);
+    }
+
+    static void Click(string name) => GameObject.Find(name).GetComponent<UI_NewInventoryIcon>().OnPointerClick(new PointerEventData());
+
+    [Fact]
+    public void AnItemIsMovedBetweenCellsSwappedAndDroppedOnTheGround()
+    {
+        avatar.Inventory.AddItem(new ItemMetadata(501, 1001));
+        avatar.Inventory.AddItem(new ItemMetadata(502, 1002));
+        PlayerInputController.Instance.inventoryAction.Set(1f);
+        EngineLoop.RunFrames(1, Frame);
+        PlayerInputController.Instance.inventoryAction.Set(0f);
+        UI_CharacterStatusPanel panel = UIManager.Instance.GetElement<UI_CharacterStatusPanel>();
+        Assert.True(panel.IsOpened);
+
+        Click("Cell_0_0");
+        Assert.Equal(501, UIManager.Instance.GetElement<UI_NewItemPicker_Controller>().CurrentPickedUp.Item.InstanceID);
+        Click("Cell_4_2");
+        Assert.Null(avatar.Inventory.FindItem(0, 0));
+        Assert.Equal(501, avatar.Inventory.FindItem(4, 2).InstanceID);
+        Click("Cell_1_0");
+        Click("Cell_4_2");
+        Assert.Equal(502, avatar.Inventory.FindItem(4, 2).InstanceID);
+        Assert.Equal(501, avatar.Inventory.FindItem(1, 0).InstanceID);
+
+        Click("Cell_1_0");
+        GameObject.Find("DropZone").GetComponent<UI_ItemDropZone>().OnPointerDown(new PointerEventData());
+        Assert.Null(avatar.Inventory.FindItem(1, 0));
+        Assert.Single(avatar.Inventory.temporaryInventory);
+        panel.Close();
+        Assert.Empty(avatar.Inventory.temporaryInventory);
+        Item dropped = GameObject.Find("LootableItem(Clone)").GetComponent<Item>();
+        Assert.Equal(1001, dropped.entityID);
+        Assert.True(Vector2.Distance(dropped.transform.position, avatar.transform.position) <= 1f);
+    }
+
+    [Fact]
+    public void TradingOpensTheSafesStockAndTakesAnItemOnlyWhileThereIsRoom()
+    {
+        GameObject floor = Object.Instantiate(Resources.Load<GameObject>("Floors/Tower1_Shop"), new Vector3(0, 2000), Quaternion.identity);
+        floor.GetComponent<FloorGenerator>().Connect(new FloorData { guid = "Tower1_Shop", name = "Tower1_Shop" }, 7, 0, 0);
+        Mirror.NetworkServer.Spawn(floor);
+        EngineLoop.RunFrame(Frame);
+        Safe safe = floor.GetComponentInChildren<Safe>();
+        safe.Inventory.AddItem(new ItemMetadata(601, 1001));
+        safe.Inventory.AddItem(new ItemMetadata(602, 1002));
+
+        safe.Trade(avatar.gameObject);
+        UI_InventoryViewer viewer = UIManager.Instance.GetElement<UI_InventoryViewer>();
+        Assert.True(viewer.IsOpened);
+        Assert.Equal(12, viewer.icons.Count(icon => icon.gameObject.activeSelf));
+        Assert.Equal(2, viewer.icons.Count(icon => icon.Item != null));
+        viewer.icons[0].OnPointerClick(new PointerEventData());
+        Assert.Null(safe.Inventory.FindItem(0, 0));
+        Assert.Equal(601, avatar.Inventory.FindItemByInstanceID(601).InstanceID);
+
+        avatar.Inventory.AddStorage((short)(1 - avatar.Inventory.CurrentInventoryStorage));
+        viewer.icons[1].OnPointerClick(new PointerEventData());
+        Assert.NotNull(safe.Inventory.FindItem(1, 0));
+    }
+}

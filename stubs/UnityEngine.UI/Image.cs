@@ -1,5 +1,5 @@
 // Stand-in for Unity UI's Image: a UI image component that holds its sprite, colour and material;
-// its rect is its object's RectTransform and its preferred size the sprite's pixel size (zero with
+// its rect is its object's RectTransform (every UI object has one) and its preferred size the sprite's pixel size (zero with
 // no sprite); nothing is drawn.
 namespace UnityEngine.UI
 {
@@ -19,7 +19,7 @@ namespace UnityEngine.UI
             set { currentMaterial = value; }
         }
 
-        public RectTransform rectTransform => GetComponent<RectTransform>();
+        public RectTransform rectTransform => gameObject.AddComponent<RectTransform>();
 
         public float preferredWidth => sprite ? sprite.rect.width : 0f;
         public float preferredHeight => sprite ? sprite.rect.height : 0f;

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// An item taken out of the grid into the inventory's temporary storage, shown beside the grid
+/// where it was dropped until it is put back into a cell or thrown away: its instance, its item and
+/// the rotation it is placed with.
+/// </summary>
+public class UI_DraggableTempItemIcon : MonoBehaviour
+{
+    public GridInventory Inventory { get; set; }
+    public int InstanceID { get; set; }
+    public int EntityID { get; set; }
+    public int Rotation { get; set; }
+}
