@@ -1,10 +1,12 @@
+using HeathenEngineering.SteamworksIntegration;
 using Mirror;
 using UnityEngine;
 
 /// <summary>
 /// The game's network manager. Starting the session as host puts the profile's race in the run
 /// (CurrentRun "CurrentGame", the first race for a new run), spawns the scene's DungeonManager, which
-/// loads the run's dungeon, and spawns the player prefab for each connection at the race's home
+/// loads the run's dungeon, opens the host's Steam lobby before the run starts (the SteamManager's
+/// LobbyManager), and spawns the player prefab for each connection at the race's home
 /// floor. A disconnection the player did not ask for (requestSelfLeave unset) sends the player back
 /// to the title. RestartGame begins a new run of the same or another race.
 /// </summary>
@@ -32,6 +34,14 @@ public class BratavexNetworkManager : NetworkManager
         if (dungeon)
         {
             dungeon.LoadDungeon();
+        }
+        // Before the run starts, the host opens its Steam lobby for friends to join.
+        GameObject steamManager = SingletonObject.Find("SteamManager");
+        if (dungeon && !dungeon.isRunStarted && steamManager && steamManager.TryGetComponent(out LobbyManager lobbyManager))
+        {
+            lobbyManager.Create();
+            dungeon.lobbyCreatedSteamId = lobbyManager.Lobby.id;
+            dungeon.lobbyCreatedPhase = 1;
         }
     }
 

@@ -155,3 +155,31 @@ public class InventoryScreenTests : EngineTest
         Assert.NotNull(safe.Inventory.FindItem(1, 0));
     }
 }
+
+/// <summary>G58: the host's Steam lobby, a second user joining it and the owner's leaving to the title.</summary>
+public class SteamPartyTests : EngineTest
+{
+    [Fact]
+    public void AFriendJoinsTheHostsLobbyIsListedAndIsKickedWhenTheHostGoesToTheTitle()
+    {
+        Program.Boot();
+        Program.ChooseProfile(1);
+        EngineLoop.RunFrames(10, Frame);
+        HeathenEngineering.SteamworksIntegration.LobbyManager lobbyManager = SingletonObject.Find("SteamManager").GetComponent<HeathenEngineering.SteamworksIntegration.LobbyManager>();
+        Assert.True(lobbyManager.IsPlayerOwner);
+        Assert.Equal(lobbyManager.Lobby.id, DungeonManager.Instance.lobbyCreatedSteamId);
+
+        HeathenEngineering.SteamworksIntegration.LobbyData lobby = lobbyManager.Lobby;
+        HeathenEngineering.SteamworksIntegration.UserData friend = new HeathenEngineering.SteamworksIntegration.UserData { id = 2, Nickname = "Friend" };
+        Assert.True(lobby.Join(friend));
+        Assert.Equal(2, lobby.Members.Length);
+        SteamLobbyUserList list = UIManager.Instance.GetElement<SteamLobbyUserList>();
+        Assert.Equal(friend, list.contentRoot.GetChild(0).GetComponent<HeathenEngineering.SteamworksIntegration.UI.FriendProfile>().UserData);
+        Assert.Contains(GameLogWriter.Instance.lines, line => line.Key.Contains("Friend"));
+
+        UIManager.Instance.GetElement<UI_PausePanel>().GoToTitle();
+        UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
+        Assert.False(lobbyManager.HasLobby);
+        Assert.False(lobby.Join(friend));
+    }
+}

@@ -2,7 +2,8 @@
 // (owner, members, whether it is joinable, its data by key, the users kicked from it); a lobby id
 // converts to it. A default LobbyData is no lobby. The data of an in-process lobby is at hand at
 // once, so RequestData only tells whether the lobby exists. A lobby manager converts to the lobby it
-// holds (none for no manager). The owner kicks a member with KickMember.
+// holds (none for no manager). The owner kicks a member with KickMember; another user of
+// this machine enters with Join.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -55,6 +56,20 @@ namespace HeathenEngineering.SteamworksIntegration
         public bool RequestData()
         {
             return IsValid;
+        }
+
+        /// <summary>Another user enters this joinable lobby (what Steam reports of a friend joining).</summary>
+        public bool Join(UserData user)
+        {
+            Record r = record;
+            if (r == null || !r.joinable || r.kicked.Contains(user.id) || r.members.Contains(user)) return false;
+            r.members.Add(user);
+            ulong lobbyId = id;
+            foreach (LobbyManager manager in LobbyManager.live.ToArray())
+            {
+                if (manager.Lobby.id == lobbyId) manager.evtUserJoined.Invoke(user);
+            }
+            return true;
         }
 
         public void KickMember(UserData user)

@@ -1,7 +1,10 @@
 // Stand-in for Heathen's LobbyManager: the component that holds the lobby the local user is in.
-// Join enters a joinable lobby the user is not kicked from (evtEnterSuccess, else evtEnterFailed)
-// and the owner can SetJoinable; leaving drops the user from the lobby (evtLeave); a lobby left
-// empty is closed. The other events come from other users, whom the in-process lobbies do not have.
+// Create opens a new lobby owned by the local user, tagged with this build's version (evtCreated,
+// then evtEnterSuccess); Join enters a joinable lobby the user is not kicked from (evtEnterSuccess,
+// else evtEnterFailed) and the owner can SetJoinable; leaving drops the user from the lobby
+// (evtLeave); a lobby left empty is closed. Another user entering the lobby (LobbyData.Join) raises
+// evtUserJoined on the managers that hold it.
+using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,8 +13,11 @@ namespace HeathenEngineering.SteamworksIntegration
 {
     public class LobbyManager : MonoBehaviour
     {
+        internal static readonly List<LobbyManager> live = new List<LobbyManager>();
+
         public LobbyData Lobby;
 
+        public UnityEvent<LobbyData> evtCreated = new UnityEvent<LobbyData>();
         public UnityEvent<LobbyData> evtEnterSuccess = new UnityEvent<LobbyData>();
         public UnityEvent<EChatRoomEnterResponse> evtEnterFailed = new UnityEvent<EChatRoomEnterResponse>();
         public UnityEvent evtLeave = new UnityEvent();
@@ -23,6 +29,30 @@ namespace HeathenEngineering.SteamworksIntegration
         public bool HasLobby => Lobby.IsValid;
         public bool IsPlayerOwner => Lobby.IsOwner;
         public LobbyMemberData[] Members => Lobby.Members;
+
+        private void Awake()
+        {
+            live.Add(this);
+        }
+
+        private void OnDestroy()
+        {
+            live.Remove(this);
+        }
+
+        public void Create()
+        {
+            Leave();
+            ulong id = 109775240000000000UL + (ulong)LobbyData.lobbies.Count + 1;
+            while (LobbyData.lobbies.ContainsKey(id)) id++;
+            LobbyData.Record record = new LobbyData.Record { owner = UserData.Me };
+            record.members.Add(UserData.Me);
+            record.data["z_heathenGameVersion"] = Application.version;
+            LobbyData.lobbies[id] = record;
+            Lobby = id;
+            evtCreated.Invoke(Lobby);
+            evtEnterSuccess.Invoke(Lobby);
+        }
 
         public void Leave()
         {
