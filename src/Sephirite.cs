@@ -7,7 +7,8 @@ using UnityEngine;
 /// GenerateItems draws rewardCount different items from the item database with that seed (so every
 /// peer draws the same ones), each with a new instance id, and rotation is the seeded rotation a
 /// stone tablet reward is placed with. The player picks one (PlayerAvatar.SelectSephiriteReward),
-/// and AcquireAndDestroy removes the crystal.
+/// and AcquireAndDestroy removes the crystal. OpenRewards offers a crystal on the ground to the
+/// player who uses it.
 /// </summary>
 public class Sephirite : NetworkBehaviour
 {
@@ -34,6 +35,16 @@ public class Sephirite : NetworkBehaviour
             pool.RemoveAt(pick);
         }
         rotation = random.Next(4);
+    }
+
+    /// <summary>A player takes the crystal on the ground: its rewards are drawn for them and offered.</summary>
+    public void OpenRewards(GameObject actor)
+    {
+        if (actor.TryGetComponent(out PlayerAvatar player))
+        {
+            if (Rewards.Count == 0) GenerateItems(actor);
+            player.AcquireSephiriteReward(this);
+        }
     }
 
     public void AcquireAndDestroy()

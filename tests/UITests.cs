@@ -131,6 +131,25 @@ public class InventoryScreenTests : EngineTest
     }
 
     [Fact]
+    public void ASephiriteOnTheGroundOffersItsRewardsAndAClickedCardGoesIntoTheInventory()
+    {
+        GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
+        crystal.GetComponent<Sephirite>().Initialize(77);
+        Mirror.NetworkServer.Spawn(crystal);
+        crystal.GetComponent<Interactable>().Interactive(avatar.gameObject);
+
+        UI_SephiriteRewardPanel panel = UIManager.Instance.GetElement<UI_SephiriteRewardPanel>();
+        Assert.True(panel.IsOpened);
+        UI_SephiriteRewardElement[] cards = panel.content.GetComponentsInChildren<UI_SephiriteRewardElement>();
+        Assert.Equal(3, cards.Length);
+        int chosen = cards[1].reward.entityID;
+        cards[1].GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal(chosen, Assert.Single(avatar.Inventory.inventoryMatrix.Values).EntityID);
+        Assert.False(crystal);
+    }
+
+    [Fact]
     public void TradingOpensTheSafesStockAndTakesAnItemOnlyWhileThereIsRoom()
     {
         GameObject floor = Object.Instantiate(Resources.Load<GameObject>("Floors/Tower1_Shop"), new Vector3(0, 2000), Quaternion.identity);
