@@ -148,6 +148,12 @@ public class Charm_Basic : NetworkBehaviour
         return entity.categories;
     }
 
+    /// <summary>How many effect lines the item text has (GetEffectString's idx): one, its description.</summary>
+    public virtual int GetEffectStringCount()
+    {
+        return 1;
+    }
+
     /// <summary>The effect line idx of the item text: the item's description with this charm's keywords.</summary>
     public virtual string GetEffectString(int idx, int level, int virtualLevelOffset, bool showAllLevel)
     {

@@ -13,7 +13,7 @@ using UnityEngine.InputSystem;
 /// prop's bubble conversation interact goes on to its next line instead. Nothing
 /// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations). The quick
 /// slot casts the first active charm bound to it (IActiveCasting) at the aimed point.
-/// isTestMode turns on the developers' test shortcuts. SearchTargetNearestPoint finds the enemy of
+/// isTestMode turns on the developers' test shortcuts (the item box, which gives any item). SearchTargetNearestPoint finds the enemy of
 /// an avatar nearest to a point, for auto-aim.
 /// </summary>
 public class PlayerInputController : MonoBehaviour
@@ -29,6 +29,7 @@ public class PlayerInputController : MonoBehaviour
     public readonly InputAction interactAction = new InputAction("Interact");
     public readonly InputAction pauseAction = new InputAction("Pause");
     public readonly InputAction inventoryAction = new InputAction("Inventory");
+    public readonly InputAction itemBoxAction = new InputAction("ItemBox");
     public readonly InputAction quickSlotAction = new InputAction("QuickSlot");
     public bool BlockAvatarInput;
     public bool isTestMode;
@@ -59,6 +60,7 @@ public class PlayerInputController : MonoBehaviour
         };
         pauseAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_PausePanel>(), UIManager.Instance.AllowPausePanelOpening);
         inventoryAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_CharacterStatusPanel>(), Avatar);
+        itemBoxAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_ItemBoxPanel>(), isTestMode && Avatar);
     }
 
     /// <summary>Closes the panel if it is open, else opens it if allowed.</summary>

@@ -150,6 +150,30 @@ public class InventoryScreenTests : EngineTest
     }
 
     [Fact]
+    public void TheItemBoxOpensOnlyInTestModeSearchesAndGivesTheClickedItem()
+    {
+        UI_ItemBoxPanel box = UIManager.Instance.GetElement<UI_ItemBoxPanel>();
+        PlayerInputController input = PlayerInputController.Instance;
+        input.itemBoxAction.Set(1f);
+        EngineLoop.RunFrames(1, Frame);
+        input.itemBoxAction.Set(0f);
+        Assert.False(box.IsOpened);
+
+        input.isTestMode = true;
+        input.itemBoxAction.Set(1f);
+        EngineLoop.RunFrames(1, Frame);
+        input.itemBoxAction.Set(0f);
+        Assert.True(box.IsOpened);
+        box.searchInput.text = "Ice Sword";
+        EngineLoop.RunFrames(1, Frame);
+        UI_ItemIcon[] icons = box.contents.GetComponentsInChildren<UI_ItemIcon>();
+        Assert.All(icons, shown => Assert.Contains("ice sword", ItemDatabase.FindItemById(shown.Item.entityID).Name.ToLower()));
+        UI_ItemIcon icon = icons.Single(shown => shown.Item.entityID == 1002);
+        icon.button.onClick.Invoke();
+        Assert.Equal(1002, Assert.Single(avatar.Inventory.inventoryMatrix.Values).EntityID);
+    }
+
+    [Fact]
     public void TradingOpensTheSafesStockAndTakesAnItemOnlyWhileThereIsRoom()
     {
         GameObject floor = Object.Instantiate(Resources.Load<GameObject>("Floors/Tower1_Shop"), new Vector3(0, 2000), Quaternion.identity);
