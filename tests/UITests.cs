@@ -66,6 +66,23 @@ public class UITests : EngineTest
     }
 
     [Fact]
+    public void ANewChapterShowsItsNoticeWhichFadesAwayByItself()
+    {
+        UI_NewChapterNoti notice = Element<UI_NewChapterNoti>();
+        EngineLoop.RunFrames(120, Frame);
+        UI_MessageBox_MultiImageYes tutorial = Element<UI_MessageBox_MultiImageYes>();
+        while (tutorial.IsOpened) tutorial.Yes();
+        avatar.localDataStorage.Networkchapter = 2;
+        Assert.True(notice.IsOpened);
+        Assert.Equal("UI_Chapter_2", notice.chapterNameText.text);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(notice.canvasGroup.alpha > 0.9f);
+        EngineLoop.RunFrames(60 * 10, Frame);
+        Assert.False(notice.IsOpened);
+        Assert.False(notice.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void OptionWidgetsStoreTheirValuesAndTheOptionsAreSaved()
     {
         Element<UI_PausePanel>().Open();
