@@ -11,7 +11,7 @@ public class UI_ItemTooltip : UI_BaseTooltip
     public TextMeshProUGUI descriptionText;
     public GameObject sephiriteSelectGuide;
 
-    public void Open(IUITooltipOpener opener, RectTransform target, Vector2 offset, ItemEntity item)
+    public virtual void Open(IUITooltipOpener opener, RectTransform target, Vector2 offset, ItemEntity item)
     {
         nameText.text = item.Name;
         descriptionText.text = item.aFlavorText.ToString();

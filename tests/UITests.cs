@@ -206,6 +206,13 @@ public class InventoryScreenTests : EngineTest
         Assert.True(viewer.IsOpened);
         Assert.Equal(12, viewer.icons.Count(icon => icon.gameObject.activeSelf));
         Assert.Equal(2, viewer.icons.Count(icon => icon.Item != null));
+        viewer.icons[0].OnSelect(null);
+        UI_CharmTooltip tooltip = UIManager.Instance.GetElement<UI_CharmTooltip>();
+        Assert.True(tooltip.IsOpened);
+        Assert.Equal("Flame Sword", tooltip.nameText.text);
+        UI_ItemCategoryElement fire = tooltip.categorySet.pool[0];
+        Assert.True(fire.gameObject.activeSelf);
+        Assert.StartsWith("Fire (0 / ", fire.nameText.text);
         viewer.icons[0].OnPointerClick(new PointerEventData());
         Assert.Null(safe.Inventory.FindItem(0, 0));
         Assert.Equal(601, avatar.Inventory.FindItemByInstanceID(601).InstanceID);
