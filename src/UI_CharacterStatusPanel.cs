@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Mirror;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -21,10 +22,13 @@ public class UI_CharacterStatusPanel : UIBase
     public Transform content;
     public UI_NewInventoryIcon cellPrefab;
     public Transform grid;
+    public UI_DraggableTempItemIcon draggablePrefab;
+    public UI_ItemDropZone dropZone;
     public Color highlightColor = Color.yellow;
 
     public readonly Dictionary<int, Vector3> tempPositions = new Dictionary<int, Vector3>();
     private readonly List<UI_NewInventoryIcon> cells = new List<UI_NewInventoryIcon>();
+    private readonly List<UI_DraggableTempItemIcon> draggables = new List<UI_DraggableTempItemIcon>();
     private GridInventory shownInventory;
 
     public MysticPot MysticPotBinding { get; set; }
@@ -47,9 +51,11 @@ public class UI_CharacterStatusPanel : UIBase
     public override void OnClosed()
     {
         UIManager.Instance.GetElement<UI_NewItemPicker_Controller>().PickItemIcon(null, false);
+        UIManager.Instance.GetElement<UI_NewItemPicker>().PickDraggable(null, false);
         if (shownInventory)
         {
             shownInventory.OnItemUpdatedForClient -= OnCellUpdated;
+            shownInventory.temporaryInventory.Callback -= OnTemporaryInventoryChanged;
             if (shownInventory.temporaryInventory.Count > 0)
             {
                 shownInventory.CmdThrowAllTempStorage(shownInventory.transform.position);
@@ -126,6 +132,7 @@ public class UI_CharacterStatusPanel : UIBase
         }
         shownInventory = GameCamera.Instance.Observer.Inventory;
         shownInventory.OnItemUpdatedForClient += OnCellUpdated;
+        shownInventory.temporaryInventory.Callback += OnTemporaryInventoryChanged;
         for (sbyte y = 0; y < shownInventory.Height; y++)
         {
             for (sbyte x = 0; x < shownInventory.Width; x++)
@@ -145,8 +152,34 @@ public class UI_CharacterStatusPanel : UIBase
         RefreshItems();
     }
 
+    private void OnTemporaryInventoryChanged(SyncList<ItemMetadata>.Operation op, int index, ItemMetadata oldItem, ItemMetadata newItem)
+    {
+        foreach (UI_DraggableTempItemIcon draggable in draggables)
+        {
+            Destroy(draggable.gameObject);
+        }
+        draggables.Clear();
+        foreach (ItemMetadata item in shownInventory.temporaryInventory)
+        {
+            UI_DraggableTempItemIcon draggable = Instantiate(draggablePrefab, dropZone.draggableItemZone);
+            draggable.name = "Dropped" + draggables.Count;
+            draggable.transform.position = tempPositions.GetValueOrDefault(item.instanceID, dropZone.draggableItemZone.position);
+            draggable.Inventory = shownInventory;
+            draggable.InstanceID = item.instanceID;
+            draggable.EntityID = item.entityID;
+            draggables.Add(draggable);
+        }
+    }
+
     private void OnCellClick(PointerEventData.InputButton button, UI_NewInventoryIcon cell)
     {
+        UI_NewItemPicker dragPicker = UIManager.Instance.GetElement<UI_NewItemPicker>();
+        if (dragPicker.CurrentDraggable)
+        {
+            dropZone.HandleDrop(cell, null);
+            dragPicker.PickDraggable(null, false);
+            return;
+        }
         UI_NewItemPicker_Controller picker = UIManager.Instance.GetElement<UI_NewItemPicker_Controller>();
         UI_NewInventoryIcon picked = picker.CurrentPickedUp;
         if (!picked)

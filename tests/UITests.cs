@@ -137,8 +137,24 @@ public class InventoryScreenTests : EngineTest
         Assert.Equal(501, avatar.Inventory.FindItem(1, 0).InstanceID);
 
         Click("Cell_1_0");
-        GameObject.Find("DropZone").GetComponent<UI_ItemDropZone>().OnPointerDown(new PointerEventData());
+        UI_ItemDropZone dropZone = GameObject.Find("DropZone").GetComponent<UI_ItemDropZone>();
+        dropZone.OnPointerDown(new PointerEventData());
         Assert.Null(avatar.Inventory.FindItem(1, 0));
+        Assert.Single(avatar.Inventory.temporaryInventory);
+
+        // Taken back from the temporary storage: refused where the cell is taken, put into a free one.
+        GameObject.Find("Dropped0").GetComponent<UI_DraggableTempItemIcon>().OnPointerClick(new PointerEventData());
+        Click("Cell_4_2");
+        Assert.Equal(502, avatar.Inventory.FindItem(4, 2).InstanceID);
+        Assert.Single(avatar.Inventory.temporaryInventory);
+        EngineLoop.RunFrame(Frame);
+        GameObject.Find("Dropped0").GetComponent<UI_DraggableTempItemIcon>().OnPointerClick(new PointerEventData());
+        Click("Cell_3_3");
+        Assert.Equal(501, avatar.Inventory.FindItem(3, 3).InstanceID);
+        Assert.Empty(avatar.Inventory.temporaryInventory);
+
+        Click("Cell_3_3");
+        dropZone.OnPointerDown(new PointerEventData());
         Assert.Single(avatar.Inventory.temporaryInventory);
         panel.Close();
         Assert.Empty(avatar.Inventory.temporaryInventory);
