@@ -164,6 +164,23 @@ public class InventoryScreenTests : EngineTest
     }
 
     [Fact]
+    public void DroppingAStackAsksHowManyAndTakesOnlyThat()
+    {
+        avatar.Inventory.AddItem(new ItemMetadata(701, 3001, 3));
+        NewItemOwnInstance potions = Assert.Single(avatar.Inventory.inventoryMatrix.Values);
+        UIManager.Instance.GetElement<UI_CharacterStatusPanel>().Open();
+        Click($"Cell_{potions.XIdx}_{potions.YIdx}");
+        GameObject.Find("DropZone").GetComponent<UI_ItemDropZone>().OnPointerDown(new PointerEventData());
+        UI_MessageBox_Number box = UIManager.Instance.GetElement<UI_MessageBox_Number>();
+        Assert.True(box.IsOpened);
+        Assert.Equal(3, box.Value);
+        box.Down();
+        box.Yes();
+        Assert.Equal(1, avatar.Inventory.FindItem(potions.XIdx, potions.YIdx).Quantity);
+        Assert.Equal(2, Assert.Single(avatar.Inventory.temporaryInventory).quantity);
+    }
+
+    [Fact]
     public void ASephiriteOnTheGroundOffersItsRewardsAndAClickedCardGoesIntoTheInventory()
     {
         GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
