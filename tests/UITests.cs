@@ -256,6 +256,24 @@ public class InventoryScreenTests : EngineTest
     }
 }
 
+/// <summary>G53: the sample build's countdown shows only in a sample build.</summary>
+public class SampleBuildTimerTests : EngineTest
+{
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheCountdownRunsOnlyInASampleBuild(bool sampleBuild)
+    {
+        Program.Boot();
+        ScreenFader.Instance.SampleBuild = sampleBuild;
+        Program.ChooseProfile(1);
+        EngineLoop.RunFrames(120, Frame);
+        UI_SampleDemoBuildTimer timer = UIManager.Instance.GetElement<UI_SampleDemoBuildTimer>();
+        Assert.Equal(sampleBuild, timer.IsOpened);
+        Assert.Equal(sampleBuild ? "29:58" : "", timer.timerText.text);
+    }
+}
+
 /// <summary>G58: the host's Steam lobby, a second user joining it and the owner's leaving to the title.</summary>
 public class SteamPartyTests : EngineTest
 {
