@@ -6,12 +6,14 @@ using UnityEngine.InputSystem;
 /// Reads the local player's controls (Instance) and drives the camera's observer with them: the
 /// move action gives the walking direction, which the avatar's PlayerLocalDataStorage carries to
 /// the server, the aim action the pointer in world units, which the avatar's aim object follows;
-/// attack, sub-attack, reload and dash reach the avatar and its weapon controller, and interact
+/// attack, sub-attack, reload and dash reach the avatar and its weapon controller, pause opens or
+/// closes the pause menu (while the UI allows it), inventory the inventory (the character status
+/// panel), and interact
 /// uses the highlighted Interactable: the nearest usable one within interactionRange; during a
 /// prop's bubble conversation interact goes on to its next line instead. Nothing
 /// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations). The quick
 /// slot casts the first active charm bound to it (IActiveCasting) at the aimed point.
-/// isTestMode turns on the developers' test shortcuts. SearchTargetNearestPoint finds the enemy of
+/// isTestMode turns on the developers' test shortcuts (the item box, which gives any item). SearchTargetNearestPoint finds the enemy of
 /// an avatar nearest to a point, for auto-aim.
 /// </summary>
 public class PlayerInputController : MonoBehaviour
@@ -25,6 +27,9 @@ public class PlayerInputController : MonoBehaviour
     public readonly InputAction reloadAction = new InputAction("Reload");
     public readonly InputAction dashAction = new InputAction("Dash");
     public readonly InputAction interactAction = new InputAction("Interact");
+    public readonly InputAction pauseAction = new InputAction("Pause");
+    public readonly InputAction inventoryAction = new InputAction("Inventory");
+    public readonly InputAction itemBoxAction = new InputAction("ItemBox");
     public readonly InputAction quickSlotAction = new InputAction("QuickSlot");
     public bool BlockAvatarInput;
     public bool isTestMode;
@@ -53,6 +58,16 @@ public class PlayerInputController : MonoBehaviour
             if (SImpleConversationProp.CurrentConversationProp) SImpleConversationProp.CurrentConversationProp.SkipCurrentSpeechBubble();
             else if (Avatar && Highlighted) Highlighted.Interactive(Avatar.gameObject);
         };
+        pauseAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_PausePanel>(), UIManager.Instance.AllowPausePanelOpening);
+        inventoryAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_CharacterStatusPanel>(), Avatar);
+        itemBoxAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_ItemBoxPanel>(), isTestMode && Avatar);
+    }
+
+    /// <summary>Closes the panel if it is open, else opens it if allowed.</summary>
+    static void TogglePanel(UIBase panel, bool allowOpening)
+    {
+        if (panel.IsOpened) panel.Close();
+        else if (allowOpening) panel.Open();
     }
 
     void OnDestroy()
