@@ -182,4 +182,15 @@ public partial class CharmTests
         Take(avatar.Inventory.inventoryMatrix.Values.Single(item => item.EntityID == 1003));
         Assert.Empty(paper.Charm.GetItemCategory());
     }
+
+    [Fact]
+    public void NeighboursMakeTheMagicBesideThemCheaperAndQuicker()
+    {
+        Give("Charm_RightSpellCooldownHelper");
+        Charm_Magic magic = (Charm_Magic)Give("Charm_MagicBolt").Charm;
+        NewItemOwnInstance reduce = Give("Charm_ReduceMPCost");
+        Assert.Equal((-10, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
+        Take(reduce);
+        Assert.Equal((0, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
+    }
 }
