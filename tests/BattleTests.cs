@@ -197,6 +197,9 @@ public class BattleTests : EngineTest
     [InlineData("TurtlePotion", false)]
     [InlineData("MageDemon", true)]
     [InlineData("Tentacle", true)]
+    [InlineData("DemonBook", true)]
+    [InlineData("GoatSkeleton", true)]
+    [InlineData("OinkChief", true)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
