@@ -33,6 +33,11 @@ public class WeaponSimple : NetworkBehaviour
 
     [SyncVar] public int entityId = -1;
     [SyncVar] public float attackSpeedAmplify;
+    public float NetworkattackSpeedAmplify
+    {
+        get => attackSpeedAmplify;
+        set => attackSpeedAmplify = value;
+    }
     public bool isRangedWeapon;
     /// <summary>A counter: the weapon has a dash attack while it is at least 1.</summary>
     public int isDashAttackAvailable = 1;
@@ -41,6 +46,10 @@ public class WeaponSimple : NetworkBehaviour
     public List<WeaponAddon> addons = new List<WeaponAddon>();
     /// <summary>Raised on the server for each basic attack projectile: (index, projectile).</summary>
     public Action<int, ProjectileBase> onBasicAttackCreated;
+    /// <summary>Raised on the server as a basic attack animation starts: its swing index.</summary>
+    public Action<int> OnStartAttackServerside;
+    /// <summary>The weapon actions an add-on changed, by name: the add-on and its parameter.</summary>
+    public readonly Dictionary<string, (WeaponAddon source, string parameter)> changedWeaponActions = new Dictionary<string, (WeaponAddon, string)>();
     /// <summary>The owner's animator layer this weapon's motions are on (0: the base layer).</summary>
     public int animationLayer;
 
@@ -64,8 +73,13 @@ public class WeaponSimple : NetworkBehaviour
     {
     }
 
+    /// <summary>The add-ons end with the weapon, taking back what they gave its owner.</summary>
     protected virtual void OnDestroy()
     {
+        if (Networkowner)
+        {
+            addons.ForEach(addon => addon.DisableAddon());
+        }
     }
 
     public void SetEntity(int id)
@@ -83,10 +97,35 @@ public class WeaponSimple : NetworkBehaviour
             newOwner.SetWeaponAnimationLayer(animationLayer);
         }
         OnInitialized(newOwner);
+        if (newOwner && isServer)
+        {
+            addons.ForEach(addon => addon.EnableAddon());
+        }
     }
 
     protected virtual void OnInitialized(WeaponControllerSimple controller)
     {
+    }
+
+    /// <summary>A named value of the weapon's state for add-ons and charms (0 when it has none).</summary>
+    public virtual int GetWeaponParameter(string parameterName)
+    {
+        return 0;
+    }
+
+    public void ChangeWeaponActionFromServer(string actionName, WeaponAddon source, string parameter)
+    {
+        changedWeaponActions[actionName] = (source, parameter);
+    }
+
+    public void ResetWeaponActionFromServer(string actionName)
+    {
+        changedWeaponActions.Remove(actionName);
+    }
+
+    public void ChangeWeaponFormOnServer(string form)
+    {
+        Networkowner.currentWeaponForm = form;
     }
 
     #region Input
@@ -245,7 +284,8 @@ public class WeaponSimple : NetworkBehaviour
     public void CreateBasicAttackProjectileFullyManual(NewWeaponFireData data, int idx, Vector3 position, Vector3 direction,
         List<CombatBehaviour> sharedTargets, float attackDashScale, int mpConsumed)
     {
-        CreateAttack(data, "BasicAttack", position, direction, sharedTargets, attackDashScale, 1f, 0, 0,
+        CreateAttack(data, "BasicAttack", position, direction, sharedTargets, attackDashScale, 1f, 0,
+            Networkowner.unitAvatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus),
             (target, damage, projectile) =>
             {
                 OnAttack_Basic(target, damage, projectile);
@@ -262,7 +302,7 @@ public class WeaponSimple : NetworkBehaviour
         float attackDashScale, float damageScale, int mpConsumed)
     {
         CreateAttack(idx >= 0 && idx < dashAttacks.Length ? dashAttacks[idx] : null, "DashAttack", position, direction, sharedTargets,
-            attackDashScale, damageScale, 0, 0,
+            attackDashScale, damageScale, 0, Networkowner.unitAvatar.GetCustomStat(ECustomStat.DashAttackDamageBonus),
             (target, damage, projectile) =>
             {
                 OnAttack_Dash(target, damage, projectile);
@@ -287,7 +327,8 @@ public class WeaponSimple : NetworkBehaviour
     private void CreateSpecialAttack(NewWeaponFireData data, int idx, Vector3 position, Vector3 aimedDelta, List<CombatBehaviour> sharedTargets,
         float attackDashScale, int bonusDamage, int bonusDamagePercent)
     {
-        CreateAttack(data, "SpecialAttack", position, aimedDelta, sharedTargets, attackDashScale, 1f, bonusDamage, bonusDamagePercent,
+        CreateAttack(data, "SpecialAttack", position, aimedDelta, sharedTargets, attackDashScale, 1f, bonusDamage,
+            bonusDamagePercent + Networkowner.unitAvatar.GetCustomStat(ECustomStat.SpecialAttackDamageBonus),
             (target, damage, projectile) =>
             {
                 OnAttack_Special(target, damage, projectile);
@@ -321,7 +362,8 @@ public class WeaponSimple : NetworkBehaviour
     }
 
     /// <summary>
-    /// The owner's standard damage × damageScale, toward position + direction; each hit raises
+    /// The owner's standard damage × damageScale, raised by bonusDamagePercent (the owner's bonus for
+    /// the attack's kind with the caller's), toward position + direction; each hit raises
     /// onHit on the controller. Then the attack dash pushes the owner along the direction.
     /// </summary>
     private void CreateAttack(NewWeaponFireData data, string damageId, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
