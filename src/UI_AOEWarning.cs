@@ -5,13 +5,11 @@ using UnityEngine;
 /// despawns by itself once its time has passed (a time of 0 stays until despawned).
 /// AOEWarningFactory spawns the kinds of it from UIManager.Pool.
 /// </summary>
-public abstract class UI_AOEWarning : ObjectPoolable
+public abstract class UI_AOEWarning : UI_ObjectPoolable
 {
     public Color color;
     public float time;
     protected float elapsed;
-
-    public bool IsSpawned { get; private set; }
 
     public void Initialize(Color color, float time)
     {
@@ -22,13 +20,8 @@ public abstract class UI_AOEWarning : ObjectPoolable
 
     public override void OnSpawn()
     {
-        IsSpawned = true;
+        base.OnSpawn();
         elapsed = 0f;
-    }
-
-    public override void OnDespawn()
-    {
-        IsSpawned = false;
     }
 
     protected virtual void Update()

@@ -16,7 +16,7 @@ using UnityEngine;
 /// (CurrentTalkingAvatar): a copy of the graph runs for this unit (Self) until it ends, and the
 /// listener's ConversationListenBehaviour holds the local player and the talking panel meanwhile.
 /// </summary>
-public class UnitAI_NewBasic : NetworkBehaviour
+public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
 {
     /// <summary>What an idle unit does without a target: short random walks, or standing.</summary>
     public enum EPeacefulAIType
@@ -349,6 +349,14 @@ public class UnitAI_NewBasic : NetworkBehaviour
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// The unit's action was cut short (its CancelCurrentAction): a kind's AI drops what it was
+    /// doing.
+    /// </summary>
+    public virtual void CancelAction()
+    {
     }
 
     /// <summary>

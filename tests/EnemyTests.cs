@@ -71,4 +71,15 @@ public class EnemyTests : EngineTest
         Run(1f);
         Assert.True(minion.hp < hp || minion.IsDead);
     }
+
+    [Fact]
+    public void DoppelgangerWieldsItsPlayerWeaponAndWarnsOfItsAttack()
+    {
+        Unit_WeaponEquipped doppelganger = (Unit_WeaponEquipped)Spawn("Doppelganger", new Vector3(4, 0));
+        Run(10f);
+
+        Assert.Equal(0, doppelganger.weaponController.currentWeapon.entityId);
+        Assert.Equal(avatar, doppelganger.GetComponent<UnitAI_NewBasic>().CurrentTarget);
+        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning>(true), w => w is UI_AOEWarning_MeleeAttackLine);
+    }
 }
