@@ -73,13 +73,15 @@ public class EnemyTests : EngineTest
     }
 
     [Fact]
-    public void DoppelgangerWieldsItsPlayerWeaponAndWarnsOfItsAttack()
+    public void DoppelgangerWieldsItsPlayerWeaponAndCutsTheAvatarWithIt()
     {
-        Unit_WeaponEquipped doppelganger = (Unit_WeaponEquipped)Spawn("Doppelganger", new Vector3(4, 0));
+        Unit_WeaponEquipped doppelganger = (Unit_WeaponEquipped)Spawn("Doppelganger", new Vector3(1.5f, 0));
+        int hits = 0;
+        avatar.OnDamagedServerside += hit => hits += hit.origin == doppelganger && hit.damageObject is MeleeCollision ? 1 : 0;
         Run(10f);
 
         Assert.Equal(0, doppelganger.weaponController.currentWeapon.entityId);
-        Assert.Equal(avatar, doppelganger.GetComponent<UnitAI_NewBasic>().CurrentTarget);
         Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning>(true), w => w is UI_AOEWarning_MeleeAttackLine);
+        Assert.InRange(hits, 1, 99);
     }
 }
