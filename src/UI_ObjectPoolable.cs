@@ -1,6 +1,6 @@
 /// <summary>
-/// A pooled object of the UI (a warning, a marker), spawned and despawned through UIManager.Pool;
-/// IsSpawned tells whether it is out of the pool.
+/// A pooled piece of the UI layer (a ground warning, ...): IsSpawned holds while it is out of the
+/// pool.
 /// </summary>
 public abstract class UI_ObjectPoolable : ObjectPoolable
 {

@@ -278,6 +278,11 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
         }
     }
 
+    /// <summary>Stops what the AI itself runs when the unit's action is cancelled; the base runs nothing.</summary>
+    public virtual void CancelAction()
+    {
+    }
+
     protected virtual void OnFoundTarget(bool exMark)
     {
     }
@@ -349,14 +354,6 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
                 }
             }
         }
-    }
-
-    /// <summary>
-    /// The unit's action was cut short (its CancelCurrentAction): a kind's AI drops what it was
-    /// doing.
-    /// </summary>
-    public virtual void CancelAction()
-    {
     }
 
     /// <summary>

@@ -95,6 +95,9 @@ public class UnitAvatar : CombatBehaviour
     [SyncVar] public sbyte CanRun = 1;
     public NestedBoolean CanDash = NestedBoolean.True;
     public bool IsCreateDashFxEnabled = true;
+    /// <summary>A charm's move and run (dash) effects in place of the unit's own; null: its own.</summary>
+    public GameObject CustomMoveFxPrefab { get; private set; }
+    public GameObject[] CustomRunFxPrefabs { get; private set; }
     /// <summary>Whether this side moves the transform (the server).</summary>
     public bool transformAuthority = true;
     /// <summary>With useSteeringAim, the share of the way to the aimed point turned each Aim.</summary>
@@ -762,6 +765,33 @@ public class UnitAvatar : CombatBehaviour
     {
     }
 
+    /// <summary>Takes the item in the safe's cell (x, y) into this unit's inventory, if it has room for it.</summary>
+    [Command]
+    public void CmdAcquireItemFromSafe(Safe safe, sbyte x, sbyte y)
+    {
+        NewItemOwnInstance item = safe.Inventory.FindItem(x, y);
+        ItemAdditionCheckResult result = item == null ? ItemAdditionCheckResult.ItemNotFound : Inventory.CanAddItem(item.Entity, item.Quantity);
+        if (result != ItemAdditionCheckResult.Success && result != ItemAdditionCheckResult.Success_Stack)
+        {
+            return;
+        }
+        using (new GridInventory.Permission(safe.Inventory))
+        {
+            safe.Inventory.ForceRemoveItem(x, y);
+        }
+        Inventory.AddItem(new ItemMetadata(item.InstanceID, item.EntityID, item.Quantity));
+    }
+
+    /// <summary>Takes every item of the safe that fits into this unit's inventory.</summary>
+    [Command]
+    public void CmdAcquireAllItemFromSafe(Safe safe)
+    {
+        foreach (ItemPosition pos in safe.Inventory.inventoryMatrix.Keys.ToList())
+        {
+            CmdAcquireItemFromSafe(safe, pos.x, pos.y);
+        }
+    }
+
     /// <summary>Kills the unit whatever protects it.</summary>
     public void ForceDie()
     {
@@ -1061,7 +1091,28 @@ public class UnitAvatar : CombatBehaviour
             .Where(item => item.type == EItemType.Charm && item.rarity == rarity && !item.cannotBeReward).ToArray();
     }
 
+    public void SetCustomMoveFx(GameObject prefab)
+    {
+        CustomMoveFxPrefab = prefab;
+    }
+
+    public void SetCustomRunFx(GameObject[] prefabs)
+    {
+        CustomRunFxPrefabs = prefabs;
+    }
+
     #region Money, leader, battle
+    /// <summary>
+    /// Shows a message from the server on the owner's screen: "KEY/argument", the text of KEY with
+    /// its {0} filled by the argument.
+    /// </summary>
+    [TargetRpc]
+    public void TargetSendCustomMessage(NetworkConnection connection, string message)
+    {
+        string[] parts = message.Split('/');
+        UIManager.Instance.GetElement<UI_SystemMessage>().Open(string.Format(Loc._(parts[0]), parts.Length > 1 ? parts[1] : ""));
+    }
+
     public void AddMoney(int amount)
     {
         money += amount;

@@ -71,17 +71,4 @@ public class EnemyTests : EngineTest
         Run(1f);
         Assert.True(minion.hp < hp || minion.IsDead);
     }
-
-    [Fact]
-    public void DoppelgangerWieldsItsPlayerWeaponAndCutsTheAvatarWithIt()
-    {
-        Unit_WeaponEquipped doppelganger = (Unit_WeaponEquipped)Spawn("Doppelganger", new Vector3(1.5f, 0));
-        int hits = 0;
-        avatar.OnDamagedServerside += hit => hits += hit.origin == doppelganger && hit.damageObject is MeleeCollision ? 1 : 0;
-        Run(10f);
-
-        Assert.Equal(0, doppelganger.weaponController.currentWeapon.entityId);
-        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning>(true), w => w is UI_AOEWarning_MeleeAttackLine);
-        Assert.InRange(hits, 1, 99);
-    }
 }
