@@ -513,7 +513,7 @@ public class Unit_GargoyleSoldier : UnitAvatar
     {
         // Acts only when attackPhase is None, and moves it to Fire, so a second call in the same
         // swing creates no second hit.
-        if (attackPhase == EMonsterAttackPhase.None)
+        if (attackPhase == EMonsterAttackPhase.Ready)
         {
             attackPhase = EMonsterAttackPhase.Fire;
 
@@ -537,7 +537,7 @@ public class Unit_GargoyleSoldier : UnitAvatar
 
     public void FireShockwaveAnimation()
     {
-        if (attackPhase == EMonsterAttackPhase.None)
+        if (attackPhase == EMonsterAttackPhase.Ready)
         {
             attackPhase = EMonsterAttackPhase.Fire;
             if (isServer)
