@@ -34,6 +34,7 @@ public static class AssetTable
         [typeof(DestinyQuestEntity)] = id => QuestDatabase.FindDestinyQuestByID(int.Parse(id)),
         [typeof(ItemEntity)] = id => ItemDatabase.FindItemById(int.Parse(id)),
         [typeof(WeaponEntity)] = id => WeaponDatabase.FindWeaponById(int.Parse(id)),
+        [typeof(SocialIDEntity)] = id => SocialIDDatabase.FindByName(id),
     };
     static readonly List<(IXml component, string xml)> imports = new List<(IXml, string)>();
 

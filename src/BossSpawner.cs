@@ -38,6 +38,8 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
     [Header("아바타")]
     [SyncVar] public UnitAvatar bossObject;
     [SyncVar] public UnitAI_BossBasic bossAI;
+    public UnitAvatar NetworkbossObject { get => bossObject; set => bossObject = value; }
+    public UnitAI_BossBasic NetworkbossAI { get => bossAI; set => bossAI = value; }
 
     [Header("ACHIEVEMENT")]
     public string achievementID = "DEFEAT_BOSS_MOLE";
@@ -61,6 +63,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
     public Vector2 playerPreventArea_lb = new Vector2(-10, -10);
     public Vector2 playerPreventArea_rt = new Vector2(10, 10);
     [SyncVar] public bool playerPrevent = false;
+    public bool NetworkplayerPrevent { get => playerPrevent; set => playerPrevent = value; }
     private bool hasPlayerPrevented;
 
     [Header("Hp Bar")]
@@ -102,6 +105,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
 
     [Header("Clear Switch")]
     [SyncVar] public string clearSwitchName = "";
+    public string NetworkclearSwitchName { get => clearSwitchName; set => clearSwitchName = value; }
 
     public BossEnvironment BossEnvironment { get; private set; }
     public bool IsCleared { get; private set; } = false;

@@ -26,6 +26,28 @@ public static class BratavexUtility
     }
 
     /// <summary>The unit vector at an angle.</summary>
+    /// <summary>
+    /// The index-th of count points laid out as the pips of a die face (up to six), within half a
+    /// unit of the centre; more than six lie in a row, half a unit apart.
+    /// </summary>
+    public static Vector2 GetDiceAlignedPoint(int count, int index)
+    {
+        Vector2[][] faces =
+        {
+            new[] { Vector2.zero },
+            new[] { new Vector2(-0.5f, 0.5f), new Vector2(0.5f, -0.5f) },
+            new[] { new Vector2(-0.5f, 0.5f), Vector2.zero, new Vector2(0.5f, -0.5f) },
+            new[] { new Vector2(-0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f) },
+            new[] { new Vector2(-0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f) },
+            new[] { new Vector2(-0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f), new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f) },
+        };
+        if (count >= 1 && count <= faces.Length)
+        {
+            return faces[count - 1][index];
+        }
+        return new Vector2((index - (count - 1) * 0.5f) * 0.5f, 0f);
+    }
+
     public static Vector2 GetVector2FromAngle(float angle)
     {
         return GetVector3FromAngle(angle);

@@ -65,6 +65,21 @@ public class CombatManager : MonoBehaviour
     }
 
     /// <summary>A unit's attack warnings are shown when it can hit the players.</summary>
+    /// <summary>
+    /// After a game clear: what each player holds unlocked is counted anew from their spawners
+    /// (logged, with showNotice).
+    /// </summary>
+    public void RefreshAllUnlockables(bool showNotice)
+    {
+        foreach (PlayerSpawner spawner in PlayerSpawner.MultiplayerList)
+        {
+            if (spawner && showNotice)
+            {
+                Debug.Log($"{spawner.name}: {spawner.unlockedCharms.Count} unlocked");
+            }
+        }
+    }
+
     public bool CheckAttackWarningVisible(UnitAvatar unit)
     {
         return unit && ContainsAttackableFaction(unit.GetHostileFactionLayers(), "Player");

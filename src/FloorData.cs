@@ -11,6 +11,7 @@ public class FloorData
     public string guid = "";
     public string name = "";
     public string stageName = "";
+    public string bossHard = "";
     public int seed;
     /// <summary>
     /// Place in the world: the floor's prefab is put at (globalX, globalY) * 500.

@@ -36,6 +36,19 @@ public class PlayerSpawner : NetworkBehaviour
 
     /// <summary>Ids of the charms this player has unlocked.</summary>
     public readonly SyncList<int> unlockedCharms = new SyncList<int>();
+
+    /// <summary>The items of ids become unlocked for this player (a clear's unlocks).</summary>
+    [Command]
+    public void CmdUnlockNewItems(int[] ids)
+    {
+        foreach (int id in ids)
+        {
+            if (!unlockedCharms.Contains(id))
+            {
+                unlockedCharms.Add(id);
+            }
+        }
+    }
     /// <summary>The fruit-skewer item-drop bonuses taken into the run when it started.</summary>
     public readonly List<GridInventory.ItemDropBonusData> consumeFruitSkewerBonus = new List<GridInventory.ItemDropBonusData>();
 

@@ -302,6 +302,50 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
     }
     #endregion
 
+    #region Speech
+    private UI_SpeechBubble currentSpeechBubble;
+
+    /// <summary>
+    /// The unit says the text of key in a bubble over it on every client (with its name unless
+    /// showName is off), for time seconds after the text ends, in place of what it said before;
+    /// the game's log keeps the line unless writeLog is off.
+    /// </summary>
+    [Server]
+    public void CreateSpeechBubble(string key, bool showName = true, float time = 2.5f, bool writeLog = true, Loc.KeywordValue[] keywords = null)
+    {
+        RpcCreateSpeechBubble(key, showName, time, writeLog, keywords);
+    }
+
+    [ClientRpc]
+    private void RpcCreateSpeechBubble(string key, bool showName, float time, bool writeLog, Loc.KeywordValue[] keywords)
+    {
+        DestroyCurrentSpeechBubble();
+        string content = keywords == null ? Loc._(key) : Loc.Convert(Loc._(key), keywords);
+        currentSpeechBubble = UIManager.Pool.Spawn<UI_SpeechBubble>(transform.position);
+        currentSpeechBubble.Initialize(TopdownActor ? TopdownActor.size.y + 0.5f : 1.5f, showName ? Avatar.Name : "", content, time);
+        currentSpeechBubble.speaker = transform;
+        if (writeLog && GameLogWriter.Instance)
+        {
+            GameLogWriter.Instance.WriteLog($"{Avatar.Name} : \"{content}\"");
+        }
+    }
+
+    /// <summary>Whether the bubble the unit said last still shows.</summary>
+    public bool IsSpeaking()
+    {
+        return currentSpeechBubble != null && currentSpeechBubble.IsSpawned;
+    }
+
+    public void DestroyCurrentSpeechBubble()
+    {
+        if (IsSpeaking())
+        {
+            currentSpeechBubble.Despawn();
+        }
+        currentSpeechBubble = null;
+    }
+    #endregion
+
     #region Path
     /// <summary>
     /// A path to destination around what blocks characters: straight when nothing is in the way,

@@ -14,7 +14,7 @@ public static class UnitDatabase
 {
     private static readonly Dictionary<string, CharacterBuff> buffs = new Dictionary<string, CharacterBuff>();
     private static readonly Dictionary<string, CharacterDebuff> debuffs = new Dictionary<string, CharacterDebuff>();
-    private static readonly Dictionary<string, string[]> bossHardEffects = new Dictionary<string, string[]>();
+    private static readonly Dictionary<string, BossHardEntity> bossHardEffects = new Dictionary<string, BossHardEntity>();
     private static readonly Dictionary<string, AvatarSpawnEntity> spawnEntities = new Dictionary<string, AvatarSpawnEntity>();
     private static readonly List<(string stage, MonsterSpawnPhases group)> spawnGroups = new List<(string, MonsterSpawnPhases)>();
 
@@ -34,7 +34,10 @@ public static class UnitDatabase
         }
         foreach (XElement e in DatabaseFile.Load("Units").Elements("BossHard"))
         {
-            bossHardEffects[(string)e.Attribute("id")] = DatabaseFile.List(e, "effects");
+            BossHardEntity bossHard = ScriptableObject.CreateInstance<BossHardEntity>();
+            bossHard.name = bossHard.id = (string)e.Attribute("id");
+            bossHard.effects = DatabaseFile.List(e, "effects");
+            bossHardEffects[bossHard.id] = bossHard;
         }
         foreach (XElement e in DatabaseFile.Load("Units").Elements("Spawn"))
         {
@@ -76,6 +79,12 @@ public static class UnitDatabase
     }
 
     /// <summary>The spawn entry of that name, or null.</summary>
+    /// <summary>The boss hard-mode entry of key, or null (no key, none of that key).</summary>
+    public static BossHardEntity GetBossHardEntityByKey(string key)
+    {
+        return key != null && bossHardEffects.TryGetValue(key, out BossHardEntity bossHard) ? bossHard : null;
+    }
+
     public static AvatarSpawnEntity GetSpawnEntity(string name)
     {
         return name == null ? null : spawnEntities.GetValueOrDefault(name);

@@ -6,10 +6,12 @@ using System.Collections.Generic;
 
 public class Unit_QBoss : UnitAvatar
 {
+    public enum ETrueDiePhase { None, Initialized, Completed }
+
     /// <summary>
     /// Nothing in this class sets it, and any value above zero starts the sequence.
     /// </summary>
-    public int trueDiePhase;
+    public ETrueDiePhase trueDiePhase;
 
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {

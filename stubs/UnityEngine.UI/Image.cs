@@ -9,6 +9,7 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
+        public float fillAmount { get; set; } = 1f;
 
         /// <summary>The material drawn with when none is set.</summary>
         public Material defaultMaterial { get; } = new Material();

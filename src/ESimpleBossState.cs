@@ -1,0 +1,6 @@
+/// <summary>What the simple boss does: waits for its AI's next pattern, or fires one.</summary>
+public enum ESimpleBossState
+{
+    Idle,
+    Attack,
+}

@@ -1,0 +1,64 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+/// <summary>U05 and the bosses: the boss arena on Tower1's mini-boss floor the start builds, from the boss's spawn to its death.</summary>
+public class BossTests : EngineTest
+{
+    readonly PlayerAvatar avatar;
+    readonly BossSpawner spawner;
+
+    public BossTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/Tower1_MiniBoss"), new Vector3(0, 2000), Quaternion.identity);
+        FloorGenerator floor = go.GetComponent<FloorGenerator>();
+        floor.Connect(new FloorData { guid = "MiniBoss", name = "Tower1_MiniBoss", stageName = "Tower1" }, 7, 0, 0);
+        NetworkServer.Spawn(go);
+        floor.NetworkrequestGeneration = true;
+        EngineLoop.RunFrames(2, Frame);
+        spawner = go.GetComponentInChildren<BossSpawner>();
+    }
+
+    void Hit(UnitAvatar target, float damage)
+    {
+        target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack));
+    }
+
+    static UI_BossHPBar HpBar() => UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).GetComponentInChildren<UI_BossHPBar>();
+
+    [Fact]
+    public void TheMoleEliteWaitsForItsChallengerThenFightsAndItsDeathGivesTheRewards()
+    {
+        UnitAvatar boss = spawner.bossObject;
+        Assert.IsType<Unit_MoleElite>(boss);
+        Assert.False(spawner.bossAI.enabled);
+        Hit(boss, 10);
+        Assert.Equal(boss.MaxHp, boss.hp);
+
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.True(spawner.bossAI.enabled);
+        Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.NotNull(HpBar());
+        float hp = avatar.hp;
+        for (int i = 0; i < 10 && avatar.hp == hp; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(avatar.hp < hp);
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_MoleElite", 0));
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+        Assert.Null(HpBar());
+    }
+}
