@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The simple boss's body: bullet patterns its AI starts while it is Idle, the state going back
 /// to Idle when a pattern ends. Firebullet shoots one bullet at what it looks at; FireMultibullet
-/// count bullets at it one every interval seconds, turning a little with each; FireTetrisBullet a
+/// count bullets at it one every interval seconds, every second and third a little aside; FireTetrisBullet a
 /// bullet from each of the arena's fire points straight down across the arena.
 /// </summary>
 public class Unit_SimpleBoss : UnitAvatar
@@ -45,7 +45,7 @@ public class Unit_SimpleBoss : UnitAvatar
         for (int i = 0; i < count; i++)
         {
             Vector2 toTarget = CurrentLookingPosition - (Vector2)transform.position;
-            float angle = BratavexUtility.GetAngleFromVector(toTarget) + (i % 3 - 1) * spreadAngle;
+            float angle = BratavexUtility.GetAngleFromVector(toTarget) + ((i + 1) % 3 - 1) * spreadAngle;
             FireBullet(transform.position, (Vector2)transform.position + BratavexUtility.GetVector2FromAngle(angle) * bulletRange);
             yield return new WaitForSeconds(interval);
         }

@@ -7,20 +7,45 @@ using Xunit;
 public class BossTests : EngineTest
 {
     readonly PlayerAvatar avatar;
-    readonly BossSpawner spawner;
+
+    BossSpawner spawner;
 
     public BossTests()
     {
         Program.Boot();
         avatar = Program.ChooseProfile(1);
         EngineLoop.RunFrames(90, Frame);
-        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/Tower1_MiniBoss"), new Vector3(0, 2000), Quaternion.identity);
+    }
+
+    /// <summary>The boss floor spawned as DungeonManager.FloorAlloc does; its arena's spawner.</summary>
+    BossSpawner Arena(string name)
+    {
+        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
         FloorGenerator floor = go.GetComponent<FloorGenerator>();
-        floor.Connect(new FloorData { guid = "MiniBoss", name = "Tower1_MiniBoss", stageName = "Tower1" }, 7, 0, 0);
+        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1" }, 7, 0, 0);
         NetworkServer.Spawn(go);
         floor.NetworkrequestGeneration = true;
         EngineLoop.RunFrames(2, Frame);
-        spawner = go.GetComponentInChildren<BossSpawner>();
+        return spawner = go.GetComponentInChildren<BossSpawner>();
+    }
+
+    /// <summary>The avatar walks into the arena and watches the intro to its end.</summary>
+    void Challenge()
+    {
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.True(spawner.bossAI.enabled);
+    }
+
+    /// <summary>Runs up to ten seconds until the avatar is hurt.</summary>
+    void AssertAvatarHurt()
+    {
+        float hp = avatar.hp;
+        for (int i = 0; i < 10 && avatar.hp == hp; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(avatar.hp < hp);
     }
 
     void Hit(UnitAvatar target, float damage)
@@ -33,7 +58,7 @@ public class BossTests : EngineTest
     [Fact]
     public void TheMoleEliteWaitsForItsChallengerThenFightsAndItsDeathGivesTheRewards()
     {
-        UnitAvatar boss = spawner.bossObject;
+        UnitAvatar boss = Arena("Tower1_MiniBoss").bossObject;
         Assert.IsType<Unit_MoleElite>(boss);
         Assert.False(spawner.bossAI.enabled);
         Hit(boss, 10);
@@ -46,12 +71,7 @@ public class BossTests : EngineTest
         Assert.True(spawner.bossAI.enabled);
         Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
         Assert.NotNull(HpBar());
-        float hp = avatar.hp;
-        for (int i = 0; i < 10 && avatar.hp == hp; i++)
-        {
-            EngineLoop.RunFrames(60, Frame);
-        }
-        Assert.True(avatar.hp < hp);
+        AssertAvatarHurt();
 
         avatar.Revive(100);
         Hit(boss, 99999);
@@ -60,5 +80,32 @@ public class BossTests : EngineTest
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_MoleElite", 0));
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
         Assert.Null(HpBar());
+    }
+
+    [Fact]
+    public void TheSimpleBossShootsItsPatterns()
+    {
+        Assert.IsType<Unit_SimpleBoss>(Arena("Grassland_Boss1").bossObject);
+        Challenge();
+        AssertAvatarHurt();
+    }
+
+    [Fact]
+    public void TheQBossSpeaksItsLastWordsBeforeItDiesTruly()
+    {
+        Unit_QBoss boss = (Unit_QBoss)Arena("Grassland_Boss2").bossObject;
+        Challenge();
+        Hit(boss, 99999);
+        Assert.False(boss.IsDead);
+        Assert.Equal(Unit_QBoss.ETrueDiePhase.Initialized, boss.trueDiePhase);
+        Hit(boss, 99999);
+        Assert.Equal(1, boss.hp);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.True(spawner.bossAI.IsSpeaking());
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.Equal(Unit_QBoss.ETrueDiePhase.Completed, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_QBoss", 0));
     }
 }
