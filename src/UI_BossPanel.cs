@@ -8,7 +8,7 @@ public class UI_BossPanel : UIBase
 {
     public GameObject skipGuide;
 
-    public void Open(bool skippable, bool isFirstCutScene)
+    public void Open(bool skippable, bool isFirstCutScene = false)
     {
         Open();
         if (skipGuide)

@@ -51,7 +51,7 @@ public class UnitAI_BossBasic : UnitAI_NewBasic
         base.Update();
     }
 
-    public virtual IEnumerator EnterAction(UnitAvatar challenger, int bossType)
+    public virtual IEnumerator EnterAction(UnitAvatar challenger, int bossType = 0)
     {
         yield break;
     }

@@ -37,15 +37,16 @@ public class BossTests : EngineTest
         Assert.True(spawner.bossAI.enabled);
     }
 
-    /// <summary>Runs up to ten seconds until the avatar is hurt.</summary>
+    /// <summary>Runs up to ten seconds until the boss's attacks hurt the avatar.</summary>
     void AssertAvatarHurt()
     {
-        float hp = avatar.hp;
-        for (int i = 0; i < 10 && avatar.hp == hp; i++)
+        float damage = 0f;
+        avatar.OnDamagedServerside += hit => damage += hit.damageResult;
+        for (int i = 0; i < 10 && damage == 0f; i++)
         {
             EngineLoop.RunFrames(60, Frame);
         }
-        Assert.True(avatar.hp < hp);
+        Assert.True(damage > 0f);
     }
 
     void Hit(UnitAvatar target, float damage)
@@ -107,5 +108,27 @@ public class BossTests : EngineTest
         Assert.Equal(Unit_QBoss.ETrueDiePhase.Completed, boss.trueDiePhase);
         Assert.True(boss.IsDead);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_QBoss", 0));
+    }
+
+    [Fact]
+    public void TheSeedBossComesWhenItsSeedIsTouchedAndItsDeathRevealsTheReward()
+    {
+        Arena("Grassland_Boss2");
+        SeedBossSpawner seed = spawner.transform.parent.GetComponentInChildren<SeedBossSpawner>();
+        Assert.Null(seed.bossObject);
+        avatar.ReqSetPosition(seed.transform.position + new Vector3(0, -0.5f), true);
+        EngineLoop.RunFrame(Frame);
+        PlayerInputController.Instance.interactAction.Set(1f);
+        PlayerInputController.Instance.interactAction.Set(0f);
+        EngineLoop.RunFrames(600, Frame);
+        UnitAvatar boss = seed.bossObject;
+        Assert.True(seed.bossAI.enabled);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.True(boss.IsDead);
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, seed.transform.position) < 4);
     }
 }
