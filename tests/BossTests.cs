@@ -1,0 +1,134 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+/// <summary>U05 and the bosses: the boss arena on Tower1's mini-boss floor the start builds, from the boss's spawn to its death.</summary>
+public class BossTests : EngineTest
+{
+    readonly PlayerAvatar avatar;
+
+    BossSpawner spawner;
+
+    public BossTests()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+    }
+
+    /// <summary>The boss floor spawned as DungeonManager.FloorAlloc does; its arena's spawner.</summary>
+    BossSpawner Arena(string name)
+    {
+        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
+        FloorGenerator floor = go.GetComponent<FloorGenerator>();
+        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1" }, 7, 0, 0);
+        NetworkServer.Spawn(go);
+        floor.NetworkrequestGeneration = true;
+        EngineLoop.RunFrames(2, Frame);
+        return spawner = go.GetComponentInChildren<BossSpawner>();
+    }
+
+    /// <summary>The avatar walks into the arena and watches the intro to its end.</summary>
+    void Challenge()
+    {
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.True(spawner.bossAI.enabled);
+    }
+
+    /// <summary>Runs up to ten seconds until the boss's attacks hurt the avatar.</summary>
+    void AssertAvatarHurt()
+    {
+        float damage = 0f;
+        avatar.OnDamagedServerside += hit => damage += hit.damageResult;
+        for (int i = 0; i < 10 && damage == 0f; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(damage > 0f);
+    }
+
+    void Hit(UnitAvatar target, float damage)
+    {
+        target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack));
+    }
+
+    static UI_BossHPBar HpBar() => UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).GetComponentInChildren<UI_BossHPBar>();
+
+    [Fact]
+    public void TheMoleEliteWaitsForItsChallengerThenFightsAndItsDeathGivesTheRewards()
+    {
+        UnitAvatar boss = Arena("Tower1_MiniBoss").bossObject;
+        Assert.IsType<Unit_MoleElite>(boss);
+        Assert.False(spawner.bossAI.enabled);
+        Hit(boss, 10);
+        Assert.Equal(boss.MaxHp, boss.hp);
+
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.True(spawner.bossAI.enabled);
+        Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.NotNull(HpBar());
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_MoleElite", 0));
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+        Assert.Null(HpBar());
+    }
+
+    [Fact]
+    public void TheSimpleBossShootsItsPatterns()
+    {
+        Assert.IsType<Unit_SimpleBoss>(Arena("Grassland_Boss1").bossObject);
+        Challenge();
+        AssertAvatarHurt();
+    }
+
+    [Fact]
+    public void TheQBossSpeaksItsLastWordsBeforeItDiesTruly()
+    {
+        Unit_QBoss boss = (Unit_QBoss)Arena("Grassland_Boss2").bossObject;
+        Challenge();
+        Hit(boss, 99999);
+        Assert.False(boss.IsDead);
+        Assert.Equal(Unit_QBoss.ETrueDiePhase.Initialized, boss.trueDiePhase);
+        Hit(boss, 99999);
+        Assert.Equal(1, boss.hp);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.True(spawner.bossAI.IsSpeaking());
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.Equal(Unit_QBoss.ETrueDiePhase.Completed, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_QBoss", 0));
+    }
+
+    [Fact]
+    public void TheSeedBossComesWhenItsSeedIsTouchedAndItsDeathRevealsTheReward()
+    {
+        Arena("Grassland_Boss2");
+        SeedBossSpawner seed = spawner.transform.parent.GetComponentInChildren<SeedBossSpawner>();
+        Assert.Null(seed.bossObject);
+        avatar.ReqSetPosition(seed.transform.position + new Vector3(0, -0.5f), true);
+        EngineLoop.RunFrame(Frame);
+        PlayerInputController.Instance.interactAction.Set(1f);
+        PlayerInputController.Instance.interactAction.Set(0f);
+        EngineLoop.RunFrames(600, Frame);
+        UnitAvatar boss = seed.bossObject;
+        Assert.True(seed.bossAI.enabled);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.True(boss.IsDead);
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, seed.transform.position) < 4);
+    }
+}
