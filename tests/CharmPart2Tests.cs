@@ -193,4 +193,24 @@ public partial class CharmTests
         Take(reduce);
         Assert.Equal((0, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
     }
+
+    [Fact]
+    public void TheSweepWhetstoneWidensTheSweepAndTurnsIntoItsRewardAfterTheKills()
+    {
+        NewItemOwnInstance stone = Give("Charm_SweepRange");
+        Assert.Equal(10, Stat("SpecialAttackRange"));
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 4);
+        EngineLoop.RunFrames(10, Frame);
+        dummy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", dummy.transform.position, uint.MaxValue, 199f, EDamageType.Normal));
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.5f, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+        input.subAttackAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.subAttackAction.Set(0f);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.IsDead);
+        NewItemOwnInstance reward = avatar.Inventory.inventoryMatrix.Values.Single();
+        Assert.Equal((1001, stone.InstanceID, stone.Position), (reward.EntityID, reward.InstanceID, reward.Position));
+        Assert.Equal(0, Stat("SpecialAttackRange"));
+    }
 }
