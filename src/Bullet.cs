@@ -30,6 +30,9 @@ public class Bullet : ProjectileBase
     private float elapsed;
     private bool homing;
     private Vector3 homingTargetPos;
+    private bool seeking, seekNoChase, seekTurned;
+    private float seekDelay;
+    private UnitAvatar seekTarget;
 
     /// <summary>The point the bullet heads for once it has reached its target position.</summary>
     public Vector3 HomingTargetPos
@@ -41,6 +44,9 @@ public class Bullet : ProjectileBase
         }
     }
 
+    /// <summary>Whether the bullet has flown its homing delay (see TurnOnHoming).</summary>
+    public bool IsSeeking => seeking && elapsed >= seekDelay;
+
     public BulletDestroyModule DestroyModule => GetComponent<BulletDestroyModule>();
     public BulletMoveModule MoveModule => GetComponent<BulletMoveModule>();
 
@@ -49,9 +55,46 @@ public class Bullet : ProjectileBase
         base.OnSpawn();
         elapsed = 0f;
         homing = false;
+        seeking = false;
         if (targetPosition != startPosition)
         {
             transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(targetPosition, startPosition));
+        }
+    }
+
+    /// <summary>
+    /// Once the bullet has flown delay seconds it turns to target, else to the nearest living unit
+    /// its hits may land on; with noChase it turns once and flies on straight, else it keeps
+    /// turning to that unit.
+    /// </summary>
+    public void TurnOnHoming(bool noChase, UnitAvatar target, float delay)
+    {
+        seeking = true;
+        seekNoChase = noChase;
+        seekTurned = false;
+        seekTarget = target;
+        seekDelay = delay;
+    }
+
+    private void Seek()
+    {
+        if (!seekTarget || seekTarget.IsDead)
+        {
+            float nearest = float.MaxValue;
+            foreach (UnitAvatar unit in UnitAvatar.AllUnits)
+            {
+                float distance = Vector2.Distance(unit.transform.position, transform.position);
+                if (!unit.IsDead && unit.canBeTarget > 0 && distance < nearest && (targetFactionLayers & RuntimeFactionManager.Instance.FindFactionLayer(unit.faction)) != 0)
+                {
+                    nearest = distance;
+                    seekTarget = unit;
+                }
+            }
+        }
+        if (seekTarget && !seekTarget.IsDead)
+        {
+            transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(seekTarget.transform.position, transform.position));
+            seekTurned = true;
         }
     }
 
@@ -71,6 +114,10 @@ public class Bullet : ProjectileBase
             return;
         }
 
+        if (IsSeeking && !(seekNoChase && seekTurned))
+        {
+            Seek();
+        }
         BulletMoveModule module = MoveModule;
         if (module)
         {

@@ -263,6 +263,23 @@ public partial class CharmTests : EngineTest
     }
 
     [Fact]
+    public void LuckyAttackThrowsCardsThatHomeInOnTheUnitBehind()
+    {
+        Give("Charm_PallasCard");
+        avatar.AddCustomStat(ECustomStat.Luck, 10);
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
+        EngineLoop.RunFrames(30, Frame);
+        dummy.SetPosition(new Vector3(3f, 20f), true);
+        avatar.SetPosition(new Vector3(3f, 17f), true);
+        input.aimAction.Set(new Vector2(3f, 10f));
+        input.attackAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.attackAction.Set(0f);
+        EngineLoop.RunFrames(90, Frame);
+        Assert.True(dummy.hp <= 200f - 20f / 3f * 2.9f, $"dummy at {dummy.hp}");
+    }
+
+    [Fact]
     public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
     {
         Give("Charm_AirSlash");
