@@ -308,7 +308,11 @@ public class WeaponSimple : NetworkBehaviour
                 OnAttack_Dash(target, damage, projectile);
                 Networkowner.OnDashAttack?.Invoke(target, damage, projectile);
             },
-            projectile => Networkowner.OnSwingCreated_Dash?.Invoke(projectile));
+            projectile =>
+            {
+                OnDashAttackCreated(idx, projectile);
+                Networkowner.OnSwingCreated_Dash?.Invoke(projectile);
+            });
         OnCreateDashAttackServerside(idx, position, direction);
     }
 
@@ -350,6 +354,10 @@ public class WeaponSimple : NetworkBehaviour
     }
 
     protected virtual void OnAttack_Special(CombatBehaviour victim, DamageInstance damage, ProjectileBase projectile)
+    {
+    }
+
+    protected virtual void OnDashAttackCreated(int idx, ProjectileBase projectile)
     {
     }
 

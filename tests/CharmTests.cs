@@ -280,6 +280,32 @@ public partial class CharmTests : EngineTest
     }
 
     [Fact]
+    public void ChargedKatanaCharmRaisesOneDashAttack()
+    {
+        Give("Charm_KatanaEnhancedDashAttackActivator");
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 5);
+        EngineLoop.RunFrames(150, Frame);
+        float[] lost = new float[2];
+        for (int i = 0; i < 2; i++)
+        {
+            float before = dummy.hp;
+            avatar.SetPosition(dummy.transform.position + new Vector3(-2.5f, 0f), true);
+            input.aimAction.Set((Vector2)dummy.transform.position);
+            input.moveAction.Set(new Vector2(1f, 0f));
+            input.dashAction.Set(1f);
+            EngineLoop.RunFrame(Frame);
+            input.dashAction.Set(0f);
+            input.moveAction.Set(Vector2.zero);
+            input.attackAction.Set(1f);
+            EngineLoop.RunFrame(Frame);
+            input.attackAction.Set(0f);
+            EngineLoop.RunFrames(40, Frame);
+            lost[i] = before - dummy.hp;
+        }
+        Assert.True(lost[1] > 0f && lost[0] >= lost[1] * 1.3f - 1f, $"lost {lost[0]}, then {lost[1]}");
+    }
+
+    [Fact]
     public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
     {
         Give("Charm_AirSlash");
