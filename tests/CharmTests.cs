@@ -306,6 +306,18 @@ public partial class CharmTests : EngineTest
     }
 
     [Fact]
+    public void ThunderousStepsFindABattleEnemyByItsHitbox()
+    {
+        Give("Charm_ThunderousSteps");
+        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Units/Slime"), new Vector3(3f, 15f), Quaternion.identity);
+        Mirror.NetworkServer.Spawn(go);
+        UnitAvatar slime = go.GetComponent<UnitAvatar>();
+        avatar.SetPosition(new Vector3(0.6f, 15f), true);
+        QuickSlot(slime.transform.position, 30);
+        Assert.Single(slime.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
+    }
+
+    [Fact]
     public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
     {
         Give("Charm_AirSlash");
