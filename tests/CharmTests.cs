@@ -263,6 +263,61 @@ public partial class CharmTests : EngineTest
     }
 
     [Fact]
+    public void LuckyAttackThrowsCardsThatHomeInOnTheUnitBehind()
+    {
+        Give("Charm_PallasCard");
+        avatar.AddCustomStat(ECustomStat.Luck, 10);
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
+        EngineLoop.RunFrames(30, Frame);
+        dummy.SetPosition(new Vector3(3f, 20f), true);
+        avatar.SetPosition(new Vector3(3f, 17f), true);
+        input.aimAction.Set(new Vector2(3f, 10f));
+        input.attackAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.attackAction.Set(0f);
+        EngineLoop.RunFrames(90, Frame);
+        Assert.True(dummy.hp <= 200f - 20f / 3f * 2.9f, $"dummy at {dummy.hp}");
+    }
+
+    [Fact]
+    public void ChargedKatanaCharmRaisesOneDashAttack()
+    {
+        Give("Charm_KatanaEnhancedDashAttackActivator");
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 5);
+        EngineLoop.RunFrames(150, Frame);
+        float[] lost = new float[2];
+        for (int i = 0; i < 2; i++)
+        {
+            float before = dummy.hp;
+            avatar.SetPosition(dummy.transform.position + new Vector3(-2.5f, 0f), true);
+            input.aimAction.Set((Vector2)dummy.transform.position);
+            input.moveAction.Set(new Vector2(1f, 0f));
+            input.dashAction.Set(1f);
+            EngineLoop.RunFrame(Frame);
+            input.dashAction.Set(0f);
+            input.moveAction.Set(Vector2.zero);
+            input.attackAction.Set(1f);
+            EngineLoop.RunFrame(Frame);
+            input.attackAction.Set(0f);
+            EngineLoop.RunFrames(40, Frame);
+            lost[i] = before - dummy.hp;
+        }
+        Assert.True(lost[1] > 0f && lost[0] >= lost[1] * 1.3f - 1f, $"lost {lost[0]}, then {lost[1]}");
+    }
+
+    [Fact]
+    public void ThunderousStepsFindABattleEnemyByItsHitbox()
+    {
+        Give("Charm_ThunderousSteps");
+        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Units/Slime"), new Vector3(3f, 15f), Quaternion.identity);
+        Mirror.NetworkServer.Spawn(go);
+        UnitAvatar slime = go.GetComponent<UnitAvatar>();
+        avatar.SetPosition(new Vector3(0.6f, 15f), true);
+        QuickSlot(slime.transform.position, 30);
+        Assert.Single(slime.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
+    }
+
+    [Fact]
     public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
     {
         Give("Charm_AirSlash");
