@@ -265,7 +265,7 @@ public class Unit_CatAssassin : UnitAvatar
     }
     public void BeginFireAnimation()
     {
-        if (attackPhase == EMonsterAttackPhase.None)
+        if (attackPhase == EMonsterAttackPhase.Ready)
         {
             attackPhase = EMonsterAttackPhase.Fire;
             if (isServer)

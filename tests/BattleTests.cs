@@ -198,6 +198,7 @@ public class BattleTests : EngineTest
     [InlineData("MageDemon", true)]
     [InlineData("Tentacle", true)]
     [InlineData("DemonBook", true)]
+    [InlineData("CatAssassin", true)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
