@@ -16,6 +16,13 @@ public class UnitAI_SimpleBoss : UnitAI_BossBasic
    
     #endregion
 
+    protected override void BeginDramaticDie()
+    {
+        base.BeginDramaticDie();
+        DieTruly();
+        DramaticDieCompleted();
+    }
+
     protected override void OnAIUpdate_FoundEnemy()
     {
         base.OnAIUpdate_FoundEnemy();

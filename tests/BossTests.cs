@@ -84,11 +84,19 @@ public class BossTests : EngineTest
     }
 
     [Fact]
-    public void TheSimpleBossShootsItsPatterns()
+    public void TheSimpleBossShootsItsPatternsAndItsDeathGivesTheRewards()
     {
-        Assert.IsType<Unit_SimpleBoss>(Arena("Grassland_Boss1").bossObject);
+        UnitAvatar boss = Arena("Grassland_Boss1").bossObject;
+        Assert.IsType<Unit_SimpleBoss>(boss);
         Challenge();
         AssertAvatarHurt();
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_SimpleBoss", 0));
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
     }
 
     [Fact]
