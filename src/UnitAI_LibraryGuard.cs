@@ -59,7 +59,7 @@ public class UnitAI_LibraryGuard : UnitAI_BossBasic
         }
 
         // 경직이면 이동 및 행동 X
-        if (unit.currentState != Unit_LibraryGuard.EState.None)
+        if (unit.currentState != Unit_LibraryGuard.EState.Idle)
         {
             // 채캄 이동
             if (unit.currentState == Unit_LibraryGuard.EState.Chakram)

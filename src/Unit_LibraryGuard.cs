@@ -20,13 +20,16 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
     public Animator2D_Basic thrustAnimator;
 
     [Header("Zoom Out")] [SyncVar] public bool zoomOut;
+    public bool NetworkzoomOut { get => zoomOut; set => zoomOut = value; }
     private bool zoomOutClientside;
 
     [Header("Pattern")] [SyncVar(hook = nameof(OnCurrentStateChanged))]
     public EState currentState = EState.Idle;
+    public EState NetworkcurrentState { get => currentState; set { EState old = currentState; currentState = value; if (old != value) OnCurrentStateChanged(old, value); } }
 
     [SyncVar(hook = nameof(OnHideTeleportChanged))]
     public bool hideTeleport;
+    public bool NetworkhideTeleport { get => hideTeleport; set { bool old = hideTeleport; hideTeleport = value; if (old != value) OnHideTeleportChanged(old, value); } }
 
     public GameObject hideFxPrefab;
     public GameObject showFxPrefab;
@@ -35,6 +38,7 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
     [Header("True Die")]
     [SyncVar(hook = nameof(OnTrueDiePhaseChanged))]
     public int trueDiePhase;
+    public int NetworktrueDiePhase { get => trueDiePhase; set { int old = trueDiePhase; trueDiePhase = value; if (old != value) OnTrueDiePhaseChanged(old, value); } }
     public Timer trueDieFxTimer = new(0.20f);
     public GameObject trueDieFxPrefab;
     public GameObject trueDieBigFxPrefab;
@@ -43,6 +47,7 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
 
     [Header("Pattern Spin Dash")] public StudioEventEmitter spinDashSoundEmitter;
     [SyncVar] public float spinDashSpeed;
+    public float NetworkspinDashSpeed { get => spinDashSpeed; set => spinDashSpeed = value; }
     public float spinDashMaxSpeed = 4;
     private int spinDashPhase;
     public Vector2 spinDashDirection = Vector2.one;
@@ -90,6 +95,7 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
     public Timer laserAttackIntervalTimer = new(0.2f);
     public int laserAttackMaxCount = 5;
     [SyncVar] public float laserTargetAngle;
+    public float NetworklaserTargetAngle { get => laserTargetAngle; set => laserTargetAngle = value; }
     private int laserAttackCount;
     public Timer laserPhaseTimer = new(1.2f);
     public float currentLaserAimSpeed;
@@ -114,6 +120,7 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
     /// falls, 5 has landed, -1 is finished. Animator transitions read these values on every peer.
     /// </summary>
     [SyncVar] public sbyte jumpAttackPhase = 0;
+    public sbyte NetworkjumpAttackPhase { get => jumpAttackPhase; set => jumpAttackPhase = value; }
     public Timer jumpAttackFollowTargetTimer = new(1);
     public UnitAvatar jumpAttackTarget;
     public NewWeaponFireData jumpAttackFireData;
@@ -136,10 +143,13 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
     /// and ends the pattern.
     /// </summary>
     [SyncVar] public sbyte chakramState = 0;
+    public sbyte NetworkchakramState { get => chakramState; set => chakramState = value; }
     public Vector3 chakramTargetPosition = Vector3.zero;
     public Timer chakramMoveTimer = new(0.5f);
     [SyncVar] public float currentChakramRadius = 0;
+    public float NetworkcurrentChakramRadius { get => currentChakramRadius; set => currentChakramRadius = value; }
     [SyncVar] public float currentChakramAngle = 0;
+    public float NetworkcurrentChakramAngle { get => currentChakramAngle; set => currentChakramAngle = value; }
     public float chakramMoveSpeed = 3;
     private GameObject[] chakrams = null;
     private static Collider2D[] chakramColliders = new Collider2D[10];

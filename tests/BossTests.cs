@@ -92,6 +92,24 @@ public class BossTests : EngineTest
     }
 
     [Fact]
+    public void TheLibraryGuardFightsThenExplodesBeforeItDiesTruly()
+    {
+        Unit_LibraryGuard boss = (Unit_LibraryGuard)Arena("Library_Boss").bossObject;
+        Challenge();
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        Assert.Equal(1, boss.trueDiePhase);
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.Equal(2, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        EngineLoop.RunFrames(90, Frame);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LibraryGuard", 0));
+    }
+
+    [Fact]
     public void TheQBossSpeaksItsLastWordsBeforeItDiesTruly()
     {
         Unit_QBoss boss = (Unit_QBoss)Arena("Grassland_Boss2").bossObject;

@@ -5,6 +5,7 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Rect rect { get; set; }
+        public Bounds bounds { get; set; }
     }
 
     public class Material : Object
