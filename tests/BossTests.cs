@@ -98,6 +98,11 @@ public class BossTests : EngineTest
         Challenge();
         AssertAvatarHurt();
 
+        // Hidden behind its zigzag volley the boss takes no hit; it is struck down once it stands idle.
+        for (int i = 0; i < 40 && (boss.hideTeleport || boss.currentState != Unit_LibraryGuard.EState.Idle); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
         avatar.Revive(100);
         Hit(boss, 99999);
         Assert.Equal(1, boss.trueDiePhase);
