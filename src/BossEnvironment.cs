@@ -13,5 +13,9 @@ public class BossEnvironment : NetworkBehaviour
 
     public Vector3 BossZoneBottomLeft => transform.position + (Vector3)bossZone_lb;
     public Vector3 BossZoneTopRight => transform.position + (Vector3)bossZone_rt;
+    public float bossZoneLeftSide => bossZone_lb.x;
+    public float bossZoneRightSide => bossZone_rt.x;
+    public float bossZoneBottomSide => bossZone_lb.y;
+    public float bossZoneTopSide => bossZone_rt.y;
     public Vector3 BossZoneCenter => (BossZoneBottomLeft + BossZoneTopRight) / 2f;
 }

@@ -16,6 +16,8 @@ public class Bullet : ProjectileBase
     public static ProjectileSpawner<Bullet> Pool;
 
     public float speed = 10f;
+    /// <summary>Multiplies speed for this flight; set after the spawn, back to 1 on the next.</summary>
+    public float speedScale = 1f;
     public float lifeTime = 1f;
     /// <summary>Set by lightning effects: the bullet's hits chain to nearby units.</summary>
     public bool turnOnChainLightning;
@@ -48,6 +50,7 @@ public class Bullet : ProjectileBase
     {
         base.OnSpawn();
         elapsed = 0f;
+        speedScale = 1f;
         homing = false;
         if (targetPosition != startPosition)
         {
@@ -83,7 +86,7 @@ public class Bullet : ProjectileBase
                 homing = false;
                 transform.eulerAngles = new Vector3(0f, 0f, BratavexUtility.GetAngle(homingTargetPos, transform.position));
             }
-            transform.position += transform.rotation * Vector3.right * speed * Time.deltaTime;
+            transform.position += transform.rotation * Vector3.right * speed * speedScale * Time.deltaTime;
         }
         if ((!module || module.CanAttack) && TryAttackOverlapped() > 0)
         {

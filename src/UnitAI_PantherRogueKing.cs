@@ -93,9 +93,9 @@ public class UnitAI_PantherRogueKing : UnitAI_BossBasic
             patternSpeed = 1.2f;
         }
 
-        // Any king pattern state other than Unknown, or any running coroutine pattern, blocks a
+        // Any king pattern state other than Idle, or any running coroutine pattern, blocks a
         // draw and also stops the timer from advancing.
-        if (king.patternState != Unit_PantherRogueKing.EPatternState.Unknown)
+        if (king.patternState != Unit_PantherRogueKing.EPatternState.Idle)
         {
             return;
         }

@@ -16,6 +16,7 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
 
     [SyncVar]
     public EPatternState patternState;
+    public EPatternState NetworkpatternState { get => patternState; set => patternState = value; }
 
     [Header("Pattern : Basic Attack")]
     public NewWeaponFireData basicAttackFireData;
@@ -56,6 +57,7 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
     public Vector3 furyDirection;
     [SyncVar]
     public bool furySwing;
+    public bool NetworkfurySwing { get => furySwing; set => furySwing = value; }
     public bool furyMoving;
     public Timer furyMoveTimer = new Timer(1f);
     public Timer furySilhouetteFxTimer = new Timer(0.1f);
@@ -73,6 +75,7 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
     public StealthSilhouetteWrapper stealthSilhouettePrefab;
     [SyncVar(hook = nameof(HookStealthedValue))]
     public bool isStealthed;
+    public bool NetworkisStealthed { get => isStealthed; set { bool old = isStealthed; isStealthed = value; if (old != value) HookStealthedValue(old, value); } }
     private bool stealthInvincible;
     private Timer stealthAlphaAnimationTimer = new Timer(0.05f);
     public FMODUnity.EventReference stealthSound;
@@ -81,6 +84,7 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
     [Header("True Die")]
     [SyncVar]
     public int trueDiePhase;
+    public int NetworktrueDiePhase { get => trueDiePhase; set => trueDiePhase = value; }
 
     public override void OnStartServer()
     {

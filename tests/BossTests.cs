@@ -131,4 +131,27 @@ public class BossTests : EngineTest
         Assert.True(boss.IsDead);
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, seed.transform.position) < 4);
     }
+
+    [Fact]
+    public void ThePantherRogueKingComesOutOfStealthFightsAndDiesTrulyAfterItsLastWords()
+    {
+        Unit_PantherRogueKing boss = (Unit_PantherRogueKing)Arena("Grassland_Boss3").bossObject;
+        Assert.True(boss.isStealthed);
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.True(spawner.bossAI.enabled);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        UnitAI_PantherRogueKing ai = (UnitAI_PantherRogueKing)spawner.bossAI;
+        ai.CancelAction();
+        Assert.False(boss.isStealthed);
+        Hit(boss, 99999);
+        Assert.False(boss.IsDead);
+        Assert.Equal((int)Unit_QBoss.ETrueDiePhase.Initialized, boss.trueDiePhase);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.Equal((int)Unit_QBoss.ETrueDiePhase.Completed, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_PantherRogueKing", 0));
+    }
 }
