@@ -126,6 +126,15 @@ public partial class CharmTests
         NewItemOwnInstance bell = Give("Charm_SummonUnit");
         UnitAvatar soldier = UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar);
         Assert.Equal(avatar.faction, soldier.faction);
+        // A01: the tuned staff's jellyfish add-on strengthens the summoned friend while the staff is held.
+        int attack = soldier.attack;
+        WeaponControllerSimple controller = avatar.GetComponent<WeaponControllerSimple>();
+        controller.EquipWeapon(false, 28, true);
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(attack + attack * 40 / 100, soldier.attack);
+        controller.EquipWeapon(false, 7, true);
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(attack, soldier.attack);
         Take(bell);
         Assert.DoesNotContain(UnitAvatar.AllUnits, unit => unit.Leader == avatar);
 
