@@ -318,6 +318,19 @@ public partial class CharmTests : EngineTest
     }
 
     [Fact]
+    public void FlameSwordFallReturnsTheCombosSwordsThenCoolsDown()
+    {
+        NewItemOwnInstance fall = Give("Charm_FlameSwordFall");
+        ComboEffect_FlameSword combo = (ComboEffect_FlameSword)avatar.Inventory.FindComboEffect("FLAMESWORD");
+        Assert.Equal(0, combo.SwordCount);
+        QuickSlot(avatar.transform.position, 10);
+        Assert.Equal(combo.maxSwordCount, combo.SwordCount);
+        Assert.True(((Charm_Active)fall.Charm).GetCooldownRatio() > 0.9f);
+        EngineLoop.RunFrames(15 * 60, Frame);
+        Assert.Equal(0f, ((Charm_Active)fall.Charm).GetCooldownRatio());
+    }
+
+    [Fact]
     public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
     {
         Give("Charm_AirSlash");
