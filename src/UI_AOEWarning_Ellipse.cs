@@ -8,4 +8,10 @@ public class UI_AOEWarning_Ellipse : UI_AOEWarning
 {
     public Vector2 from;
     public float radius;
+    public string customMode;
+
+    public void SetCustomMode(string mode)
+    {
+        customMode = mode;
+    }
 }

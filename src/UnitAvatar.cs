@@ -740,7 +740,7 @@ public class UnitAvatar : CombatBehaviour
         return GetCustomStat(ECustomStat.AttackSpeed);
     }
 
-    public virtual void Die(int hitLevel, DamageInstance diedFrom)
+    public virtual void Die(int hitLevel, DamageInstance diedFrom = null)
     {
         if (isDead)
         {

@@ -93,6 +93,8 @@ public class Unit_RootDemonPart : UnitAvatar
     public bool isDestroyed;
     [SyncVar]
     public bool hardPatternActivated;
+    public int NetworktrueDiePhase { get => trueDiePhase; set { int old = trueDiePhase; trueDiePhase = value; if (old != value) OnTrueDiePhaseChanged(old, value); } }
+    public bool NetworkisDestroyed { get => isDestroyed; set => isDestroyed = value; }
     private bool isAttacking;
     private UnitAvatar attackTarget;
     private Coroutine currentPatternCoroutine;
@@ -109,6 +111,7 @@ public class Unit_RootDemonPart : UnitAvatar
 
     [SyncVar]
     public bool isOpendEye = false;
+    public bool NetworkisOpendEye { get => isOpendEye; set => isOpendEye = value; }
     public GameObject lineAttackBulletPrefab;
     public FMODUnity.StudioEventEmitter lineAttackSoundEvent;
     public RootDemonLaserRoot laserRootPrefab, laserRoot_DestroyedPrefab;
@@ -223,7 +226,7 @@ public class Unit_RootDemonPart : UnitAvatar
                                 if (combatBehaviour)
                                 {
                                     var impact = DamageInstance.GetDamage(this, SkillName.BasicAttack, combatBehaviour.transform.position, GetHostileFactionLayers(), RequestStandardDamage() * tooCloserToTargetBulletDamageRatio
-                                        , EDamageType.Projectile, EDamageFromType.DirectAttack, normalDirection: (combatBehaviour.transform.position - transform.position).normalized);
+                                        , EDamageType.Projectile, EDamageFromType.DirectAttack, knockbackDirection: (combatBehaviour.transform.position - transform.position).normalized);
 
                                     combatBehaviour.ApplyDamage(impact);
                                 }

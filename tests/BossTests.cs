@@ -131,4 +131,33 @@ public class BossTests : EngineTest
         Assert.True(boss.IsDead);
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, seed.transform.position) < 4);
     }
+
+    [Fact]
+    public void TheRootDemonsRootsOpenTheirEyesAttackAndDieTogetherTheBarFollowingThem()
+    {
+        Unit_RootDemon boss = (Unit_RootDemon)Arena("Grassland_Boss3").bossObject;
+        Assert.Equal(3, boss.roots.Count);
+        Challenge();
+        Assert.All(boss.roots, r => Assert.True(r.IsEyeOpened));
+        UI_RootDemonBossHPBar bar = Assert.IsType<UI_RootDemonBossHPBar>(HpBar());
+        Hit(boss.roots[0], boss.roots[0].MaxHp / 2);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.True(boss.roots[0].hp < boss.roots[0].MaxHp);
+        Assert.Equal(boss.roots[0].hp / boss.roots[0].MaxHp, bar.rootBarImages[0].fillAmount);
+        Assert.Equal(1f, bar.rootBarImages[1].fillAmount);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        foreach (Unit_RootDemonPart root in boss.roots)
+        {
+            Assert.False(boss.IsDead);
+            Hit(root, 99999);
+            Assert.True(root.isDestroyed);
+            Assert.False(root.IsDead);
+        }
+        EngineLoop.RunFrames(300, Frame);
+        Assert.True(boss.IsDead);
+        Assert.All(boss.roots, r => Assert.True(r.IsDead));
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_RootDemon", 0));
+    }
 }
