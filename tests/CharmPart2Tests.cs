@@ -119,4 +119,78 @@ public partial class CharmTests
         EngineLoop.RunFrames(4 * 60, Frame);
         Assert.True(dummy.hp < afterBlades, $"dummy at {dummy.hp}");
     }
+
+    [Fact]
+    public void SummonedFriendsComeWithTheCharmAndTheBatShootsInBattle()
+    {
+        NewItemOwnInstance bell = Give("Charm_SummonUnit");
+        UnitAvatar soldier = UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar);
+        Assert.Equal(avatar.faction, soldier.faction);
+        Take(bell);
+        Assert.DoesNotContain(UnitAvatar.AllUnits, unit => unit.Leader == avatar);
+
+        Give("Charm_SummonRedPlanet");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-3f, 0f), true);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Equal(200f, dummy.hp);
+        avatar.StartBattle();
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+    }
+
+    [Fact]
+    public void TheSkillBookPutsItsSkillInTheControllerWhileHeld()
+    {
+        NewItemOwnInstance book = Give("Charm_WeaponSkill");
+        WeaponSkillController skills = avatar.GetComponent<WeaponSkillController>();
+        Charm_WeaponSkill charm = (Charm_WeaponSkill)skills.equippedSkills.Single().charm;
+        charm.AdditionalCost = 50;
+        Assert.Equal((45, EWeaponType.ShortSword), (charm.CurrentCost, charm.GetWeaponType()));
+        Assert.Equal(0, charm.GetSkillSubActionObject().Level);
+        Take(book);
+        Assert.Empty(skills.equippedSkills);
+    }
+
+    [Fact]
+    public void BlowsGatherTheDarkCloudThatCompanionLightningSpends()
+    {
+        Give("Charm_BasicLightning");
+        Give("Charm_CompanionCloud");
+        ComboEffect_DarkCloud cloud = (ComboEffect_DarkCloud)avatar.Inventory.FindComboEffect("DARKCLOUD");
+        SwingAtTheDummy(1.2f, 2);
+        Assert.Equal(1, cloud.CloudCount);
+
+        GameObject soldier = Object.Instantiate(Resources.Load<GameObject>("Units/Soldier"), avatar.transform.position, Quaternion.identity);
+        NetworkServer.Spawn(soldier);
+        UnitAvatar follower = soldier.GetComponent<UnitAvatar>();
+        follower.SetLeader(avatar, true);
+        DamageInstance bolt = DamageInstance.GetDamage(follower, "Test", dummy.transform.position, uint.MaxValue, 5f, EDamageType.Projectile);
+        bolt.elementalType = EDamageElementalType.Lightning;
+        dummy.ApplyDamage(bolt);
+        Assert.Equal(0, cloud.CloudCount);
+    }
+
+    [Fact]
+    public void TheWhitePaperTakesTheKindBothNeighboursShare()
+    {
+        avatar.Inventory.AddItemsWithGenerateInstanceID(1001, new[] { new ItemMetadata(-1, 1001, 1) });
+        NewItemOwnInstance paper = Give("Charm_WhitePaper");
+        avatar.Inventory.AddItemsWithGenerateInstanceID(1003, new[] { new ItemMetadata(-1, 1003, 1) });
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal(new[] { "Fire" }, paper.Charm.GetItemCategory());
+
+        Take(avatar.Inventory.inventoryMatrix.Values.Single(item => item.EntityID == 1003));
+        Assert.Empty(paper.Charm.GetItemCategory());
+    }
+
+    [Fact]
+    public void NeighboursMakeTheMagicBesideThemCheaperAndQuicker()
+    {
+        Give("Charm_RightSpellCooldownHelper");
+        Charm_Magic magic = (Charm_Magic)Give("Charm_MagicBolt").Charm;
+        NewItemOwnInstance reduce = Give("Charm_ReduceMPCost");
+        Assert.Equal((-10, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
+        Take(reduce);
+        Assert.Equal((0, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
+    }
 }
