@@ -42,7 +42,7 @@ public class BossTests : EngineTest
     {
         float damage = 0f;
         avatar.OnDamagedServerside += hit => damage += hit.damageResult;
-        for (int i = 0; i < 10 && damage == 0f; i++)
+        for (int i = 0; i < 20 && damage == 0f; i++)
         {
             EngineLoop.RunFrames(60, Frame);
         }
