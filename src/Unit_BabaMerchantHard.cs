@@ -30,6 +30,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
     /// </summary>
     [SyncVar(hook = nameof(HookStateValue))]
     public EState state;
+    public EState Networkstate { get => state; set { EState old = state; state = value; if (old != value) HookStateValue(old, value); } }
     [SyncVar]
     public bool battleMode;
 
@@ -76,6 +77,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
     /// </summary>
     [SyncVar(hook = nameof(HookLaserPhase))]
     public int laserPhase;
+    public int NetworklaserPhase { get => laserPhase; set { int old = laserPhase; laserPhase = value; if (old != value) HookLaserPhase(old, value); } }
 
     /// <summary>
     /// Current beam angle in degrees. Clients read the synced value every frame to place the beams.
@@ -133,7 +135,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
                 // ROTATELASER_END, and the RPC gives clients their steering back.
                 if(rotateLaserTimer.Update(Time.deltaTime))
                 {
-                    laserPhase = 0;
+                    NetworklaserPhase = 0;
                     state = EState.Idle;
                     RpcEndRotateLaser();
                 }
@@ -385,7 +387,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
         if (state != EState.Idle)
             return;
 
-        state = EState.BasicAttack;
+        Networkstate = EState.BasicAttack;
     }
 
     /// <summary>
@@ -436,7 +438,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
         if (state != EState.Idle)
             return;
 
-        state = EState.Stomp;
+        Networkstate = EState.Stomp;
     }
 
     /// <summary>
@@ -496,7 +498,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
         if (state != EState.Idle)
             return;
 
-        state = EState.RotateLaser;
+        Networkstate = EState.RotateLaser;
         // Restarts the speed ramp, so each laser begins from a standstill at the current
         // laserAngle.
         currentLaserSpeed = 0;
@@ -528,7 +530,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
     {
         if (isServer)
         {
-            laserPhase = 1;
+            NetworklaserPhase = 1;
         }
     }
 

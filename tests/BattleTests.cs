@@ -199,6 +199,7 @@ public class BattleTests : EngineTest
     [InlineData("Tentacle", true)]
     [InlineData("DemonBook", true)]
     [InlineData("CatAssassin", true)]
+    [InlineData("BabaMerchantHard", true)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
