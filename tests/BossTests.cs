@@ -84,11 +84,42 @@ public class BossTests : EngineTest
     }
 
     [Fact]
-    public void TheSimpleBossShootsItsPatterns()
+    public void TheSimpleBossShootsItsPatternsAndItsDeathGivesTheRewards()
     {
-        Assert.IsType<Unit_SimpleBoss>(Arena("Grassland_Boss1").bossObject);
+        UnitAvatar boss = Arena("Grassland_Boss1").bossObject;
+        Assert.IsType<Unit_SimpleBoss>(boss);
         Challenge();
         AssertAvatarHurt();
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_SimpleBoss", 0));
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+    }
+
+    [Fact]
+    public void TheLibraryGuardFightsThenExplodesBeforeItDiesTruly()
+    {
+        Unit_LibraryGuard boss = (Unit_LibraryGuard)Arena("Library_Boss").bossObject;
+        Challenge();
+        AssertAvatarHurt();
+
+        // Hidden behind its zigzag volley the boss takes no hit; it is struck down once it stands idle.
+        for (int i = 0; i < 40 && (boss.hideTeleport || boss.currentState != Unit_LibraryGuard.EState.Idle); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        Assert.Equal(1, boss.trueDiePhase);
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.Equal(2, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        EngineLoop.RunFrames(90, Frame);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LibraryGuard", 0));
     }
 
     [Fact]
@@ -130,5 +161,28 @@ public class BossTests : EngineTest
         EngineLoop.RunFrames(120, Frame);
         Assert.True(boss.IsDead);
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, seed.transform.position) < 4);
+    }
+
+    [Fact]
+    public void ThePantherRogueKingComesOutOfStealthFightsAndDiesTrulyAfterItsLastWords()
+    {
+        Unit_PantherRogueKing boss = (Unit_PantherRogueKing)Arena("Grassland_Boss3").bossObject;
+        Assert.True(boss.isStealthed);
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.True(spawner.bossAI.enabled);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        UnitAI_PantherRogueKing ai = (UnitAI_PantherRogueKing)spawner.bossAI;
+        ai.CancelAction();
+        Assert.False(boss.isStealthed);
+        Hit(boss, 99999);
+        Assert.False(boss.IsDead);
+        Assert.Equal((int)Unit_QBoss.ETrueDiePhase.Initialized, boss.trueDiePhase);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.Equal((int)Unit_QBoss.ETrueDiePhase.Completed, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_PantherRogueKing", 0));
     }
 }

@@ -126,6 +126,15 @@ public partial class CharmTests
         NewItemOwnInstance bell = Give("Charm_SummonUnit");
         UnitAvatar soldier = UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar);
         Assert.Equal(avatar.faction, soldier.faction);
+        // A01: the tuned staff's jellyfish add-on strengthens the summoned friend while the staff is held.
+        int attack = soldier.attack;
+        WeaponControllerSimple controller = avatar.GetComponent<WeaponControllerSimple>();
+        controller.EquipWeapon(false, 28, true);
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(attack + attack * 40 / 100, soldier.attack);
+        controller.EquipWeapon(false, 7, true);
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(attack, soldier.attack);
         Take(bell);
         Assert.DoesNotContain(UnitAvatar.AllUnits, unit => unit.Leader == avatar);
 
@@ -192,5 +201,25 @@ public partial class CharmTests
         Assert.Equal((-10, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
         Take(reduce);
         Assert.Equal((0, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
+    }
+
+    [Fact]
+    public void TheSweepWhetstoneWidensTheSweepAndTurnsIntoItsRewardAfterTheKills()
+    {
+        NewItemOwnInstance stone = Give("Charm_SweepRange");
+        Assert.Equal(10, Stat("SpecialAttackRange"));
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 4);
+        EngineLoop.RunFrames(10, Frame);
+        dummy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", dummy.transform.position, uint.MaxValue, 199f, EDamageType.Normal));
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.5f, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+        input.subAttackAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.subAttackAction.Set(0f);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(dummy.IsDead);
+        NewItemOwnInstance reward = avatar.Inventory.inventoryMatrix.Values.Single();
+        Assert.Equal((1001, stone.InstanceID, stone.Position), (reward.EntityID, reward.InstanceID, reward.Position));
+        Assert.Equal(0, Stat("SpecialAttackRange"));
     }
 }
