@@ -200,6 +200,7 @@ public class BattleTests : EngineTest
     [InlineData("DemonBook", true)]
     [InlineData("CatAssassin", true)]
     [InlineData("BabaMerchantHard", true)]
+    [InlineData("HugeSkeleton", true)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
