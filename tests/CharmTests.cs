@@ -331,6 +331,19 @@ public partial class CharmTests : EngineTest
     }
 
     [Fact]
+    public void FlameSwordAutoBringsASwordBackAtItsIntervalUpToTheMax()
+    {
+        Give("Charm_FlameSwordAuto");
+        ComboEffect_FlameSword combo = (ComboEffect_FlameSword)avatar.Inventory.FindComboEffect("FLAMESWORD");
+        EngineLoop.RunFrames(6 * 60, Frame);
+        Assert.Equal(0, combo.SwordCount);
+        EngineLoop.RunFrames(60 + 2, Frame);
+        Assert.Equal(1, combo.SwordCount);
+        EngineLoop.RunFrames(7 * 60 * 3, Frame);
+        Assert.Equal(combo.maxSwordCount, combo.SwordCount);
+    }
+
+    [Fact]
     public void FrostRelicChargesFiresOnASwingAndTheIceSwordAnswersIt()
     {
         Give("Charm_AirSlash");
