@@ -50,4 +50,22 @@ public static class AOEWarningFactory
         warning.radius = radius;
         return warning;
     }
+
+    public static UI_AOEWarning_Arc CreateAoe_Arc(Vector2 position, Vector2 target, float angle, Color color, float time)
+    {
+        UI_AOEWarning_Arc warning = UIManager.Pool.Spawn<UI_AOEWarning_Arc>(position);
+        warning.Initialize(color, time);
+        warning.target = target;
+        warning.angle = angle;
+        return warning;
+    }
+
+    public static UI_AOEWarning_Circle CreateAoe_Circle(Vector2 from, Vector2 to, Color color, float radius, float time)
+    {
+        UI_AOEWarning_Circle warning = UIManager.Pool.Spawn<UI_AOEWarning_Circle>(to);
+        warning.Initialize(color, time);
+        warning.from = from;
+        warning.radius = radius;
+        return warning;
+    }
 }

@@ -85,7 +85,7 @@ public class UnitAI_LizardDemon : UnitAI_BossBasic
         base.OnAIUpdate_FoundEnemy();
         
         if (!unit.IsAppeared)return;
-        if (unit.currentAction != Unit_LizardDemon.EDemonActionType.Idle)return;
+        if (unit.currentAction != Unit_LizardDemon.EAnimation.None)return;
         if (dashCoroutine != null) return;
         if (inAndOutCoroutine != null) return;
         
@@ -245,7 +245,7 @@ public class UnitAI_LizardDemon : UnitAI_BossBasic
         {
             if (!CurrentTarget)break;
             unit.Dash(CurrentTarget.transform.position, hardPatternActivated, true);
-            while (unit.currentAction != Unit_LizardDemon.EDemonActionType.Idle)
+            while (unit.currentAction != Unit_LizardDemon.EAnimation.None)
             {
                 yield return null;
             }
@@ -263,7 +263,7 @@ public class UnitAI_LizardDemon : UnitAI_BossBasic
     {
         unit.Dash(inAndOutTargetPosition, false, false);
         
-        while (unit.currentAction != Unit_LizardDemon.EDemonActionType.Idle)
+        while (unit.currentAction != Unit_LizardDemon.EAnimation.None)
         {
             yield return null;
         }

@@ -189,6 +189,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
     /// sets it in DashStart and clears it when dashTimer ends or the action is cancelled.
     /// </summary>
     [SyncVar(hook = nameof(OnIsDashingChanged))] public bool isDashing;
+    public bool NetworkisDashing { get => isDashing; set { bool old = isDashing; isDashing = value; if (old != value) OnIsDashingChanged(old, value); } }
 	/// <summary>
 	/// Length of one dash; Anim_Dash_CreateWarning also uses it to size the warning line.
 	/// </summary>
@@ -359,6 +360,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 	#region True Die
 	[Header("True Die")]
     [SyncVar(hook = nameof(OnTrueDiePhaseChanged))] public int trueDiePhase;
+    public int NetworktrueDiePhase { get => trueDiePhase; set { int old = trueDiePhase; trueDiePhase = value; if (old != value) OnTrueDiePhaseChanged(old, value); } }
     /// <summary>
     /// Fragment objects released at phase 2; each is activated and unparented so it stays in the
     /// world after the body is hidden.
@@ -495,7 +497,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 			{
 				if (dashTimer.Update(Time.deltaTime))
 				{
-					isDashing = false;
+					NetworkisDashing = false;
 				}
 				else
 				{
@@ -993,7 +995,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 		headSmashCoroutine = null;
 
 		dashAttackedList.Clear();
-		isDashing = false;
+		NetworkisDashing = false;
 	}
 
 	/// <summary>
@@ -1729,7 +1731,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 		dashTimer.Ratio = 0f;
 		steeringSpeed = 0f;
 
-		isDashing = true;
+		NetworkisDashing = true;
         isCrashWall = false;
 
         prevDashPosition = transform.position;

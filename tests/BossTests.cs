@@ -139,4 +139,28 @@ public class BossTests : EngineTest
         Assert.True(boss.IsDead);
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, seed.transform.position) < 4);
     }
+
+    [Fact]
+    public void TheLizardDemonAppearsFightsAndShattersIntoItsRewards()
+    {
+        Unit_LizardDemon boss = (Unit_LizardDemon)Arena("LizardDemon_Boss").bossObject;
+        Challenge();
+        Assert.True(boss.IsAppeared);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        // Hidden in its dash, it takes no hit: the blow is struck until it lands.
+        for (int i = 0; i < 20 && boss.trueDiePhase == 0; i++)
+        {
+            Hit(boss, 99999);
+            EngineLoop.RunFrames(15, Frame);
+        }
+        Assert.Equal(1, boss.trueDiePhase);
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.Equal(2, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LizardDemon", 0));
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+    }
 }
