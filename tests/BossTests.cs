@@ -100,6 +100,29 @@ public class BossTests : EngineTest
     }
 
     [Fact]
+    public void TheLibraryGuardFightsThenExplodesBeforeItDiesTruly()
+    {
+        Unit_LibraryGuard boss = (Unit_LibraryGuard)Arena("Library_Boss").bossObject;
+        Challenge();
+        AssertAvatarHurt();
+
+        // Hidden behind its zigzag volley the boss takes no hit; it is struck down once it stands idle.
+        for (int i = 0; i < 40 && (boss.hideTeleport || boss.currentState != Unit_LibraryGuard.EState.Idle); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        Assert.Equal(1, boss.trueDiePhase);
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.Equal(2, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        EngineLoop.RunFrames(90, Frame);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LibraryGuard", 0));
+    }
+
+    [Fact]
     public void TheQBossSpeaksItsLastWordsBeforeItDiesTruly()
     {
         Unit_QBoss boss = (Unit_QBoss)Arena("Grassland_Boss2").bossObject;
@@ -162,5 +185,57 @@ public class BossTests : EngineTest
         Assert.True(boss.IsDead);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LizardDemon", 0));
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+    }
+
+    [Fact]
+    public void ThePantherRogueKingComesOutOfStealthFightsAndDiesTrulyAfterItsLastWords()
+    {
+        Unit_PantherRogueKing boss = (Unit_PantherRogueKing)Arena("Grassland_Boss3").bossObject;
+        Assert.True(boss.isStealthed);
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.True(spawner.bossAI.enabled);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        UnitAI_PantherRogueKing ai = (UnitAI_PantherRogueKing)spawner.bossAI;
+        ai.CancelAction();
+        Assert.False(boss.isStealthed);
+        Hit(boss, 99999);
+        Assert.False(boss.IsDead);
+        Assert.Equal((int)Unit_QBoss.ETrueDiePhase.Initialized, boss.trueDiePhase);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.Equal((int)Unit_QBoss.ETrueDiePhase.Completed, boss.trueDiePhase);
+        Assert.True(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_PantherRogueKing", 0));
+    }
+
+    [Fact]
+    public void TheRootDemonsRootsOpenTheirEyesAttackAndDieTogetherTheBarFollowingThem()
+    {
+        Unit_RootDemon boss = (Unit_RootDemon)Arena("Grassland_Boss4").bossObject;
+        Assert.Equal(3, boss.roots.Count);
+        Challenge();
+        Assert.All(boss.roots, r => Assert.True(r.IsEyeOpened));
+        UI_RootDemonBossHPBar bar = Assert.IsType<UI_RootDemonBossHPBar>(HpBar());
+        Hit(boss.roots[0], boss.roots[0].MaxHp / 2);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.True(boss.roots[0].hp < boss.roots[0].MaxHp);
+        Assert.Equal(boss.roots[0].hp / boss.roots[0].MaxHp, bar.rootBarImages[0].fillAmount);
+        Assert.Equal(1f, bar.rootBarImages[1].fillAmount);
+        AssertAvatarHurt();
+
+        avatar.Revive(100);
+        foreach (Unit_RootDemonPart root in boss.roots)
+        {
+            Assert.False(boss.IsDead);
+            Hit(root, 99999);
+            Assert.True(root.isDestroyed);
+            Assert.False(root.IsDead);
+        }
+        EngineLoop.RunFrames(300, Frame);
+        Assert.True(boss.IsDead);
+        Assert.All(boss.roots, r => Assert.True(r.IsDead));
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_RootDemon", 0));
     }
 }
