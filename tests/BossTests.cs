@@ -37,16 +37,14 @@ public class BossTests : EngineTest
         Assert.True(spawner.bossAI.enabled);
     }
 
-    /// <summary>Runs up to ten seconds until the boss's attacks hurt the avatar.</summary>
+    /// <summary>Runs up to twenty seconds until the boss's attacks hurt the avatar (they may have hurt it already).</summary>
     void AssertAvatarHurt()
     {
-        float damage = 0f;
-        avatar.OnDamagedServerside += hit => damage += hit.damageResult;
-        for (int i = 0; i < 20 && damage == 0f; i++)
+        for (int i = 0; i < 20 && avatar.hp == avatar.MaxHp; i++)
         {
             EngineLoop.RunFrames(60, Frame);
         }
-        Assert.True(damage > 0f);
+        Assert.True(avatar.hp < avatar.MaxHp);
     }
 
     void Hit(UnitAvatar target, float damage)

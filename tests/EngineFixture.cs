@@ -6,7 +6,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from an empty scene, a fresh engine clock and its own save folder.
+/// Each test starts from an empty scene, a fresh engine clock, the same random seed and its own save folder.
 /// </summary>
 public abstract class EngineTest : IDisposable
 {
@@ -15,6 +15,8 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         EngineLoop.Reset();
+        // The engine's random draws (attack patterns, spreads) start alike in every test.
+        UnityEngine.Random.InitState(1);
         string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", folder);
     }
