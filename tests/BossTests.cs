@@ -47,6 +47,12 @@ public class BossTests : EngineTest
         Assert.True(avatar.hp < avatar.MaxHp);
     }
 
+    /// <summary>The boss's Sephirite reward lies within 4 units of its arena.</summary>
+    static void AssertRewardBeside(Transform arena)
+    {
+        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, arena.position) < 4);
+    }
+
     void Hit(UnitAvatar target, float damage)
     {
         target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack));
@@ -77,7 +83,7 @@ public class BossTests : EngineTest
         EngineLoop.RunFrames(120, Frame);
         Assert.True(boss.IsDead);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_MoleElite", 0));
-        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+        AssertRewardBeside(spawner.transform);
         Assert.Null(HpBar());
     }
 
@@ -94,7 +100,7 @@ public class BossTests : EngineTest
         EngineLoop.RunFrames(120, Frame);
         Assert.True(boss.IsDead);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_SimpleBoss", 0));
-        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+        AssertRewardBeside(spawner.transform);
     }
 
     [Fact]
@@ -158,7 +164,7 @@ public class BossTests : EngineTest
         Hit(boss, 99999);
         EngineLoop.RunFrames(120, Frame);
         Assert.True(boss.IsDead);
-        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, seed.transform.position) < 4);
+        AssertRewardBeside(seed.transform);
     }
 
     [Fact]
@@ -182,7 +188,7 @@ public class BossTests : EngineTest
         Assert.Equal(2, boss.trueDiePhase);
         Assert.True(boss.IsDead);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LizardDemon", 0));
-        Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, spawner.transform.position) < 4);
+        AssertRewardBeside(spawner.transform);
     }
 
     [Fact]
