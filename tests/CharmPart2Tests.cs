@@ -204,6 +204,31 @@ public partial class CharmTests
     }
 
     [Fact]
+    public void TheAutoCasterCastsTheBoltBelowItAndTheBoltCharmsChangeItsShots()
+    {
+        Give("Charm_AutoMagic");
+        Charm_Magic magic = (Charm_Magic)Give("Charm_MagicBolt").Charm;
+        avatar.Inventory.Swap(1, 0, 0, 1);
+        avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
+        EngineLoop.RunFrames(5 * 60 + 30, Frame);
+        Assert.Equal(180f, dummy.hp);
+
+        Give("Charm_BoltMagicMultiShot");
+        Assert.Equal(50, magic.AdditionalCost);
+        EngineLoop.RunFrames(5 * 60, Frame);
+        Assert.Equal(180f - 3 * 10f, dummy.hp);
+
+        Give("Charm_NearMagicBullet");
+        avatar.Inventory.Swap(2, 0, 0, 2);
+        EngineLoop.RunFrames(5 * 60, Frame);
+        Assert.Equal(150f - 3 * 10f - 3 * 4f, dummy.hp);
+
+        avatar.Inventory.Swap(0, 1, 3, 1);
+        EngineLoop.RunFrames(5 * 60, Frame);
+        Assert.Equal(108f, dummy.hp);
+    }
+
+    [Fact]
     public void TheSweepWhetstoneWidensTheSweepAndTurnsIntoItsRewardAfterTheKills()
     {
         NewItemOwnInstance stone = Give("Charm_SweepRange");
