@@ -9,22 +9,15 @@ using UnityEngine;
 /// it (a lobbed bullet lands on it) and the unit recovers for attackRecoverTime before it is Idle
 /// again. StopAttack, a hit that staggers it, or its death cancels the attack.
 /// </summary>
-public class Unit_Shooter : UnitAvatar
+public class Unit_Shooter : Unit_TelegraphedAttacker
 {
     [Header("Shooter")]
     public GameObject bulletPrefab;
     public Transform firePoint;
     public int bulletCount = 1;
     public float spreadAngle;
-    public float attackWarningTime = 0.5f;
-    public float attackRecoverTime = 0.5f;
 
-    private readonly Timer attackTimer = new Timer(0f, false);
-    private readonly Trigger attackAnimationTrigger = new Trigger();
     private Vector2 attackTarget;
-    private UI_AOEWarning_RangeAttackLine attackWarning;
-
-    public bool IsAttacking => attackPhase != EMonsterAttackPhase.None;
 
     public Vector2 GetFirePos()
     {
@@ -70,47 +63,14 @@ public class Unit_Shooter : UnitAvatar
         }
     }
 
-    public override List<FSMTransitionMetadata> SetAnimationTransition()
-    {
-        List<FSMTransitionMetadata> list = base.SetAnimationTransition();
-        list.Add(new FSMTransitionMetadata("IDLE", "MOVE", () => IsAvailableMoveByInput));
-        list.Add(new FSMTransitionMetadata("MOVE", "IDLE", () => !IsAvailableMoveByInput));
-        list.Add(new FSMTransitionMetadata("IDLE", "ATTACK", attackAnimationTrigger.IsTriggered));
-        list.Add(new FSMTransitionMetadata("MOVE", "ATTACK", attackAnimationTrigger.IsTriggered));
-        list.Add(new FSMTransitionMetadata("ATTACK", "IDLE", () => !IsAttacking, true));
-        return list;
-    }
-
-    public override void CancelCurrentAction()
-    {
-        base.CancelCurrentAction();
-        StopAttack();
-    }
-
-    protected override void OnRpcCancelCurrentAction()
-    {
-        base.OnRpcCancelCurrentAction();
-        if (attackWarning && attackWarning.IsSpawned)
-        {
-            attackWarning.Despawn();
-        }
-        attackWarning = null;
-    }
-
     public void StartAttack()
     {
-        if (IsAttacking || IsDead)
+        if (!BeginAttack())
         {
             return;
         }
 
-        attackPhase = EMonsterAttackPhase.Ready;
-        CanMove = false;
-        steeringSpeed = 0f;
-        Stop();
         attackTarget = CurrentLookingPosition;
-        attackTimer.time = attackWarningTime;
-        attackTimer.SetTimer();
         RpcStartAttack(GetFirePos(), attackTarget);
     }
 
@@ -121,16 +81,6 @@ public class Unit_Shooter : UnitAvatar
         if (!CombatManager.Instance || CombatManager.Instance.CheckAttackWarningVisible(this))
         {
             attackWarning = AOEWarningFactory.CreateAoe_RangeAttackLine(from, to, AOEWarningFactory.HostileWarningColor, attackWarningTime);
-        }
-    }
-
-    public void StopAttack()
-    {
-        if (IsAttacking)
-        {
-            attackPhase = EMonsterAttackPhase.None;
-            CanMove = true;
-            steeringSpeed = 1f;
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Mirror;
 using UnityEngine;
 
@@ -8,20 +7,15 @@ using UnityEngine;
 /// the aim with its hitbox when the fire data has a dash: a charge) and the soldier recovers for
 /// attackRecoverTime before it is Idle again. A hit that staggers it, or its death, cancels the attack.
 /// </summary>
-public class Unit_Soldier : UnitAvatar
+public class Unit_Soldier : Unit_TelegraphedAttacker
 {
     [Header("Soldier")]
     public NewWeaponFireData fireData;
-    public float attackWarningTime = 0.5f;
-    public float attackRecoverTime = 0.5f;
 
-    private readonly Timer attackTimer = new Timer(0f, false);
-    private readonly Trigger attackAnimationTrigger = new Trigger();
     private Vector2 attackDir;
-    private UI_AOEWarning_MeleeAttackLine attackWarning;
 
     public USSoldierState CurrentState { get; private set; }
-    public bool IsAttacking => CurrentState != USSoldierState.Idle;
+    public override bool IsAttacking => CurrentState != USSoldierState.Idle;
 
     protected override void Update()
     {
@@ -55,52 +49,19 @@ public class Unit_Soldier : UnitAvatar
         }
         else
         {
-            EndAttack();
+            StopAttack();
         }
-    }
-
-    public override List<FSMTransitionMetadata> SetAnimationTransition()
-    {
-        List<FSMTransitionMetadata> list = base.SetAnimationTransition();
-        list.Add(new FSMTransitionMetadata("IDLE", "MOVE", () => IsAvailableMoveByInput));
-        list.Add(new FSMTransitionMetadata("MOVE", "IDLE", () => !IsAvailableMoveByInput));
-        list.Add(new FSMTransitionMetadata("IDLE", "ATTACK", attackAnimationTrigger.IsTriggered));
-        list.Add(new FSMTransitionMetadata("MOVE", "ATTACK", attackAnimationTrigger.IsTriggered));
-        list.Add(new FSMTransitionMetadata("ATTACK", "IDLE", () => !IsAttacking, true));
-        return list;
-    }
-
-    public override void CancelCurrentAction()
-    {
-        base.CancelCurrentAction();
-        EndAttack();
-    }
-
-    protected override void OnRpcCancelCurrentAction()
-    {
-        base.OnRpcCancelCurrentAction();
-        if (attackWarning && attackWarning.IsSpawned)
-        {
-            attackWarning.Despawn();
-        }
-        attackWarning = null;
     }
 
     public void StartAttack()
     {
-        if (IsAttacking || IsDead)
+        if (!BeginAttack())
         {
             return;
         }
 
         CurrentState = USSoldierState.Attack;
-        attackPhase = EMonsterAttackPhase.Ready;
-        CanMove = false;
-        steeringSpeed = 0f;
-        Stop();
         attackDir = (CurrentLookingPosition - (Vector2)transform.position).normalized;
-        attackTimer.time = attackWarningTime;
-        attackTimer.SetTimer();
         RpcStartAttack(attackDir);
     }
 
@@ -117,14 +78,9 @@ public class Unit_Soldier : UnitAvatar
         }
     }
 
-    private void EndAttack()
+    public override void StopAttack()
     {
-        if (IsAttacking)
-        {
-            CurrentState = USSoldierState.Idle;
-            attackPhase = EMonsterAttackPhase.None;
-            CanMove = true;
-            steeringSpeed = 1f;
-        }
+        base.StopAttack();
+        CurrentState = USSoldierState.Idle;
     }
 }
