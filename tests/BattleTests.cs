@@ -32,7 +32,6 @@ public class BattleTests : EngineTest
         return floor;
     }
 
-    static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
 
     static UnitAvatar[] Enemies() => CombatManager.Instance.AllCreatures.Where(u => u.faction == "Monster" && u.GetComponent<UnitAI_NewBasic>()).ToArray();
 

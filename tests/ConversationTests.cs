@@ -8,33 +8,8 @@ using Xunit;
 /// G10-G19: the lobby's NPCs run their conversations, the graphs of the asset table, when the
 /// player walks up to one and presses interact; each conversation node type runs in one of them.
 /// </summary>
-public class ConversationTests : EngineTest
+public class ConversationTests : SquareTest
 {
-    readonly PlayerInputController input;
-    readonly PlayerAvatar avatar;
-    readonly Transform square;
-
-    public ConversationTests()
-    {
-        Program.Boot();
-        avatar = Program.ChooseProfile(1);
-        input = PlayerInputController.Instance;
-        EngineLoop.RunFrames(90, Frame);
-        square = FloorGenerator.FloorGenerators.Find(f => f.name.StartsWith("RabbitTown_Square")).transform;
-    }
-
-    /// <summary>The player walks up to the NPC and presses interact.</summary>
-    Transform TalkTo(string npc)
-    {
-        Transform target = square.Find(npc);
-        avatar.transform.position = target.position + new Vector3(0, -0.7f);
-        EngineLoop.RunFrame(Frame);
-        input.interactAction.Set(1f);
-        EngineLoop.RunFrame(Frame);
-        input.interactAction.Set(0f);
-        return target;
-    }
-
     static void Click(string button)
     {
         GameObject.Find(button).GetComponent<Button>().onClick.Invoke();

@@ -328,11 +328,7 @@ public class CutSceneTests : EngineTest
     public void G45_FirstVisitOfTheChapter2TownPlaysOnceWithItsChoice()
     {
         // The ferryman on the square marks the town's first visit and changes the race.
-        avatar.transform.position = GameObject.Find("Ferryman").transform.position + new Vector3(0, -0.7f);
-        EngineLoop.RunFrame(Frame);
-        PlayerInputController.Instance.interactAction.Set(1f);
-        EngineLoop.RunFrame(Frame);
-        PlayerInputController.Instance.interactAction.Set(0f);
+        InteractAt(avatar, GameObject.Find("Ferryman").transform.position + new Vector3(0, -0.7f));
         GameObject.Find("Yes").GetComponent<Button>().onClick.Invoke();
         for (int i = 0; i < 300 && CutScenePlayer.Current == null; i++) EngineLoop.RunFrame(Frame);
         EngineLoop.RunFrames(60, Frame);
@@ -359,11 +355,7 @@ public class CutSceneTests : EngineTest
     public void G45_PickingUpTheJailKeyHidesItAndPlaysItsCutScene()
     {
         JailKey key = Floor("Tower1_Entrance").GetComponentInChildren<JailKey>();
-        avatar.transform.position = key.transform.position + new Vector3(0.5f, 0);
-        EngineLoop.RunFrame(Frame);
-        PlayerInputController.Instance.interactAction.Set(1f);
-        EngineLoop.RunFrame(Frame);
-        PlayerInputController.Instance.interactAction.Set(0f);
+        InteractAt(avatar, key.transform.position + new Vector3(0.5f, 0));
         EngineLoop.RunFrames(5, Frame);
 
         Assert.False(key.topdownActor.bodyRenderer.gameObject.activeSelf);

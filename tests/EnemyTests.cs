@@ -26,7 +26,6 @@ public class EnemyTests : EngineTest
         return unit;
     }
 
-    static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
 
     [Fact]
     public void GrenadiersBombLandsWhereItAimedAndItsBlastHurtsTheAvatarButNotItsFellowMonster()

@@ -23,6 +23,24 @@ public abstract class EngineTest : IDisposable
 
     public void Dispose() => EngineLoop.Reset();
 
+    protected static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
+
+    /// <summary>The player presses interact for one frame.</summary>
+    protected static void PressInteract()
+    {
+        PlayerInputController.Instance.interactAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        PlayerInputController.Instance.interactAction.Set(0f);
+    }
+
+    /// <summary>The player stands at the point and, a frame later, presses interact.</summary>
+    protected static void InteractAt(PlayerAvatar avatar, Vector3 point)
+    {
+        avatar.transform.position = point;
+        EngineLoop.RunFrame(Frame);
+        PressInteract();
+    }
+
     /// <summary>A prefab as a scene holds it: under an inactive holder, so it never wakes.</summary>
     protected static GameObject Prefab<T>(string name) where T : Component
     {
@@ -33,5 +51,32 @@ public abstract class EngineTest : IDisposable
         if (typeof(Mirror.NetworkBehaviour).IsAssignableFrom(typeof(T))) prefab.AddComponent<Mirror.NetworkIdentity>();
         prefab.AddComponent<T>();
         return prefab;
+    }
+}
+
+/// <summary>
+/// The lobby's square as the start builds it, with the player chosen and standing in it.
+/// </summary>
+public abstract class SquareTest : EngineTest
+{
+    protected readonly PlayerInputController input;
+    protected readonly PlayerAvatar avatar;
+    protected readonly Transform square;
+
+    protected SquareTest()
+    {
+        Program.Boot();
+        avatar = Program.ChooseProfile(1);
+        input = PlayerInputController.Instance;
+        EngineLoop.RunFrames(90, Frame);
+        square = FloorGenerator.FloorGenerators.Find(f => f.name.StartsWith("RabbitTown_Square")).transform;
+    }
+
+    /// <summary>The player walks up to the NPC and presses interact.</summary>
+    protected Transform TalkTo(string npc)
+    {
+        Transform target = square.Find(npc);
+        InteractAt(avatar, target.position + new Vector3(0, -0.7f));
+        return target;
     }
 }

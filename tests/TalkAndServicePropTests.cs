@@ -28,17 +28,12 @@ public class TalkAndServicePropTests : EngineTest
     {
         avatar.ReqSetPosition(FloorPosition(floor) + new Vector3(x, y), true);
         EngineLoop.RunFrame(Frame);
-        input.interactAction.Set(1f);
-        EngineLoop.RunFrame(Frame);
-        input.interactAction.Set(0f);
-        EngineLoop.RunFrames(frames, Frame);
+        PressInteract(frames);
     }
 
     void PressInteract(int frames)
     {
-        input.interactAction.Set(1f);
-        EngineLoop.RunFrame(Frame);
-        input.interactAction.Set(0f);
+        PressInteract();
         EngineLoop.RunFrames(frames, Frame);
     }
 

@@ -9,35 +9,8 @@ using Xunit;
 /// U19-U20, from the back of the enemies' issue: the town NPCs of the lobby as the player meets
 /// them, and the doppelganger as a battle spawns it.
 /// </summary>
-public class TownNpcAndDoppelgangerTests : EngineTest
+public class TownNpcAndDoppelgangerTests : SquareTest
 {
-    readonly PlayerInputController input;
-    readonly PlayerAvatar avatar;
-    readonly Transform square;
-
-    public TownNpcAndDoppelgangerTests()
-    {
-        Program.Boot();
-        avatar = Program.ChooseProfile(1);
-        input = PlayerInputController.Instance;
-        EngineLoop.RunFrames(90, Frame);
-        square = FloorGenerator.FloorGenerators.Find(f => f.name.StartsWith("RabbitTown_Square")).transform;
-    }
-
-    static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
-
-    /// <summary>The player walks up to the NPC and presses interact.</summary>
-    Transform TalkTo(string npc)
-    {
-        Transform target = square.Find(npc);
-        avatar.transform.position = target.position + new Vector3(0, -0.7f);
-        EngineLoop.RunFrame(Frame);
-        input.interactAction.Set(1f);
-        EngineLoop.RunFrame(Frame);
-        input.interactAction.Set(0f);
-        return target;
-    }
-
     [Fact]
     public void U20_TheVillagerWandersArmedTheGuardGoesDownOnceTheDoorOpensAndValterActs()
     {

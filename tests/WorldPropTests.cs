@@ -39,11 +39,7 @@ public class WorldPropTests : EngineTest
     /// <summary>The player walks up to target, presses interact and waits.</summary>
     void Interact(Component target, int frames = 30)
     {
-        avatar.transform.position = target.transform.position + new Vector3(0, -0.5f);
-        EngineLoop.RunFrame(Frame);
-        PlayerInputController.Instance.interactAction.Set(1f);
-        EngineLoop.RunFrame(Frame);
-        PlayerInputController.Instance.interactAction.Set(0f);
+        InteractAt(avatar, target.transform.position + new Vector3(0, -0.5f));
         EngineLoop.RunFrames(frames, Frame);
     }
 
