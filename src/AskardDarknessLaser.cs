@@ -13,6 +13,7 @@ public class AskardDarknessLaser : NetworkBehaviour
 
     [SyncVar]
     public float syncAngle = 0;
+    public float NetworksyncAngle { get => syncAngle; set => syncAngle = value; }
 
     /// <summary>
     /// 0 is waiting, 1 firing and 2 ending. Only the server advances it; clients react through the
@@ -20,6 +21,7 @@ public class AskardDarknessLaser : NetworkBehaviour
     /// </summary>
     [SyncVar(hook = nameof(OnFireStateChanged))]
     public int fireState = 0;
+    public int NetworkfireState { get => fireState; set { int old = fireState; fireState = value; if (old != value) OnFireStateChanged(old, value); } }
 
     public float damage = 0f;
 
