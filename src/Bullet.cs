@@ -29,6 +29,16 @@ public class Bullet : ProjectileBase
     /// <summary>Hits even with no owner (a trap's bullet).</summary>
     public bool canAttackEvenIfOwnerIsNull;
 
+    /// <summary>What a tile does to the bullet: it ends there, or the bullet flies through.</summary>
+    public enum ETileCollision
+    {
+        Destroy,
+        Pierce,
+    }
+
+    /// <summary>Set after the spawn, like speedScale; back to Destroy on the next.</summary>
+    public ETileCollision tileCollision;
+
     private float elapsed;
     private bool homing;
     private Vector3 homingTargetPos;
@@ -57,6 +67,7 @@ public class Bullet : ProjectileBase
         base.OnSpawn();
         elapsed = 0f;
         speedScale = 1f;
+        tileCollision = ETileCollision.Destroy;
         homing = false;
         seeking = false;
         if (targetPosition != startPosition)
@@ -144,7 +155,7 @@ public class Bullet : ProjectileBase
                 return;
             }
         }
-        if ((elapsed += Time.deltaTime) >= lifeTime)
+        if ((elapsed += Time.deltaTime) >= lifeTime || (tileCollision == ETileCollision.Destroy && Physics2D.OverlapPoint(transform.position, CombatManager.TileLayerMask)))
         {
             DestroySelf();
         }

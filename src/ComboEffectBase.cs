@@ -27,7 +27,7 @@ public class ComboEffectBase : NetworkBehaviour
     [SyncVar] public int lastAppliedComboEffectCount;
 
     private string category;
-    private UnitAvatar avatar;
+    protected UnitAvatar avatar;
     private readonly List<StatusInstance> applied = new List<StatusInstance>();
 
     public void SetAvatar(string category, UnitAvatar avatar)

@@ -8,6 +8,15 @@ public class TopdownActor : TopdownActorRenderingMetadata
 {
     public Vector3 Position_Center => transform.position + new Vector3(0f, CenterYPos);
 
+    /// <summary>The body is drawn at the unit's height above its ground position.</summary>
+    private void LateUpdate()
+    {
+        if (bodyWrapper)
+        {
+            bodyWrapper.localPosition = new Vector3(0f, YPos, 0f);
+        }
+    }
+
     public void SetActiveShadow(bool value)
     {
         if (Shadow)

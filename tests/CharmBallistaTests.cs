@@ -1,0 +1,33 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>C18, C19 and U14's last charms: the mini ballista and the blazing stormcloud.</summary>
+public partial class CharmTests
+{
+    [Fact]
+    public void TheBallistaHoversAndShootsFoes()
+    {
+        Give("Charm_MiniBallista");
+        UnitAvatar ballista = UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar);
+        ballista.SetPosition(dummy.transform.position + new Vector3(-4f, 0f), true);
+        EngineLoop.RunFrames(4 * 60, Frame);
+        Assert.Equal(5f, ballista.TopdownRigidbody.YPosition, 0);
+        Assert.Equal(196f, dummy.hp);
+    }
+
+    [Fact]
+    public void TheDarkCloudStrikesWhatTheBallistaHitsAndTheStormcloudSetsItBurning()
+    {
+        Give("Charm_BasicLightning");
+        Give("Charm_CompanionCloud");
+        Give("Charm_BlazingStormcloud");
+        SwingAtTheDummy(1.2f, 2);
+        Give("Charm_MiniBallista");
+        UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar).SetPosition(dummy.transform.position + new Vector3(-4f, 0f), true);
+        EngineLoop.RunFrames(135, Frame);
+        Assert.Equal(0, ((ComboEffect_DarkCloud)avatar.Inventory.FindComboEffect("DARKCLOUD")).CloudCount);
+        Assert.Equal(180f - 4f - 10f, dummy.hp);
+        Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
+    }
+}
