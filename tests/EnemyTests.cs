@@ -5,8 +5,9 @@ using Xunit;
 
 /// <summary>
 /// U16-U20 through the start's scene and the enemies' prefabs: the rules the ranged, support and
-/// elite kinds rest on (a blast hurting by faction, a healer healing only its allies, a summoner's
-/// withering minions).
+/// elite kinds rest on (a blast hurting by faction, shots landing where they warned, a laser
+/// hurting through the avatar's hitbox, a healer healing only its allies, a summoner's withering
+/// minions).
 /// </summary>
 public class EnemyTests : EngineTest
 {
@@ -28,6 +29,28 @@ public class EnemyTests : EngineTest
 
     static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
 
+    /// <summary>Runs frames until a warning of that kind shows (at most ten seconds).</summary>
+    static T AwaitWarning<T>() where T : UI_AOEWarning
+    {
+        for (int i = 0; i < 600; i++)
+        {
+            EngineLoop.RunFrame(Frame);
+            T warning = UIManager.Instance.GetComponentsInChildren<T>().FirstOrDefault(w => w.IsSpawned);
+            if (warning) return warning;
+        }
+        throw new Xunit.Sdk.XunitException("no " + typeof(T).Name);
+    }
+
+    /// <summary>The hits that hurt the avatar, landed by unit over seconds once the avatar stands at position.</summary>
+    int HitsStandingAt(UnitAvatar unit, Vector2 position, float seconds)
+    {
+        avatar.SetPosition(position, true);
+        int hits = 0;
+        avatar.OnDamagedServerside += hit => hits += hit.origin == unit && hit.damage > 0 ? 1 : 0;
+        Run(seconds);
+        return hits;
+    }
+
     [Fact]
     public void GrenadiersBombLandsWhereItAimedAndItsBlastHurtsTheAvatarButNotItsFellowMonster()
     {
@@ -42,6 +65,43 @@ public class EnemyTests : EngineTest
         Assert.True(avatar.hp < avatarHp);
         Assert.Equal(fellowHp, fellow.hp);
         Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_AOEWarning>(true), w => w is UI_AOEWarning_RangeAttackLine);
+    }
+
+    [Fact]
+    public void CannonDemonsShellFallsUnderItsEllipseWarningAndHurtsWhoStandsThere()
+    {
+        UnitAvatar cannon = Spawn("CannonDemon", new Vector3(5, 0));
+        UI_AOEWarning_Ellipse warning = AwaitWarning<UI_AOEWarning_Ellipse>();
+        Assert.Equal(1, HitsStandingAt(cannon, warning.transform.position, 1.2f));
+    }
+
+    [Fact]
+    public void RabbitFanaticsCurseShotsFlyAlongTheirWarnedLines()
+    {
+        UnitAvatar fanatic = Spawn("RabbitFanatic", new Vector3(5, 0));
+        UI_AOEWarning_RangeAttackLine line = AwaitWarning<UI_AOEWarning_RangeAttackLine>();
+        Assert.Equal(1, HitsStandingAt(fanatic, line.from + (line.to - line.from).normalized * 2f, 1.2f));
+    }
+
+    [Fact]
+    public void SpikeEyeChargesThroughTheAvatarAlongItsWarning()
+    {
+        UnitAvatar eye = Spawn("SpikeEye", new Vector3(4, 0));
+        AwaitWarning<UI_AOEWarning_MeleeAttackLine>();
+        Assert.Equal(1, HitsStandingAt(eye, avatar.transform.position, 3f));
+        Assert.True(eye.transform.position.x < avatar.transform.position.x - 4);
+    }
+
+    [Fact]
+    public void BabaMerchantsRotatingLaserHurtsTheAvatarThroughItsHitbox()
+    {
+        Unit_BabaMerchantHard baba = (Unit_BabaMerchantHard)Spawn("BabaMerchantHard", new Vector3(6, 0));
+        int laserHits = 0;
+        avatar.OnDamagedServerside += hit => laserHits += hit.origin == baba && hit.id == "Laser" ? 1 : 0;
+        EngineLoop.RunFrame(Frame);
+        baba.RotateLaser();
+        Run(6f);
+        Assert.InRange(laserHits, 1, 12);
     }
 
     [Fact]
