@@ -27,7 +27,6 @@ public class EnemyTests : EngineTest
         return unit;
     }
 
-    static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
 
     /// <summary>Runs frames until a warning of that kind shows (at most ten seconds).</summary>
     static T AwaitWarning<T>() where T : UI_AOEWarning
