@@ -46,8 +46,9 @@ public static class AssetTable
         graphs.Clear();
         nodeValues.Clear();
         imports.Clear();
-        // The project's layer settings: the layer that units' hitboxes are on.
+        // The project's layer settings: the layer that units' hitboxes are on, and the walls' (a closed arena gate).
         LayerMask.SetLayerName(8, "Topdown1F");
+        LayerMask.SetLayerName(9, "Tile");
         GameObject holder = new GameObject("Prefabs");
         holder.SetActive(false);
         List<GameObject> sceneRoots = new List<GameObject>(), spawnable = new List<GameObject>();

@@ -173,7 +173,7 @@ public static class Program
         }
     }
 
-    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, weapon (with its add-ons' texts), items held, inventory slots, miracles, move speed multiplier and custom stats.</summary>
+    /// <summary>One line: floor, position, HP, MP, gold, level and EXP, dice, sapphire, weapon (with its add-ons' texts), items held, inventory slots, miracles, move speed multiplier and custom stats.</summary>
     public static string Status()
     {
         PlayerAvatar avatar = GameCamera.Instance.Observer;
@@ -182,7 +182,7 @@ public static class Program
         string items = string.Join(", ", avatar.Inventory.inventoryMatrix.Values.OrderBy(item => item.YIdx).ThenBy(item => item.XIdx).Select(item => $"{item.Entity?.Name ?? item.EntityID.ToString()} x{item.Quantity} @{item.XIdx},{item.YIdx}"));
         var stats = (Dictionary<string, int>)typeof(UnitAvatar).GetField("customStats", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(avatar);
         return $"Floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}; HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, gold {avatar.Money}, "
-            + $"level {level.currentLevel} (EXP {level.exp}), dice {avatar.rerollDice}, "
+            + $"level {level.currentLevel} (EXP {level.exp}), dice {avatar.rerollDice}, sapphire {avatar.localDataStorage.GetSapphire()}, "
             + $"weapon {(weapon ? WeaponDatabase.FindWeaponById(weapon.entityId)?.name ?? weapon.name : "none")}"
             + (weapon && weapon.addons.Count > 0 ? $" ({string.Join(" ", weapon.addons.Select(addon => addon.GetEffectText()))})" : "") + $", items [{items}] of {avatar.Inventory.CurrentInventoryStorage} slots, "
             + $"miracles [{string.Join(", ", avatar.GetComponent<MiracleController>().miracles)}], "

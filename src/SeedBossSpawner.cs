@@ -124,6 +124,21 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
                     RpcStopBattle();
                 }
             }
+
+            // Once every player has voted, the intro stops and its tail runs here, as in BossSpawner.
+            if (skippable && !skipped && DungeonManager.Instance.bossSkipVoteList.Count >= PlayerSpawner.MultiplayerList.Count)
+            {
+                StopCoroutine(currentEnterCoroutine);
+                currentEnterCoroutine = null;
+                skipped = true;
+                bossAI.DestroyCurrentSpeechBubble();
+                bossAI.SkipEnterAction(null);
+                bossObject.NetworkcanBeTarget = (sbyte)(bossObject.canBeTarget + 1);
+                RpcHelloEnd(true);
+                bossAI.enabled = true;
+                bossObject.StopInvulnerable();
+                RpcStartBattle();
+            }
         }
         if (isClient)
         {

@@ -242,4 +242,66 @@ public class BossTests : EngineTest
         Assert.All(boss.roots, r => Assert.True(r.IsDead));
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_RootDemon", 0));
     }
+
+    [Fact]
+    public void ABossDeathThrowsEachPlayerItsSapphiresWhichLandInItsCount()
+    {
+        UnitAvatar boss = Arena("Grassland_Boss1").bossObject;
+        int before = avatar.localDataStorage.GetSapphire();
+        Challenge();
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(60, Frame);
+        Dice sapphire = NetworkServer.spawned.Values.Select(i => i.GetComponent<Dice>()).Single(d => d && d.name.StartsWith("Sapphire"));
+        Assert.Same(avatar, sapphire.target);
+        Assert.Equal(before + spawner.sapphireRewardAmount, avatar.localDataStorage.GetSapphire());
+
+        // it flies into the avatar's hands and is gone, giving no die
+        EngineLoop.RunFrames(240, Frame);
+        Assert.False(sapphire);
+        Assert.Equal(0, avatar.rerollDice);
+    }
+
+    [Fact]
+    public void TheArenasGatesCloseWhenTheFightStartsAndTheBossDeathOpensTheWayOn()
+    {
+        UnitAvatar boss = Arena("Tower1_MiniBoss").bossObject;
+        GoatGate east = spawner.transform.Find("GateEast").GetComponent<GoatGate>();
+        Assert.True(east.IsOpened);
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.All(spawner.GetComponentsInChildren<GoatGate>(), gate => Assert.False(gate.IsOpened));
+
+        // the closed gate stops a walk east even without the arena's hold on its challenger
+        EngineLoop.RunFrames(600, Frame);
+        avatar.TopdownRigidbody.ResetPreventPosition(1);
+        avatar.transform.position = east.transform.position + new Vector3(-2, 0);
+        avatar.TopdownRigidbody.RequestMove(new Vector2(4, 0));
+        Assert.True(avatar.transform.position.x < east.transform.position.x);
+
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.True(boss.IsDead);
+        Assert.All(spawner.GetComponentsInChildren<GoatGate>(), gate => Assert.True(gate.IsOpened));
+        avatar.TopdownRigidbody.RequestMove(new Vector2(4, 0));
+        Assert.True(avatar.transform.position.x > east.transform.position.x + 1);
+    }
+
+    [Fact]
+    public void TheSeedBossIntroEndsOnceEveryPlayerVotesToSkipIt()
+    {
+        Arena("Grassland_Boss2");
+        SeedBossSpawner seed = spawner.transform.parent.GetComponentInChildren<SeedBossSpawner>();
+        avatar.ReqSetPosition(seed.transform.position + new Vector3(0, -0.5f), true);
+        EngineLoop.RunFrame(Frame);
+        seed.SpawnBoss(avatar.gameObject);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.False(seed.bossAI.enabled);
+
+        DungeonManager.Instance.SkipVote(avatar.spawner);
+        EngineLoop.RunFrames(2, Frame);
+        Assert.True(seed.bossAI.enabled);
+        Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
+        Assert.NotNull(HpBar());
+    }
 }

@@ -168,4 +168,18 @@ public class RunTests : EngineTest
     /// <summary>The map's links as indices into the floor list.</summary>
     static string Links(FloorData[] floors) =>
         string.Join("|", floors.Select(f => string.Join(",", f.connectionToOtherFloors.Select(guid => System.Array.FindIndex(floors, g => g.guid == guid)))));
+
+    [Fact]
+    public void TheLibrarysWaysAllEndAtItsBossFloor()
+    {
+        Program.Boot();
+        SaveManager.Load("SLOT1");
+        FloorData[] floors = RaceDatabase.FindById(0).sideStages[0].GenerateStage(DungeonManager.Instance, 42, 1, true, true, false, "", 0);
+        FloorData boss = floors.Single(f => f.threatType == EFloorThreatType.MiniBoss);
+        Assert.NotNull(Resources.Load<GameObject>("Floors/" + boss.name).GetComponentInChildren<BossSpawner>(true));
+        Assert.Empty(boss.connectionToOtherFloors);
+        // every floor of the step before it leads there, and no other way ends
+        Assert.All(floors.Where(f => f != boss && f.nodeProgress >= 0), f => Assert.NotEmpty(f.connectionToOtherFloors));
+        Assert.All(floors.Where(f => f.nodeProgress == boss.nodeProgress - 1), f => Assert.Equal(new[] { boss.guid }, f.connectionToOtherFloors));
+    }
 }
