@@ -3,14 +3,13 @@ using UnityEngine;
 
 /// <summary>
 /// The roots that close Askard's room before the cave door. Spawned hidden when the fight starts;
-/// ShowBarrier raises them (their body shows and their collider blocks the way), DestroyBarrier
+/// ShowBarrier raises them (their body, which blocks the way, shows), DestroyBarrier
 /// breaks them: the way opens at once and the server removes the barrier after its break time, or
 /// at once when told so.
 /// </summary>
 public class AskardRootRoomBarrier : NetworkBehaviour
 {
     public GameObject body;
-    public Collider2D blockCollider;
     public float destroyTime = 1f;
 
     [SyncVar(hook = nameof(OnChangedShown))] public bool isShown;
@@ -26,8 +25,6 @@ public class AskardRootRoomBarrier : NetworkBehaviour
     {
         if (body)
             body.SetActive(newValue);
-        if (blockCollider)
-            blockCollider.enabled = newValue;
     }
 
     public void ShowBarrier()
@@ -45,8 +42,13 @@ public class AskardRootRoomBarrier : NetworkBehaviour
 
         NetworkisShown = false;
         if (immediately)
-            NetworkServer.Destroy(gameObject);
+            Remove();
         else
-            Destroy(gameObject, destroyTime);
+            Invoke(nameof(Remove), destroyTime);
+    }
+
+    private void Remove()
+    {
+        NetworkServer.Destroy(gameObject);
     }
 }

@@ -114,7 +114,7 @@ public class UnitAI_Askard : UnitAI_BossBasic
         if (!askard.isBattlePhase || IsLifeDecreased)
             return;
 
-        if (!askard.IsMoving && askard.CurrentAction == Unit_Askard.ActionType.None)
+        if (!askard.IsMoving && askard.CurrentAction == Unit_Askard.EAction.None)
         {
             // The delay only ticks while Askard is idle and standing still, so the 2 second gap
             // counts from the end of the previous attack, not from its start.

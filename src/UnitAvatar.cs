@@ -1269,6 +1269,12 @@ public class UnitAvatar : CombatBehaviour
     public void SetPosition(Vector3 position, bool teleport)
     {
         transform.position = position;
+        // A position's z above the ground is the height the body is set at.
+        if (position.z > 0f && TopdownRigidbody)
+        {
+            transform.position = (Vector2)position;
+            TopdownRigidbody.YPosition = position.z;
+        }
         if (teleport)
         {
             PrevVelocity = Vector3.zero;

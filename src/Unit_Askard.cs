@@ -19,6 +19,7 @@ public class Unit_Askard : UnitAvatar
     /// Point-pattern dashes are clamped around this synced center.
     /// </summary>
     [SyncVar] public Vector3 centerPoint = Vector3.zero;
+    public Vector3 NetworkcenterPoint { get => centerPoint; set => centerPoint = value; }
 
     public enum EAction
     {
@@ -42,6 +43,7 @@ public class Unit_Askard : UnitAvatar
     /// the PHASE_2 states.
     /// </summary>
     [SyncVar] public bool isBattlePhase;
+    public bool NetworkisBattlePhase { get => isBattlePhase; set => isBattlePhase = value; }
     [SyncVar] public int currentPhase;
 
     private Trigger battleStartTrigger = new Trigger();
@@ -221,6 +223,7 @@ public class Unit_Askard : UnitAvatar
     public float lastLineCenterArea = 1.5f;
     public float lastLineDelay = 0.2f;
     [SyncVar] public Vector3 darknessTeleportPoint = Vector3.zero;
+    public Vector3 NetworkdarknessTeleportPoint { get => darknessTeleportPoint; set => darknessTeleportPoint = value; }
     private Coroutine curDarknessCoroutine;
     Trigger darknessAnimationTrigger = new Trigger();
     Transform currentTarget;

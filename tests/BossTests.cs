@@ -242,4 +242,50 @@ public class BossTests : EngineTest
         Assert.All(boss.roots, r => Assert.True(r.IsDead));
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_RootDemon", 0));
     }
+
+    [Fact]
+    public void AskardSpeaksFightsChangesPhaseOnItsLostLifeAndItsDeathBreaksTheBarrierAndGivesTheRewards()
+    {
+        Unit_Askard boss = (Unit_Askard)Arena("Askard_Chapter1_Boss").bossObject;
+        UnitAI_Askard ai = (UnitAI_Askard)spawner.bossAI;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 20 && !ai.enabled; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(boss.isBattlePhase);
+        AssertAvatarHurt();
+
+        // Half its HP gone, it speaks over its fight in a bubble of its own.
+        Hit(boss, boss.MaxHp * 0.6f);
+        Assert.NotNull(UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.World).GetComponentInChildren<UI_SpeechBubble_NonPool>());
+        // Its one life lost, it holds at 1 HP through its speeches, then fights on in the next phase at full HP.
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        Assert.True(ai.IsLifeDecreased);
+        Assert.Equal(1, boss.hp);
+        for (int i = 0; i < 30 && ai.IsLifeDecreased; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.Equal(1, boss.currentPhase);
+        Assert.Equal(boss.MaxHp, boss.hp);
+
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        Assert.True(ai.IsDramaticDying);
+        AskardRootRoomBarrier barrier = NetworkServer.spawned.Values.Select(i => i.GetComponent<AskardRootRoomBarrier>()).Single(b => b);
+        for (int i = 0; i < 30 && !barrier.isShown; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(barrier.isShown);
+        for (int i = 0; i < 30 && SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter1", 0) == 0; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(barrier == null);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter1", 0));
+        AssertRewardBeside(spawner.transform);
+    }
 }
