@@ -46,6 +46,8 @@ public static class AssetTable
         graphs.Clear();
         nodeValues.Clear();
         imports.Clear();
+        // The editor made these objects: making them here (their fields' random starts) leaves the game's random numbers as they were.
+        int seed = UnityEngine.Random.Range(int.MinValue, int.MaxValue);
         // The project's layer settings: the layer that units' hitboxes are on, and the walls' (a closed arena gate).
         LayerMask.SetLayerName(8, "Topdown1F");
         LayerMask.SetLayerName(9, "Tile");
@@ -147,6 +149,7 @@ public static class AssetTable
             manager.playerPrefab = player;
             manager.spawnPrefabs.AddRange(spawnable);
         }
+        UnityEngine.Random.InitState(seed);
         foreach (GameObject go in sceneRoots) go.SetActive(true);
         foreach ((Component component, string from, string field, string value) in values.Where(v => IsEntry(v.component, v.field))) Set(component, field, value, from);
         foreach ((IXml component, string xml) in imports) component.Import(XElement.Parse("<settings>" + xml + "</settings>"));

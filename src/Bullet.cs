@@ -90,6 +90,11 @@ public class Bullet : ProjectileBase
         seekDelay = delay;
     }
 
+    public void SetOwner(CombatBehaviour owner)
+    {
+        this.owner = owner;
+    }
+
     private void Seek()
     {
         if (!seekTarget || seekTarget.IsDead)

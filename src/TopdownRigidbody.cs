@@ -37,6 +37,8 @@ public class TopdownRigidbody : MonoBehaviour
     public bool canMoveThroughTileLayer;
     public EHiddenType hiddenType;
     public CollisionInfo collisions;
+    /// <summary>The server's hold on this body, on a player's.</summary>
+    public PreventPositionServer preventPositionServer;
 
     public readonly bool[] isPreventPosition = new bool[PreventAreaCount];
     public readonly Vector2[] preventAreaBottomLeft = new Vector2[PreventAreaCount];

@@ -381,6 +381,7 @@ public class UnitAI_Askard_Chapter3 : UnitAI_BossBasic
         yield return new WaitForSeconds(0.25f * 4f + 0.4f);
         RpcAskardDeadEffect();
         yield return new WaitForSeconds(0.25f * 3f);
+        onDyingEffect = true;
         StartCoroutine(DramaticDyingEffectCoroutine());
         foreach (LocalizedString deadlySpeech in deadlySpeechs)
         {

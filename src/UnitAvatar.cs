@@ -1266,9 +1266,14 @@ public class UnitAvatar : CombatBehaviour
         OnSetPositionClientside?.Invoke(position, teleport);
     }
 
+    /// <summary>Puts the unit at position's ground point; a z above 0 lifts its body that high.</summary>
     public void SetPosition(Vector3 position, bool teleport)
     {
-        transform.position = position;
+        transform.position = new Vector3(position.x, position.y);
+        if (position.z > 0f && TopdownRigidbody)
+        {
+            TopdownRigidbody.YPosition = position.z;
+        }
         if (teleport)
         {
             PrevVelocity = Vector3.zero;

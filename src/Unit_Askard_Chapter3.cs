@@ -29,6 +29,7 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
     /// around it, and the laser clamps its aim to ±7 by ±4.
     /// </summary>
     [SyncVar] public Vector3 centerPoint = Vector3.zero;
+    public Vector3 NetworkcenterPoint { get => centerPoint; set => centerPoint = value; }
     /// <summary>
     /// Holds the position captured in Start; the laser pattern always dashes back here when it
     /// finishes.
@@ -290,6 +291,7 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
     /// SyncVar, so clients can lock the camera relative to it in RpcStartDarkness.
     /// </summary>
     [SyncVar] public Vector3 darknessTeleportPoint = Vector3.zero;
+    public Vector3 NetworkdarknessTeleportPoint { get => darknessTeleportPoint; set => darknessTeleportPoint = value; }
     Trigger darknessAnimationTrigger = new Trigger();
     Coroutine curDarknessCoroutine;
 

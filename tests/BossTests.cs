@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>U05 and the bosses: the boss arena on Tower1's mini-boss floor the start builds, from the boss's spawn to its death.</summary>
-public class BossTests : EngineTest
+public partial class BossTests : EngineTest
 {
     readonly PlayerAvatar avatar;
 
