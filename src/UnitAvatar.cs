@@ -1266,13 +1266,12 @@ public class UnitAvatar : CombatBehaviour
         OnSetPositionClientside?.Invoke(position, teleport);
     }
 
+    /// <summary>Puts the unit at position's ground point; a z above 0 lifts its body that high.</summary>
     public void SetPosition(Vector3 position, bool teleport)
     {
-        transform.position = position;
-        // A position's z above the ground is the height the body is set at.
+        transform.position = new Vector3(position.x, position.y);
         if (position.z > 0f && TopdownRigidbody)
         {
-            transform.position = (Vector2)position;
             TopdownRigidbody.YPosition = position.z;
         }
         if (teleport)
