@@ -9,7 +9,7 @@ using UnityEngine;
 /// breakable by element (isBreakableByElemental), only hits of its elementalType; it removes
 /// GetClampedDamage of its damage from hp (maxHp at Awake) and raises OnDamaged. At 0 the prop
 /// breaks: OnBreak runs on the server, and RpcBreak raises OnBreak_ClientSide on the clients. Its
-/// drawing (TopdownActor, when it has one) plays the states GetTransition gives from Start; a prop
+/// drawing (TopdownActor, when it has one) plays the states GetTransition gives from Start, unless it was given others before; a prop
 /// that is destroyed on break (destroyOnBreak) is taken off the server destroyTimer after breaking.
 /// </summary>
 public class BreakableProp : CombatBehaviour, IRandomID
@@ -23,6 +23,8 @@ public class BreakableProp : CombatBehaviour, IRandomID
     public EDamageElementalType elementalType;
     public bool destroyOnBreak;
     public Timer destroyTimer = new Timer(1f);
+    public bool showHPBarWhenDamaged = true;
+    public GameObject breakFxPrefab;
 
     public TopdownActorRenderingMetadata TopdownActor { get; private set; }
     protected Animator2D_Basic animator;
@@ -45,7 +47,8 @@ public class BreakableProp : CombatBehaviour, IRandomID
 
     protected virtual void Start()
     {
-        if (animator)
+        // A drawing given its states before it started (GolemTotem's Initialize) keeps them.
+        if (animator && !animator.IsReady)
         {
             animator.SetTransition(GetTransition());
         }
@@ -107,15 +110,42 @@ public class BreakableProp : CombatBehaviour, IRandomID
         OnDamaged?.Invoke(instance);
         if (hp <= 0f)
         {
-            isBroken = true;
-            OnBreak?.Invoke(this);
-            RpcBreak();
+            Break();
         }
         return EApplyDamageResult.Success;
     }
 
+    /// <summary>Breaks the prop at once on the server, whatever its HP and whether it can be broken.</summary>
+    public virtual void BreakForce()
+    {
+        if (!isServer || isBroken)
+        {
+            return;
+        }
+        hp = 0f;
+        Break();
+    }
+
+    private void Break()
+    {
+        isBroken = true;
+        OnBreak?.Invoke(this);
+        RpcBreak();
+    }
+
+    /// <summary>Hides the HP bar the prop shows when hit.</summary>
+    public void TurnOffHPBar()
+    {
+        showHPBarWhenDamaged = false;
+    }
+
     [ClientRpc]
     protected virtual void RpcBreak()
+    {
+        UserCode_RpcBreak();
+    }
+
+    protected virtual void UserCode_RpcBreak()
     {
         OnBreak_ClientSide?.Invoke();
     }

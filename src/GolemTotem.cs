@@ -36,32 +36,36 @@ public class GolemTotem : BreakableProp
             if (base.isServer)
             {
                 this.RpcCreateBreakFx();
-                if (this.bulletFireCounter < this.bulletFireCount && this.bulletFireDelayTimer.Update(Time.deltaTime))
-                {
-                    // The volleys are spread evenly. With 8 bullets they are 45° apart, and volley
-                    // 0 starts at 0°. Volley 1 is offset by half a step, so it starts at 22.5°. A
-                    // bulletCount of 0 makes the step infinite, but the loop then never runs.
-                    float num = 360f / (float)this.bulletCount;
-                    for (int i = 0; i < this.bulletCount; i++)
-                    {
-                        Vector3 vector = BratavexUtility.GetVector3FromAngle(num * (float)i + num * 0.5f * (float)this.bulletFireCounter);
-                        Bullet bullet = Bullet.Pool.Spawn(this.bulletPrefab, base.transform.position, false, EDamageFromType.DirectAttack, null, this.damage, 0, 0f, this.owner, this.owner.GetHostileFactionLayers(EDamageFromType.DirectAttack), this.fireHeight, base.transform.position, base.transform.position + vector, null, null, 0f, EDamageElementalType.Physical, true);
-                        // Without this, the bullets could hit the totem they spawn inside.
-                        bullet.ignored.Add(this);
-                    }
-                    this.bulletFireCounter++;
-                    // The counter is incremented before this check, so the damage below passes
-                    // ApplyDamage's bulletFireCounter >= bulletFireCount test.
-                    if (this.bulletFireCounter == this.bulletFireCount)
-                    {
-                        // A null origin can never match owner, so this 999 damage is not rejected
-                        // as the owner's own hit; the Fall type shows no damage number.
-                        DamageInstance damage = DamageInstance.GetDamage(null, null, base.transform.position, uint.MaxValue, 999f, EDamageType.Fall, EDamageFromType.DirectAttack, UnityEngine.Random.insideUnitCircle, GameData.StaggerLevel.Medium, 18f);
-                        this.ApplyDamage(damage);
-                    }
-                }
             }
             this.overlaySprite.ratio = (this.fireWaitingTimer.Check() ? 0f : this.fireWaitingTimer.Ratio);
+        }
+        // The volleys follow, one each bulletFireDelayTimer, until the last breaks the totem.
+        if (this.isFiringEnd && base.isServer)
+        {
+            if (this.bulletFireCounter < this.bulletFireCount && this.bulletFireDelayTimer.Update(Time.deltaTime))
+            {
+                // The volleys are spread evenly. With 8 bullets they are 45° apart, and volley
+                // 0 starts at 0°. Volley 1 is offset by half a step, so it starts at 22.5°. A
+                // bulletCount of 0 makes the step infinite, but the loop then never runs.
+                float num = 360f / (float)this.bulletCount;
+                for (int i = 0; i < this.bulletCount; i++)
+                {
+                    Vector3 vector = BratavexUtility.GetVector3FromAngle(num * (float)i + num * 0.5f * (float)this.bulletFireCounter);
+                    Bullet bullet = Bullet.Pool.Spawn(this.bulletPrefab, base.transform.position, false, EDamageFromType.DirectAttack, null, this.damage, 0, 0f, this.owner, this.owner.GetHostileFactionLayers(EDamageFromType.DirectAttack), this.fireHeight, base.transform.position, base.transform.position + vector, null, null, 0f, EDamageElementalType.Physical, true);
+                    // Without this, the bullets could hit the totem they spawn inside.
+                    bullet.ignored.Add(this);
+                }
+                this.bulletFireCounter++;
+                // The counter is incremented before this check, so the damage below passes
+                // ApplyDamage's bulletFireCounter >= bulletFireCount test.
+                if (this.bulletFireCounter == this.bulletFireCount)
+                {
+                    // A null origin can never match owner, so this 999 damage is not rejected
+                    // as the owner's own hit; the Fall type shows no damage number.
+                    DamageInstance damage = DamageInstance.GetDamage(null, null, base.transform.position, uint.MaxValue, 999f, EDamageType.Fall, EDamageFromType.DirectAttack, UnityEngine.Random.insideUnitCircle, GameData.StaggerLevel.Medium, 18f);
+                    this.ApplyDamage(damage);
+                }
+            }
         }
     }
 

@@ -22,6 +22,8 @@ public abstract class ProjectileBase : NetworkBehaviour
     [NonSerialized] public Vector2 startPosition, targetPosition;
     /// <summary>Units already hit, shared between projectiles that may hit each unit once.</summary>
     [NonSerialized] public List<CombatBehaviour> sharedTargets;
+    /// <summary>What this flight never hits (the prop it starts inside), emptied when it ends.</summary>
+    public readonly List<CombatBehaviour> ignored = new List<CombatBehaviour>();
     [NonSerialized] public EDamageElementalType elementalType;
 
     [NonSerialized] public float additionalDamage, additionalDamagePercent, additionalCriticalChancePercent, additionalCriticalDamageRate;
@@ -50,6 +52,7 @@ public abstract class ProjectileBase : NetworkBehaviour
     {
         IsSpawned = false;
         onAttack = null;
+        ignored.Clear();
     }
 
     public void Despawn()
@@ -89,7 +92,7 @@ public abstract class ProjectileBase : NetworkBehaviour
     /// </summary>
     private EApplyDamageResult Attack(CombatBehaviour target, Vector2 point)
     {
-        if (target == owner || hitTargets.Contains(target) || (sharedTargets != null && sharedTargets.Contains(target)))
+        if (target == owner || hitTargets.Contains(target) || ignored.Contains(target) || (sharedTargets != null && sharedTargets.Contains(target)))
         {
             return EApplyDamageResult.Fail;
         }

@@ -37,6 +37,15 @@ public class SpriteFx : Effect
         }
     }
 
+    /// <summary>Tints the effect's sprites.</summary>
+    public void SetColor(Color color)
+    {
+        foreach (SpriteRenderer renderer in GetComponentsInChildren<SpriteRenderer>(true))
+        {
+            renderer.color = color;
+        }
+    }
+
     /// <summary>Plays the effect again from its entry state.</summary>
     public void SetEntryState()
     {

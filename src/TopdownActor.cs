@@ -8,19 +8,6 @@ public class TopdownActor : TopdownActorRenderingMetadata
 {
     public Vector3 Position_Center => transform.position + new Vector3(0f, CenterYPos);
 
-    public void SetActiveShadow(bool value)
-    {
-        if (Shadow)
-        {
-            Shadow.gameObject.SetActive(value);
-        }
-    }
-
-    public void InactiveShadow()
-    {
-        SetActiveShadow(false);
-    }
-
     public void DestoryShadow()
     {
         if (Shadow)

@@ -26,4 +26,17 @@ public class TopdownActorRenderingMetadata : MonoBehaviour
     {
         topdownRigidbody = GetComponent<TopdownRigidbody>();
     }
+
+    public void SetActiveShadow(bool value)
+    {
+        if (Shadow)
+        {
+            Shadow.gameObject.SetActive(value);
+        }
+    }
+
+    public void InactiveShadow()
+    {
+        SetActiveShadow(false);
+    }
 }

@@ -20,7 +20,7 @@ public class UI_SpeechBubble : ObjectPoolable
     public Transform speaker;
 
     private string context = "";
-    private float height;
+    protected float height;
     private float time;
     private float shownLetters;
     private float timeAfterEOS;

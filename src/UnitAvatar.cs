@@ -48,6 +48,7 @@ public class UnitAvatar : CombatBehaviour
     public string followerDamageId;
     public Sprite miniFaceChipSprite;
     public GameObject moveFxPrefab;
+    public FMODUnity.StudioEventEmitter dieSoundEvent;
     public bool initializeTransitionOnStart = true;
     public bool hideCorpseAfterDead;
     public bool showHPBarWhenDamaged = true;

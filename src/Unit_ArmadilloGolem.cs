@@ -395,7 +395,7 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
                         // The steps are whole numbers, so the float sum hits 270 exactly.
                         for (float i = 90f; i <= 270f; i += 12f)
                         {
-                            var value = HorayUtility.GetVector2FromAngle(i);
+                            var value = BratavexUtility.GetVector2FromAngle(i);
                             var bullet = Bullet.Pool.Spawn(spreadBulletPrefab, spreadBulletFirePosition.position, false, EDamageFromType.DirectAttack, "BasicAttack", RequestStandardDamage() * 0.5f, 0, 0f, this, GetHostileFactionLayers(EDamageFromType.DirectAttack), 0.3f, transform.position, transform.position + new Vector3((float)value.x, (float)value.y) * 2f);
                         }
 

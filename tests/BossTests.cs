@@ -192,6 +192,66 @@ public class BossTests : EngineTest
     }
 
     [Fact]
+    public void TheArmadilloGolemWakesAttacksWithItsHandsLosesItsLivesAndBreaksDownIntoItsRewards()
+    {
+        Unit_ArmadilloGolem boss = (Unit_ArmadilloGolem)Arena("ArmadilloGolem_Boss").bossObject;
+        Assert.True(boss.IsDead);
+        Challenge();
+        Assert.False(boss.IsDead);
+        AssertAvatarHurt();
+
+        // A hit on a hand strikes the golem: emptied, its HP fills again for a life, and it says an error.
+        avatar.Revive(100);
+        Unit_ArmadilloGolem_Hand hand = NetworkServer.spawned.Values.Select(i => i.GetComponent<Unit_ArmadilloGolem_Hand>()).First(h => h);
+        Hit(hand, 99999);
+        Assert.Equal(boss.MaxHp, boss.hp);
+        Assert.Equal(1, boss.curLife);
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_SpeechBubble_NonPool>(), b => b.contextText.text == Loc._("BossSpeech_ArmadilloGolem_Error_0"));
+        Hit(boss, 99999);
+        Assert.Equal(0, boss.curLife);
+        Hit(boss, 99999);
+        Assert.True(boss.IsDead);
+        Assert.False(boss.isDestroy_DramaticDying);
+        EngineLoop.RunFrames(300, Frame);
+        Assert.True(boss.isDestroy_DramaticDying);
+        Assert.True(hand.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_ArmadilloGolem", 0));
+        AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void AGolemTotemLevelsUpWithTheGolemsPatternsThenFiresItsRingsAndBreaksItself()
+    {
+        Unit_ArmadilloGolem boss = (Unit_ArmadilloGolem)Arena("ArmadilloGolem_Boss").bossObject;
+        GolemTotem totem = Object.Instantiate(boss.totemPrefab, boss.transform.position + new Vector3(0, -6), Quaternion.identity);
+        NetworkServer.Spawn(totem.gameObject);
+        BreakableProp broken = null;
+        totem.Initialize(boss, 10, prop => broken = prop);
+        EngineLoop.RunFrames(2, Frame);
+        Vector2 at = totem.transform.position;
+        int Shots() => NetworkServer.spawned.Values.Select(i => i.GetComponent<Bullet>()).Count(b => b && b.owner == boss && b.startPosition == at);
+
+        totem.PatternCount();
+        EngineLoop.RunFrames(20, Frame);
+        Assert.Equal("IDLE_2", totem.TopdownActor.animator.CurrentStateName);
+        totem.PatternCount();
+        EngineLoop.RunFrames(20, Frame);
+        Assert.Equal("IDLE_3", totem.TopdownActor.animator.CurrentStateName);
+        Assert.Equal(0, Shots());
+
+        totem.PatternCount();
+        EngineLoop.RunFrames(30, Frame);
+        Assert.Equal(EApplyDamageResult.Fail_Absolute, totem.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", at, avatar.GetHostileFactionLayers(), 5, EDamageType.Normal, EDamageFromType.DirectAttack)));
+        Assert.Equal(0, Shots());
+        EngineLoop.RunFrames(40, Frame);
+        Assert.Equal(totem.bulletCount * totem.bulletFireCount, Shots());
+        Assert.Same(totem, broken);
+        EngineLoop.RunFrames(20, Frame);
+        Assert.True(totem == null);
+    }
+
+    [Fact]
     public void ThePantherRogueKingComesOutOfStealthFightsAndDiesTrulyAfterItsLastWords()
     {
         Unit_PantherRogueKing boss = (Unit_PantherRogueKing)Arena("Grassland_Boss3").bossObject;

@@ -17,3 +17,11 @@ namespace Febucci.UI.Core
     {
     }
 }
+
+namespace Febucci.UI.Examples
+{
+    /// <summary>A holder for the examples' namespace, which a game file names in a using directive.</summary>
+    public static class ExamplesNamespace
+    {
+    }
+}
