@@ -32,7 +32,6 @@ public class BattleTests : EngineTest
         return floor;
     }
 
-    static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
 
     static UnitAvatar[] Enemies() => CombatManager.Instance.AllCreatures.Where(u => u.faction == "Monster" && u.GetComponent<UnitAI_NewBasic>()).ToArray();
 
@@ -201,6 +200,8 @@ public class BattleTests : EngineTest
     [InlineData("CatAssassin", true)]
     [InlineData("BabaMerchantHard", true)]
     [InlineData("HugeSkeleton", true)]
+    [InlineData("GargoyleSoldier", true)]
+    [InlineData("GoatSkeleton", true)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
