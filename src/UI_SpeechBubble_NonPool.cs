@@ -1,19 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// A speech bubble made for one saying instead of taken from the pool: an instant one shows its
-/// whole text at once, it sits over its speaker's body (SetTopdownActor) and is destroyed when its
-/// time runs out.
+/// A speech bubble that a boss instantiates for itself instead of taking one from the pool, so it
+/// may speak over its running talk. It stands over its speaker at the height of the speaker's
+/// drawing (SetTopdownActor); with destroyOnEnd, it is destroyed once its time is up.
 /// </summary>
 public class UI_SpeechBubble_NonPool : UI_SpeechBubble
 {
-    public void Initialize(float height, string speakerName, string context, float time, bool isMonologue, bool isInstant)
+    private bool destroyOnEnd;
+
+    public void Initialize(float height, string speakerName, string context, float time, bool isMonologue, bool destroyOnEnd)
     {
         Initialize(height, speakerName, context, time, isMonologue);
-        if (isInstant)
-        {
-            Skip();
-        }
+        this.destroyOnEnd = destroyOnEnd;
     }
 
     public void SetSpeaker(Transform speaker)
@@ -21,15 +20,16 @@ public class UI_SpeechBubble_NonPool : UI_SpeechBubble
         this.speaker = speaker;
     }
 
-    /// <summary>The bubble rises over the speaker's body.</summary>
-    public void SetTopdownActor(TopdownActorRenderingMetadata actor)
+    public void SetTopdownActor(TopdownActor actor)
     {
-        height = actor.size.y;
+        if (actor)
+            height += actor.size.y;
     }
 
     public override void Despawn()
     {
-        OnDespawn();
-        Destroy(gameObject);
+        base.Despawn();
+        if (destroyOnEnd)
+            Destroy(gameObject);
     }
 }

@@ -8,8 +8,8 @@ using UnityEngine;
 /// glides to the point SetMove gives, following its stomp target while it does; StompUp raises it,
 /// ShowStompWarning fixes its spot and marks it, and StompDown slams it down with a blast where it
 /// lands. FireShockwave throws a ring of bullets from it; between LaserFire and LaserEnd it fires a
-/// laser across the arena toward the other side, once every laserIntervalTimer. A hit on a hand
-/// strikes the golem.
+/// laser across the arena toward the other side, once every laserIntervalTimer; a ring or a laser
+/// pattern hits each target once. A hit on a hand strikes the golem.
 /// </summary>
 public class Unit_ArmadilloGolem_Hand : UnitAvatar
 {
@@ -43,8 +43,6 @@ public class Unit_ArmadilloGolem_Hand : UnitAvatar
     private readonly List<CombatBehaviour> shockwaveHitTargets = new List<CombatBehaviour>();
     private readonly List<CombatBehaviour> laserHitTargets = new List<CombatBehaviour>();
 
-    public bool IsRaised => isRaised;
-
     protected override void Update()
     {
         base.Update();
@@ -74,7 +72,7 @@ public class Unit_ArmadilloGolem_Hand : UnitAvatar
     /// <summary>A hit on the hand is a hit on the golem, while the hand can be targeted.</summary>
     public override EApplyDamageResult ApplyDamage(DamageInstance instance)
     {
-        if (canBeTarget <= 0 || !parent)
+        if (canBeTarget <= 0)
         {
             return base.ApplyDamage(instance);
         }
