@@ -29,7 +29,7 @@ public class AskardTentacle : BreakableProp
         rangeDamage = range;
     }
 
-    public void BreakForce()
+    public override void BreakForce()
     {
         if (isServer && gameObject)
             NetworkServer.Destroy(gameObject);
