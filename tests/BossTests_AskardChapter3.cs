@@ -9,7 +9,10 @@ public partial class BossTests
     {
         Unit_Askard_Chapter3 boss = (Unit_Askard_Chapter3)Arena("Askard_Chapter3_Boss").bossObject;
         UnitAI_Askard_Chapter3 ai = (UnitAI_Askard_Chapter3)spawner.bossAI;
-        Challenge();
+        // Its two speeches make the intro longer than the others'.
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.True(ai.enabled);
         float laserDamage = 0f;
         avatar.OnDamagedServerside += damage => laserDamage += damage.id == "DarknessLaser" ? damage.damage : 0f;
 
@@ -30,7 +33,7 @@ public partial class BossTests
         }
         Assert.True(ai.IsDramaticDying);
         Assert.Equal(1, boss.hp);
-        EngineLoop.RunFrames(300, Frame);
+        EngineLoop.RunFrames(480, Frame);
         Assert.True(boss.isRuningDyingAnimation);
         Assert.Equal(Unit_Askard.EAction.None, boss.CurrentAction);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter3", 0));
