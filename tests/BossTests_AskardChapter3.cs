@@ -1,7 +1,8 @@
+using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>U24: Askard's third chapter on its boss floor the start builds.</summary>
+/// <summary>U24: Askard's third chapter on its boss floor the start builds, and its darkness lasers.</summary>
 public partial class BossTests
 {
     [Fact]
@@ -38,5 +39,22 @@ public partial class BossTests
         Assert.Equal(Unit_Askard.EAction.None, boss.CurrentAction);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter3", 0));
         AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void ADarknessLaserHurtsOnlyItsOwnersPlayerUnlessItIsForAllPlayers()
+    {
+        float hurt = 0f;
+        avatar.OnDamagedServerside += damage => hurt += damage.damage;
+        foreach (string laser in new[] { "Effects/AskardDarknessLaser", "Effects/AskardDarknessLaser_AllPlayer" })
+        {
+            AskardDarknessLaser instance = Object.Instantiate(Resources.Load<GameObject>(laser), avatar.transform.position + Vector3.down, Quaternion.identity).GetComponent<AskardDarknessLaser>();
+            instance.Initialize(null, 5f, 0f, 0.4f);
+            NetworkServer.Spawn(instance.gameObject);
+            EngineLoop.RunFrames(150, Frame);
+            Assert.True(instance == null);
+        }
+        // The owner's laser, spawned for no player, passes the avatar by; the all-player one strikes it five times as it fires.
+        Assert.Equal(25f, hurt);
     }
 }
