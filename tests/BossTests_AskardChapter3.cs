@@ -1,7 +1,8 @@
+using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>U24: Askard's third chapter on its boss floor the start builds.</summary>
+/// <summary>U24: Askard's third chapter on its boss floor the start builds, and its darkness lasers.</summary>
 public partial class BossTests
 {
     [Fact]
@@ -9,7 +10,10 @@ public partial class BossTests
     {
         Unit_Askard_Chapter3 boss = (Unit_Askard_Chapter3)Arena("Askard_Chapter3_Boss").bossObject;
         UnitAI_Askard_Chapter3 ai = (UnitAI_Askard_Chapter3)spawner.bossAI;
-        Challenge();
+        // Its two speeches make the intro longer than the others'.
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.True(ai.enabled);
         float laserDamage = 0f;
         avatar.OnDamagedServerside += damage => laserDamage += damage.id == "DarknessLaser" ? damage.damage : 0f;
 
@@ -30,10 +34,27 @@ public partial class BossTests
         }
         Assert.True(ai.IsDramaticDying);
         Assert.Equal(1, boss.hp);
-        EngineLoop.RunFrames(300, Frame);
+        EngineLoop.RunFrames(480, Frame);
         Assert.True(boss.isRuningDyingAnimation);
         Assert.Equal(Unit_Askard.EAction.None, boss.CurrentAction);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter3", 0));
         AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void ADarknessLaserHurtsOnlyItsOwnersPlayerUnlessItIsForAllPlayers()
+    {
+        float hurt = 0f;
+        avatar.OnDamagedServerside += damage => hurt += damage.damage;
+        foreach (string laser in new[] { "Effects/AskardDarknessLaser", "Effects/AskardDarknessLaser_AllPlayer" })
+        {
+            AskardDarknessLaser instance = Object.Instantiate(Resources.Load<GameObject>(laser), avatar.transform.position + Vector3.down, Quaternion.identity).GetComponent<AskardDarknessLaser>();
+            instance.Initialize(null, 5f, 0f, 0.4f);
+            NetworkServer.Spawn(instance.gameObject);
+            EngineLoop.RunFrames(150, Frame);
+            Assert.True(instance == null);
+        }
+        // The owner's laser, spawned for no player, passes the avatar by; the all-player one strikes it five times as it fires.
+        Assert.Equal(25f, hurt);
     }
 }
