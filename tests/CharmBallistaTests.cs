@@ -30,4 +30,15 @@ public partial class CharmTests
         Assert.Equal(180f - 4f - 10f, dummy.hp);
         Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
     }
+
+    [Fact]
+    public void AGuardMakesTheEnhancedBallistaFireAnExtraBolt()
+    {
+        Give("Charm_MiniBallista");
+        avatar.AddCustomStatUnsafe("ENHANCEDMINIBALLISTA", 1);
+        UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar).SetPosition(dummy.transform.position + new Vector3(-4f, 1f), true);
+        GuardTheDummysBlow();
+        EngineLoop.RunFrames(30, Frame);
+        Assert.Equal(196f, dummy.hp);
+    }
 }

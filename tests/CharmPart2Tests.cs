@@ -42,6 +42,15 @@ public partial class CharmTests
     {
         Give("Charm_VenomSporePouch");
         Give("Charm_GuardCounter");
+        GuardTheDummysBlow();
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(100f, avatar.hp);
+        Assert.Equal(200f - 26f - 20f, dummy.hp);
+    }
+
+    /// <summary>The avatar guards with the sword and shield beside the dummy as the dummy strikes it.</summary>
+    void GuardTheDummysBlow()
+    {
         avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
         avatar.SetPosition(dummy.transform.position + new Vector3(-1.2f, 0f), true);
         input.aimAction.Set((Vector2)dummy.transform.position);
@@ -49,9 +58,6 @@ public partial class CharmTests
         EngineLoop.RunFrames(3, Frame);
         avatar.ApplyDamage(DamageInstance.GetDamage(dummy, "Test", dummy.transform.position, dummy.GetHostileFactionLayers(), 10f,
             EDamageType.Normal, EDamageFromType.DirectAttack, new Vector2(-1f, 0f)));
-        EngineLoop.RunFrames(10, Frame);
-        Assert.Equal(100f, avatar.hp);
-        Assert.Equal(200f - 26f - 20f, dummy.hp);
     }
 
     [Fact]
