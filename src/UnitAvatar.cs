@@ -548,7 +548,9 @@ public class UnitAvatar : CombatBehaviour
             CancelCurrentAction();
             hitStuck = true;
             currentHitStuckLevel = instance.staggerLevel;
-            hitStuckTime = 0.2f + 0.1f * instance.staggerLevel;
+            // The hit feedback tells only a light hit (level 1) from a heavy one (above 1); higher
+            // levels beat more stagger resistance (up to 100), they do not hold the unit longer.
+            hitStuckTime = 0.2f + 0.1f * Mathf.Min(instance.staggerLevel, 2);
             OnStartHitFeedback(instance.staggerLevel);
         }
         if (instance.externalForcePower > 0f && TopdownRigidbody)

@@ -104,6 +104,24 @@ public class EnemyTests : EngineTest
     }
 
     [Fact]
+    public void BoneDemonsHeavyShotHoldsTheAvatarOnlyForAMoment()
+    {
+        UnitAvatar demon = Spawn("BoneDemon", new Vector3(4, 0));
+        int level = 0;
+        avatar.OnDamagedServerside += hit => level = hit.origin == demon ? hit.staggerLevel : level;
+        for (int i = 0; i < 900 && level == 0; i++)
+        {
+            EngineLoop.RunFrame(Frame);
+        }
+        demon.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", demon.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+
+        Assert.Equal(25, level);
+        Assert.True(avatar.hitStuck);
+        Run(0.5f);
+        Assert.False(avatar.hitStuck);
+    }
+
+    [Fact]
     public void DoctorHealsItsWoundedAllyButNotAVillagerBesideIt()
     {
         UnitAvatar ally = Spawn("Scarecrow", new Vector3(6, 0));
