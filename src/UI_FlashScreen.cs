@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The full-screen flash of the UI root: Flash shows color over the screen (its alpha the
 /// strength) and fades it out over time seconds, in game time (SCALED) or real time (UNSCALED).
-/// SetWaitTime holds it at full strength that long before it fades. CurrentColor is what covers the screen now; the object hides once the flash is gone.
+/// SetWaitTime holds it at full strength that long first. CurrentColor is what covers the screen
+/// now; the object hides once the flash is gone.
 /// </summary>
 public class UI_FlashScreen : MonoBehaviour
 {
