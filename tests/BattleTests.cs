@@ -200,8 +200,6 @@ public class BattleTests : EngineTest
     [InlineData("CatAssassin", true)]
     [InlineData("BabaMerchantHard", true)]
     [InlineData("HugeSkeleton", true)]
-    [InlineData("GargoyleSoldier", true)]
-    [InlineData("GoatSkeleton", true)]
     public void EnemyFindsWarnsAndStrikesAtTheAvatarAgainThenDiesAndStops(string kind, bool warns)
     {
         UnitAvatar unit = UnitDatabase.GetSpawnEntity(kind).Spawn(0, avatar.transform.position + new Vector3(4, 0), null);

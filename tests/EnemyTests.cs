@@ -92,6 +92,27 @@ public class EnemyTests : EngineTest
     }
 
     [Fact]
+    public void GargoyleSoldiersFlyingSmashRisesAndFallsOnTheAvatar()
+    {
+        Unit_GargoyleSoldier gargoyle = (Unit_GargoyleSoldier)Spawn("GargoyleSoldier", new Vector3(6, 0));
+        Run(0.3f);
+        gargoyle.FlyingSmash();
+        Assert.InRange(HitsStandingAt(gargoyle, avatar.transform.position, 3f), 1, 9);
+        Assert.Equal(0, gargoyle.flyPhase);
+        Assert.InRange(Vector2.Distance(gargoyle.transform.position, avatar.transform.position), 0f, 1f);
+    }
+
+    [Fact]
+    public void GoatSkeletonLeapsOntoTheAvatarAndStompsIt()
+    {
+        Unit_GoatSkeleton goat = (Unit_GoatSkeleton)Spawn("GoatSkeleton", new Vector3(6, 0));
+        Run(0.3f);
+        goat.JumpAttack(avatar.transform.position);
+        Assert.InRange(HitsStandingAt(goat, avatar.transform.position, 2f), 1, 9);
+        Assert.InRange(Vector2.Distance(goat.stompAttackPoint.position, avatar.transform.position), 0f, 1f);
+    }
+
+    [Fact]
     public void BabaMerchantsRotatingLaserHurtsTheAvatarThroughItsHitbox()
     {
         Unit_BabaMerchantHard baba = (Unit_BabaMerchantHard)Spawn("BabaMerchantHard", new Vector3(6, 0));
