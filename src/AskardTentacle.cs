@@ -35,6 +35,12 @@ public class AskardTentacle : BreakableProp
             NetworkServer.Destroy(gameObject);
     }
 
+    /// <summary>Its owner's own attacks (its strikes and shots among them) pass through it.</summary>
+    public override bool CheckCustomCondition(DamageInstance instance)
+    {
+        return !ownerAI || instance.origin != ownerAI.Avatar;
+    }
+
     protected override void Update()
     {
         base.Update();
