@@ -53,7 +53,7 @@ public partial class BossTests : EngineTest
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, arena.position) < 4);
     }
 
-    void Hit(UnitAvatar target, float damage)
+    void Hit(CombatBehaviour target, float damage)
     {
         target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack));
     }
@@ -349,5 +349,32 @@ public partial class BossTests : EngineTest
         Assert.True(barrier == null);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter1", 0));
         AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void AskardsLastingTentacleStrikesNearShootsFartherAndBreaksOnlyUnderThePlayersBlows()
+    {
+        Unit_Askard boss = (Unit_Askard)Arena("Askard_Chapter1_Boss").bossObject;
+        AskardTentacle tentacle = Object.Instantiate(boss.tentaclePrefab, avatar.transform.position + new Vector3(1, 0), Quaternion.identity);
+        NetworkServer.Spawn(tentacle.gameObject);
+        tentacle.ownerAI = spawner.bossAI;
+        tentacle.SetDamage(5, 3);
+        System.Collections.Generic.List<float> hits = new System.Collections.Generic.List<float>();
+        avatar.OnDamagedServerside += d => hits.Add(d.damage);
+        for (int i = 0; i < 5 && hits.Count == 0; i++)
+        {
+            Run(1f);
+        }
+        Assert.Equal(5f, hits[0]);
+        avatar.ReqSetPosition(tentacle.transform.position + new Vector3(-4, 0), true);
+        hits.Clear();
+        Run(3.5f);
+        Assert.Equal(new[] { 3f }, hits);
+        Assert.Equal(tentacle.maxHp, tentacle.hp);
+
+        Hit(tentacle, 999);
+        Assert.True(tentacle.IsBroken);
+        Run(2f);
+        Assert.True(tentacle == null);
     }
 }
