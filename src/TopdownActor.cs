@@ -17,19 +17,6 @@ public class TopdownActor : TopdownActorRenderingMetadata
         }
     }
 
-    public void SetActiveShadow(bool value)
-    {
-        if (Shadow)
-        {
-            Shadow.gameObject.SetActive(value);
-        }
-    }
-
-    public void InactiveShadow()
-    {
-        SetActiveShadow(false);
-    }
-
     public void DestoryShadow()
     {
         if (Shadow)

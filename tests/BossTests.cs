@@ -53,7 +53,7 @@ public partial class BossTests : EngineTest
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, arena.position) < 4);
     }
 
-    void Hit(UnitAvatar target, float damage)
+    void Hit(CombatBehaviour target, float damage)
     {
         target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack));
     }
@@ -189,6 +189,66 @@ public partial class BossTests : EngineTest
         Assert.True(boss.IsDead);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LizardDemon", 0));
         AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void TheArmadilloGolemWakesAttacksWithItsHandsLosesItsLivesAndBreaksDownIntoItsRewards()
+    {
+        Unit_ArmadilloGolem boss = (Unit_ArmadilloGolem)Arena("ArmadilloGolem_Boss").bossObject;
+        Assert.True(boss.IsDead);
+        Challenge();
+        Assert.False(boss.IsDead);
+        AssertAvatarHurt();
+
+        // A hit on a hand strikes the golem: emptied, its HP fills again for a life, and it says an error.
+        avatar.Revive(100);
+        Unit_ArmadilloGolem_Hand hand = NetworkServer.spawned.Values.Select(i => i.GetComponent<Unit_ArmadilloGolem_Hand>()).First(h => h);
+        Hit(hand, 99999);
+        Assert.Equal(boss.MaxHp, boss.hp);
+        Assert.Equal(1, boss.curLife);
+        EngineLoop.RunFrames(90, Frame);
+        Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_SpeechBubble_NonPool>(), b => b.contextText.text == Loc._("BossSpeech_ArmadilloGolem_Error_0"));
+        Hit(boss, 99999);
+        Assert.Equal(0, boss.curLife);
+        Hit(boss, 99999);
+        Assert.True(boss.IsDead);
+        Assert.False(boss.isDestroy_DramaticDying);
+        EngineLoop.RunFrames(300, Frame);
+        Assert.True(boss.isDestroy_DramaticDying);
+        Assert.True(hand.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_ArmadilloGolem", 0));
+        AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void AGolemTotemLevelsUpWithTheGolemsPatternsThenFiresItsRingsAndBreaksItself()
+    {
+        Unit_ArmadilloGolem boss = (Unit_ArmadilloGolem)Arena("ArmadilloGolem_Boss").bossObject;
+        GolemTotem totem = Object.Instantiate(boss.totemPrefab, boss.transform.position + new Vector3(0, -6), Quaternion.identity);
+        NetworkServer.Spawn(totem.gameObject);
+        BreakableProp broken = null;
+        totem.Initialize(boss, 10, prop => broken = prop);
+        EngineLoop.RunFrames(2, Frame);
+        Vector2 at = totem.transform.position;
+        int Shots() => NetworkServer.spawned.Values.Select(i => i.GetComponent<Bullet>()).Count(b => b && b.owner == boss && b.startPosition == at);
+
+        totem.PatternCount();
+        EngineLoop.RunFrames(20, Frame);
+        Assert.Equal("IDLE_2", totem.TopdownActor.animator.CurrentStateName);
+        totem.PatternCount();
+        EngineLoop.RunFrames(20, Frame);
+        Assert.Equal("IDLE_3", totem.TopdownActor.animator.CurrentStateName);
+        Assert.Equal(0, Shots());
+
+        totem.PatternCount();
+        EngineLoop.RunFrames(30, Frame);
+        Assert.Equal(EApplyDamageResult.Fail_Absolute, totem.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", at, avatar.GetHostileFactionLayers(), 5, EDamageType.Normal, EDamageFromType.DirectAttack)));
+        Assert.Equal(0, Shots());
+        EngineLoop.RunFrames(40, Frame);
+        Assert.Equal(totem.bulletCount * totem.bulletFireCount, Shots());
+        Assert.Same(totem, broken);
+        EngineLoop.RunFrames(20, Frame);
+        Assert.True(totem == null);
     }
 
     [Fact]
@@ -349,5 +409,32 @@ public partial class BossTests : EngineTest
         Assert.True(barrier == null);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter1", 0));
         AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void AskardsLastingTentacleStrikesNearShootsFartherAndBreaksOnlyUnderThePlayersBlows()
+    {
+        Unit_Askard boss = (Unit_Askard)Arena("Askard_Chapter1_Boss").bossObject;
+        AskardTentacle tentacle = Object.Instantiate(boss.tentaclePrefab, avatar.transform.position + new Vector3(1, 0), Quaternion.identity);
+        NetworkServer.Spawn(tentacle.gameObject);
+        tentacle.ownerAI = spawner.bossAI;
+        tentacle.SetDamage(5, 3);
+        System.Collections.Generic.List<float> hits = new System.Collections.Generic.List<float>();
+        avatar.OnDamagedServerside += d => hits.Add(d.damage);
+        for (int i = 0; i < 5 && hits.Count == 0; i++)
+        {
+            Run(1f);
+        }
+        Assert.Equal(5f, hits[0]);
+        avatar.ReqSetPosition(tentacle.transform.position + new Vector3(-4, 0), true);
+        hits.Clear();
+        Run(3.5f);
+        Assert.Equal(new[] { 3f }, hits);
+        Assert.Equal(tentacle.maxHp, tentacle.hp);
+
+        Hit(tentacle, 999);
+        Assert.True(tentacle.IsBroken);
+        Run(2f);
+        Assert.True(tentacle == null);
     }
 }
