@@ -28,6 +28,7 @@ public class AskardTentacle_Glitch : BreakableProp
     private bool isActivate;
     [SyncVar]
     public bool isHide;
+    public bool NetworkisHide { get => isHide; set => isHide = value; }
     [Header("Bullet")]
     public GameObject bulletPrefab;
     public Timer AttackDelayTimer = new Timer(0.5f, false, false);
@@ -36,6 +37,7 @@ public class AskardTentacle_Glitch : BreakableProp
     private float warningSize;
     [SyncVar]
     public bool bulletState;
+    public bool NetworkbulletState { get => bulletState; set => bulletState = value; }
     public Timer bulletStateTimer = new Timer(0.5f);
     public Timer targetingFireTimer = new Timer(3f, false, false);
     public float bulletRange_x = 11.5f;

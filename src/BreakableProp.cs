@@ -26,11 +26,16 @@ public class BreakableProp : CombatBehaviour, IRandomID
 
     public TopdownActorRenderingMetadata TopdownActor { get; private set; }
     protected Animator2D_Basic animator;
+    /// <summary>The bar over the prop showing its HP, shown from TurnOnHPBar to TurnOffHPBar.</summary>
+    public GameObject hpBar;
+    /// <summary>The push on the prop this frame, which a subclass may clear before Update.</summary>
+    protected Vector3 externalForce;
 
     public int RandomID { get; private set; }
 
     public bool IsBroken => isBroken;
     public float HPRatio => maxHp > 0f ? hp / maxHp : 0f;
+    public float CenterYPos => TopdownActor ? TopdownActor.CenterYPos : 0f;
 
     public event Action<BreakableProp> OnBreak;
     public event Action OnBreak_ClientSide;
@@ -107,11 +112,45 @@ public class BreakableProp : CombatBehaviour, IRandomID
         OnDamaged?.Invoke(instance);
         if (hp <= 0f)
         {
-            isBroken = true;
-            OnBreak?.Invoke(this);
-            RpcBreak();
+            Break();
         }
         return EApplyDamageResult.Success;
+    }
+
+    /// <summary>Breaks the prop at once, whatever its HP (server only).</summary>
+    public virtual void BreakForce()
+    {
+        if (isServer && !isBroken)
+        {
+            hp = 0f;
+            Break();
+        }
+    }
+
+    void Break()
+    {
+        isBroken = true;
+        OnBreak?.Invoke(this);
+        RpcBreak();
+    }
+
+    public void TurnOnHPBar()
+    {
+        RpcSetHPBar(true);
+    }
+
+    public void TurnOffHPBar()
+    {
+        RpcSetHPBar(false);
+    }
+
+    [ClientRpc]
+    void RpcSetHPBar(bool value)
+    {
+        if (hpBar)
+        {
+            hpBar.SetActive(value);
+        }
     }
 
     [ClientRpc]

@@ -65,6 +65,12 @@ public class Bullet : ProjectileBase
         }
     }
 
+    /// <summary>Makes owner the one the bullet's hits count for.</summary>
+    public void SetOwner(CombatBehaviour owner)
+    {
+        this.owner = owner;
+    }
+
     /// <summary>
     /// Once the bullet has flown delay seconds it turns to target, else to the nearest living unit
     /// its hits may land on; with noChase it turns once and flies on straight, else it keeps

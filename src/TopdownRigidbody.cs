@@ -37,6 +37,8 @@ public class TopdownRigidbody : MonoBehaviour
     public bool canMoveThroughTileLayer;
     public EHiddenType hiddenType;
     public CollisionInfo collisions;
+    /// <summary>Where the server holds this (player's) body inside a box; null on other bodies.</summary>
+    public PreventPositionServer preventPositionServer;
 
     public readonly bool[] isPreventPosition = new bool[PreventAreaCount];
     public readonly Vector2[] preventAreaBottomLeft = new Vector2[PreventAreaCount];

@@ -12,6 +12,7 @@ public class UI_FlashScreen : MonoBehaviour
     Color flashColor;
     float duration;
     float elapsed;
+    float waitTime;
     EFlashScreenTImeType timeType;
 
     public void Flash(Color color, float time, EFlashScreenTImeType timeType = EFlashScreenTImeType.SCALED)
@@ -19,15 +20,22 @@ public class UI_FlashScreen : MonoBehaviour
         flashColor = color;
         duration = time;
         elapsed = 0f;
+        waitTime = 0f;
         this.timeType = timeType;
         CurrentColor = color;
         gameObject.SetActive(true);
     }
 
+    /// <summary>Holds the current flash at full strength for time seconds before it fades.</summary>
+    public void SetWaitTime(float time)
+    {
+        waitTime = time;
+    }
+
     void Update()
     {
         elapsed += timeType == EFlashScreenTImeType.UNSCALED ? Time.unscaledDeltaTime : Time.deltaTime;
-        float remaining = duration > 0f ? 1f - Mathf.Clamp01(elapsed / duration) : 0f;
+        float remaining = duration > 0f ? 1f - Mathf.Clamp01((elapsed - waitTime) / duration) : 0f;
         CurrentColor = new Color(flashColor.r, flashColor.g, flashColor.b, flashColor.a * remaining);
         if (remaining <= 0f)
         {

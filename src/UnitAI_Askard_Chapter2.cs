@@ -166,7 +166,7 @@ public class UnitAI_Askard_Chapter2 : UnitAI_BossBasic
         // fired.
         bloodyRainPatternTimer.AddTimer(Time.deltaTime);
 
-        if (askard.IsMoving || askard.CurrentAction != UnitAction_Askard.Null_Idle)
+        if (askard.IsMoving || askard.CurrentAction != Unit_Askard.EAction.None)
             return;
 
         // In hard mode time runs 1.25x faster, so the 2 s delay passes in 1.6 s.
@@ -391,7 +391,7 @@ public class UnitAI_Askard_Chapter2 : UnitAI_BossBasic
             // This balances the decrement in ChangePhase2Coroutine.
             Avatar.NetworkcanBeTarget += 1;
             isOnPhaseChangeDontFall = true;
-            askard.StartDarkness(CurrentTarget.transform, canFall: true);
+            askard.StartDarkness(CurrentTarget.transform, phaseStartMode: true);
             
             patternCounter = 0;
             patterns.Clear();
@@ -485,7 +485,7 @@ public class UnitAI_Askard_Chapter2 : UnitAI_BossBasic
         RpcObserverSetMove(true);
         Avatar.NetworkcanBeTarget += 1;
         isOnPhaseChangeDontFall = true;
-        askard.StartDarkness(CurrentTarget.transform, canFall: true);
+        askard.StartDarkness(CurrentTarget.transform, phaseStartMode: true);
 
         // Clearing the bag and resetting the counter makes the next bag be built with phase ≥ 1
         // glitch rules. Darkness next comes after 7 picks.

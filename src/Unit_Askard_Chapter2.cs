@@ -16,6 +16,7 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
 {
     [SyncVar]
     public bool isBattlePhase;
+    public bool NetworkisBattlePhase { get => isBattlePhase; set => isBattlePhase = value; }
 
     [SyncVar]
     public int currentPhase;
@@ -27,6 +28,7 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
 
     [SyncVar]
     public Vector3 centerPoint = Vector3.zero;
+    public Vector3 NetworkcenterPoint { get => centerPoint; set => centerPoint = value; }
 
     private Trigger battleStartTrigger = new();
     private Trigger attackReadyTrigger = new();
@@ -247,6 +249,7 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
     private bool darknessPlayerPrevent;
     [SyncVar]
     public Vector3 darknessTeleportPoint = Vector3.zero;
+    public Vector3 NetworkdarknessTeleportPoint { get => darknessTeleportPoint; set => darknessTeleportPoint = value; }
 
     private Coroutine curDarknessCoroutine;
 
@@ -3505,7 +3508,7 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
         }
 
         impactFireData.CreateAttack(EDamageFromType.DirectAttack, 0f, null, false, this, transform.position, targetPos,
-            0f, null, null, 1f, null, false, 0f, 1f, 0, null);
+            0f, null, null, 1f, null, false, 0f, 1f, 0);
     }
 
     [ClientRpc]

@@ -168,6 +168,63 @@ public class BossTests : EngineTest
     }
 
     [Fact]
+    public void AskardInItsGlitchPhaseChangesPhaseOnceThenGlitchesAndFallsAfterItsLastWords()
+    {
+        Unit_Askard_Chapter2 boss = (Unit_Askard_Chapter2)Arena("Askard_Chapter2_Boss").bossObject;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 20 && !boss.isBattlePhase; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(spawner.bossAI.enabled);
+        Assert.Equal(1, SaveManager.Current.GetInt("Askard_Chapter2_met_Count", 0));
+        AssertAvatarHurt();
+
+        // Its one life: the first blow that empties its HP (out of its flights, where it takes none)
+        // heals it back and raises the phase.
+        avatar.Revive(100);
+        for (int i = 0; i < 40 && !spawner.bossAI.IsLifeDecreased; i++)
+        {
+            Hit(boss, 99999);
+            EngineLoop.RunFrames(15, Frame);
+        }
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.Equal(1, boss.currentPhase);
+        Assert.Equal(boss.MaxHp, boss.hp);
+        UI_AskardBossHPBar bar = Assert.IsType<UI_AskardBossHPBar>(HpBar());
+        Assert.True(bar.phaseBarImages[1].gameObject.activeSelf);
+
+        // In the new phase its patterns glitch: echoes of it, or the glitch tentacle lobbing shells.
+        bool Glitched() => NetworkServer.spawned.Values.Any(i => i.GetComponent<AskardTentacle_Glitch>() || i.GetComponent<AskardGlitchObject_Tentacle>()
+            || i.GetComponent<AskardGlitchObject_Laser>() || i.GetComponent<AskardGlitchObject_Stomp>());
+        for (int i = 0; i < 120 && !Glitched(); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
+        Assert.True(Glitched());
+        avatar.Revive(100);
+        AssertAvatarHurt();
+
+        // Out of its darkness it takes the last blow and speaks its last words.
+        avatar.Revive(100);
+        for (int i = 0; i < 40 && !spawner.bossAI.IsDramaticDying; i++)
+        {
+            Hit(boss, 99999);
+            EngineLoop.RunFrames(15, Frame);
+        }
+        Assert.True(spawner.bossAI.IsDramaticDying);
+        EngineLoop.RunFrames(300, Frame);
+        Assert.True(spawner.bossAI.IsSpeaking());
+        Assert.Equal(0, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter2", 0));
+        // Its dramatic death ends with it spent, not killed: the way opens and the rewards come out.
+        EngineLoop.RunFrames(600, Frame);
+        Assert.False(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter2", 0));
+        AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
     public void TheLizardDemonAppearsFightsAndShattersIntoItsRewards()
     {
         Unit_LizardDemon boss = (Unit_LizardDemon)Arena("LizardDemon_Boss").bossObject;
