@@ -76,12 +76,6 @@ public class Bullet : ProjectileBase
         }
     }
 
-    /// <summary>Makes owner the one the bullet's hits count for.</summary>
-    public void SetOwner(CombatBehaviour owner)
-    {
-        this.owner = owner;
-    }
-
     /// <summary>
     /// Once the bullet has flown delay seconds it turns to target, else to the nearest living unit
     /// its hits may land on; with noChase it turns once and flies on straight, else it keeps
@@ -94,6 +88,11 @@ public class Bullet : ProjectileBase
         seekTurned = false;
         seekTarget = target;
         seekDelay = delay;
+    }
+
+    public void SetOwner(CombatBehaviour owner)
+    {
+        this.owner = owner;
     }
 
     private void Seek()

@@ -37,7 +37,7 @@ public class TopdownRigidbody : MonoBehaviour
     public bool canMoveThroughTileLayer;
     public EHiddenType hiddenType;
     public CollisionInfo collisions;
-    /// <summary>Where the server holds this (player's) body inside a box; null on other bodies.</summary>
+    /// <summary>The server's hold on this body, on a player's.</summary>
     public PreventPositionServer preventPositionServer;
 
     public readonly bool[] isPreventPosition = new bool[PreventAreaCount];

@@ -1,9 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The warning of Askard's sweeping laser: an arc of angle degrees from its position, turned by
-/// the object's rotation, that fills clockwise or not at speed degrees a second and despawns once
-/// full.
+/// The warning of Askard's laser sweep: an arc of angle degrees, turned by the object's rotation,
+/// that fills clockwise or counter-clockwise at speed degrees a second and despawns once full.
 /// </summary>
 public class UI_AOEWarning_AskardLaser : UI_AOEWarning
 {
@@ -15,7 +14,7 @@ public class UI_AOEWarning_AskardLaser : UI_AOEWarning
     {
         this.angle = angle;
         this.speed = speed;
-        time = speed > 0f ? angle / speed : 0f;
+        time = angle / speed;
         elapsed = 0f;
     }
 
