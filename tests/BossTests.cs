@@ -225,6 +225,34 @@ public partial class BossTests : EngineTest
     }
 
     [Fact]
+    public void AskardsGlitchTentacleLobsItsShellsTakesNoHitWhileHiddenAndSinksOnceBroken()
+    {
+        Unit_Askard_Chapter2 boss = (Unit_Askard_Chapter2)Arena("Askard_Chapter2_Boss").bossObject;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 40 && (!boss.isBattlePhase || boss.CurrentAction != Unit_Askard.EAction.None || boss.IsMoving); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
+        spawner.bossAI.enabled = false;
+        boss.StartTentacle_Glitch(avatar.transform, spawner.transform.position);
+        EngineLoop.RunFrames(180, Frame);
+        AskardTentacle_Glitch tentacle = NetworkServer.spawned.Values.Select(i => i.GetComponent<AskardTentacle_Glitch>()).Single(t => t);
+        Assert.True(boss.HasGlitchTentacle);
+        avatar.Revive(100);
+        AssertAvatarHurt();
+
+        DamageInstance Blow(float damage) => DamageInstance.GetDamage(avatar, "Test", tentacle.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack);
+        tentacle.Hide();
+        Assert.Equal(EApplyDamageResult.Fail_Absolute, tentacle.ApplyDamage(Blow(tentacle.maxHp)));
+        tentacle.Show();
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Equal(EApplyDamageResult.Success, tentacle.ApplyDamage(Blow(tentacle.maxHp)));
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(tentacle == null);
+        Assert.False(boss.HasGlitchTentacle);
+    }
+
+    [Fact]
     public void TheLizardDemonAppearsFightsAndShattersIntoItsRewards()
     {
         Unit_LizardDemon boss = (Unit_LizardDemon)Arena("LizardDemon_Boss").bossObject;
