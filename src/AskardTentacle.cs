@@ -29,10 +29,16 @@ public class AskardTentacle : BreakableProp
         rangeDamage = range;
     }
 
-    public void BreakForce()
+    public override void BreakForce()
     {
         if (isServer && gameObject)
             NetworkServer.Destroy(gameObject);
+    }
+
+    /// <summary>Its owner's own attacks (its strikes and shots among them) pass through it.</summary>
+    public override bool CheckCustomCondition(DamageInstance instance)
+    {
+        return !ownerAI || instance.origin != ownerAI.Avatar;
     }
 
     protected override void Update()

@@ -9,7 +9,7 @@ using UnityEngine;
 /// breakable by element (isBreakableByElemental), only hits of its elementalType; it removes
 /// GetClampedDamage of its damage from hp (maxHp at Awake) and raises OnDamaged. At 0 the prop
 /// breaks: OnBreak runs on the server, and RpcBreak raises OnBreak_ClientSide on the clients. Its
-/// drawing (TopdownActor, when it has one) plays the states GetTransition gives from Start; a prop
+/// drawing (TopdownActor, when it has one) plays the states GetTransition gives from Start, unless it was given others before; a prop
 /// that is destroyed on break (destroyOnBreak) is taken off the server destroyTimer after breaking.
 /// </summary>
 public class BreakableProp : CombatBehaviour, IRandomID
@@ -23,11 +23,11 @@ public class BreakableProp : CombatBehaviour, IRandomID
     public EDamageElementalType elementalType;
     public bool destroyOnBreak;
     public Timer destroyTimer = new Timer(1f);
+    public bool showHPBarWhenDamaged = true;
+    public GameObject breakFxPrefab;
 
     public TopdownActorRenderingMetadata TopdownActor { get; private set; }
     protected Animator2D_Basic animator;
-    /// <summary>The bar over the prop showing its HP, shown from TurnOnHPBar to TurnOffHPBar.</summary>
-    public GameObject hpBar;
     /// <summary>The push on the prop this frame, which a subclass may clear before Update.</summary>
     protected Vector3 externalForce;
 
@@ -50,7 +50,8 @@ public class BreakableProp : CombatBehaviour, IRandomID
 
     protected virtual void Start()
     {
-        if (animator)
+        // A drawing given its states before it started (GolemTotem's Initialize) keeps them.
+        if (animator && !animator.IsReady)
         {
             animator.SetTransition(GetTransition());
         }
@@ -117,44 +118,43 @@ public class BreakableProp : CombatBehaviour, IRandomID
         return EApplyDamageResult.Success;
     }
 
-    /// <summary>Breaks the prop at once, whatever its HP (server only).</summary>
+    /// <summary>Breaks the prop at once on the server, whatever its HP and whether it can be broken.</summary>
     public virtual void BreakForce()
     {
-        if (isServer && !isBroken)
+        if (!isServer || isBroken)
         {
-            hp = 0f;
-            Break();
+            return;
         }
+        hp = 0f;
+        Break();
     }
 
-    void Break()
+    private void Break()
     {
         isBroken = true;
         OnBreak?.Invoke(this);
         RpcBreak();
     }
 
+    /// <summary>Shows the HP bar again when the prop is hit.</summary>
     public void TurnOnHPBar()
     {
-        RpcSetHPBar(true);
+        showHPBarWhenDamaged = true;
     }
 
+    /// <summary>Hides the HP bar the prop shows when hit.</summary>
     public void TurnOffHPBar()
     {
-        RpcSetHPBar(false);
-    }
-
-    [ClientRpc]
-    void RpcSetHPBar(bool value)
-    {
-        if (hpBar)
-        {
-            hpBar.SetActive(value);
-        }
+        showHPBarWhenDamaged = false;
     }
 
     [ClientRpc]
     protected virtual void RpcBreak()
+    {
+        UserCode_RpcBreak();
+    }
+
+    protected virtual void UserCode_RpcBreak()
     {
         OnBreak_ClientSide?.Invoke();
     }
