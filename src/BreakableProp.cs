@@ -28,11 +28,14 @@ public class BreakableProp : CombatBehaviour, IRandomID
 
     public TopdownActorRenderingMetadata TopdownActor { get; private set; }
     protected Animator2D_Basic animator;
+    /// <summary>The push on the prop this frame, which a subclass may clear before Update.</summary>
+    protected Vector3 externalForce;
 
     public int RandomID { get; private set; }
 
     public bool IsBroken => isBroken;
     public float HPRatio => maxHp > 0f ? hp / maxHp : 0f;
+    public float CenterYPos => TopdownActor ? TopdownActor.CenterYPos : 0f;
 
     public event Action<BreakableProp> OnBreak;
     public event Action OnBreak_ClientSide;
@@ -131,6 +134,12 @@ public class BreakableProp : CombatBehaviour, IRandomID
         isBroken = true;
         OnBreak?.Invoke(this);
         RpcBreak();
+    }
+
+    /// <summary>Shows the HP bar again when the prop is hit.</summary>
+    public void TurnOnHPBar()
+    {
+        showHPBarWhenDamaged = true;
     }
 
     /// <summary>Hides the HP bar the prop shows when hit.</summary>

@@ -53,7 +53,7 @@ public partial class BossTests : EngineTest
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, arena.position) < 4);
     }
 
-    void Hit(UnitAvatar target, float damage)
+    void Hit(CombatBehaviour target, float damage)
     {
         target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack));
     }
@@ -165,6 +165,91 @@ public partial class BossTests : EngineTest
         EngineLoop.RunFrames(120, Frame);
         Assert.True(boss.IsDead);
         AssertRewardBeside(seed.transform);
+    }
+
+    [Fact]
+    public void AskardInItsGlitchPhaseChangesPhaseOnceThenGlitchesAndFallsAfterItsLastWords()
+    {
+        Unit_Askard_Chapter2 boss = (Unit_Askard_Chapter2)Arena("Askard_Chapter2_Boss").bossObject;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 20 && !boss.isBattlePhase; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.True(spawner.bossAI.enabled);
+        Assert.Equal(1, SaveManager.Current.GetInt("Askard_Chapter2_met_Count", 0));
+        AssertAvatarHurt();
+
+        // Its one life: the first blow that empties its HP (out of its flights, where it takes none)
+        // heals it back and raises the phase.
+        avatar.Revive(100);
+        for (int i = 0; i < 40 && !spawner.bossAI.IsLifeDecreased; i++)
+        {
+            Hit(boss, 99999);
+            EngineLoop.RunFrames(15, Frame);
+        }
+        Assert.False(boss.IsDead);
+        EngineLoop.RunFrames(600, Frame);
+        Assert.Equal(1, boss.currentPhase);
+        Assert.Equal(boss.MaxHp, boss.hp);
+        UI_AskardBossHPBar bar = Assert.IsType<UI_AskardBossHPBar>(HpBar());
+        Assert.True(bar.phaseBarImages[1].gameObject.activeSelf);
+
+        // In the new phase its patterns glitch: echoes of it, or the glitch tentacle lobbing shells.
+        bool Glitched() => NetworkServer.spawned.Values.Any(i => i.GetComponent<AskardTentacle_Glitch>() || i.GetComponent<AskardGlitchObject_Tentacle>()
+            || i.GetComponent<AskardGlitchObject_Laser>() || i.GetComponent<AskardGlitchObject_Stomp>());
+        for (int i = 0; i < 120 && !Glitched(); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
+        Assert.True(Glitched());
+        avatar.Revive(100);
+        AssertAvatarHurt();
+
+        // Out of its darkness it takes the last blow and speaks its last words.
+        avatar.Revive(100);
+        for (int i = 0; i < 40 && !spawner.bossAI.IsDramaticDying; i++)
+        {
+            Hit(boss, 99999);
+            EngineLoop.RunFrames(15, Frame);
+        }
+        Assert.True(spawner.bossAI.IsDramaticDying);
+        EngineLoop.RunFrames(300, Frame);
+        Assert.True(spawner.bossAI.IsSpeaking());
+        Assert.Equal(0, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter2", 0));
+        // Its dramatic death ends with it spent, not killed: the way opens and the rewards come out.
+        EngineLoop.RunFrames(600, Frame);
+        Assert.False(boss.IsDead);
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter2", 0));
+        AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void AskardsGlitchTentacleLobsItsShellsTakesNoHitWhileHiddenAndSinksOnceBroken()
+    {
+        Unit_Askard_Chapter2 boss = (Unit_Askard_Chapter2)Arena("Askard_Chapter2_Boss").bossObject;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 40 && (!boss.isBattlePhase || boss.CurrentAction != Unit_Askard.EAction.None || boss.IsMoving); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
+        spawner.bossAI.enabled = false;
+        boss.StartTentacle_Glitch(avatar.transform, spawner.transform.position);
+        EngineLoop.RunFrames(180, Frame);
+        AskardTentacle_Glitch tentacle = NetworkServer.spawned.Values.Select(i => i.GetComponent<AskardTentacle_Glitch>()).Single(t => t);
+        Assert.True(boss.HasGlitchTentacle);
+        avatar.Revive(100);
+        AssertAvatarHurt();
+
+        DamageInstance Blow(float damage) => DamageInstance.GetDamage(avatar, "Test", tentacle.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack);
+        tentacle.Hide();
+        Assert.Equal(EApplyDamageResult.Fail_Absolute, tentacle.ApplyDamage(Blow(tentacle.maxHp)));
+        tentacle.Show();
+        EngineLoop.RunFrames(60, Frame);
+        Assert.Equal(EApplyDamageResult.Success, tentacle.ApplyDamage(Blow(tentacle.maxHp)));
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(tentacle == null);
+        Assert.False(boss.HasGlitchTentacle);
     }
 
     [Fact]
@@ -409,5 +494,32 @@ public partial class BossTests : EngineTest
         Assert.True(barrier == null);
         Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter1", 0));
         AssertRewardBeside(spawner.transform);
+    }
+
+    [Fact]
+    public void AskardsLastingTentacleStrikesNearShootsFartherAndBreaksOnlyUnderThePlayersBlows()
+    {
+        Unit_Askard boss = (Unit_Askard)Arena("Askard_Chapter1_Boss").bossObject;
+        AskardTentacle tentacle = Object.Instantiate(boss.tentaclePrefab, avatar.transform.position + new Vector3(1, 0), Quaternion.identity);
+        NetworkServer.Spawn(tentacle.gameObject);
+        tentacle.ownerAI = spawner.bossAI;
+        tentacle.SetDamage(5, 3);
+        System.Collections.Generic.List<float> hits = new System.Collections.Generic.List<float>();
+        avatar.OnDamagedServerside += d => hits.Add(d.damage);
+        for (int i = 0; i < 5 && hits.Count == 0; i++)
+        {
+            Run(1f);
+        }
+        Assert.Equal(5f, hits[0]);
+        avatar.ReqSetPosition(tentacle.transform.position + new Vector3(-4, 0), true);
+        hits.Clear();
+        Run(3.5f);
+        Assert.Equal(new[] { 3f }, hits);
+        Assert.Equal(tentacle.maxHp, tentacle.hp);
+
+        Hit(tentacle, 999);
+        Assert.True(tentacle.IsBroken);
+        Run(2f);
+        Assert.True(tentacle == null);
     }
 }
