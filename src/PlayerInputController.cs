@@ -56,6 +56,7 @@ public class PlayerInputController : MonoBehaviour
         interactAction.started += _ =>
         {
             if (SImpleConversationProp.CurrentConversationProp) SImpleConversationProp.CurrentConversationProp.SkipCurrentSpeechBubble();
+            else if (UIManager.Instance.GetElement<UI_BossPanel>() is UI_BossPanel boss && boss.IsOpened && boss.skipGuide && boss.skipGuide.activeSelf) DungeonManager.Instance.SkipVote(NetworkPlayer.Self);
             else if (Avatar && Highlighted) Highlighted.Interactive(Avatar.gameObject);
         };
         pauseAction.started += _ => TogglePanel(UIManager.Instance.GetElement<UI_PausePanel>(), UIManager.Instance.AllowPausePanelOpening);

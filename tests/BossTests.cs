@@ -443,7 +443,8 @@ public partial class BossTests : EngineTest
         EngineLoop.RunFrames(60, Frame);
         Assert.False(seed.bossAI.enabled);
 
-        DungeonManager.Instance.SkipVote(avatar.spawner);
+        // The one player presses interact under the skip guide: its vote is every player's.
+        PressInteract();
         EngineLoop.RunFrames(2, Frame);
         Assert.True(seed.bossAI.enabled);
         Assert.False(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
