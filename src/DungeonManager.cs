@@ -47,6 +47,7 @@ public partial class DungeonManager : NetworkBehaviour
     [Header("Dungeon")]
     [SyncVar(hook = nameof(HandleRaceIdChanged))] 
     public int raceId = -1;
+    public int NetworkraceId { get => raceId; set { int old = raceId; raceId = value; if (old != value) HandleRaceIdChanged(old, value); } }
     private RaceEntity _race;
     public RaceEntity Race { get { if (!_race) { _race = RaceDatabase.FindById(raceId); } return _race; } }
 
@@ -584,7 +585,7 @@ public partial class DungeonManager : NetworkBehaviour
         goToEachOtherSessionOnGameOver = false;
         
         stageOrder = 0;
-        raceId = SaveManager.CurrentRun.GetInt("CurrentGame", -1);
+        NetworkraceId = SaveManager.CurrentRun.GetInt("CurrentGame", -1);
         DestinySeed = SaveManager.CurrentRun.GetInt("Seed", -1);
         playerSeedRand = new System.Random(DestinySeed);
         stageSeedRand = new System.Random(DestinySeed);

@@ -442,6 +442,9 @@ public class StageEntity_GrasslandTown : StageEntity
             disturbance = ""
         };
         allFloors.Add(bossFloorData);
+        // The town leads to every node and the boss; each reward floor leads back to the town.
+        firstFloorData.connectionToOtherFloors = nodeFloors.Select(floor => floor.guid).Append(bossFloorData.guid).ToArray();
+        rewardFloors.ForEach(floor => floor.connectionToOtherFloors = new[] { firstFloorData.guid });
 
 
         System.Random hiddenRandom = new System.Random(seed + 1000);
