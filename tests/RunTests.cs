@@ -149,6 +149,64 @@ public class RunTests : EngineTest
     }
 
     [Fact]
+    public void TheSecondRacesTownLeadsToItsEventsWhoseRewardFloorsLeadBackThenToTheBoss()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        // a profile past chapter 1 takes the ferry (the race changes) and walks off the gate
+        SaveManager.Current.SetBool("DestinySwitch_Chapter1Complete", true);
+        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 1);
+        EngineLoop.RunFrames(90, Frame);
+        avatar = GameCamera.Instance.Observer;
+        avatar.transform.position = new Vector3(3, 4);
+        PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
+        EngineLoop.RunFrames(150, Frame);
+        PlayerInputController.Instance.moveAction.Set(Vector2.zero);
+        EngineLoop.RunFrames(240, Frame);
+        Answer("OK");
+        FloorGenerator town = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+        Assert.Equal("GrasslandTown_Square", town.DataOnServer.name);
+        string townGuid = town.guid;
+        FloorData boss = DungeonManager.Instance.generatedFloors.Values.Last(f => f.stageName == "GrasslandTown");
+        Assert.Equal(EFloorThreatType.MiniBoss, boss.threatType);
+
+        // the board's map: each event and the boss; an event cleared leads to its reward floor, which leads back
+        EngineLoop.RunFrames(330, Frame);
+        Interact(avatar, town.GetComponentInChildren<QuestSelectionBoard>());
+        UI_NewWorldMapPanel map = UIManager.Instance.GetElement<UI_NewWorldMapPanel>();
+        Assert.Equal(5, map.floors.Count(f => Array.IndexOf(town.DataOnServer.connectionToOtherFloors, f.guid) >= 0));
+        FloorData field = map.floors.Single(f => f.name == "Grassland_Field");
+        map.MoveTo(field.guid);
+        EngineLoop.RunFrames(240, Frame);
+        FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+        Interact(avatar, floor.GetComponentInChildren<DungeonStair>(true));
+        Assert.Equal(field.guid, avatar.currentFloorGuid);
+        avatar.transform.position = floor.GetComponentInChildren<BattleZone>().transform.position;
+        EngineLoop.RunFrames(60, Frame);
+        for (int i = 0; i < 20 && avatar.IsInBattle; i++)
+        {
+            foreach (UnitAvatar enemy in Enemies())
+            {
+                enemy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", enemy.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+            }
+            EngineLoop.RunFrames(60, Frame);
+            Answer("Yes");
+        }
+        Assert.True(floor.isQuestObjectiveCompleted);
+        Interact(avatar, floor.GetComponentInChildren<DungeonStair>());
+        Assert.Equal(field.connectionToOtherFloors[0], avatar.currentFloorGuid);
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).GetComponentInChildren<DungeonStair>());
+        Assert.Equal(townGuid, avatar.currentFloorGuid);
+        EngineLoop.RunFrames(330, Frame);
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == townGuid).GetComponentInChildren<QuestSelectionBoard>());
+        map.MoveTo(boss.guid);
+        EngineLoop.RunFrames(240, Frame);
+        Assert.Equal(boss.guid, avatar.currentFloorGuid);
+        Assert.NotNull(FloorGenerator.FloorGenerators.Find(f => f.guid == boss.guid).GetComponentInChildren<BossSpawner>());
+    }
+
+    [Fact]
     public void TheSameSeedLaysOutTheSameMapWithNewGuids()
     {
         Program.Boot();
