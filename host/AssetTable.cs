@@ -144,6 +144,7 @@ public static class AssetTable
 
         foreach ((Component component, string from, string field, string value) in values.Where(v => !IsEntry(v.component, v.field))) Set(component, field, value, from);
         foreach ((string path, GameObject prefab) in prefabs) Resources.Register(path, prefab);
+        foreach ((string path, NodeGraph graph) in graphs) Resources.Register(path, graph);
         foreach (NetworkManager manager in sceneRoots.Select(go => go.GetComponent<NetworkManager>()).Where(m => m != null))
         {
             manager.playerPrefab = player;

@@ -29,7 +29,7 @@ public static class SocialIDDatabase
             {
                 if (!roles.TryGetValue(role, out socialID.npcRole))
                 {
-                    socialID.npcRole = roles[role] = ScriptableObject.CreateInstance<RoleGraph>();
+                    socialID.npcRole = roles[role] = Resources.Load<RoleGraph>(role) ?? ScriptableObject.CreateInstance<RoleGraph>();
                     socialID.npcRole.name = role;
                 }
             }

@@ -135,6 +135,7 @@ public class UnitAI_NewBasic : NetworkBehaviour, IAvatarStuckModule
         socialName = new LocalizedString(nameKey);
         this.alignment = alignment;
         this.roleName = roleName ?? "";
+        role = SocialIDDatabase.FindRoleByName(this.roleName) ?? role;
         this.merchantType = merchantType;
         Avatar.attackableTargetSelector = personality;
         Avatar.money = money;

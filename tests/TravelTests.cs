@@ -136,4 +136,27 @@ public class TravelTests : EngineTest
         Assert.True(SwitchManager.GetDestinySwitch("Chapter1Clear"));
         Assert.True(avatar.IsDead);
     }
+
+    [Fact]
+    public void TheTreeStandsOnceChapter1IsClearedAndItsTalkOpensTheLibrary()
+    {
+        StageBoundary library = Current(avatar).GetComponentsInChildren<StageBoundary>().Single(b => b.stageName == "Library");
+        Assert.Null(UnitAI_NewBasic.FindByName("NPC_Tree"));
+        avatar.transform.position = library.transform.position;
+        EngineLoop.RunFrames(120, Frame);
+        Assert.Equal("RabbitTown_Square", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+
+        SwitchManager.SetDestinySwitch("Chapter1Clear", true);
+        avatar.localDataStorage.UpdateMainQuestProgress();
+        Floor("RabbitTown_Square");
+        EngineLoop.RunFrame(Frame);
+        Interact(UnitAI_NewBasic.FindByName("NPC_Tree"));
+        Click("Yes");
+        EngineLoop.RunFrames(10, Frame);
+        Assert.Equal(3, avatar.localDataStorage.mainQuestProgress);
+
+        avatar.transform.position = library.transform.position;
+        EngineLoop.RunFrames(300, Frame);
+        Assert.Equal("Library_Entrance", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+    }
 }
