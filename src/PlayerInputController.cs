@@ -11,7 +11,7 @@ using UnityEngine.InputSystem;
 /// panel), and interact
 /// uses the highlighted Interactable: the nearest usable one within interactionRange; during a
 /// prop's bubble conversation interact goes on to its next line instead. Nothing
-/// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations). The quick
+/// reaches the avatar while BlockAvatarInput holds it still (cut-scenes, conversations) or once it is dead. The quick
 /// slot casts the first active charm bound to it (IActiveCasting) at the aimed point.
 /// isTestMode turns on the developers' test shortcuts (the item box, which gives any item). SearchTargetNearestPoint finds the enemy of
 /// an avatar nearest to a point, for auto-aim.
@@ -38,7 +38,7 @@ public class PlayerInputController : MonoBehaviour
     public Interactable Highlighted { get; private set; }
     readonly Collider2D[] nearby = new Collider2D[32];
 
-    PlayerAvatar Avatar => !BlockAvatarInput && GameCamera.Instance ? GameCamera.Instance.Observer : null;
+    PlayerAvatar Avatar => !BlockAvatarInput && GameCamera.Instance && GameCamera.Instance.Observer && !GameCamera.Instance.Observer.IsDead ? GameCamera.Instance.Observer : null;
     Vector2 AimPoint => aimAction.ReadValue<Vector2>() != Vector2.zero ? aimAction.ReadValue<Vector2>() : Avatar.CurrentLookingPosition;
     Vector2 AimDirection => AimPoint - (Vector2)Avatar.transform.position;
 

@@ -66,6 +66,18 @@ public class WeaponTests : EngineTest
     }
 
     [Fact]
+    public void AFallenPlayersAttackSwingsNoMore()
+    {
+        Equip(0);
+        avatar.ForceDie();
+        EngineLoop.RunFrames(10, Frame);
+        Press(input.attackAction, 40);
+
+        Assert.True(avatar.IsDead);
+        Assert.Equal(200f, dummy.hp);
+    }
+
+    [Fact]
     public void ControllerRoutesComboDashAndSweepAndRefusesTownWeaponsToDefaultOnlyCostumes()
     {
         Equip(0);
