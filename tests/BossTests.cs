@@ -47,6 +47,13 @@ public partial class BossTests : EngineTest
         Assert.True(avatar.hp < avatar.MaxHp);
     }
 
+    /// <summary>The spawner's boss counts as cleared in the save, and its Sephirite lies beside its arena.</summary>
+    void AssertClearedWithReward(string bossSocialID)
+    {
+        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_" + bossSocialID, 0));
+        AssertRewardBeside(spawner.transform);
+    }
+
     /// <summary>The boss's Sephirite reward lies within 4 units of its arena.</summary>
     static void AssertRewardBeside(Transform arena)
     {
@@ -82,8 +89,7 @@ public partial class BossTests : EngineTest
         Hit(boss, 99999);
         EngineLoop.RunFrames(120, Frame);
         Assert.True(boss.IsDead);
-        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_MoleElite", 0));
-        AssertRewardBeside(spawner.transform);
+        AssertClearedWithReward("Boss_MoleElite");
         Assert.Null(HpBar());
     }
 
@@ -99,8 +105,7 @@ public partial class BossTests : EngineTest
         Hit(boss, 99999);
         EngineLoop.RunFrames(120, Frame);
         Assert.True(boss.IsDead);
-        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_SimpleBoss", 0));
-        AssertRewardBeside(spawner.transform);
+        AssertClearedWithReward("Boss_SimpleBoss");
     }
 
     [Fact]
@@ -220,8 +225,7 @@ public partial class BossTests : EngineTest
         // Its dramatic death ends with it spent, not killed: the way opens and the rewards come out.
         EngineLoop.RunFrames(600, Frame);
         Assert.False(boss.IsDead);
-        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter2", 0));
-        AssertRewardBeside(spawner.transform);
+        AssertClearedWithReward("Boss_Askard_Chapter2");
     }
 
     [Fact]
@@ -272,8 +276,7 @@ public partial class BossTests : EngineTest
         EngineLoop.RunFrames(240, Frame);
         Assert.Equal(2, boss.trueDiePhase);
         Assert.True(boss.IsDead);
-        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_LizardDemon", 0));
-        AssertRewardBeside(spawner.transform);
+        AssertClearedWithReward("Boss_LizardDemon");
     }
 
     [Fact]
@@ -301,8 +304,7 @@ public partial class BossTests : EngineTest
         EngineLoop.RunFrames(300, Frame);
         Assert.True(boss.isDestroy_DramaticDying);
         Assert.True(hand.IsDead);
-        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_ArmadilloGolem", 0));
-        AssertRewardBeside(spawner.transform);
+        AssertClearedWithReward("Boss_ArmadilloGolem");
     }
 
     [Fact]
@@ -493,8 +495,7 @@ public partial class BossTests : EngineTest
             EngineLoop.RunFrames(60, Frame);
         }
         Assert.True(barrier == null);
-        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter1", 0));
-        AssertRewardBeside(spawner.transform);
+        AssertClearedWithReward("Boss_Askard_Chapter1");
     }
 
     [Fact]

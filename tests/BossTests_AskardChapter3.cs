@@ -37,8 +37,7 @@ public partial class BossTests
         EngineLoop.RunFrames(480, Frame);
         Assert.True(boss.isRuningDyingAnimation);
         Assert.Equal(Unit_Askard.EAction.None, boss.CurrentAction);
-        Assert.Equal(1, SaveManager.Current.GetInt("BossCleared_Boss_Askard_Chapter3", 0));
-        AssertRewardBeside(spawner.transform);
+        AssertClearedWithReward("Boss_Askard_Chapter3");
     }
 
     [Fact]
