@@ -165,7 +165,7 @@ public class FloorGenerator : NetworkBehaviour
 
     /// <summary>
     /// A battle of this floor was cleared: once every battle zone and enemy spawner of the floor
-    /// is, the floor's quest objective is met.
+    /// is, the floor's quest objective is met (a grassland town's event is cleared).
     /// </summary>
     public void AddQuestObjectiveProgress_BattleZoneClear()
     {
@@ -173,6 +173,10 @@ public class FloorGenerator : NetworkBehaviour
         if (clearedBattles >= GetComponentsInChildren<BattleZone>(true).Length + GetComponentsInChildren<EnemySpawner>(true).Length)
         {
             isQuestObjectiveCompleted = true;
+            if (questBoardEventId != "" && DungeonManager.Instance.FindStage(DataOnServer.stageName) is StageEntity_GrasslandTown town)
+            {
+                town.ClearEvent(DungeonManager.Instance, DataOnServer);
+            }
         }
     }
 }

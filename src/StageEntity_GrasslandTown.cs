@@ -442,8 +442,9 @@ public class StageEntity_GrasslandTown : StageEntity
             disturbance = ""
         };
         allFloors.Add(bossFloorData);
-        // The town leads to every node and the boss; each reward floor leads back to the town.
-        firstFloorData.connectionToOtherFloors = nodeFloors.Select(floor => floor.guid).Append(bossFloorData.guid).ToArray();
+        // The town leads to every node (and to the boss once eventCountToClear of them are cleared,
+        // ClearEvent); each reward floor leads back to the town.
+        firstFloorData.connectionToOtherFloors = nodeFloors.Select(floor => floor.guid).ToArray();
         rewardFloors.ForEach(floor => floor.connectionToOtherFloors = new[] { firstFloorData.guid });
 
 
@@ -500,5 +501,23 @@ public class StageEntity_GrasslandTown : StageEntity
         // The start floor is always element 0 and the boss always the last element of the returned
         // array.
         return allFloors.ToArray();
+    }
+
+    /// <summary>
+    /// An event's floor was cleared: the town leads to it no more, and leads to the boss once
+    /// eventCountToClear of the stage's events are cleared.
+    /// </summary>
+    public void ClearEvent(DungeonManager dungeon, FloorData eventFloor)
+    {
+        List<FloorData> floors = dungeon.GetAllFloorInStage(name);
+        FloorData town = floors.First(floor => floor.name == firstFloor.name);
+        List<string> connections = town.connectionToOtherFloors.Where(guid => guid != eventFloor.guid).ToList();
+        FloorData boss = floors.First(floor => bossFloors.Any(bossFloor => bossFloor.name == floor.name));
+        if (floors.Count(floor => floor.questBoardEventId != "" && !connections.Contains(floor.guid)) >= eventCountToClear && !connections.Contains(boss.guid))
+        {
+            connections.Add(boss.guid);
+        }
+        town.connectionToOtherFloors = connections.ToArray();
+        dungeon.generatedFloors[town.guid] = town;
     }
 }

@@ -149,7 +149,7 @@ public class RunTests : EngineTest
     }
 
     [Fact]
-    public void TheSecondRacesTownLeadsToItsEventsWhoseRewardFloorsLeadBackThenToTheBoss()
+    public void TheSecondRacesTownLeadsToItsEventsNotYetClearedAndToTheBossOnceEnoughAreCleared()
     {
         Program.Boot();
         PlayerAvatar avatar = Program.ChooseProfile(1);
@@ -170,36 +170,43 @@ public class RunTests : EngineTest
         string townGuid = town.guid;
         FloorData boss = DungeonManager.Instance.generatedFloors.Values.Last(f => f.stageName == "GrasslandTown");
         Assert.Equal(EFloorThreatType.MiniBoss, boss.threatType);
-
-        // the board's map: each event and the boss; an event cleared leads to its reward floor, which leads back
-        EngineLoop.RunFrames(330, Frame);
-        Interact(avatar, town.GetComponentInChildren<QuestSelectionBoard>());
         UI_NewWorldMapPanel map = UIManager.Instance.GetElement<UI_NewWorldMapPanel>();
-        Assert.Equal(5, map.floors.Count(f => Array.IndexOf(town.DataOnServer.connectionToOtherFloors, f.guid) >= 0));
-        FloorData field = map.floors.Single(f => f.name == "Grassland_Field");
-        map.MoveTo(field.guid);
-        EngineLoop.RunFrames(240, Frame);
-        FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
-        Interact(avatar, floor.GetComponentInChildren<DungeonStair>(true));
-        Assert.Equal(field.guid, avatar.currentFloorGuid);
-        avatar.transform.position = floor.GetComponentInChildren<BattleZone>().transform.position;
-        EngineLoop.RunFrames(60, Frame);
-        for (int i = 0; i < 20 && avatar.IsInBattle; i++)
-        {
-            foreach (UnitAvatar enemy in Enemies())
-            {
-                enemy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", enemy.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
-            }
-            EngineLoop.RunFrames(60, Frame);
-            Answer("Yes");
-        }
-        Assert.True(floor.isQuestObjectiveCompleted);
-        Interact(avatar, floor.GetComponentInChildren<DungeonStair>());
-        Assert.Equal(field.connectionToOtherFloors[0], avatar.currentFloorGuid);
-        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).GetComponentInChildren<DungeonStair>());
-        Assert.Equal(townGuid, avatar.currentFloorGuid);
+        FloorData[] Offered() => map.floors.Where(f => Array.IndexOf(DungeonManager.Instance.generatedFloors[townGuid].connectionToOtherFloors, f.guid) >= 0).ToArray();
+
+        // the board's map offers the events not yet cleared; an event cleared leads to its reward floor, which leads back
         EngineLoop.RunFrames(330, Frame);
+        for (int cleared = 0; cleared < 3; cleared++)
+        {
+            Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == townGuid).GetComponentInChildren<QuestSelectionBoard>());
+            Assert.Equal(4 - cleared, Offered().Length);
+            Assert.DoesNotContain(boss, Offered());
+            FloorData field = Offered().OrderBy(f => f.threatType).First();
+            map.MoveTo(field.guid);
+            EngineLoop.RunFrames(240, Frame);
+            FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+            Interact(avatar, floor.GetComponentInChildren<DungeonStair>(true));
+            Assert.Equal(field.guid, avatar.currentFloorGuid);
+            avatar.transform.position = floor.GetComponentInChildren<BattleZone>().transform.position;
+            EngineLoop.RunFrames(60, Frame);
+            for (int i = 0; i < 20 && avatar.IsInBattle; i++)
+            {
+                foreach (UnitAvatar enemy in Enemies())
+                {
+                    enemy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", enemy.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+                }
+                EngineLoop.RunFrames(60, Frame);
+                Answer("Yes");
+            }
+            Assert.True(floor.isQuestObjectiveCompleted);
+            Interact(avatar, floor.GetComponentInChildren<DungeonStair>());
+            Assert.Equal(field.connectionToOtherFloors[0], avatar.currentFloorGuid);
+            Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).GetComponentInChildren<DungeonStair>());
+            Assert.Equal(townGuid, avatar.currentFloorGuid);
+            EngineLoop.RunFrames(330, Frame);
+        }
+        // eventCountToClear (3) cleared: the last event and the boss
         Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == townGuid).GetComponentInChildren<QuestSelectionBoard>());
+        Assert.Equal(2, Offered().Length);
         map.MoveTo(boss.guid);
         EngineLoop.RunFrames(240, Frame);
         Assert.Equal(boss.guid, avatar.currentFloorGuid);
