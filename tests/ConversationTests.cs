@@ -96,7 +96,7 @@ public class ConversationTests : SquareTest
     }
 
     [Fact]
-    public void G15_G19_TheScholarShowsTheSignAndTheGhostTellsItsLoreAndFades()
+    public void G15_G19_TheScholarShowsTheSignAndTheGhostTakesItsCharmTellsItsLoreAndFades()
     {
         Transform scholar = TalkTo("Scholar");
         Assert.Equal(scholar.position + new Vector3(-3, 2), GameCamera.Instance.targetTracker.Target.position);
@@ -106,9 +106,15 @@ public class ConversationTests : SquareTest
         Assert.True(LoreDatabase.FindById("RabbitTownHistory").CanBeViewed());
         Assert.Single(GameLogWriter.Instance.lines, line => line.Key.Contains("History of Rabbit Town"));
 
+        // the ghost takes back the villager's charm (GiveItem)
+        TalkTo("Villager");
+        Click("Yes");
+        GridInventory ghostBag = square.Find("Ghost").GetComponent<GridInventory>();
         Transform ghost = TalkTo("Ghost");
         Click("Yes");
         EngineLoop.RunFrames(2, Frame);
+        Assert.Empty(avatar.Inventory.inventoryMatrix);
+        Assert.Equal(1001, ghostBag.inventoryMatrix.Values.Single().EntityID);
         Assert.True(LoreDatabase.FindById("SephiriteOrigin").CanBeViewed());
         Assert.True(ScreenFader.Instance.IsFading);
         Assert.False(ghost);

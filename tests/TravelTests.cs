@@ -138,7 +138,7 @@ public class TravelTests : EngineTest
     }
 
     [Fact]
-    public void TheTreeStandsOnceChapter1IsClearedAndItsTalkOpensTheLibrary()
+    public void TheTreeStandsOnceChapter1IsClearedAndItsTalkBeginsChapter2AndOpensTheLibrary()
     {
         StageBoundary library = Current(avatar).GetComponentsInChildren<StageBoundary>().Single(b => b.stageName == "Library");
         Assert.Null(UnitAI_NewBasic.FindByName("NPC_Tree"));
@@ -154,6 +154,9 @@ public class TravelTests : EngineTest
         Click("Yes");
         EngineLoop.RunFrames(10, Frame);
         Assert.Equal(3, avatar.localDataStorage.mainQuestProgress);
+        // chapter 2 begins: its notice shows the chapter's name
+        Assert.True(UIManager.Instance.GetElement<UI_NewChapterNoti>().IsOpened);
+        Assert.Equal("Chapter 2: Beyond the Tower", UIManager.Instance.GetElement<UI_NewChapterNoti>().chapterNameText.text);
 
         avatar.transform.position = library.transform.position;
         EngineLoop.RunFrames(300, Frame);

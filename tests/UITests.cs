@@ -74,7 +74,7 @@ public class UITests : EngineTest
         while (tutorial.IsOpened) tutorial.Yes();
         avatar.localDataStorage.Networkchapter = 2;
         Assert.True(notice.IsOpened);
-        Assert.Equal("UI_Chapter_2", notice.chapterNameText.text);
+        Assert.Equal("Chapter 2: Beyond the Tower", notice.chapterNameText.text);
         EngineLoop.RunFrames(60, Frame);
         Assert.True(notice.canvasGroup.alpha > 0.9f);
         EngineLoop.RunFrames(60 * 10, Frame);
