@@ -83,33 +83,16 @@ public class RunTests : EngineTest
         EngineLoop.RunFrames(30, Frame);
     }
 
-    [Fact]
-    public void TheRunWalksFloorByFloorToTheMiniBossWhoseEndingRestartsTheGame()
+    /// <summary>From the world map open on floor, the party goes floor by floor, fighting each battle, to the boss's floor.</summary>
+    static FloorGenerator WalkTo(PlayerAvatar avatar, FloorGenerator floor, FloorData boss)
     {
-        Program.Boot();
-        PlayerAvatar avatar = Program.ChooseProfile(1);
-        EngineLoop.RunFrames(90, Frame);
-        // with the blacksmith's sword, whose shield does not stop the ending's fall
-        Talk(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("Blacksmith"));
-        Assert.True(avatar.GetComponent<WeaponControllerSimple>().currentWeapon);
-        PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
-        EngineLoop.RunFrames(150, Frame);
-        PlayerInputController.Instance.moveAction.Set(Vector2.zero);
-        Answer("OK");
-        Answer("OK");
-        EngineLoop.RunFrames(240, Frame);
-        FloorData miniBoss = DungeonManager.Instance.generatedFloors.Values.Single(f => f.threatType == EFloorThreatType.MiniBoss);
-        Assert.Equal("Tower1_MiniBoss", miniBoss.name);
-        FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
-        Interact(avatar, floor.GetComponentInChildren<QuestSelectionBoard>());
-
-        for (int step = 0; step < 4 && floor.DataOnServer != miniBoss; step++)
+        for (int step = 0; step < 4 && floor.DataOnServer != boss; step++)
         {
-            // The world map: the mini-boss's floor, else one that leads there, else any way on.
+            // The world map: the boss's floor, else one that leads there, else any way on.
             UI_NewWorldMapPanel map = UIManager.Instance.GetElement<UI_NewWorldMapPanel>();
             Assert.True(map.IsOpened);
             FloorData next = map.floors.Where(f => Array.IndexOf(map.CurrentFloor.connectionToOtherFloors, f.guid) >= 0)
-                .OrderBy(f => f == miniBoss ? 0 : f.connectionToOtherFloors.Contains(miniBoss.guid) ? 1 : 2).First();
+                .OrderBy(f => f == boss ? 0 : f.connectionToOtherFloors.Contains(boss.guid) ? 1 : 2).First();
             map.MoveTo(next.guid);
             EngineLoop.RunFrames(240, Frame);
             floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
@@ -130,12 +113,36 @@ public class RunTests : EngineTest
                     Answer("Yes");
                 }
             }
-            if (floor.DataOnServer != miniBoss)
+            if (floor.DataOnServer != boss)
             {
                 Interact(avatar, floor.GetComponentInChildren<DungeonStair>());
             }
         }
 
+        return floor;
+    }
+
+    [Fact]
+    public void TheRunWalksFloorByFloorToTheMiniBossWhoseEndingRestartsTheGame()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        // with the blacksmith's sword, whose shield does not stop the ending's fall
+        Talk(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("Blacksmith"));
+        Assert.True(avatar.GetComponent<WeaponControllerSimple>().currentWeapon);
+        PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
+        EngineLoop.RunFrames(150, Frame);
+        PlayerInputController.Instance.moveAction.Set(Vector2.zero);
+        Answer("OK");
+        Answer("OK");
+        EngineLoop.RunFrames(240, Frame);
+        FloorData miniBoss = DungeonManager.Instance.generatedFloors.Values.Single(f => f.threatType == EFloorThreatType.MiniBoss);
+        Assert.Equal("Tower1_MiniBoss", miniBoss.name);
+        FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+        Interact(avatar, floor.GetComponentInChildren<QuestSelectionBoard>());
+
+        floor = WalkTo(avatar, floor, miniBoss);
         Assert.Same(miniBoss, floor.DataOnServer);
         Interact(avatar, floor.GetComponentInChildren<KillPlayer>());
         Answer("Yes");
@@ -211,6 +218,39 @@ public class RunTests : EngineTest
         EngineLoop.RunFrames(240, Frame);
         Assert.Equal(boss.guid, avatar.currentFloorGuid);
         Assert.NotNull(FloorGenerator.FloorGenerators.Find(f => f.guid == boss.guid).GetComponentInChildren<BossSpawner>());
+    }
+
+    [Fact]
+    public void Chapter3sStageLeadsFromTheSecondRacesGateOnceChapter2IsCompletedInTownToAskardsThirdChapter()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        SaveManager.Current.SetBool("DestinySwitch_Chapter1Complete", true);
+        SaveManager.Current.SetBool("DestinySwitch_Chapter2Clear", true);
+        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 1);
+        EngineLoop.RunFrames(90, Frame);
+        avatar = GameCamera.Instance.Observer;
+        // the gate's west edge: refused while chapter 2 is not completed in town, then the stage's entrance
+        for (int completed = 0; completed < 2; completed++)
+        {
+            Assert.Equal("GrasslandTown_Gate", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+            SaveManager.Current.SetBool("DestinySwitch_Chapter2Complete", completed == 1);
+            avatar.localDataStorage.UpdateMainQuestProgress();
+            avatar.transform.position = new Vector3(3, 4);
+            PlayerInputController.Instance.moveAction.Set(new Vector2(-1, 0));
+            EngineLoop.RunFrames(120, Frame);
+            PlayerInputController.Instance.moveAction.Set(Vector2.zero);
+            EngineLoop.RunFrames(240, Frame);
+        }
+        FloorGenerator floor = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid);
+        Assert.Equal("DeepCave_Entrance", floor.DataOnServer.name);
+        FloorData boss = DungeonManager.Instance.generatedFloors.Values.Single(f => f.stageName == "DeepCave" && f.threatType == EFloorThreatType.MiniBoss);
+        Assert.Equal("Askard_Chapter3_Boss", boss.name);
+        Interact(avatar, floor.GetComponentInChildren<QuestSelectionBoard>());
+        floor = WalkTo(avatar, floor, boss);
+        Assert.Same(boss, floor.DataOnServer);
+        Assert.Equal("Boss_Askard_Chapter3", floor.GetComponentInChildren<BossSpawner>().bossSocialID.name);
     }
 
     [Fact]
