@@ -190,7 +190,8 @@ public class TopdownRigidbody : MonoBehaviour
         isPreventPosition[index] = false;
     }
 
-    private Vector3 ClampToPreventAreas(Vector3 position)
+    /// <summary>The point moved into every active prevent area.</summary>
+    public Vector3 ClampToPreventAreas(Vector3 position)
     {
         for (int i = 0; i < PreventAreaCount; i++)
         {

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Drives a mage demon, which casts its line attack: UnitAI_ApproachAndAttack, attacking from up
-/// to 6 units; a target that comes within blinkDistance makes it blink away to blinkRange from it.
+/// to 6 units; a target that comes within blinkDistance makes it blink away to blinkRange from it,
+/// kept inside its prevent areas (its battle zone).
 /// </summary>
 public class UnitAI_MageDemon : UnitAI_ApproachAndAttack
 {
@@ -27,7 +28,7 @@ public class UnitAI_MageDemon : UnitAI_ApproachAndAttack
         Vector2 fromTarget = transform.position - CurrentTarget.transform.position;
         if (!IsAttacking && fromTarget.magnitude < blinkDistance)
         {
-            unit.Blink(CurrentTarget.transform.position + (Vector3)(fromTarget.normalized * blinkRange));
+            unit.Blink(unit.TopdownRigidbody.ClampToPreventAreas(CurrentTarget.transform.position + (Vector3)(fromTarget.normalized * blinkRange)));
         }
         base.OnAIUpdate_FoundEnemy();
     }

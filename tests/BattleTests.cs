@@ -22,11 +22,11 @@ public class BattleTests : EngineTest
     }
 
     /// <summary>The floor prefab spawned and generated as DungeonManager.FloorAlloc does, for a Tower1 node.</summary>
-    static FloorGenerator Floor(string name, EFloorMainEventType mainEvent = EFloorMainEventType.Unknown)
+    static FloorGenerator Floor(string name, EFloorMainEventType mainEvent = EFloorMainEventType.Unknown, string disturbance = "")
     {
         GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
         FloorGenerator floor = go.GetComponent<FloorGenerator>();
-        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", mainEventType = mainEvent }, 7, 0, 0);
+        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", mainEventType = mainEvent, disturbance = disturbance }, 7, 0, 0);
         NetworkServer.Spawn(go);
         floor.NetworkrequestGeneration = true;
         return floor;
@@ -75,6 +75,28 @@ public class BattleTests : EngineTest
         Run(0.5f);
         Assert.True(zone.stairAfterClear.gameObject.activeSelf && floor.isQuestObjectiveCompleted && !avatar.IsInBattle);
         Assert.Equal(rewards, floor.floorRelatedNetworkObjects.Count(o => o && o.GetComponent<DiceSpawner>()));
+    }
+
+    [Fact]
+    public void DynamiteBattleFightsToItsEndItsEnemiesBlowingUpOnDeath()
+    {
+        FloorGenerator floor = Floor("Library_HardBattle1", disturbance: "DYNAMITE");
+        BattleZone zone = floor.GetComponentInChildren<BattleZone>();
+        avatar.transform.position = zone.transform.position;
+        Run(1f);
+        UnitAvatar first = Enemies().First();
+        int blasts = 0;
+        avatar.OnDamagedServerside += hit => blasts += hit.id == "Dynamite" ? 1 : 0;
+        avatar.transform.position = first.transform.position;
+        Kill(first);
+        Run(0.5f);
+        Assert.Equal(1, blasts);
+
+        avatar.HealPercent(100, true);
+        avatar.transform.position = zone.transform.position + new Vector3(4, 3);
+        FightUntil(() => zone.spawner.isCleared);
+        Run(0.5f);
+        Assert.True(zone.stairAfterClear.gameObject.activeSelf && !avatar.IsInBattle);
     }
 
     [Fact]

@@ -159,6 +159,24 @@ public class EnemyTests : EngineTest
     }
 
     [Fact]
+    public void MageDemonsBlinkAwayFromTheAvatarLandsInsideItsZone()
+    {
+        // held in a zone 3 units about the avatar, as its battle zone holds it
+        Vector2 center = avatar.transform.position;
+        Unit_MageDemon demon = Spawn("MageDemon", new Vector3(1, 0)).GetComponent<Unit_MageDemon>();
+        demon.TopdownRigidbody.PreventPosition(1, center - new Vector2(3, 3), center + new Vector2(3, 3));
+        bool blinked = false;
+        for (int i = 0; i < 300 && !(blinked && !demon.IsBlinking); i++)
+        {
+            EngineLoop.RunFrame(Frame);
+            blinked |= demon.IsBlinking;
+        }
+
+        Assert.True(blinked && !demon.IsBlinking);
+        Assert.Equal(center + new Vector2(3, 0), (Vector2)demon.transform.position);
+    }
+
+    [Fact]
     public void PoisonDemonSummonsUpToThreeFollowersThatWither()
     {
         UnitAvatar demon = Spawn("PoisonDemon", new Vector3(5, 0));

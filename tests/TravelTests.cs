@@ -17,11 +17,11 @@ public class TravelTests : EngineTest
     }
 
     /// <summary>The floor prefab spawned as DungeonManager.FloorAlloc does, with that many hidden rooms.</summary>
-    static FloorGenerator Floor(string name, int hiddenRooms = 0, EFloorMainEventType mainEvent = EFloorMainEventType.Unknown)
+    static FloorGenerator Floor(string name, int hiddenRooms = 0, EFloorMainEventType mainEvent = EFloorMainEventType.Unknown, bool anvilFirst = false)
     {
         GameObject go = Object.Instantiate(Resources.Load<GameObject>("Floors/" + name), new Vector3(0, 2000), Quaternion.identity);
         FloorGenerator floor = go.GetComponent<FloorGenerator>();
-        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", hiddenRoomCount = hiddenRooms, mainEventType = mainEvent }, 7, 0, 0);
+        floor.Connect(new FloorData { guid = name, name = name, stageName = "Tower1", hiddenRoomCount = hiddenRooms, mainEventType = mainEvent, isAnvilFirstReward = anvilFirst }, 7, 0, 0);
         NetworkServer.Spawn(go);
         floor.NetworkrequestGeneration = true;
         return floor;
@@ -98,6 +98,40 @@ public class TravelTests : EngineTest
         Interact(floor.GetComponentInChildren<Anvil>());
         Assert.True(UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>().IsOpened);
         Assert.NotNull(floor.GetComponentInChildren<DungeonStair>(true));
+    }
+
+    [Theory]
+    [InlineData("Grassland_Camp", EFloorMainEventType.Anvil)]
+    [InlineData("GrasslandTown_Reward1", EFloorMainEventType.EXP)]
+    [InlineData("GrasslandTown_Reward1", EFloorMainEventType.HP)]
+    [InlineData("GrasslandTown_Reward2", EFloorMainEventType.MaxHP)]
+    [InlineData("GrasslandTown_Reward2", EFloorMainEventType.Money)]
+    [InlineData("GrasslandTown_Reward2", EFloorMainEventType.Charm)]
+    public void TheSecondRacesRewardFloorsGiveTheRewardTheirEventNames(string name, EFloorMainEventType type)
+    {
+        // the Bandits' camp (anvil first) holds its anvil before the battle, the other events' reward floors theirs
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(true, 0);
+        avatar.Networkhp = 40;
+        LevelController level = avatar.GetComponent<LevelController>();
+        float maxHp = avatar.MaxHp;
+        FloorGenerator floor = Floor(name, 0, type, true);
+        EngineLoop.RunFrame(Frame);
+        Interact(floor.GetComponentInChildren<NodeBasedRewardSpawner>());
+
+        if (type == EFloorMainEventType.Charm)
+        {
+            UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().content.GetComponentsInChildren<UI_SephiriteRewardElement>()[0].GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame(Frame);
+        }
+        Assert.True(type switch
+        {
+            EFloorMainEventType.Anvil => UIManager.Instance.GetElement<UI_WeaponEnhancementPanel>().IsOpened,
+            EFloorMainEventType.EXP => level.exp > 0 || level.currentLevel > 1,
+            EFloorMainEventType.HP => avatar.hp > 40,
+            EFloorMainEventType.MaxHP => avatar.MaxHp > maxHp,
+            EFloorMainEventType.Money => avatar.Money > 0,
+            _ => avatar.Inventory.inventoryMatrix.Count > 0,
+        });
     }
 
     [Fact]
