@@ -26,9 +26,6 @@ public class Animator2D_Basic : MonoBehaviour
 
     public string CurrentStateName { get; private set; } = "";
 
-    /// <summary>The speed the current state plays at, 1 unless SetAnimationSpeed gave one.</summary>
-    public float CurrentSpeed => speeds.TryGetValue(CurrentStateName, out Func<float> speed) ? speed() : 1f;
-
     public void SetTransition(List<FSMTransitionMetadata> transitionList)
     {
         transitions = transitionList;

@@ -25,7 +25,6 @@ public static class BratavexUtility
         return new Vector3(Mathf.Cos(radian), Mathf.Sin(radian), 0f);
     }
 
-    /// <summary>The unit vector at an angle.</summary>
     /// <summary>
     /// The index-th of count points laid out as the pips of a die face (up to six), within half a
     /// unit of the centre; more than six lie in a row, half a unit apart.

@@ -74,7 +74,7 @@ public class BreakableProp : CombatBehaviour, IRandomID
     {
         return new List<FSMTransitionMetadata>
         {
-            new FSMTransitionMetadata("IDLE", "BROKEN", () => IsBroken)
+            new FSMTransitionMetadata("IDLE", "BROKEN", new FSMTransitionCriteria(() => IsBroken))
         };
     }
 

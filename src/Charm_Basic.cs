@@ -161,10 +161,10 @@ public class Charm_Basic : NetworkBehaviour
         return item != null ? Loc.Convert(item.Entity.aFlavorText.ToString(), BuildKeywords(NetworkAvatar, level, virtualLevelOffset, showAllLevel, false)) : "";
     }
 
-    /// <summary>The cells a partner charm must fill; null when there is none to show.</summary>
     /// <summary>The weapon skill the charm grants, if any.</summary>
     public virtual WeaponSkillEntity ContainsWeaponSkill => null;
 
+    /// <summary>The cells a partner charm must fill; null when there is none to show.</summary>
     public virtual CharmConnectionData[] GetConnectedCharmPositions()
     {
         return null;

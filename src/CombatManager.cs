@@ -64,7 +64,6 @@ public class CombatManager : MonoBehaviour
         return target && target.layer == TileLayer;
     }
 
-    /// <summary>A unit's attack warnings are shown when it can hit the players.</summary>
     /// <summary>
     /// After a game clear: what each player holds unlocked is counted anew from their spawners
     /// (logged, with showNotice).
@@ -80,6 +79,7 @@ public class CombatManager : MonoBehaviour
         }
     }
 
+    /// <summary>A unit's attack warnings are shown when it can hit the players.</summary>
     public bool CheckAttackWarningVisible(UnitAvatar unit)
     {
         return unit && ContainsAttackableFaction(unit.GetHostileFactionLayers(), "Player");

@@ -25,9 +25,6 @@ public class Interactable : MonoBehaviour
 
     public virtual LocalizedString InteractionDescription => interactionDescription;
 
-    /// <summary>The guide text: InteractionString's when a handler gives one, else InteractionDescription's.</summary>
-    public string GuideText => InteractionString != null ? InteractionString() : InteractionDescription.ToString();
-
     public virtual bool IsInteractable(GameObject actor)
     {
         if (!enabled || !gameObject.activeInHierarchy) return false;

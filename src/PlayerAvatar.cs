@@ -726,16 +726,16 @@ public class PlayerAvatar : UnitAvatar
         base.CancelCurrentAction();
     }
 
-    /// <summary>
-    /// Once every player is down while dying is game over, the run is over: the game-over label
-    /// opens, and the host waits for everyone to leave (DungeonManager.RequestLeaveOnHost).
-    /// </summary>
     /// <summary>The player falls for a reason other than a blow (giving up the run): killed whatever protects it.</summary>
     public void Die(FallenReason reason)
     {
         ForceDie();
     }
 
+    /// <summary>
+    /// Once every player is down while dying is game over, the run is over: the game-over label
+    /// opens, and the host waits for everyone to leave (DungeonManager.RequestLeaveOnHost).
+    /// </summary>
     protected override void DieClientside()
     {
         base.DieClientside();

@@ -341,17 +341,17 @@ public class UnitAvatar : CombatBehaviour
         List<FSMTransitionMetadata> list = new List<FSMTransitionMetadata>();
         foreach (string state in new[] { "IDLE", "MOVE", "HITFEEDBACK", "AIRBORNE", "FALL" })
         {
-            list.Add(new FSMTransitionMetadata(state, "DEADAIRBORNE", () => IsDead));
+            list.Add(new FSMTransitionMetadata(state, "DEADAIRBORNE", new FSMTransitionCriteria(() => IsDead)));
         }
-        list.Add(new FSMTransitionMetadata("DEADAIRBORNE", "DEADFALL", () => grounded()));
-        list.Add(new FSMTransitionMetadata("DEADFALL", "DEADAIRBORNE", () => !grounded()));
-        list.Add(new FSMTransitionMetadata("DEADFALL", "IDLE", () => !IsDead));
-        list.Add(new FSMTransitionMetadata("IDLE", "HITFEEDBACK", () => hitStuck));
-        list.Add(new FSMTransitionMetadata("MOVE", "HITFEEDBACK", () => hitStuck));
-        list.Add(new FSMTransitionMetadata("HITFEEDBACK", "AIRBORNE", () => !grounded()));
-        list.Add(new FSMTransitionMetadata("AIRBORNE", "FALL", () => grounded()));
-        list.Add(new FSMTransitionMetadata("FALL", "IDLE", () => !hitStuck));
-        list.Add(new FSMTransitionMetadata("HITFEEDBACK", "IDLE", () => !hitStuck));
+        list.Add(new FSMTransitionMetadata("DEADAIRBORNE", "DEADFALL", new FSMTransitionCriteria(() => grounded())));
+        list.Add(new FSMTransitionMetadata("DEADFALL", "DEADAIRBORNE", new FSMTransitionCriteria(() => !grounded())));
+        list.Add(new FSMTransitionMetadata("DEADFALL", "IDLE", new FSMTransitionCriteria(() => !IsDead)));
+        list.Add(new FSMTransitionMetadata("IDLE", "HITFEEDBACK", new FSMTransitionCriteria(() => hitStuck)));
+        list.Add(new FSMTransitionMetadata("MOVE", "HITFEEDBACK", new FSMTransitionCriteria(() => hitStuck)));
+        list.Add(new FSMTransitionMetadata("HITFEEDBACK", "AIRBORNE", new FSMTransitionCriteria(() => !grounded())));
+        list.Add(new FSMTransitionMetadata("AIRBORNE", "FALL", new FSMTransitionCriteria(() => grounded())));
+        list.Add(new FSMTransitionMetadata("FALL", "IDLE", new FSMTransitionCriteria(() => !hitStuck)));
+        list.Add(new FSMTransitionMetadata("HITFEEDBACK", "IDLE", new FSMTransitionCriteria(() => !hitStuck)));
         return list;
     }
 

@@ -78,13 +78,13 @@ public static class UnitDatabase
         return spawnGroups.Where(g => g.stage == stageName).Select(g => g.group).ToList();
     }
 
-    /// <summary>The spawn entry of that name, or null.</summary>
     /// <summary>The boss hard-mode entry of key, or null (no key, none of that key).</summary>
     public static BossHardEntity GetBossHardEntityByKey(string key)
     {
         return key != null && bossHardEffects.TryGetValue(key, out BossHardEntity bossHard) ? bossHard : null;
     }
 
+    /// <summary>The spawn entry of that name, or null.</summary>
     public static AvatarSpawnEntity GetSpawnEntity(string name)
     {
         return name == null ? null : spawnEntities.GetValueOrDefault(name);

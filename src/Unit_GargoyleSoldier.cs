@@ -511,7 +511,7 @@ public class Unit_GargoyleSoldier : UnitAvatar
     
     public void BeginFireAnimation()
     {
-        // Acts only when attackPhase is None, and moves it to Fire, so a second call in the same
+        // Acts only when attackPhase is Ready, and moves it to Fire, so a second call in the same
         // swing creates no second hit.
         if (attackPhase == EMonsterAttackPhase.Ready)
         {

@@ -9,8 +9,8 @@ public class Unit_Mage : UnitAvatar
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {
         List<FSMTransitionMetadata> customTransitionList = base.SetAnimationTransition();
-        customTransitionList.Add(new FSMTransitionMetadata("IDLE", "MOVE", () => IsAvailableMoveByInput));
-        customTransitionList.Add(new FSMTransitionMetadata("MOVE", "IDLE", () => !IsAvailableMoveByInput));
+        customTransitionList.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => IsAvailableMoveByInput)));
+        customTransitionList.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => !IsAvailableMoveByInput)));
         return customTransitionList;
     }
 }

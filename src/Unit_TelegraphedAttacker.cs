@@ -21,11 +21,11 @@ public abstract class Unit_TelegraphedAttacker : UnitAvatar
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {
         List<FSMTransitionMetadata> list = base.SetAnimationTransition();
-        list.Add(new FSMTransitionMetadata("IDLE", "MOVE", () => IsAvailableMoveByInput));
-        list.Add(new FSMTransitionMetadata("MOVE", "IDLE", () => !IsAvailableMoveByInput));
-        list.Add(new FSMTransitionMetadata("IDLE", "ATTACK", attackAnimationTrigger.IsTriggered));
-        list.Add(new FSMTransitionMetadata("MOVE", "ATTACK", attackAnimationTrigger.IsTriggered));
-        list.Add(new FSMTransitionMetadata("ATTACK", "IDLE", () => !IsAttacking, true));
+        list.Add(new FSMTransitionMetadata("IDLE", "MOVE", new FSMTransitionCriteria(() => IsAvailableMoveByInput)));
+        list.Add(new FSMTransitionMetadata("MOVE", "IDLE", new FSMTransitionCriteria(() => !IsAvailableMoveByInput)));
+        list.Add(new FSMTransitionMetadata("IDLE", "ATTACK", new FSMTransitionCriteria(() => attackAnimationTrigger.IsTriggered())));
+        list.Add(new FSMTransitionMetadata("MOVE", "ATTACK", new FSMTransitionCriteria(() => attackAnimationTrigger.IsTriggered())));
+        list.Add(new FSMTransitionMetadata("ATTACK", "IDLE", new FSMTransitionCriteria(() => !IsAttacking), true));
         return list;
     }
 

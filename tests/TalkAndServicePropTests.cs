@@ -93,7 +93,6 @@ public class TalkAndServicePropTests : EngineTest
         avatar.OnTradeBeginServerside += id => tradedWith = id;
 
         Interact("Tower1_Shop", 5, 4);
-        Assert.Equal("Trade", input.Highlighted.GuideText);
         Assert.Equal("Merchant_Duck", tradedWith);
         tradedWith = null;
         merchant.isInBattle = 1;
