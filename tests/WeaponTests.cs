@@ -66,6 +66,24 @@ public class WeaponTests : EngineTest
     }
 
     [Fact]
+    public void TheWeaponTakenAfterCrossbowShotsSwingsNothing()
+    {
+        Equip(3);
+        for (int i = 0; i < 3; i++)
+        {
+            Press(input.attackAction, 30);
+        }
+        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+        int swings = 0;
+        controller.OnSwingCreated += (final, projectile) => swings++;
+        Equip(4);
+        EngineLoop.RunFrames(60, Frame);
+
+        Assert.Equal(0, swings);
+        Assert.Equal(-1, controller.currentWeaponSwing);
+    }
+
+    [Fact]
     public void AFallenPlayersAttackSwingsNoMore()
     {
         Equip(0);
@@ -392,11 +410,12 @@ public class WeaponTests : EngineTest
         KatanaGhost ghost = GameObject.Find("KatanaGhost(Clone)").GetComponent<KatanaGhost>();
         Assert.True(ghost.CanDashAttack);
 
+        // Charged, the smash asked for mid-swing, then a swing right after it: the ice explodes on the dummy.
         EngineLoop.RunFrames(200, Frame);
-        controller.BeginSpecialAttackAnimation(9999);
-        controller.BeginAttackAnimation(0);
-        EngineLoop.RunFrames(30, Frame);
-        Assert.Equal(170f, dummy.hp);
+        Press(input.attackAction, 5);
+        Press(input.subAttackAction, 40);
+        Press(input.attackAction, 30);
+        Assert.Equal(200f - 3 * 10f - 30f, dummy.hp);
 
         Equip(5);
         Assert.Null(GameObject.Find("KatanaGhost(Clone)"));
