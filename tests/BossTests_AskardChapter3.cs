@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Mirror;
 using UnityEngine;
 using Xunit;
@@ -14,15 +15,16 @@ public partial class BossTests
         avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
         EngineLoop.RunFrames(900, Frame);
         Assert.True(ai.enabled);
-        float laserDamage = 0f;
-        avatar.OnDamagedServerside += damage => laserDamage += damage.id == "DarknessLaser" ? damage.damage : 0f;
+        List<float> laserHits = new List<float>();
+        avatar.OnDamagedServerside += damage => { if (damage.id == "DarknessLaser") laserHits.Add(damage.damage); };
 
         // The darkness comes once its timer has run between the other patterns; its lasers rise from the arena's edges at the avatar.
-        for (int i = 0; i < 40 && laserDamage == 0f; i++)
+        for (int i = 0; i < 40 && laserHits.Count == 0; i++)
         {
             EngineLoop.RunFrames(60, Frame);
         }
-        Assert.True(laserDamage > 0f);
+        Assert.NotEmpty(laserHits);
+        Assert.All(laserHits, hit => Assert.Equal(boss.darknessLaserDamage, hit));
         Assert.Equal(Unit_Askard.EAction.Darkness, boss.CurrentAction);
 
         // Out of the darkness, the blow is struck until it lands (a laser sweep leaves the boss invulnerable).

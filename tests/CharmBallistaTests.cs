@@ -34,10 +34,10 @@ public partial class CharmTests
     [Fact]
     public void AGuardMakesTheEnhancedBallistaFireAnExtraBolt()
     {
+        // The rapier form's mini ballista add-on enhances it.
         Give("Charm_MiniBallista");
-        avatar.AddCustomStatUnsafe("ENHANCEDMINIBALLISTA", 1);
         UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar).SetPosition(dummy.transform.position + new Vector3(-4f, 1f), true);
-        GuardTheDummysBlow();
+        GuardTheDummysBlow(33);
         EngineLoop.RunFrames(30, Frame);
         Assert.Equal(196f, dummy.hp);
     }

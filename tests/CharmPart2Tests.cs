@@ -49,9 +49,9 @@ public partial class CharmTests
     }
 
     /// <summary>The avatar guards with the sword and shield beside the dummy as the dummy strikes it.</summary>
-    void GuardTheDummysBlow()
+    void GuardTheDummysBlow(int weaponId = 0)
     {
-        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, weaponId);
         avatar.SetPosition(dummy.transform.position + new Vector3(-1.2f, 0f), true);
         input.aimAction.Set((Vector2)dummy.transform.position);
         input.subAttackAction.Set(1f);
@@ -115,7 +115,7 @@ public partial class CharmTests
         avatar.SetPosition(dummy.transform.position + new Vector3(-1.5f, 0f), true);
         EngineLoop.RunFrames(120, Frame);
         float afterBlades = dummy.hp;
-        Assert.True(afterBlades < 200f, $"dummy at {afterBlades}");
+        Assert.Equal(180f, afterBlades);
         Take(chakram);
         EngineLoop.RunFrames(120, Frame);
         Assert.Equal(afterBlades, dummy.hp);
@@ -150,7 +150,7 @@ public partial class CharmTests
         Assert.Equal(200f, dummy.hp);
         avatar.StartBattle();
         EngineLoop.RunFrames(60, Frame);
-        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+        Assert.Equal(200f - 5f, dummy.hp); // one bat shot (damageByLevel 5)
     }
 
     [Fact]
@@ -183,6 +183,24 @@ public partial class CharmTests
         bolt.elementalType = EDamageElementalType.Lightning;
         dummy.ApplyDamage(bolt);
         Assert.Equal(0, cloud.CloudCount);
+    }
+
+    [Fact]
+    public void TheDarkCloudKatanasFinishingSwingGathersClouds()
+    {
+        Give("Charm_BasicLightning");
+        Give("Charm_CompanionCloud");
+        ComboEffect_DarkCloud cloud = (ComboEffect_DarkCloud)avatar.Inventory.FindComboEffect("DARKCLOUD");
+        WeaponControllerSimple controller = avatar.GetComponent<WeaponControllerSimple>();
+        controller.EquipWeapon(false, 31, true);
+        EngineLoop.RunFrames(10, Frame);
+        avatar.SetPosition(dummy.transform.position + new Vector3(-1.2f, 0f), true);
+        input.aimAction.Set((Vector2)dummy.transform.position);
+        input.attackAction.Set(1f);
+        EngineLoop.RunFrame(Frame);
+        input.attackAction.Set(0f);
+        EngineLoop.RunFrames(30, Frame);
+        Assert.Equal(3, cloud.CloudCount);
     }
 
     [Fact]

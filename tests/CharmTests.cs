@@ -58,12 +58,12 @@ public partial class CharmTests : EngineTest
         avatar.Inventory.GlobalEnable();
         QuickSlot(dummy.transform.position, 90);
         float afterVolley = dummy.hp;
-        Assert.True(afterVolley <= 190f, $"dummy at {afterVolley}");
+        Assert.Equal(200f - 3 * 10f, afterVolley); // its three bullets (countByLevel 3)
         QuickSlot(dummy.transform.position, 60);
         Assert.Equal(afterVolley, dummy.hp);
         EngineLoop.RunFrames(180, Frame);
         QuickSlot(dummy.transform.position, 90);
-        Assert.True(dummy.hp < afterVolley);
+        Assert.Equal(afterVolley - 3 * 10f, dummy.hp);
     }
 
     [Fact]
@@ -74,7 +74,7 @@ public partial class CharmTests : EngineTest
         QuickSlot(dummy.transform.position, 30);
         Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
         EngineLoop.RunFrames(60, Frame);
-        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+        Assert.Equal(198f, dummy.hp);
     }
 
     [Fact]
@@ -249,7 +249,7 @@ public partial class CharmTests : EngineTest
         EngineLoop.RunFrame(Frame);
         input.subAttackAction.Set(0f);
         EngineLoop.RunFrames(60, Frame);
-        Assert.True(dummy.hp < 170f, $"dummy at {dummy.hp}");
+        Assert.Equal(169f, dummy.hp);
         Assert.Contains(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
 
         avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);

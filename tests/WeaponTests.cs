@@ -323,6 +323,9 @@ public class WeaponTests : EngineTest
         Assert.Equal(4, avatar.GetCustomStatUnsafe("CROSSBOWAMMO"));
         Assert.Equal(10, crossbow.currentMagazineCapacity);
         Assert.Equal("Magazine +4 bolts.", crossbow.addons[1].GetEffectText());
+        Enhance(32);
+        Assert.Equal(-20, avatar.GetCustomStat(ECustomStat.WeaponDamageBonus));
+        Assert.EndsWith("+20; weapon damage 20% less.", controller.currentWeapon.addons[0].GetEffectText());
 
         Equip(3);
         Assert.Equal(0f, controller.currentWeapon.attackSpeedAmplify);
@@ -401,6 +404,45 @@ public class WeaponTests : EngineTest
         avatar.ApplyDamage(DamageInstance.GetDamage(dummy, "Test", (Vector2)avatar.transform.position + Vector2.right, dummy.GetHostileFactionLayers(), 10f,
             EDamageType.Normal, EDamageFromType.DirectAttack, -Vector2.right));
         Assert.Equal(10 + 10, avatar.MP);
+    }
+
+    [Fact]
+    public void GreatswordAddOnFormsShiftDamageBetweenSwingsAndSweeps()
+    {
+        // The crusher's swings deal 25% and 10% more (13.5, rounded), its sweeps 50% less.
+        Enhance(29);
+        Press(input.attackAction, 40);
+        Assert.Equal(200f - 14f, dummy.hp);
+        Press(input.subAttackAction, 60);
+        Assert.Equal(200f - 14f - 5f, dummy.hp);
+
+        // The whirlwind's sweeps deal 50%, 20% and 30% more, at 50% and 50% more speed: over in half the time.
+        Enhance(30);
+        float before = dummy.hp;
+        Press(input.subAttackAction, 30);
+        Assert.Equal(-1, controller.currentWeaponSwing);
+        Assert.Equal(before - 20f, dummy.hp);
+
+        Equip(4);
+        Assert.Equal((0, 0, 0), (avatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus), avatar.GetCustomStat(ECustomStat.SpecialAttackDamageBonus),
+            avatar.GetCustomStat(ECustomStat.SpecialAttackSpeed)));
+    }
+
+    [Fact]
+    public void TheRapierFormSwingsInsteadOfItsDashAttack()
+    {
+        Enhance(33);
+        int dashAttacks = 0;
+        controller.OnBeginDashAttackAnimation += () => dashAttacks++;
+        input.moveAction.Set(new Vector2(0f, 1f));
+        Press(input.dashAction, 0);
+        input.moveAction.Set(Vector2.zero);
+        Press(input.attackAction, 40);
+        Assert.Equal((0, -1), (dashAttacks, controller.currentWeaponSwing));
+        Assert.Equal(20, avatar.GetCustomStat(ECustomStat.AttackSpeed));
+
+        Equip(0);
+        Assert.Equal(1, controller.currentWeapon.isDashAttackAvailable);
     }
 
     [Fact]
