@@ -1,6 +1,6 @@
 /*
  * Takes the inspector-set item out of the inventory of the avatar wired into receive, if the item
- * is there, then continues to the single next node.
+ * is there, then continues to the single next node; without the item the talk ends here.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -17,9 +17,11 @@ public class FunctionNode_RemoveItem : ConversationNode {
     public UnitAvatar receive;
     public ItemEntity item;
 
+    private bool removed;
+
     public override ConversationNode MoveNext() {
         ConversationNode nextNode = GetOutputPort("to").Connection.node as ConversationNode;
-        return nextNode; //할 것 없다.
+        return removed ? nextNode : null;
     }
 
     public override IEnumerator DoSomething() {
@@ -30,6 +32,7 @@ public class FunctionNode_RemoveItem : ConversationNode {
         // HasItem returns the x/y cell of the item (and its quantity), which ForceRemoveItem then
         // uses. The whole check runs inside a GridInventory.Permission scope that is disposed when
         // the statement ends. If the item is absent, nothing changes.
-        using (new GridInventory.Permission(rece.Inventory)) if (rece.Inventory.HasItem(item, out sbyte x, out sbyte y, out sbyte _)) rece.Inventory.ForceRemoveItem(x, y);
+        removed = rece.Inventory.HasItem(item, out sbyte x, out sbyte y, out sbyte _);
+        using (new GridInventory.Permission(rece.Inventory)) if (removed) rece.Inventory.ForceRemoveItem(x, y);
     }
 }

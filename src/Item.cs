@@ -6,6 +6,7 @@ using UnityEngine;
 /// An item lying on the ground (the "LootableItem" prefab): the instance id, entity id and
 /// quantity it carries, and whether it is bound to a player (spawned under that player's
 /// spawner). Every live one is listed so that an item instance can be taken out of the world.
+/// PickUp (its Interactable's listener) takes it into a free cell of the player's inventory.
 /// </summary>
 public class Item : NetworkBehaviour
 {
@@ -32,6 +33,24 @@ public class Item : NetworkBehaviour
             {
                 NetworkServer.Destroy(item.gameObject);
             }
+        }
+    }
+
+    /// <summary>
+    /// The player takes the item into a free cell of their inventory (a bound item only its own
+    /// player); refused, the item left lying, when the inventory has no room for it.
+    /// </summary>
+    public void PickUp(GameObject actor)
+    {
+        if (!actor.TryGetComponent(out PlayerAvatar player) || isBound && connectionToClient != player.connectionToClient)
+        {
+            return;
+        }
+        ItemAdditionCheckResult result = player.Inventory.CanAddItem(ItemDatabase.FindItemById(entityID), quantity);
+        if (result == ItemAdditionCheckResult.Success || result == ItemAdditionCheckResult.Success_Stack)
+        {
+            player.Inventory.AddItem(new ItemMetadata(instanceID, entityID, quantity));
+            NetworkServer.Destroy(gameObject);
         }
     }
 

@@ -31,6 +31,7 @@ public class ConversationTests : SquareTest
         Assert.Empty(avatar.Inventory.inventoryMatrix);
         Assert.Contains(Loot(), i => i.entityID == 1001 && i.transform.position == avatar.transform.position + Vector3.down);
         Assert.Contains(Loot(), i => i.entityID == 4001 && i.transform.position == porter.position + Vector3.left);
+        Assert.Contains(Loot(), i => i.entityID == 1002 && i.transform.position == porter.position + Vector3.left);
     }
 
     [Fact]
@@ -93,6 +94,13 @@ public class ConversationTests : SquareTest
         Assert.Equal(3, SaveManager.Current.GetInt("Sapphire", 0));
         Assert.Equal(1f, purse.alpha);
         Assert.Equal("3", UIManager.Instance.GetElement<UI_SapphireIndicator>().valueText.text);
+
+        // Without the charm the talk ends unpaid.
+        TalkTo("Collector");
+        Click("Yes");
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal(3, avatar.GetComponent<PlayerLocalDataStorage>().sapphire);
+        Assert.False(UIManager.Instance.GetElement<UI_TalkingPanel>().IsOpened);
     }
 
     [Fact]

@@ -164,6 +164,26 @@ public class InventoryScreenTests : EngineTest
     }
 
     [Fact]
+    public void AThrownItemIsPickedUpIntoAFreeCellAndLeftLyingWhileNoCellIsFree()
+    {
+        avatar.Inventory.AddItem(new ItemMetadata(501, 1001));
+        Vector3 spot = avatar.transform.position + Vector3.right;
+        avatar.Inventory.ThrowItem(0, 0, spot);
+        Item thrown = GameObject.Find("LootableItem(Clone)").GetComponent<Item>();
+        avatar.Inventory.AddStorage((short)(1 - avatar.Inventory.CurrentInventoryStorage));
+        avatar.Inventory.AddItem(new ItemMetadata(502, 1002));
+
+        InteractAt(avatar, spot);
+        Assert.True(thrown);
+        Assert.Null(avatar.Inventory.FindItemByInstanceID(501));
+
+        using (new GridInventory.Permission(avatar.Inventory)) avatar.Inventory.ForceRemoveItem(0, 0);
+        PressInteract();
+        Assert.False(thrown);
+        Assert.Equal(1001, avatar.Inventory.FindItemByInstanceID(501).EntityID);
+    }
+
+    [Fact]
     public void DroppingAStackAsksHowManyAndTakesOnlyThat()
     {
         avatar.Inventory.AddItem(new ItemMetadata(701, 3001, 3));
@@ -200,6 +220,18 @@ public class InventoryScreenTests : EngineTest
     }
 
     [Fact]
+    public void ALegendCardSparklesWhileItIsShown()
+    {
+        GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
+        crystal.GetComponent<Sephirite>().Rewards.Add(new SephiriteRewardMetadata(1003, 901));
+        Mirror.NetworkServer.Spawn(crystal);
+        crystal.GetComponent<Interactable>().Interactive(avatar.gameObject);
+        UI_SephiriteRewardElement card = UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().content.GetComponentInChildren<UI_SephiriteRewardElement>();
+        Run(0.5f);
+        Assert.Equal(2, card.pooled.Count(fx => fx.gameObject.activeSelf));
+    }
+
+    [Fact]
     public void TheItemBoxOpensOnlyInTestModeSearchesAndGivesTheClickedItem()
     {
         UI_ItemBoxPanel box = UIManager.Instance.GetElement<UI_ItemBoxPanel>();
@@ -229,16 +261,16 @@ public class InventoryScreenTests : EngineTest
         GameObject floor = Object.Instantiate(Resources.Load<GameObject>("Floors/Tower1_Shop"), new Vector3(0, 2000), Quaternion.identity);
         floor.GetComponent<FloorGenerator>().Connect(new FloorData { guid = "Tower1_Shop", name = "Tower1_Shop" }, 7, 0, 0);
         Mirror.NetworkServer.Spawn(floor);
+        floor.GetComponent<FloorGenerator>().NetworkrequestGeneration = true;
         EngineLoop.RunFrame(Frame);
         Safe safe = floor.GetComponentInChildren<Safe>();
-        safe.Inventory.AddItem(new ItemMetadata(601, 1001));
-        safe.Inventory.AddItem(new ItemMetadata(602, 1002));
+        int flameSword = safe.Inventory.FindItem(0, 0).InstanceID;
 
         safe.Trade(avatar.gameObject);
         UI_InventoryViewer viewer = UIManager.Instance.GetElement<UI_InventoryViewer>();
         Assert.True(viewer.IsOpened);
         Assert.Equal(12, viewer.icons.Count(icon => icon.gameObject.activeSelf));
-        Assert.Equal(2, viewer.icons.Count(icon => icon.Item != null));
+        Assert.Equal(3, viewer.icons.Count(icon => icon.Item != null));
         viewer.icons[0].OnSelect(null);
         UI_CharmTooltip tooltip = UIManager.Instance.GetElement<UI_CharmTooltip>();
         Assert.True(tooltip.IsOpened);
@@ -248,7 +280,7 @@ public class InventoryScreenTests : EngineTest
         Assert.StartsWith("Fire (0 / ", fire.nameText.text);
         viewer.icons[0].OnPointerClick(new PointerEventData());
         Assert.Null(safe.Inventory.FindItem(0, 0));
-        Assert.Equal(601, avatar.Inventory.FindItemByInstanceID(601).InstanceID);
+        Assert.Equal(1001, avatar.Inventory.FindItemByInstanceID(flameSword).EntityID);
 
         avatar.Inventory.AddStorage((short)(1 - avatar.Inventory.CurrentInventoryStorage));
         viewer.icons[1].OnPointerClick(new PointerEventData());
