@@ -105,13 +105,18 @@ public class BratavexNetworkManager : NetworkManager
 
     /// <summary>
     /// Host only: ends the run and begins a new one (a new seed) in raceID's lobby, or the current
-    /// race's when raceID is negative. countDeath adds the ended run to the profile's DeathCount.
+    /// race's when raceID is negative. countDeath adds the ended run to the profile's DeathCount; each
+    /// player's save keeps the sapphires the run earned less what it spent.
     /// </summary>
     public void RestartGame(bool countDeath = true, int raceID = -1)
     {
         if (!NetworkServer.active) return;
         if (raceID < 0) raceID = SaveManager.CurrentRun.GetInt("CurrentGame", defaultRace);
         if (countDeath) SaveManager.Current.SetInt("DeathCount", SaveManager.Current.GetInt("DeathCount", 0) + 1);
+        foreach (PlayerSpawner player in PlayerSpawner.MultiplayerList)
+        {
+            player.LocalDataStorage.TargetSettleSapphire(player.connectionToClient);
+        }
 
         SaveManager.CreateNewTMP(OptionsBinding.Instance.Options.GetString("SelectedProfile", SaveManager.defaultSlotName));
         SaveManager.CurrentRun.SetInt("CurrentGame", raceID);

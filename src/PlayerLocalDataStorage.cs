@@ -21,7 +21,7 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     [SyncVar(hook = nameof(HookChapterChanged))] public int chapter;
     public event Action<int> OnChapterChangedClientside;
 
-    /// <summary>Sapphires spent in the current run; paid from the saved count when the run is settled.</summary>
+    /// <summary>Sapphires spent in the current run; paid from the saved count when the run is settled (TargetSettleSapphire).</summary>
     public int sapphireUseInRun;
     public int adaptiveItemDropBonus;
     /// <summary>The items the owner keeps in the dimension pocket, which join the inventory when a run starts.</summary>
@@ -73,15 +73,38 @@ public class PlayerLocalDataStorage : NetworkBehaviour
     {
         base.OnStartLocalPlayer();
         if (SaveManager.Current == null) return;
-        CmdLoad(SaveManager.Current.GetInt("Sapphire", 0), SaveManager.Current.GetInt("StartingWeaponID", 0), CalculateMainQuestProgress(SaveManager.Current));
+        List<PlayerAvatar.PassiveStatSaveData> passives = new List<PlayerAvatar.PassiveStatSaveData>();
+        foreach (PassiveEntity passive in PassiveDatabase.GetAll())
+        {
+            passives.Add(new PlayerAvatar.PassiveStatSaveData { id = passive.id, point = SaveManager.Current.GetInt("PassivePoint_" + passive.id, 0) });
+        }
+        CmdLoad(SaveManager.Current.GetInt("Sapphire", 0), SaveManager.Current.GetInt("StartingWeaponID", -1), CalculateMainQuestProgress(SaveManager.Current), passives.ToArray());
     }
 
+    /// <summary>
+    /// Takes the owner's saved state: sapphires, starting weapon, quest progress and talents. A run
+    /// not started yet begins with the saved starting weapon, when one was saved.
+    /// </summary>
     [Command]
-    void CmdLoad(int savedSapphire, int weaponID, int progress)
+    void CmdLoad(int savedSapphire, int weaponID, int progress, PlayerAvatar.PassiveStatSaveData[] passives)
     {
         Networksapphire = savedSapphire;
         NetworkdefaultWeapon = weaponID;
         mainQuestProgress = progress;
+        GetComponent<PlayerAvatar>().LoadPassiveStatOnServer(passives);
+        if (WeaponDatabase.FindWeaponById(weaponID) != null && DungeonManager.Instance && !DungeonManager.Instance.isRunStarted)
+        {
+            GetComponent<WeaponControllerSimple>().EquipWeapon(false, weaponID);
+        }
+    }
+
+    /// <summary>The run ends: the owner's saved sapphires gain what the run earned less what it spent.</summary>
+    [TargetRpc]
+    public void TargetSettleSapphire(NetworkConnectionToClient conn)
+    {
+        if (SaveManager.Current == null) return;
+        SaveManager.Current.SetInt("Sapphire", GetSapphire());
+        SaveManager.Save();
     }
 
     /// <summary>
