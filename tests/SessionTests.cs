@@ -2,11 +2,11 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The session (G20): the game's network manager starts as host, spawns the player prefab and restarts in another race's lobby.</summary>
+/// <summary>The session (G20): the game's network manager starts as host, spawns the player prefab and restarts in another race's lobby, the next run taking what the save keeps.</summary>
 public class SessionTests : EngineTest
 {
     [Fact]
-    public void HostSpawnsThePlayerWithTheProfilesDataAndRestartsInAnotherRace()
+    public void HostSpawnsThePlayerWithTheProfilesDataAndRestartsInAnotherRaceKeepingTheRunsSapphires()
     {
         Program.Boot();
         BratavexNetworkManager manager = (BratavexNetworkManager)NetworkManager.singleton;
@@ -21,6 +21,9 @@ public class SessionTests : EngineTest
         Assert.Equal(0, spawned.currentPlayerIdx);
         Assert.Equal(7, spawned.LocalDataStorage.GetSapphire());
 
+        // the run earned 3 (a boss's reward) and spent 1 (a sapphire door)
+        spawned.NetworksapphireInRun += 3;
+        spawned.LocalDataStorage.sapphireUseInRun += 1;
         DungeonManager dungeon = DungeonManager.Instance;
         manager.RestartGame(false, 1);
         EngineLoop.RunFrames(90, Frame);
@@ -31,5 +34,28 @@ public class SessionTests : EngineTest
         Assert.Equal(1, SaveManager.CurrentRun.GetInt("CurrentGame", -1));
         Assert.NotSame(spawned, Assert.Single(PlayerSpawner.MultiplayerList));
         Assert.Equal(0, SaveManager.Current.GetInt("DeathCount", 0));
+        Assert.Equal(9, SaveManager.Current.GetInt("Sapphire", 0));
+        Assert.Equal(9, PlayerSpawner.MultiplayerList[0].LocalDataStorage.GetSapphire());
+    }
+
+    [Fact]
+    public void ARunAfterADeathStartsWithTheSavedWeaponAndEveryStartWithTheSavedTalents()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        // the first race's start: no weapon until the blacksmith
+        Assert.Null(avatar.GetComponent<WeaponControllerSimple>().currentWeapon);
+        float maxHp = avatar.MaxHp;
+
+        // the quartermaster keeps the crossbow, two talent points are saved, and the party falls
+        SaveManager.Current.SetInt("StartingWeaponID", 3);
+        SaveManager.Current.SetInt("PassivePoint_1", 2);
+        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame();
+        EngineLoop.RunFrames(90, Frame);
+        avatar = GameCamera.Instance.Observer;
+        Assert.Equal(3, avatar.GetComponent<WeaponControllerSimple>().currentWeapon.entityId);
+        Assert.Equal(2, avatar.GetPassiveStat(1));
+        Assert.Equal(maxHp + 4, avatar.MaxHp);
     }
 }
