@@ -331,10 +331,12 @@ public class CutSceneTests : EngineTest
         InteractAt(avatar, GameObject.Find("Ferryman").transform.position + new Vector3(0, -0.7f));
         GameObject.Find("Yes").GetComponent<Button>().onClick.Invoke();
         for (int i = 0; i < 300 && CutScenePlayer.Current == null; i++) EngineLoop.RunFrame(Frame);
-        EngineLoop.RunFrames(60, Frame);
+        // It starts once the new avatar stands on the gate, not while it is still being placed.
+        CutScenePlayer town = CutScenePlayer.Current;
+        Assert.Equal(town.transform.parent.GetComponent<FloorGenerator>().guid, GameCamera.Instance.Observer.currentFloorGuid);
+        EngineLoop.RunFrames(150, Frame);
 
         Assert.False(SaveManager.Current.GetBool("FirstVisitChapter2Town", true));
-        CutScenePlayer town = CutScenePlayer.Current;
         Assert.Equal("FirstVisitChapter2Town", town.cutScene.name);
         Assert.True(PlayerInputController.Instance.BlockAvatarInput);
         UI_ConversationChoicePanel panel = UIManager.Instance.GetElement<UI_ConversationChoicePanel>();
@@ -362,7 +364,7 @@ public class CutSceneTests : EngineTest
         Assert.False(key.interactable.enabled);
         Assert.Equal("JailKey", CutScenePlayer.Current.cutScene.name);
         Assert.True(PlayerInputController.Instance.BlockAvatarInput);
-        EngineLoop.RunFrames(60, Frame);
+        EngineLoop.RunFrames(120, Frame);
         Assert.Null(CutScenePlayer.Current);
         Assert.False(PlayerInputController.Instance.BlockAvatarInput);
     }
