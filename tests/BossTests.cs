@@ -60,9 +60,9 @@ public partial class BossTests : EngineTest
         Assert.Contains(NetworkServer.spawned.Values.Select(i => i.GetComponent<Sephirite>()).Where(s => s), s => Vector2.Distance(s.transform.position, arena.position) < 4);
     }
 
-    void Hit(CombatBehaviour target, float damage)
+    void Hit(CombatBehaviour target, float damage, int staggerLevel = 0)
     {
-        target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack));
+        target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack, Vector2.right, staggerLevel));
     }
 
     static UI_BossHPBar HpBar() => UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).GetComponentInChildren<UI_BossHPBar>();
@@ -185,18 +185,23 @@ public partial class BossTests : EngineTest
         Assert.Equal(1, SaveManager.Current.GetInt("Askard_Chapter2_met_Count", 0));
         AssertAvatarHurt();
 
-        // Its one life: the first blow that empties its HP (out of its flights, where it takes none)
-        // heals it back and raises the phase.
-        avatar.Revive(100);
-        for (int i = 0; i < 40 && !spawner.bossAI.IsLifeDecreased; i++)
+        // Its one life: ordinary sword blows (staggering ones, which break none of its patterns) empty
+        // its HP, which heals back as the phase rises; then the players move again.
+        for (int i = 0; i < 200 && !spawner.bossAI.IsLifeDecreased; i++)
         {
-            Hit(boss, 99999);
+            avatar.Revive(100);
+            Hit(boss, 20, 2);
             EngineLoop.RunFrames(15, Frame);
         }
+        Assert.True(PlayerInputController.Instance.BlockAvatarInput);
+        for (int i = 0; i < 20 && boss.currentPhase == 0; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
         Assert.False(boss.IsDead);
-        EngineLoop.RunFrames(600, Frame);
         Assert.Equal(1, boss.currentPhase);
         Assert.Equal(boss.MaxHp, boss.hp);
+        Assert.False(PlayerInputController.Instance.BlockAvatarInput);
         UI_AskardBossHPBar bar = Assert.IsType<UI_AskardBossHPBar>(HpBar());
         Assert.True(bar.phaseBarImages[1].gameObject.activeSelf);
 
