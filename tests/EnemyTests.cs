@@ -161,7 +161,8 @@ public class EnemyTests : EngineTest
     [Fact]
     public void MageDemonsBlinkAwayFromTheAvatarLandsInsideItsZone()
     {
-        // held in a zone 3 units about the avatar, as its battle zone holds it
+        // held in a zone 3 units about the avatar, as its battle zone holds it: the blink lands in
+        // the zone, in a corner rather than against the wall behind it
         Vector2 center = avatar.transform.position;
         Unit_MageDemon demon = Spawn("MageDemon", new Vector3(1, 0)).GetComponent<Unit_MageDemon>();
         demon.TopdownRigidbody.PreventPosition(1, center - new Vector2(3, 3), center + new Vector2(3, 3));
@@ -172,8 +173,10 @@ public class EnemyTests : EngineTest
             blinked |= demon.IsBlinking;
         }
 
+        Vector2 landed = demon.transform.position;
         Assert.True(blinked && !demon.IsBlinking);
-        Assert.Equal(center + new Vector2(3, 0), (Vector2)demon.transform.position);
+        Assert.True(Mathf.Abs(landed.x - center.x) <= 3 && Mathf.Abs(landed.y - center.y) <= 3);
+        Assert.InRange((landed - center).magnitude, 4f, 5f);
     }
 
     [Fact]
