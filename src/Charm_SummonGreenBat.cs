@@ -31,6 +31,8 @@ public class Charm_SummonGreenBat : Charm_Basic
         base.OnDisabledEffect();
         if (greenbatObject)
         {
+            // Destroyed at the frame's end: until then the bat has no charm to follow.
+            greenbatObject.SetCharm(null);
             NetworkServer.Destroy(greenbatObject.gameObject);
             greenbatObject = null;
         }

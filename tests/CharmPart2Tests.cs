@@ -144,13 +144,29 @@ public partial class CharmTests
         Take(bell);
         Assert.DoesNotContain(UnitAvatar.AllUnits, unit => unit.Leader == avatar);
 
-        Give("Charm_SummonRedPlanet");
+        NewItemOwnInstance planet = Give("Charm_SummonRedPlanet");
         avatar.SetPosition(dummy.transform.position + new Vector3(-3f, 0f), true);
         EngineLoop.RunFrames(60, Frame);
         Assert.Equal(200f, dummy.hp);
         avatar.StartBattle();
         EngineLoop.RunFrames(60, Frame);
         Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+
+        // The bat goes with its charm, shooting nothing on the way (a frame of its Update used to throw).
+        GreenBat bat = NetworkServer.spawned.Values.Select(identity => identity.GetComponent<GreenBat>()).Single(b => b);
+        System.IO.TextWriter log = System.Console.Error;
+        System.IO.StringWriter errors = new System.IO.StringWriter();
+        System.Console.SetError(errors);
+        try
+        {
+            Take(planet);
+        }
+        finally
+        {
+            System.Console.SetError(log);
+        }
+        Assert.True(bat == null);
+        Assert.DoesNotContain("Exception", errors.ToString());
     }
 
     [Fact]
