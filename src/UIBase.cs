@@ -11,6 +11,9 @@ public class UIBase : MonoBehaviour
 
     public bool IsOpened { get; private set; }
 
+    /// <summary>Whether the panel, while open, takes the controls (UIManager.CurrentControlStack); an effect on screen does not.</summary>
+    public virtual bool TakesControls => true;
+
     public RectTransform rectTransform => (RectTransform)transform;
 
     protected virtual void Awake()

@@ -60,7 +60,7 @@ public class UIManager : MonoBehaviour
         get
         {
             UIBase[] panels = GetComponentsInChildren<UIBase>(true);
-            return Array.FindLast(panels, panel => panel.IsOpened && panel.gameObject.activeInHierarchy);
+            return Array.FindLast(panels, panel => panel.IsOpened && panel.TakesControls && panel.gameObject.activeInHierarchy);
         }
     }
 

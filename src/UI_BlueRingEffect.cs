@@ -3,4 +3,5 @@
 /// </summary>
 public class UI_BlueRingEffect : UIBase
 {
+    public override bool TakesControls => false;
 }

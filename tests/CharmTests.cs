@@ -146,6 +146,32 @@ public partial class CharmTests : EngineTest
     }
 
     [Fact]
+    public void TheQuestBoardOpensTheMapUnderTheBlueRing()
+    {
+        Give("Charm_IncreaseAllDamageByHP");
+        Assert.True(UIManager.Instance.GetElement<UI_BlueRingEffect>().IsOpened);
+        avatar.transform.position = new Vector3(3, 4);
+        input.moveAction.Set(new Vector2(1, 0));
+        EngineLoop.RunFrames(150, Frame);
+        input.moveAction.Set(Vector2.zero);
+        EngineLoop.RunFrames(240, Frame);
+        // the fountain's tutorial, two pages
+        for (int page = 0; page < 2; page++)
+        {
+            foreach (UnityEngine.UI.Button ok in UIManager.Instance.GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.name == "OK").ToArray())
+            {
+                ok.onClick.Invoke();
+            }
+            EngineLoop.RunFrame(Frame);
+        }
+        Transform board = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).GetComponentInChildren<QuestSelectionBoard>().transform;
+        InteractAt(avatar, board.position + new Vector3(0, -0.5f));
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(UIManager.Instance.GetElement<UI_BlueRingEffect>().IsOpened);
+        Assert.True(UIManager.Instance.GetElement<UI_NewWorldMapPanel>().IsOpened);
+    }
+
+    [Fact]
     public void TokenChargesAndIsSpentByAHit()
     {
         NewItemOwnInstance fireFly = Give("Charm_FireFly");
