@@ -159,4 +159,26 @@ public class TravelTests : EngineTest
         EngineLoop.RunFrames(300, Frame);
         Assert.Equal("Library_Entrance", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
     }
+
+    [Fact]
+    public void AnOpenSideStoryQuestOffersItsStageAtTheExitAndTheChoiceLoadsIt()
+    {
+        // a profile at the story's last step (progress 11) whose open quest, Chapter1_2, has the Library as its side story
+        foreach (string key in new[] { "DestinySwitch_Chapter3Begin", "DestinySwitch_DeepCave_Hero_Meet_3", "DestinySwitch_DeepCave_Hero_Meet_3_TreeTalk",
+                     "MainQuestNode_Prologue_1_Cleared", "MainQuestNode_Chapter1_1_Cleared" })
+        {
+            SaveManager.Current.SetBool(key, true);
+        }
+        avatar.localDataStorage.UpdateMainQuestProgress();
+        avatar.transform.position = Current(avatar).GetComponentsInChildren<StageBoundary>().Single(b => b.stageName == "Library").transform.position;
+        EngineLoop.RunFrames(60, Frame);
+        UI_SideStageSelectionPanel panel = UIManager.Instance.GetElement<UI_SideStageSelectionPanel>();
+        Assert.True(panel.IsOpened);
+        Assert.Equal("RabbitTown_Square", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+
+        Click("Library");
+        EngineLoop.RunFrames(300, Frame);
+        Assert.False(panel.IsOpened);
+        Assert.Equal("Library_Entrance", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+    }
 }
