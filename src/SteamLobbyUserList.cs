@@ -68,6 +68,7 @@ public class SteamLobbyUserList : MonoBehaviour
             if (memberToUiMapping.TryAdd(member.user, memberInstance))
             {
                 memberInstance.GetComponent<HeathenEngineering.SteamworksIntegration.UI.FriendProfile>().UserData = member.user;
+                memberInstance.GetComponent<UI_MultiplayerUserIcon>().SetUserData(member.user, lobby);
             }
             else
             {
@@ -83,6 +84,7 @@ public class SteamLobbyUserList : MonoBehaviour
         if (memberToUiMapping.TryAdd(user, memberInstance))
         {
             memberInstance.GetComponent<HeathenEngineering.SteamworksIntegration.UI.FriendProfile>().UserData = user;
+            memberInstance.GetComponent<UI_MultiplayerUserIcon>().SetUserData(user, networkLobby.Lobby);
         }
         else
         {

@@ -294,6 +294,12 @@ public class SteamPartyTests : EngineTest
         SteamLobbyUserList list = UIManager.Instance.GetElement<SteamLobbyUserList>();
         Assert.Equal(friend, list.contentRoot.GetChild(0).GetComponent<HeathenEngineering.SteamworksIntegration.UI.FriendProfile>().UserData);
         Assert.Contains(GameLogWriter.Instance.lines, line => line.Key.Contains("Friend"));
+        // the friend's card: its name, no host mark, and the owner's kick button
+        UI_MultiplayerUserIcon card = list.contentRoot.GetChild(0).GetComponent<UI_MultiplayerUserIcon>();
+        Assert.Equal(("Friend", false, true), (card.userNameText.text, card.hostImage.gameObject.activeSelf, card.kickButton.activeSelf));
+        card.kickButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
+        Assert.Single(lobby.Members);
 
         UIManager.Instance.GetElement<UI_PausePanel>().GoToTitle();
         UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
