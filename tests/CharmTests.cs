@@ -58,12 +58,12 @@ public partial class CharmTests : EngineTest
         avatar.Inventory.GlobalEnable();
         QuickSlot(dummy.transform.position, 90);
         float afterVolley = dummy.hp;
-        Assert.True(afterVolley <= 190f, $"dummy at {afterVolley}");
+        Assert.Equal(200f - 3 * 10f, afterVolley); // its three bullets (countByLevel 3)
         QuickSlot(dummy.transform.position, 60);
         Assert.Equal(afterVolley, dummy.hp);
         EngineLoop.RunFrames(180, Frame);
         QuickSlot(dummy.transform.position, 90);
-        Assert.True(dummy.hp < afterVolley);
+        Assert.Equal(afterVolley - 3 * 10f, dummy.hp);
     }
 
     [Fact]
@@ -74,7 +74,7 @@ public partial class CharmTests : EngineTest
         QuickSlot(dummy.transform.position, 30);
         Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
         EngineLoop.RunFrames(60, Frame);
-        Assert.True(dummy.hp < 200f, $"dummy at {dummy.hp}");
+        Assert.Equal(198f, dummy.hp);
     }
 
     [Fact]
@@ -143,6 +143,32 @@ public partial class CharmTests : EngineTest
         Assert.Equal((10, true), (Stat("AllDamageBonus"), ring.IsOpened));
         Hurt(30f);
         Assert.Equal((0, false), (Stat("AllDamageBonus"), ring.IsOpened));
+    }
+
+    [Fact]
+    public void TheQuestBoardOpensTheMapUnderTheBlueRing()
+    {
+        Give("Charm_IncreaseAllDamageByHP");
+        Assert.True(UIManager.Instance.GetElement<UI_BlueRingEffect>().IsOpened);
+        avatar.transform.position = new Vector3(3, 4);
+        input.moveAction.Set(new Vector2(1, 0));
+        EngineLoop.RunFrames(150, Frame);
+        input.moveAction.Set(Vector2.zero);
+        EngineLoop.RunFrames(240, Frame);
+        // the fountain's tutorial, two pages
+        for (int page = 0; page < 2; page++)
+        {
+            foreach (UnityEngine.UI.Button ok in UIManager.Instance.GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.name == "OK").ToArray())
+            {
+                ok.onClick.Invoke();
+            }
+            EngineLoop.RunFrame(Frame);
+        }
+        Transform board = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).GetComponentInChildren<QuestSelectionBoard>().transform;
+        InteractAt(avatar, board.position + new Vector3(0, -0.5f));
+        EngineLoop.RunFrames(60, Frame);
+        Assert.True(UIManager.Instance.GetElement<UI_BlueRingEffect>().IsOpened);
+        Assert.True(UIManager.Instance.GetElement<UI_NewWorldMapPanel>().IsOpened);
     }
 
     [Fact]
@@ -249,7 +275,7 @@ public partial class CharmTests : EngineTest
         EngineLoop.RunFrame(Frame);
         input.subAttackAction.Set(0f);
         EngineLoop.RunFrames(60, Frame);
-        Assert.True(dummy.hp < 170f, $"dummy at {dummy.hp}");
+        Assert.Equal(169f, dummy.hp);
         Assert.Contains(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
 
         avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
