@@ -48,9 +48,13 @@ public static class Program
             foreach (UnitAvatar unit in UnitAvatar.AllUnits) unitHps[unit] = unit.hp;
             List<UIBase> shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
             Dictionary<UI_SpeechBubble, string> said = new Dictionary<UI_SpeechBubble, string>();
+            UI_NewChapterNoti notice = UIManager.Instance.GetComponentInChildren<UI_NewChapterNoti>(true);
+            bool noticed = false;
             for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
             {
                 Command(line.Trim(), input);
+                if (notice.IsOpened && !noticed) Console.WriteLine($"Chapter notice: {notice.chapterNameText.text}");
+                noticed = notice.IsOpened;
                 foreach (UIBase panel in UIManager.Instance.GetComponentsInChildren<UIBase>())
                 {
                     if (panel.IsOpened && !shown.Contains(panel))
