@@ -4,6 +4,7 @@ using UnityEngine;
 public class KillPlayer : MonoBehaviour
 {
     public LocalizedString messageString = new LocalizedString();
+    public string clearDestinySwitch = "Chapter1Clear";
 
     // 사용가능여부
     private bool canUse;
@@ -46,8 +47,8 @@ public class KillPlayer : MonoBehaviour
         {
             use = true;
 
-            // chapter 1 클리어를 설정하고
-            SwitchManager.SetDestinySwitch("Chapter1Clear", true);    // Achieve_Chapter1Clear
+            // 챕터 클리어를 설정하고
+            SwitchManager.SetDestinySwitch(clearDestinySwitch, true);    // Achieve_Chapter1Clear
 
             foreach (var conn in NetworkServer.connections.Values)
             {

@@ -227,16 +227,29 @@ public class RunTests : EngineTest
         PlayerAvatar avatar = Program.ChooseProfile(1);
         EngineLoop.RunFrames(90, Frame);
         SaveManager.Current.SetBool("DestinySwitch_Chapter1Complete", true);
-        SaveManager.Current.SetBool("DestinySwitch_Chapter2Clear", true);
         ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 1);
         EngineLoop.RunFrames(90, Frame);
         avatar = GameCamera.Instance.Observer;
-        // the gate's west edge: refused while chapter 2 is not completed in town, then the stage's entrance
+        // the chapter's end beyond Askard's second arena clears chapter 2 and ends the run
+        GameObject end = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Floors/Askard_Chapter2_Boss"), new Vector3(0, 2000), Quaternion.identity);
+        end.GetComponent<FloorGenerator>().Connect(new FloorData { guid = "End", name = "Askard_Chapter2_Boss" }, 7, 0, 0);
+        NetworkServer.Spawn(end);
+        Interact(avatar, end.GetComponentInChildren<KillPlayer>());
+        Answer("Yes");
+        Assert.True(avatar.IsDead && SwitchManager.GetDestinySwitch("Chapter2Clear"));
+        Answer("Leave");
+        EngineLoop.RunFrames(120, Frame);
+        avatar = GameCamera.Instance.Observer;
+        // the gate's west edge: refused while chapter 2 is not completed in town, then (the elder's talk) the stage's entrance
         for (int completed = 0; completed < 2; completed++)
         {
             Assert.Equal("GrasslandTown_Gate", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
-            SaveManager.Current.SetBool("DestinySwitch_Chapter2Complete", completed == 1);
-            avatar.localDataStorage.UpdateMainQuestProgress();
+            if (completed == 1)
+            {
+                Talk(avatar, UnitAI_NewBasic.FindByName("NPC_Elder"));
+                Assert.Equal(5, avatar.localDataStorage.mainQuestProgress);
+                Assert.Equal("Chapter 3: The Deep Cave", UIManager.Instance.GetElement<UI_NewChapterNoti>().chapterNameText.text);
+            }
             avatar.transform.position = new Vector3(3, 4);
             PlayerInputController.Instance.moveAction.Set(new Vector2(-1, 0));
             EngineLoop.RunFrames(120, Frame);
