@@ -332,6 +332,8 @@ public class SteamPartyTests : EngineTest
         card.kickButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
         Assert.Single(lobby.Members);
+        EngineLoop.RunFrames(1, Frame);
+        Assert.Equal(0, list.contentRoot.childCount);
 
         UIManager.Instance.GetElement<UI_PausePanel>().GoToTitle();
         UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();

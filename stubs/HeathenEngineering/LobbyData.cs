@@ -3,7 +3,8 @@
 // converts to it. A default LobbyData is no lobby. The data of an in-process lobby is at hand at
 // once, so RequestData only tells whether the lobby exists. A lobby manager converts to the lobby it
 // holds (none for no manager). The owner kicks a member with KickMember; another user of
-// this machine enters with Join.
+// this machine enters with Join. A member going (kicked or leaving) raises evtUserLeft on the
+// managers that hold the lobby.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -70,6 +71,15 @@ namespace HeathenEngineering.SteamworksIntegration
                 if (manager.Lobby.id == lobbyId) manager.evtUserJoined.Invoke(user);
             }
             return true;
+        }
+
+        internal void RaiseUserLeft(UserData user)
+        {
+            ulong lobbyId = id;
+            foreach (LobbyManager manager in LobbyManager.live.ToArray())
+            {
+                if (manager.Lobby.id == lobbyId) manager.evtUserLeft.Invoke(new UserLobbyLeaveData { user = user });
+            }
         }
 
         public void KickMember(UserData user)

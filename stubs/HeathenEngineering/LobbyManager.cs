@@ -2,7 +2,7 @@
 // Create opens a new lobby owned by the local user, tagged with this build's version (evtCreated,
 // then evtEnterSuccess); Join enters a joinable lobby the user is not kicked from (evtEnterSuccess,
 // else evtEnterFailed) and the owner can SetJoinable; leaving drops the user from the lobby
-// (evtLeave); a lobby left empty is closed. Another user entering the lobby (LobbyData.Join) raises
+// (evtLeave; the other managers holding it hear evtUserLeft); a lobby left empty is closed. Another user entering the lobby (LobbyData.Join) raises
 // evtUserJoined on the managers that hold it.
 using System.Collections.Generic;
 using Steamworks;
@@ -57,6 +57,7 @@ namespace HeathenEngineering.SteamworksIntegration
         public void Leave()
         {
             LobbyData.Record record = Lobby.record;
+            LobbyData left = Lobby;
             if (record != null)
             {
                 record.members.RemoveAll(u => u.id == UserData.Me.id);
@@ -65,6 +66,7 @@ namespace HeathenEngineering.SteamworksIntegration
             bool had = Lobby.id != 0;
             Lobby = default;
             if (had) evtLeave.Invoke();
+            if (record != null) left.RaiseUserLeft(UserData.Me);
         }
 
         /// <summary>Enters the lobby if it exists and is joinable (leaving the one held before).</summary>

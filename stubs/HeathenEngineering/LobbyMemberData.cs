@@ -1,5 +1,6 @@
 // Stand-in for Heathen's LobbyMemberData: a user in a lobby. Kick, which only the lobby's owner
-// can do, takes the member out of the lobby and puts them on its kick list.
+// can do, takes the member out of the lobby and puts them on its kick list; the lobby's managers
+// hear the member left.
 namespace HeathenEngineering.SteamworksIntegration
 {
     public struct LobbyMemberData
@@ -14,6 +15,7 @@ namespace HeathenEngineering.SteamworksIntegration
             ulong userId = user.id;
             record.members.RemoveAll(u => u.id == userId);
             record.kicked.Add(userId);
+            lobby.RaiseUserLeft(user);
         }
     }
 }
