@@ -35,7 +35,7 @@ public class UITests : EngineTest
 
         pause.Giveup();
         UI_MessageBoxHolder box = Element<UI_MessageBoxHolder>();
-        Assert.True(box.IsOpened);
+        Assert.Equal((true, "Give up the run? Every player falls."), (box.IsOpened, box.titleText.text));
         Assert.False(avatar.IsDead);
         box.Yes();
         Assert.True(avatar.IsDead);
@@ -92,7 +92,7 @@ public class UITests : EngineTest
         UI_ScreenModeBox screenMode = Element<UI_ScreenModeBox>();
         screenMode.box.Next();
         Assert.Equal(1, OptionsBinding.Instance.DeviceOptions.GetInt("ScreenMode"));
-        Assert.Equal("UI_Options_ScreenMode_Borderless", screenMode.valueText.text.text);
+        Assert.Equal(("Screen: borderless", "Class: melee"), (screenMode.valueText.text.text, Element<UI_SelectCharacterClassBox>().valueText.text.text));
         OptionsBinding.Instance.Save();
 
         SaveData saved = new SaveData(false, ".cfg", 0);
