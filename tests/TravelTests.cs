@@ -131,7 +131,7 @@ public class TravelTests : EngineTest
         KillPlayer end = Floor("Tower1_MiniBoss").GetComponentInChildren<KillPlayer>();
         EngineLoop.RunFrame(Frame);
         Interact(end);
-        Assert.False(avatar.IsDead);
+        Assert.Equal((false, "The tower ends here for now. Step into the dark and close the chapter?"), (avatar.IsDead, UIManager.Instance.GetElement<UI_MessageBoxHolder>().titleText.text));
         Click("Yes");
         Assert.True(SwitchManager.GetDestinySwitch("Chapter1Clear"));
         Assert.True(avatar.IsDead);
