@@ -145,6 +145,7 @@ public class TravelTests : EngineTest
         avatar.transform.position = library.transform.position;
         EngineLoop.RunFrames(120, Frame);
         Assert.Equal("RabbitTown_Square", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+        Assert.Equal("Your quest progress does not match: this way is not open yet.", UIManager.Instance.GetElement<UI_SystemMessage>().Message);
 
         SwitchManager.SetDestinySwitch("Chapter1Clear", true);
         avatar.localDataStorage.UpdateMainQuestProgress();
