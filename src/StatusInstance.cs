@@ -43,8 +43,8 @@ public class StatusInstance
         }
     }
 
-    /// <summary>One line of a stat sheet: the stat and its signed value ("MAX_HP +6"); with
-    /// richText the value is coloured green (gain) or red (loss).</summary>
+    /// <summary>One line of a stat sheet: the stat's keyword name (else its id) and its signed value
+    /// ("Max HP +6"); with richText the value is coloured green (gain) or red (loss).</summary>
     public string ToString(bool richText, bool percent, bool withSign)
     {
         string value = (withSign && Value >= 0 ? "+" : "") + Value + (percent ? "%" : "");
@@ -52,7 +52,7 @@ public class StatusInstance
         {
             value = (Value >= 0 ? "<color=green>" : "<color=red>") + value + "</color>";
         }
-        return entity.statKeyword + " " + value;
+        return (KeywordDatabase.GetEntity(entity.statKeyword)?.Name ?? entity.statKeyword) + " " + value;
     }
 
     public void ApplyStatus(bool fromRuntime)

@@ -53,7 +53,7 @@ public class UITests : EngineTest
         vitality.GetComponentsInChildren<Button>().First(b => b.name == "Add1").onClick.Invoke();
         Assert.Equal(1, avatar.GetPassiveStat(1));
         Assert.Equal(maxHp + 2, avatar.MaxHp);
-        Assert.Equal("1", vitality.pointText.text);
+        Assert.Equal(("1", "Max HP +2"), (vitality.pointText.text, vitality.statText.text));
         Assert.Equal((avatar.maxPassivePoint - 1).ToString(), panel.pointText.text);
         panel.Close();
         Assert.Equal(1, SaveManager.Current.GetInt("PassivePoint_1"));
