@@ -159,6 +159,27 @@ public class EnemyTests : EngineTest
     }
 
     [Fact]
+    public void MageDemonsBlinkAwayFromTheAvatarLandsInsideItsZone()
+    {
+        // held in a zone 3 units about the avatar, as its battle zone holds it: the blink lands in
+        // the zone, in a corner rather than against the wall behind it
+        Vector2 center = avatar.transform.position;
+        Unit_MageDemon demon = Spawn("MageDemon", new Vector3(1, 0)).GetComponent<Unit_MageDemon>();
+        demon.TopdownRigidbody.PreventPosition(1, center - new Vector2(3, 3), center + new Vector2(3, 3));
+        bool blinked = false;
+        for (int i = 0; i < 300 && !(blinked && !demon.IsBlinking); i++)
+        {
+            EngineLoop.RunFrame(Frame);
+            blinked |= demon.IsBlinking;
+        }
+
+        Vector2 landed = demon.transform.position;
+        Assert.True(blinked && !demon.IsBlinking);
+        Assert.True(Mathf.Abs(landed.x - center.x) <= 3 && Mathf.Abs(landed.y - center.y) <= 3);
+        Assert.InRange((landed - center).magnitude, 4f, 5f);
+    }
+
+    [Fact]
     public void PoisonDemonSummonsUpToThreeFollowersThatWither()
     {
         UnitAvatar demon = Spawn("PoisonDemon", new Vector3(5, 0));
