@@ -40,6 +40,8 @@ public static class Program
         Console.WriteLine($"Avatar: HP {avatar.hp}/{avatar.MaxHp}, MP {avatar.MP}/{avatar.MaxMp}, costume {avatar.currentCostume}");
 
         EngineLoop.RunFrames(frames, Frame);
+        // Commands are read once the avatar stands on its first floor (a new profile's takes a second or so).
+        for (int i = 0; i < 600 && Console.IsInputRedirected && FloorName(avatar.currentFloorGuid) == "(none)"; i++) EngineLoop.RunFrame(Frame);
         Console.WriteLine($"Ran {Time.frameCount} frames ({Time.time:0.00} s); avatar on floor {FloorName(avatar.currentFloorGuid)} at {avatar.transform.position}");
         PlayerInputController input = PlayerInputController.Instance;
         if (Console.IsInputRedirected)
