@@ -165,7 +165,7 @@ public class TravelTests : EngineTest
         KillPlayer end = Floor("Tower1_MiniBoss").GetComponentInChildren<KillPlayer>();
         EngineLoop.RunFrame(Frame);
         Interact(end);
-        Assert.False(avatar.IsDead);
+        Assert.Equal((false, "The tower ends here for now. Step into the dark and close the chapter?"), (avatar.IsDead, UIManager.Instance.GetElement<UI_MessageBoxHolder>().titleText.text));
         Click("Yes");
         Assert.True(SwitchManager.GetDestinySwitch("Chapter1Clear"));
         Assert.True(avatar.IsDead);
@@ -179,6 +179,7 @@ public class TravelTests : EngineTest
         avatar.transform.position = library.transform.position;
         EngineLoop.RunFrames(120, Frame);
         Assert.Equal("RabbitTown_Square", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+        Assert.Equal("Your quest progress does not match: this way is not open yet.", UIManager.Instance.GetElement<UI_SystemMessage>().Message);
 
         SwitchManager.SetDestinySwitch("Chapter1Clear", true);
         avatar.localDataStorage.UpdateMainQuestProgress();

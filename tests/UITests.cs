@@ -35,7 +35,7 @@ public class UITests : EngineTest
 
         pause.Giveup();
         UI_MessageBoxHolder box = Element<UI_MessageBoxHolder>();
-        Assert.True(box.IsOpened);
+        Assert.Equal((true, "Give up the run? Every player falls."), (box.IsOpened, box.titleText.text));
         Assert.False(avatar.IsDead);
         box.Yes();
         Assert.True(avatar.IsDead);
@@ -53,7 +53,7 @@ public class UITests : EngineTest
         vitality.GetComponentsInChildren<Button>().First(b => b.name == "Add1").onClick.Invoke();
         Assert.Equal(1, avatar.GetPassiveStat(1));
         Assert.Equal(maxHp + 2, avatar.MaxHp);
-        Assert.Equal("1", vitality.pointText.text);
+        Assert.Equal(("1", "Max HP +2"), (vitality.pointText.text, vitality.statText.text));
         Assert.Equal((avatar.maxPassivePoint - 1).ToString(), panel.pointText.text);
         panel.Close();
         Assert.Equal(1, SaveManager.Current.GetInt("PassivePoint_1"));
@@ -92,7 +92,7 @@ public class UITests : EngineTest
         UI_ScreenModeBox screenMode = Element<UI_ScreenModeBox>();
         screenMode.box.Next();
         Assert.Equal(1, OptionsBinding.Instance.DeviceOptions.GetInt("ScreenMode"));
-        Assert.Equal("UI_Options_ScreenMode_Borderless", screenMode.valueText.text.text);
+        Assert.Equal(("Screen: borderless", "Class: melee"), (screenMode.valueText.text.text, Element<UI_SelectCharacterClassBox>().valueText.text.text));
         OptionsBinding.Instance.Save();
 
         SaveData saved = new SaveData(false, ".cfg", 0);
@@ -332,6 +332,8 @@ public class SteamPartyTests : EngineTest
         card.kickButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
         Assert.Single(lobby.Members);
+        EngineLoop.RunFrames(1, Frame);
+        Assert.Equal(0, list.contentRoot.childCount);
 
         UIManager.Instance.GetElement<UI_PausePanel>().GoToTitle();
         UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
