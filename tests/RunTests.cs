@@ -83,6 +83,18 @@ public class RunTests : EngineTest
         EngineLoop.RunFrames(30, Frame);
     }
 
+    /// <summary>A profile past chapter 1 starts and takes the ferry: the second race's run begins at its gate.</summary>
+    static PlayerAvatar ToSecondRace()
+    {
+        Program.Boot();
+        Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        SaveManager.Current.SetBool("DestinySwitch_Chapter1Complete", true);
+        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 1);
+        EngineLoop.RunFrames(90, Frame);
+        return GameCamera.Instance.Observer;
+    }
+
     /// <summary>From the world map open on floor, the party goes floor by floor, fighting each battle, to the boss's floor.</summary>
     static FloorGenerator WalkTo(PlayerAvatar avatar, FloorGenerator floor, FloorData boss)
     {
@@ -158,14 +170,8 @@ public class RunTests : EngineTest
     [Fact]
     public void TheSecondRacesTownLeadsToItsEventsNotYetClearedAndToTheBossOnceEnoughAreCleared()
     {
-        Program.Boot();
-        PlayerAvatar avatar = Program.ChooseProfile(1);
-        EngineLoop.RunFrames(90, Frame);
         // a profile past chapter 1 takes the ferry (the race changes) and walks off the gate
-        SaveManager.Current.SetBool("DestinySwitch_Chapter1Complete", true);
-        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 1);
-        EngineLoop.RunFrames(90, Frame);
-        avatar = GameCamera.Instance.Observer;
+        PlayerAvatar avatar = ToSecondRace();
         avatar.transform.position = new Vector3(3, 4);
         PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
         EngineLoop.RunFrames(150, Frame);
@@ -223,13 +229,7 @@ public class RunTests : EngineTest
     [Fact]
     public void Chapter3sStageLeadsFromTheSecondRacesGateOnceChapter2IsCompletedInTownToAskardsThirdChapter()
     {
-        Program.Boot();
-        PlayerAvatar avatar = Program.ChooseProfile(1);
-        EngineLoop.RunFrames(90, Frame);
-        SaveManager.Current.SetBool("DestinySwitch_Chapter1Complete", true);
-        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 1);
-        EngineLoop.RunFrames(90, Frame);
-        avatar = GameCamera.Instance.Observer;
+        PlayerAvatar avatar = ToSecondRace();
         // the chapter's end beyond Askard's second arena clears chapter 2 and ends the run
         GameObject end = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Floors/Askard_Chapter2_Boss"), new Vector3(0, 2000), Quaternion.identity);
         end.GetComponent<FloorGenerator>().Connect(new FloorData { guid = "End", name = "Askard_Chapter2_Boss" }, 7, 0, 0);
