@@ -65,21 +65,20 @@ namespace HeathenEngineering.SteamworksIntegration
             Record r = record;
             if (r == null || !r.joinable || r.kicked.Contains(user.id) || r.members.Contains(user)) return false;
             r.members.Add(user);
-            ulong lobbyId = id;
-            foreach (LobbyManager manager in LobbyManager.live.ToArray())
-            {
-                if (manager.Lobby.id == lobbyId) manager.evtUserJoined.Invoke(user);
-            }
+            foreach (LobbyManager manager in Holders()) manager.evtUserJoined.Invoke(user);
             return true;
         }
 
         internal void RaiseUserLeft(UserData user)
         {
+            foreach (LobbyManager manager in Holders()) manager.evtUserLeft.Invoke(new UserLobbyLeaveData { user = user });
+        }
+
+        /// <summary>The live managers that hold this lobby.</summary>
+        LobbyManager[] Holders()
+        {
             ulong lobbyId = id;
-            foreach (LobbyManager manager in LobbyManager.live.ToArray())
-            {
-                if (manager.Lobby.id == lobbyId) manager.evtUserLeft.Invoke(new UserLobbyLeaveData { user = user });
-            }
+            return LobbyManager.live.Where(manager => manager.Lobby.id == lobbyId).ToArray();
         }
 
         public void KickMember(UserData user)
