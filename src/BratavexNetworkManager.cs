@@ -47,7 +47,8 @@ public class BratavexNetworkManager : NetworkManager
 
     /// <summary>
     /// The new player joins the run's race and starts at FLOORSTARTING of the race's home floor, or,
-    /// in a mid-saved run, gets its saved state back and returns to the floor it stood on.
+    /// in a mid-saved run, gets its saved state back and returns to the floor it stood on; a started run
+    /// is in the dungeon again, as LoadStageAndMove left it (Giveup shows, joiners are turned away).
     /// </summary>
     public override void OnServerAddPlayer(NetworkConnectionToClient conn)
     {
@@ -58,6 +59,11 @@ public class BratavexNetworkManager : NetworkManager
         {
             avatar.SetRace(DungeonManager.Instance.Race);
             string saved = SaveManager.CurrentRun.GetBool("RunStarted", false) ? avatar.spawner.LoadCurrentSessionData() : "";
+            if (DungeonManager.Instance.isRunStarted)
+            {
+                BratavexNetworkAuthenticator.AccessDeny_InDungeon = true;
+                avatar.NetworkisInDungeon = 1;
+            }
             DungeonManager.Instance.MoveFloor(avatar, DungeonManager.Instance.generatedFloors.ContainsKey(saved) ? saved : home.guid, "FLOORSTARTING", 0);
         }
     }

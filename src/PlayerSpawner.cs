@@ -140,8 +140,6 @@ public class PlayerSpawner : NetworkBehaviour
     {
         PlayerAvatar avatar = PlayerAvatar;
         string key = "Player" + currentPlayerIdx + "_";
-        avatar.SetHp(SaveManager.CurrentRun.GetFloat(key + "HP", avatar.hp));
-        avatar.mp = SaveManager.CurrentRun.GetInt(key + "MP", avatar.MP);
         avatar.money = SaveManager.CurrentRun.GetInt(key + "Money", avatar.money);
         avatar.rerollDice = SaveManager.CurrentRun.GetInt(key + "RerollDice", avatar.rerollDice);
         sapphireInRun = SaveManager.CurrentRun.GetInt(key + "SapphireInRun", sapphireInRun);
@@ -161,6 +159,8 @@ public class PlayerSpawner : NetworkBehaviour
                 (sbyte)SaveManager.CurrentRun.GetInt(key + $"Item{i}_Quantity", 1));
             avatar.Inventory.AddItemAtPosition(item, new ItemPosition(SaveManager.CurrentRun.GetInt(key + $"Item{i}_X", 0), SaveManager.CurrentRun.GetInt(key + $"Item{i}_Y", 0)), 0, false);
         }
+        avatar.SetHp(SaveManager.CurrentRun.GetFloat(key + "HP", avatar.hp));
+        avatar.mp = SaveManager.CurrentRun.GetInt(key + "MP", avatar.MP);
         return SaveManager.CurrentRun.GetString(key + "FloorGuid", "");
     }
 

@@ -34,10 +34,7 @@ public class RunTests : EngineTest
         string floor = avatar.currentFloorGuid;
         int floors = DungeonManager.Instance.generatedFloors.Count;
 
-        NetworkManager.singleton.StopHost();
-        EngineLoop.RunFrame(Frame);
-        avatar = Program.ChooseProfile(1);
-        EngineLoop.RunFrames(90, Frame);
+        avatar = Resume();
         Assert.Equal(floors, DungeonManager.Instance.generatedFloors.Count);
         Assert.Equal(floor, avatar.currentFloorGuid);
         Assert.Equal(1, avatar.GetComponent<WeaponControllerSimple>().currentWeapon.entityId);
@@ -45,6 +42,46 @@ public class RunTests : EngineTest
         Assert.Equal((charm.InstanceID, charm.EntityID, charm.Position), (kept.InstanceID, kept.EntityID, kept.Position));
         Assert.NotNull(kept.Charm);
         Assert.Equal("0", DungeonManager.Instance.GetGlobalItemStatValue(12345, "Bound"));
+    }
+
+    [Fact]
+    public void AResumedStartedRunIsInTheDungeonAgainSoThePauseMenuOffersGiveup()
+    {
+        Program.Boot();
+        Program.ChooseProfile(1).RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(240, Frame);
+
+        PlayerAvatar avatar = Resume();
+        UI_PausePanel pause = UIManager.Instance.GetElement<UI_PausePanel>();
+        pause.Open();
+        Assert.Equal((1, true), (avatar.isInDungeon, pause.giveupButton.activeSelf));
+    }
+
+    [Fact]
+    public void AResumeKeepsTheSavedHpExactlyThoughTheHpCharmPutBackHeals()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        avatar.RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(240, Frame);
+        avatar.Inventory.AddItemsWithGenerateInstanceID(1117, new[] { new ItemMetadata(-1, 1117, 1) });
+        EngineLoop.RunFrames(2, Frame);
+        avatar.SetHp(60);
+        // the shop's portal: the floor it leads to mid-saves the run
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("ShopPortal"));
+
+        avatar = Resume();
+        Assert.Equal((60f, 110f), (avatar.hp, avatar.MaxHp));
+    }
+
+    /// <summary>The host stops and the profile is chosen again, as a second start does: the mid-saved run resumes.</summary>
+    static PlayerAvatar Resume()
+    {
+        NetworkManager.singleton.StopHost();
+        EngineLoop.RunFrame(Frame);
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        return avatar;
     }
 
     static UnitAvatar[] Enemies() => CombatManager.Instance.AllCreatures.Where(u => u.faction == "Monster" && !u.IsDead).ToArray();
