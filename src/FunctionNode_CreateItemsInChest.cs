@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Mirror;
 using UnityEngine;
 using XNode;
 
@@ -34,24 +33,14 @@ public class FunctionNode_CreateItemsInChest : ConversationNode
 
         UnitAI_NewBasic ai = Parent.Self;
 
-        // Reads every value connected to "content", since the port accepts multiple connections;
-        // with none, the node's own content. The chest is no longer used: only the server lays
-        // each content on the ground as loot, at the speaking unit's position plus positionOffset.
-        var contents = GetInputValues("content", content);
-        foreach (var item in contents)
-        {
-            if (item == null || !item.entity || !NetworkServer.active)
-                continue;
-
-            GameObject lootableItem = GameObject.Instantiate(
-                Resources.Load<GameObject>("LootableItem"),
-                ai.transform.position + positionOffset,
-                Quaternion.identity
-            );
-            lootableItem.GetComponent<Item>()
-                .Initialize(ItemDatabase.GenerateInstanceID(new System.Random()), item.entity.id, (sbyte) item.quantity);
-            NetworkServer.Spawn(lootableItem);
-        }
+        // Reads every value connected to "content", since the port accepts multiple connections.
+        // With none, the node ends without logging.
+        var contents = GetInputValues("content", Array.Empty<ItemContent>());
+        if (contents == null || contents.Length == 0)
+            yield break;
+        
+        // Any non-empty content only logs an error, and no items are created.
+        Debug.LogError("Chest는 더이상 안쓰임");
     }
     
     public override ConversationNode MoveNext()

@@ -31,7 +31,6 @@ public class ConversationTests : SquareTest
         Assert.Empty(avatar.Inventory.inventoryMatrix);
         Assert.Contains(Loot(), i => i.entityID == 1001 && i.transform.position == avatar.transform.position + Vector3.down);
         Assert.Contains(Loot(), i => i.entityID == 4001 && i.transform.position == porter.position + Vector3.left);
-        Assert.Contains(Loot(), i => i.entityID == 1002 && i.transform.position == porter.position + Vector3.left);
     }
 
     [Fact]

@@ -172,7 +172,7 @@ public class TravelTests : EngineTest
     }
 
     [Fact]
-    public void TheTreeStandsOnceChapter1IsClearedAndItsTalkBeginsChapter2AndOpensTheLibrary()
+    public void TheTreeStandsOnceChapter1IsClearedAndItsTalkBeginsChapter2IsSavedAndOpensTheLibrary()
     {
         StageBoundary library = Current(avatar).GetComponentsInChildren<StageBoundary>().Single(b => b.stageName == "Library");
         Assert.Null(UnitAI_NewBasic.FindByName("NPC_Tree"));
@@ -192,6 +192,8 @@ public class TravelTests : EngineTest
         // chapter 2 begins: its notice shows the chapter's name
         Assert.True(UIManager.Instance.GetElement<UI_NewChapterNoti>().IsOpened);
         Assert.Equal("Chapter 2: Beyond the Tower", UIManager.Instance.GetElement<UI_NewChapterNoti>().chapterNameText.text);
+        // the talk saved the profile: the slot's file holds the chapter's completion
+        Assert.True(SaveManager.Load("SLOT1") && SaveManager.Current.GetBool("DestinySwitch_Chapter1Complete"));
 
         avatar.transform.position = library.transform.position;
         EngineLoop.RunFrames(300, Frame);
