@@ -328,6 +328,10 @@ public partial class DungeonManager : NetworkBehaviour
                                 {
                                     transaction.avatar.ReqSetPosition(spawnPosition, true);
                                 }
+                                foreach (UnitAvatar follower in transaction.avatar.Followers)
+                                {
+                                    follower.ReqSetPosition(spawnPosition + (Vector3)UnityEngine.Random.insideUnitCircle, true);
+                                }
 
                                 transaction.avatar.SetSafeMode(dest.isSafeFloor);
                                 transaction.avatar.NetworkloadingScreenType = -1;

@@ -170,6 +170,17 @@ public partial class CharmTests
     }
 
     [Fact]
+    public void TheSummonedFriendComesAlongToTheFloorItsLeaderMovesTo()
+    {
+        Give("Charm_SummonUnit");
+        UnitAvatar soldier = UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar);
+        DungeonManager.Instance.MoveFloor(avatar, DungeonManager.Instance.FindFloorByName("RabbitTown_Home").guid);
+        EngineLoop.RunFrames(200, Frame);
+        Assert.Equal("RabbitTown_Home", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+        Assert.True(Vector3.Distance(avatar.transform.position, soldier.transform.position) <= 1f);
+    }
+
+    [Fact]
     public void TheSkillBookPutsItsSkillInTheControllerWhileHeld()
     {
         NewItemOwnInstance book = Give("Charm_WeaponSkill");
