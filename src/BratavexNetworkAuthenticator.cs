@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Lets players into the session until the run has started: while AccessDeny_InDungeon is set
-/// (DungeonManager sets it when the players enter the dungeon and clears it when the lobby loads),
+/// (DungeonManager sets it when the players enter the dungeon and clears it when the lobby loads;
+/// the network manager sets it again when a started run is resumed),
 /// a joining client is turned away. The host's own connection is always let in.
 /// </summary>
 public class BratavexNetworkAuthenticator : NetworkAuthenticator
