@@ -94,6 +94,14 @@ public partial class BossTests : EngineTest
     }
 
     [Fact]
+    public void TheMoleEliteSpeaksUnderItsSocialNameInItsBubbleAndTheLog()
+    {
+        Arena("Tower1_MiniBoss").bossAI.CreateSpeechBubble("BossSpeech_MoleElite_Enter_1");
+        Assert.Equal("Mole Elite", UIManager.Instance.GetComponentInChildren<UI_SpeechBubble>().nameText.text);
+        Assert.Equal("Mole Elite : \"You will not leave this floor.\"", GameLogWriter.Instance.lines[^1].Key);
+    }
+
+    [Fact]
     public void TheSimpleBossShootsItsPatternsAndItsDeathGivesTheRewards()
     {
         UnitAvatar boss = Arena("Grassland_Boss1").bossObject;
