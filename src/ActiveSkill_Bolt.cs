@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// A bolt magic. Fire shoots its shots from the skill's place toward a point, fanned spreadAngle
-/// degrees apart, each dealing the caster's damageStat times the shot's damage ratio as
-/// elementalType damage and each handed to OnCreateProjectile; the skill ends once it has fired.
+/// degrees apart, each dealing the caster's damageStat times the shot's damage ratio, raised by
+/// its MagicDamageBonus percent, as elementalType damage and each handed to OnCreateProjectile;
+/// the skill ends once it has fired.
 /// A bolt is one shot at full damage unless SetMultiShot changes it after the spawn.
 /// </summary>
 public class ActiveSkill_Bolt : ActiveSkill
@@ -35,7 +36,7 @@ public class ActiveSkill_Bolt : ActiveSkill
     public void Fire(UnitAvatar caster, Vector2 targetPosition)
     {
         Vector2 from = transform.position;
-        float damage = caster.GetCustomStat(damageStat) * shotDamageRatio;
+        float damage = caster.GetCustomStat(damageStat) * shotDamageRatio * (100f + caster.GetCustomStat(ECustomStat.MagicDamageBonus)) / 100f;
         for (int i = 0; i < shotCount; i++)
         {
             Vector2 to = from + (Vector2)(Quaternion.Euler(0f, 0f, (i - (shotCount - 1) / 2f) * spreadAngle) * (targetPosition - from));

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// A weapon held by a WeaponControllerSimple (Owner) that fires on its own animation's events:
 /// Fire(fireId) fires its fire data from the owner's swing point toward the aim, with the owner's
-/// standard damage, and raises onFire.
+/// standard damage raised by its WeaponDamageBonus percent, and raises onFire.
 /// </summary>
 public class NewWeapon : MonoBehaviour
 {
@@ -18,7 +18,7 @@ public class NewWeapon : MonoBehaviour
         {
             UnitAvatar avatar = Owner.unitAvatar;
             Vector3 position = Owner.shoulder.swingPoint.position;
-            fireData[fireId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage(), "BasicAttack", true, avatar,
+            fireData[fireId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * (100f + avatar.GetCustomStat(ECustomStat.WeaponDamageBonus)) / 100f, "BasicAttack", true, avatar,
                 position, position + Owner.attackDirection);
         }
         onFire?.Invoke(fireId);

@@ -96,7 +96,7 @@ public class WeaponBasic : MonoBehaviour
     {
     }
 
-    /// <summary>The swing's fire data from position toward the owner's aim, with the owner's standard damage; hits raise OnBasicAttack.</summary>
+    /// <summary>The swing's fire data from position toward the owner's aim, with the owner's standard damage raised by its WeaponDamageBonus percent; hits raise OnBasicAttack.</summary>
     public void Fire(int swingId, Vector3 position, List<CombatBehaviour> sharedTargets, float scale)
     {
         if (swingId < 0 || swingId >= fireData.Length || !fireData[swingId])
@@ -105,7 +105,7 @@ public class WeaponBasic : MonoBehaviour
         }
 
         UnitAvatar avatar = Owner.UnitAvatar;
-        fireData[swingId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage(), "BasicAttack", true, avatar,
+        fireData[swingId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * (100f + avatar.GetCustomStat(ECustomStat.WeaponDamageBonus)) / 100f, "BasicAttack", true, avatar,
             position, Owner.aimedPosition, avatar.TopdownActor ? avatar.TopdownActor.CenterYPos : 0f,
             (i, projectile) => projectile.AddAttackEvent((target, damage, p) => Owner.OnBasicAttack?.Invoke(target, damage, p)), sharedTargets, scale);
     }

@@ -370,9 +370,9 @@ public class WeaponSimple : NetworkBehaviour
     }
 
     /// <summary>
-    /// The owner's standard damage × damageScale, raised by bonusDamagePercent (the owner's bonus for
-    /// the attack's kind with the caller's), toward position + direction; each hit raises
-    /// onHit on the controller. Then the attack dash pushes the owner along the direction.
+    /// The owner's standard damage × damageScale, raised by its WeaponDamageBonus percent, then by
+    /// bonusDamagePercent (the owner's bonus for the attack's kind with the caller's), toward
+    /// position + direction; each hit raises onHit on the controller. Then the attack dash pushes the owner along the direction.
     /// </summary>
     private void CreateAttack(NewWeaponFireData data, string damageId, Vector3 position, Vector3 direction, List<CombatBehaviour> sharedTargets,
         float attackDashScale, float damageScale, int bonusDamage, int bonusDamagePercent,
@@ -384,7 +384,7 @@ public class WeaponSimple : NetworkBehaviour
         }
 
         UnitAvatar avatar = Networkowner.unitAvatar;
-        data.CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * damageScale, damageId, true, avatar,
+        data.CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * damageScale * (100f + avatar.GetCustomStat(ECustomStat.WeaponDamageBonus)) / 100f, damageId, true, avatar,
             position, position + direction, avatar.TopdownActor.CenterYPos, (i, projectile) =>
             {
                 projectile.additionalDamage += bonusDamage;

@@ -269,6 +269,22 @@ public partial class CharmTests
     }
 
     [Fact]
+    public void TheChangeCharmMovesTenPercentFromTheSwordsHitToTheBolts()
+    {
+        Give("Charm_AutoMagic");
+        Give("Charm_MagicBolt");
+        avatar.Inventory.Swap(1, 0, 0, 1);
+        Give("Charm_ChangeATKDMGToAPDMG");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
+        EngineLoop.RunFrames(5 * 60 + 30, Frame);
+        // Its first level takes 10% from the weapon's 10 and gives 10% to the bolt's 20.
+        Assert.Equal(200f - 22f, dummy.hp);
+
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal(200f - 22f - 9f, dummy.hp);
+    }
+
+    [Fact]
     public void TheSweepWhetstoneWidensTheSweepAndTurnsIntoItsRewardAfterTheKills()
     {
         NewItemOwnInstance stone = Give("Charm_SweepRange");

@@ -338,6 +338,16 @@ public class WeaponTests : EngineTest
     }
 
     [Fact]
+    public void TheLightningCrossbowsBoltsDealTheirWeaponDamageBonusLessFromATenBoltMagazine()
+    {
+        Enhance(32);
+        Assert.Equal(10, ((WeaponSimple_Crossbow)controller.currentWeapon).currentMagazineCapacity);
+        // Its bolts deal 20% less than the 10 of the other crossbows.
+        Press(input.attackAction, 40);
+        Assert.Equal(200f - 8f, dummy.hp);
+    }
+
+    [Fact]
     public void SwitchAddOnsChangeTheirWeaponsFormAndDamage()
     {
         Enhance(22);
