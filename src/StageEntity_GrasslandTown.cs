@@ -505,7 +505,7 @@ public class StageEntity_GrasslandTown : StageEntity
 
     /// <summary>
     /// An event's floor was cleared: the town leads to it no more, and leads to the boss once
-    /// eventCountToClear of the stage's events are cleared.
+    /// eventCountToClear of the stage's events are cleared; the run's save keeps the town's ways.
     /// </summary>
     public void ClearEvent(DungeonManager dungeon, FloorData eventFloor)
     {
@@ -519,5 +519,6 @@ public class StageEntity_GrasslandTown : StageEntity
         }
         town.connectionToOtherFloors = connections.ToArray();
         dungeon.generatedFloors[town.guid] = town;
+        SaveManager.CurrentRun.SetString($"Floor{dungeon.generatedFloors.Keys.ToList().IndexOf(town.guid)}", Newtonsoft.Json.JsonConvert.SerializeObject(town));
     }
 }

@@ -254,6 +254,8 @@ public class RunTests : EngineTest
             Assert.Equal(townGuid, avatar.currentFloorGuid);
             EngineLoop.RunFrames(330, Frame);
         }
+        // the run's save keeps the town's ways, so a resumed run's map offers the same
+        Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(DungeonManager.Instance.generatedFloors[townGuid]), SaveManager.CurrentRun.GetString("Floor3", ""));
         // eventCountToClear (3) cleared: the last event and the boss
         Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == townGuid).GetComponentInChildren<QuestSelectionBoard>());
         Assert.Equal(2, Offered().Length);
