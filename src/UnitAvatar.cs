@@ -204,7 +204,7 @@ public class UnitAvatar : CombatBehaviour
     public bool HasFlameGround() => GetFlameGround();
     public UnitElemental_FlameGround GetFlameGround() => GetComponent<UnitElemental_FlameGround>();
     public UnitElemental_FlameGround NetworkflameGround => GetFlameGround();
-    public virtual string Name => GetComponent<UnitAI_NewBasic>() is UnitAI_NewBasic ai && ai.socialName.key != "" ? ai.socialName.ToString() : name;
+    public virtual string Name => GetComponents<UnitAI_NewBasic>().FirstOrDefault(ai => ai.socialName.key != "") is UnitAI_NewBasic ai ? ai.socialName.ToString() : name;
     public virtual Sprite MiniFaceChipSprite => miniFaceChipSprite;
     public bool IsDead => isDead;
     public float MaxHp => (maxHp + addedMaxHp) * (1f + addedMaxHpPercent / 100f);

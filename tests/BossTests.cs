@@ -309,6 +309,7 @@ public partial class BossTests : EngineTest
         Assert.Equal(1, boss.curLife);
         EngineLoop.RunFrames(90, Frame);
         Assert.Contains(UIManager.Instance.GetComponentsInChildren<UI_SpeechBubble_NonPool>(), b => b.contextText.text == Loc._("BossSpeech_ArmadilloGolem_Error_0"));
+        Assert.Equal("Armadillo Golem : \"ERROR: CORE TEMPERATURE CRITICAL\"", GameLogWriter.Instance.lines[^1].Key);
         Hit(boss, 99999);
         Assert.Equal(0, boss.curLife);
         Hit(boss, 99999);
