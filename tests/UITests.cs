@@ -232,6 +232,17 @@ public class InventoryScreenTests : EngineTest
     }
 
     [Fact]
+    public void AWeaponSkillCardShowsItsSkillsIconBesideTheCharm()
+    {
+        GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
+        crystal.GetComponent<Sephirite>().Rewards.Add(new SephiriteRewardMetadata(1234, 902));
+        Mirror.NetworkServer.Spawn(crystal);
+        crystal.GetComponent<Interactable>().Interactive(avatar.gameObject);
+        UI_SephiriteRewardElement card = UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().content.GetComponentInChildren<UI_SephiriteRewardElement>();
+        Assert.Equal("SwordDashIcon", card.subIconImages[0].sprite.name);
+    }
+
+    [Fact]
     public void TheItemBoxOpensOnlyInTestModeSearchesAndGivesTheClickedItem()
     {
         UI_ItemBoxPanel box = UIManager.Instance.GetElement<UI_ItemBoxPanel>();
