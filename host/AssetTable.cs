@@ -303,7 +303,7 @@ public static class AssetTable
     /// <summary>
     /// A value of the field's type: numbers, booleans, text, enum names, "x,y[,z]" vectors and colours,
     /// a LocalizedString's key, a blank sprite by its name, a data entry (lore, destiny quest, item,
-    /// weapon) by its id, lists and arrays as "a;b", plain data as "(field=value,...)" (nesting,
+    /// weapon) by its id, lists and arrays as "a;b" (empty: none), plain data as "(field=value,...)" (nesting,
     /// vectors inside it as "(x=..,y=..)"), graphs and
     /// objects by their table path ("." and "./child" within the entry's own root).
     /// </summary>
@@ -325,7 +325,7 @@ public static class AssetTable
         if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
         {
             Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-            object[] items = Split(value, ';').Select(item => Parse(element, item, root)).ToArray();
+            object[] items = Split(value, ';').Where(item => item.Length > 0).Select(item => Parse(element, item, root)).ToArray();
             IList list = type.IsArray ? Array.CreateInstance(element, items.Length) : (IList)Activator.CreateInstance(type);
             for (int i = 0; i < items.Length; i++)
             {
