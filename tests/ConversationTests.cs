@@ -68,6 +68,8 @@ public class ConversationTests : SquareTest
         EngineLoop.RunFrames(40, Frame);
         Assert.True(SwitchManager.GetDestinySwitch("HeardTownHistory"));
         Assert.True(SaveManager.Current.GetBool("ScholarMet"));
+        // the talk saved the profile: the slot's file holds the flag
+        Assert.True(SaveManager.Load("SLOT1") && SaveManager.Current.GetBool("ScholarMet"));
     }
 
     [Fact]
