@@ -78,6 +78,17 @@ public class BattleTests : EngineTest
     }
 
     [Fact]
+    public void TheThirdShieldOfReasonStruckOpensItsTutorialPage()
+    {
+        avatar.SetSafeMode(false);
+        avatar.transform.position = Floor("Tower1_Battle1").GetComponentInChildren<BattleZone>().transform.position;
+        Run(1f);
+        UI_MessageBoxHolder box = UIManager.Instance.GetElement<UI_MessageBoxHolder>();
+        FightUntil(() => box.IsOpened);
+        Assert.Equal("Reason shields a unit from your first blows; the fourth breaks the shield.", box.content.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+    }
+
+    [Fact]
     public void DynamiteBattleFightsToItsEndItsEnemiesBlowingUpOnDeath()
     {
         FloorGenerator floor = Floor("Library_HardBattle1", disturbance: "DYNAMITE");
