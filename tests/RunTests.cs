@@ -325,16 +325,22 @@ public class RunTests : EngineTest
         string.Join("|", floors.Select(f => string.Join(",", f.connectionToOtherFloors.Select(guid => System.Array.FindIndex(floors, g => g.guid == guid)))));
 
     [Fact]
-    public void TheLibrarysWaysAllEndAtItsBossFloor()
+    public void TheTowersAndTheLibrarysWaysAllEndAtTheirBossFloor()
     {
         Program.Boot();
         SaveManager.Load("SLOT1");
-        FloorData[] floors = RaceDatabase.FindById(0).sideStages[0].GenerateStage(DungeonManager.Instance, 42, 1, true, true, false, "", 0);
-        FloorData boss = floors.Single(f => f.threatType == EFloorThreatType.MiniBoss);
-        Assert.NotNull(Resources.Load<GameObject>("Floors/" + boss.name).GetComponentInChildren<BossSpawner>(true));
-        Assert.Empty(boss.connectionToOtherFloors);
-        // every floor of the step before it leads there, and no other way ends
-        Assert.All(floors.Where(f => f != boss && f.nodeProgress >= 0), f => Assert.NotEmpty(f.connectionToOtherFloors));
-        Assert.All(floors.Where(f => f.nodeProgress == boss.nodeProgress - 1), f => Assert.Equal(new[] { boss.guid }, f.connectionToOtherFloors));
+        for (int seed = 0; seed < 20; seed++)
+        {
+            foreach (StageEntity stage in new[] { RaceDatabase.FindById(0).stages[0], RaceDatabase.FindById(0).sideStages[0] })
+            {
+                FloorData[] floors = stage.GenerateStage(DungeonManager.Instance, seed, 1, true, true, false, "", 0);
+                FloorData boss = floors.Single(f => f.threatType == EFloorThreatType.MiniBoss);
+                Assert.NotNull(Resources.Load<GameObject>("Floors/" + boss.name).GetComponentInChildren<BossSpawner>(true));
+                Assert.Empty(boss.connectionToOtherFloors);
+                // every floor of the step before it leads there, and no other way ends
+                Assert.All(floors.Where(f => f != boss && f.nodeProgress >= 0), f => Assert.NotEmpty(f.connectionToOtherFloors));
+                Assert.All(floors.Where(f => f.nodeProgress == boss.nodeProgress - 1), f => Assert.Equal(new[] { boss.guid }, f.connectionToOtherFloors));
+            }
+        }
     }
 }
