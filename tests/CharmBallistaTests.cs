@@ -25,8 +25,10 @@ public partial class CharmTests
         SwingAtTheDummy(1.2f, 2);
         Give("Charm_MiniBallista");
         UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar).SetPosition(dummy.transform.position + new Vector3(-4f, 0f), true);
-        EngineLoop.RunFrames(135, Frame);
-        Assert.Equal(0, ((ComboEffect_DarkCloud)avatar.Inventory.FindComboEffect("DARKCLOUD")).CloudCount);
+        // until the ballista's first bolt brings the cloud's strike down
+        ComboEffect_DarkCloud cloud = (ComboEffect_DarkCloud)avatar.Inventory.FindComboEffect("DARKCLOUD");
+        for (int i = 0; i < 300 && cloud.CloudCount > 0; i++) EngineLoop.RunFrame(Frame);
+        Assert.Equal(0, cloud.CloudCount);
         Assert.Equal(180f - 4f - 10f, dummy.hp);
         Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
     }

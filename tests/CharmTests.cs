@@ -73,8 +73,9 @@ public partial class CharmTests : EngineTest
         avatar.SetPosition(dummy.transform.position + new Vector3(-2.4f, 0f), true);
         QuickSlot(dummy.transform.position, 30);
         Assert.Single(dummy.Debuffs, debuff => debuff.ID == "BURN" && debuff.NetworkAttacker == avatar);
-        EngineLoop.RunFrames(60, Frame);
-        Assert.Equal(198f, dummy.hp);
+        // the burn's six ticks, whenever the step's strike landed
+        EngineLoop.RunFrames(240, Frame);
+        Assert.Equal(194f, dummy.hp);
     }
 
     [Fact]

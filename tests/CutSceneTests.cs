@@ -327,8 +327,12 @@ public class CutSceneTests : EngineTest
     [Fact]
     public void G45_FirstVisitOfTheChapter2TownPlaysOnceWithItsChoice()
     {
-        // The ferryman on the square marks the town's first visit and changes the race.
-        InteractAt(avatar, GameObject.Find("Ferryman").transform.position + new Vector3(0, -0.7f));
+        // The ferryman stands on the square once chapter 1 is completed in town; he marks the town's first visit and changes the race.
+        Assert.Null(GameObject.Find("Ferryman"));
+        SaveManager.Current.SetBool("DestinySwitch_Chapter1Complete", true);
+        ((BratavexNetworkManager)NetworkManager.singleton).RestartGame(false, 0);
+        EngineLoop.RunFrames(90, Frame);
+        InteractAt(GameCamera.Instance.Observer, UnitAI_NewBasic.FindByName("NPC_Ferryman").transform.position + new Vector3(0, -0.7f));
         GameObject.Find("Yes").GetComponent<Button>().onClick.Invoke();
         for (int i = 0; i < 300 && CutScenePlayer.Current == null; i++) EngineLoop.RunFrame(Frame);
         // It starts once the new avatar stands on the gate, not while it is still being placed.
