@@ -158,8 +158,8 @@ public class RunTests : EngineTest
                         enemy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", enemy.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
                     }
                     EngineLoop.RunFrames(60, Frame);
-                    // the first fight's tutorial box
-                    Answer("Yes");
+                    // the first fight's tutorial box, a level's reward
+                    Answer("Yes", "Reward0");
                 }
             }
             if (floor.DataOnServer != boss)

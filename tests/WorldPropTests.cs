@@ -81,6 +81,7 @@ public class WorldPropTests : EngineTest
     [Fact]
     public void ExpOrbWakesNearThePlayerAndTheShopSellsThreeTimes()
     {
+        level.levelUpSephiritePrefab = null; // a level's reward (its crystal and panel) is another test's
         EXPOrb orb = Floor("Tower1_Entrance").GetComponentInChildren<EXPOrb>();
         avatar.transform.position = orb.transform.position + Vector3.right * 3;
         EngineLoop.RunFrames(180, Frame);
@@ -95,6 +96,16 @@ public class WorldPropTests : EngineTest
             EngineLoop.RunFrames(120, Frame);
         }
         Assert.Equal((50, 400), (avatar.Money, level.exp));
+    }
+
+    [Fact]
+    public void ALevelGainedOffersASephiritesRewards()
+    {
+        level.AddExp(100);
+        EngineLoop.RunFrame(Frame);
+        Click("Reward0");
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal((2, 1), (level.currentLevel, avatar.Inventory.inventoryMatrix.Count));
     }
 
     [Fact]
@@ -353,6 +364,7 @@ public class WorldPropTests : EngineTest
         string[] texts = { "Nothing happens.", "The fountain gives every player 100 gold.", "The fountain gives every player 200 EXP.",
             "The fountain gives every player 2 dice.", "Demons rise from the fountain!" };
         HashSet<int> seen = new HashSet<int>();
+        level.levelUpSephiritePrefab = null;
         for (int i = 0; i < 60 && seen.Count < 5; i++)
         {
             FloorGenerator floor = Floor("Tower1_Entrance");
