@@ -253,6 +253,15 @@ public class WeaponTests : EngineTest
     }
 
     [Fact]
+    public void IceCrossbowBuffedBoltsFrostbiteTheirTarget()
+    {
+        Equip(8);
+        Press(input.subAttackAction, 1);
+        Press(input.attackAction, 30);
+        Assert.Equal((190f, 1), (dummy.hp, dummy.Debuffs.OfType<CharacterDebuff_Frostbite>().Count()));
+    }
+
+    [Fact]
     public void TrainingLeverRespawnsTheDummyAndTheBrokenBarrels()
     {
         Equip(0);
