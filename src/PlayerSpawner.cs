@@ -97,7 +97,7 @@ public class PlayerSpawner : NetworkBehaviour
     }
 
     /// <summary>
-    /// The mid-save of this player's state in the run: HP, MP, money, level, dice, floor, the
+    /// The mid-save of this player's state in the run: HP, MP, money, level, dice, sapphires earned and spent, floor, the
     /// equipped weapon and the inventory's items (instance id, entity, quantity and place, and what
     /// each charm keeps of itself), under Player{idx}_.
     /// </summary>
@@ -110,6 +110,7 @@ public class PlayerSpawner : NetworkBehaviour
         SaveManager.CurrentRun.SetInt(key + "Money", avatar.money);
         SaveManager.CurrentRun.SetInt(key + "RerollDice", avatar.rerollDice);
         SaveManager.CurrentRun.SetInt(key + "SapphireInRun", sapphireInRun);
+        SaveManager.CurrentRun.SetInt(key + "SapphireUseInRun", LocalDataStorage.sapphireUseInRun);
         SaveManager.CurrentRun.SetString(key + "FloorGuid", avatar.currentFloorGuid);
         if (TryGetComponent(out LevelController level))
         {
@@ -143,6 +144,7 @@ public class PlayerSpawner : NetworkBehaviour
         avatar.money = SaveManager.CurrentRun.GetInt(key + "Money", avatar.money);
         avatar.rerollDice = SaveManager.CurrentRun.GetInt(key + "RerollDice", avatar.rerollDice);
         sapphireInRun = SaveManager.CurrentRun.GetInt(key + "SapphireInRun", sapphireInRun);
+        LocalDataStorage.sapphireUseInRun = SaveManager.CurrentRun.GetInt(key + "SapphireUseInRun", LocalDataStorage.sapphireUseInRun);
         if (TryGetComponent(out LevelController level))
         {
             level.currentLevel = SaveManager.CurrentRun.GetInt(key + "Level", level.currentLevel);

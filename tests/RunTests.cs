@@ -74,6 +74,24 @@ public class RunTests : EngineTest
         Assert.Equal((60f, 110f), (avatar.hp, avatar.MaxHp));
     }
 
+    [Fact]
+    public void AResumeKeepsTheSapphiresTheSapphireDoorTook()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        avatar.RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(300, Frame);
+        avatar.spawner.NetworksapphireInRun += 5;
+        Transform entrance = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform;
+        Interact(avatar, entrance.Find("Gate").Find("SapphireDoor"));
+        Answer("Yes");
+        Assert.Equal(2, avatar.localDataStorage.GetSapphire());
+        Interact(avatar, entrance.Find("ShopPortal"));
+
+        avatar = Resume();
+        Assert.Equal(2, avatar.localDataStorage.GetSapphire());
+    }
+
     /// <summary>The host stops and the profile is chosen again, as a second start does: the mid-saved run resumes.</summary>
     static PlayerAvatar Resume()
     {
