@@ -1,10 +1,11 @@
 using System.Collections.Generic;
+using System.Linq;
 using Mirror;
 using UnityEngine;
 
 /// <summary>
 /// A reward crystal dropped for one player (bosses, spawners, level-ups). Initialize seeds it;
-/// GenerateItems draws rewardCount different items from the item database with that seed (so every
+/// GenerateItems draws rewardCount different items that may be rewards from the item database with that seed (so every
 /// peer draws the same ones), each with a new instance id, and rotation is the seeded rotation a
 /// stone tablet reward is placed with. The player picks one (PlayerAvatar.SelectSephiriteReward),
 /// and AcquireAndDestroy removes the crystal. OpenRewards offers a crystal on the ground to the
@@ -26,7 +27,7 @@ public class Sephirite : NetworkBehaviour
     public void GenerateItems(GameObject owner)
     {
         System.Random random = new System.Random(randomID);
-        List<int> pool = new List<int>(ItemDatabase.GetAllItemID());
+        List<int> pool = ItemDatabase.GetAllItemID().Where(id => !ItemDatabase.FindItemById(id).cannotBeReward).ToList();
         Rewards.Clear();
         while (Rewards.Count < rewardCount && pool.Count > 0)
         {

@@ -220,6 +220,18 @@ public class InventoryScreenTests : EngineTest
     }
 
     [Fact]
+    public void ASephiriteOffersNoItemThatCannotBeAReward()
+    {
+        Sephirite crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite")).GetComponent<Sephirite>();
+        for (int seed = 0; seed < 200; seed++)
+        {
+            crystal.Initialize(seed);
+            crystal.GenerateItems(avatar.gameObject);
+            Assert.DoesNotContain(crystal.Rewards, reward => ItemDatabase.FindItemById(reward.entityID).cannotBeReward);
+        }
+    }
+
+    [Fact]
     public void ALegendCardSparklesWhileItIsShown()
     {
         GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
