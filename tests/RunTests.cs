@@ -92,6 +92,24 @@ public class RunTests : EngineTest
         Assert.Equal(2, avatar.localDataStorage.GetSapphire());
     }
 
+    [Fact]
+    public void TheShopAndBackKeepTheEntrancesTreeSpent()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        avatar.RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(300, Frame);
+        Transform entrance = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform;
+        Interact(avatar, entrance.Find("MiracleTree"));
+        Answer("Star");
+        Interact(avatar, entrance.Find("ShopPortal"));
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("WayBack"));
+
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("MiracleTree"));
+        Assert.Equal(new[] { "Star" }, avatar.GetComponent<MiracleController>().miracles);
+        Assert.False(UIManager.Instance.GetElement<UI_MiraclePanel>().IsOpened);
+    }
+
     /// <summary>The host stops and the profile is chosen again, as a second start does: the mid-saved run resumes.</summary>
     static PlayerAvatar Resume()
     {
