@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// A gold coin dropped in the world (a broken prop, a fountain). The server tosses it
 /// (AddPhysicalForce); it falls and settles, then flies to the nearest living player within 12
-/// units, who gains amount gold once it is within 0.8 units. The coin then hides and is destroyed a
+/// units, who gains amount gold (raised by its MoneyDrop percent) once it is within 0.8 units. The coin then hides and is destroyed a
 /// second later.
 /// </summary>
 public class Money : NetworkBehaviour
@@ -46,7 +46,7 @@ public class Money : NetworkBehaviour
             Vector3 diff = acquired.transform.position - transform.position;
             if (diff.magnitude < 0.8f)
             {
-                acquired.AddMoney(amount);
+                acquired.AddMoney(amount + (int)(amount * (acquired.GetCustomStat(ECustomStat.MoneyDrop) / 100f)));
                 RpcHide();
             }
             else

@@ -167,6 +167,17 @@ public class WorldPropTests : EngineTest
     }
 
     [Fact]
+    public void ACoinGivesMoreGoldToAHolderOfTheGoldDropCharm()
+    {
+        avatar.Inventory.AddItemsWithGenerateInstanceID(1116, new[] { new ItemMetadata(-1, 1116, 1) });
+        EngineLoop.RunFrames(2, Frame);
+        GameObject coin = Object.Instantiate(Resources.Load<GameObject>("Money"), avatar.transform.position + Vector3.right, Quaternion.identity);
+        NetworkServer.Spawn(coin);
+        EngineLoop.RunFrames(120, Frame);
+        Assert.Equal(12, avatar.Money);
+    }
+
+    [Fact]
     public void ElementalBarrierBreaksOnlyToItsElement()
     {
         BreakableProp_ElementalBarrier barrier = Floor("Tower1_Battle1").GetComponentInChildren<BreakableProp_ElementalBarrier>();
