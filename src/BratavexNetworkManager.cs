@@ -28,6 +28,8 @@ public class BratavexNetworkManager : NetworkManager
         {
             SaveManager.CurrentRun.SetInt("CurrentGame", defaultRace);
         }
+        // A run not started begins in a new lobby: only a started run's mid-save keeps the dungeon environment (ChapterNum).
+        if (SaveManager.CurrentRun != null && !SaveManager.CurrentRun.GetBool("RunStarted", false)) SaveManager.CurrentRun.SetInt("FloorCount", 0);
         // The scene objects (the DungeonManager among them) come back active and spawned on every start, a restart too.
         NetworkServer.SpawnObjects();
         DungeonManager dungeon = DungeonManager.Instance;
@@ -96,7 +98,7 @@ public class BratavexNetworkManager : NetworkManager
         if (connectingScreen) connectingScreen.SetActive(true);
     }
 
-    /// <summary>Leaves the session if one still runs and opens the title's profile selection.</summary>
+    /// <summary>Leaves the session if one still runs, shuts the pause menu left open and opens the title's profile selection.</summary>
     public void GoToTitleScene()
     {
         if (NetworkServer.active || NetworkClient.active)
@@ -106,7 +108,11 @@ public class BratavexNetworkManager : NetworkManager
             else StopClient();
         }
         UI_SaveProfilePanel title = UIManager.Instance ? UIManager.Instance.GetElement<UI_SaveProfilePanel>() : null;
-        if (title) title.Open();
+        if (title)
+        {
+            UIManager.Instance.GetElement<UI_PausePanel>().Close();
+            title.Open();
+        }
     }
 
     /// <summary>

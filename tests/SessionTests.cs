@@ -58,4 +58,21 @@ public class SessionTests : EngineTest
         Assert.Equal(2, avatar.GetPassiveStat(1));
         Assert.Equal(maxHp + 4, avatar.MaxHp);
     }
+
+    [Fact]
+    public void GoingToTheTitleShutsThePauseMenuAndTheProfileChosenAgainHasItsChaptersLobby()
+    {
+        Program.Boot();
+        Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        UI_PausePanel pause = UIManager.Instance.GetElement<UI_PausePanel>();
+        pause.Open();
+        pause.GoToTitle();
+        UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
+        Assert.False(pause.IsOpened);
+        GameObject.Find("Slot1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        EngineLoop.RunFrames(90, Frame);
+        Assert.Equal(1, DungeonManager.Instance.dungeonEnvironment["ChapterNum"]);
+        Assert.NotNull(GameObject.Find("Chapter1Banner"));
+    }
 }
