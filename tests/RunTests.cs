@@ -327,7 +327,7 @@ public class RunTests : EngineTest
         string.Join("|", floors.Select(f => string.Join(",", f.connectionToOtherFloors.Select(guid => System.Array.FindIndex(floors, g => g.guid == guid)))));
 
     [Fact]
-    public void TheTowersAndTheLibrarysWaysAllEndAtTheirBossFloor()
+    public void TheTowersAndTheLibrarysWaysAllEndAtTheirBossFloorAndEachOfTheSecondTownsBossesClosesChapter2()
     {
         Program.Boot();
         SaveManager.Load("SLOT1");
@@ -343,6 +343,11 @@ public class RunTests : EngineTest
                 Assert.All(floors.Where(f => f != boss && f.nodeProgress >= 0), f => Assert.NotEmpty(f.connectionToOtherFloors));
                 Assert.All(floors.Where(f => f.nodeProgress == boss.nodeProgress - 1), f => Assert.Equal(new[] { boss.guid }, f.connectionToOtherFloors));
             }
+        }
+        // the second race's town draws its boss at random, and each of them closes chapter 2
+        foreach (FloorGenerator boss in ((StageEntity_GrasslandTown)RaceDatabase.FindById(1).stages[0]).bossFloors)
+        {
+            Assert.Equal("Chapter2Clear", boss.GetComponentInChildren<KillPlayer>(true).clearDestinySwitch);
         }
     }
 }
