@@ -74,6 +74,42 @@ public class RunTests : EngineTest
         Assert.Equal((60f, 110f), (avatar.hp, avatar.MaxHp));
     }
 
+    [Fact]
+    public void AResumeKeepsTheSapphiresTheSapphireDoorTook()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        avatar.RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(300, Frame);
+        avatar.spawner.NetworksapphireInRun += 5;
+        Transform entrance = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform;
+        Interact(avatar, entrance.Find("Gate").Find("SapphireDoor"));
+        Answer("Yes");
+        Assert.Equal(2, avatar.localDataStorage.GetSapphire());
+        Interact(avatar, entrance.Find("ShopPortal"));
+
+        avatar = Resume();
+        Assert.Equal(2, avatar.localDataStorage.GetSapphire());
+    }
+
+    [Fact]
+    public void TheShopAndBackKeepTheEntrancesTreeSpent()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        avatar.RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(300, Frame);
+        Transform entrance = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform;
+        Interact(avatar, entrance.Find("MiracleTree"));
+        Answer("Star");
+        Interact(avatar, entrance.Find("ShopPortal"));
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("WayBack"));
+
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("MiracleTree"));
+        Assert.Equal(new[] { "Star" }, avatar.GetComponent<MiracleController>().miracles);
+        Assert.False(UIManager.Instance.GetElement<UI_MiraclePanel>().IsOpened);
+    }
+
     /// <summary>The host stops and the profile is chosen again, as a second start does: the mid-saved run resumes.</summary>
     static PlayerAvatar Resume()
     {
@@ -327,7 +363,7 @@ public class RunTests : EngineTest
         string.Join("|", floors.Select(f => string.Join(",", f.connectionToOtherFloors.Select(guid => System.Array.FindIndex(floors, g => g.guid == guid)))));
 
     [Fact]
-    public void TheTowersAndTheLibrarysWaysAllEndAtTheirBossFloor()
+    public void TheTowersAndTheLibrarysWaysAllEndAtTheirBossFloorAndEachOfTheSecondTownsBossesClosesChapter2()
     {
         Program.Boot();
         SaveManager.Load("SLOT1");
@@ -343,6 +379,11 @@ public class RunTests : EngineTest
                 Assert.All(floors.Where(f => f != boss && f.nodeProgress >= 0), f => Assert.NotEmpty(f.connectionToOtherFloors));
                 Assert.All(floors.Where(f => f.nodeProgress == boss.nodeProgress - 1), f => Assert.Equal(new[] { boss.guid }, f.connectionToOtherFloors));
             }
+        }
+        // the second race's town draws its boss at random, and each of them closes chapter 2
+        foreach (FloorGenerator boss in ((StageEntity_GrasslandTown)RaceDatabase.FindById(1).stages[0]).bossFloors)
+        {
+            Assert.Equal("Chapter2Clear", boss.GetComponentInChildren<KillPlayer>(true).clearDestinySwitch);
         }
     }
 }
