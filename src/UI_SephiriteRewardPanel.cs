@@ -5,7 +5,7 @@ using UnityEngine;
 /// The reward choice of a Sephirite: SetSephirite shows its rewards for the player (and the level
 /// controller when it came from a level-up); Select takes reward idx into the given inventory cell
 /// (x or y negative: the first free one) through PlayerAvatar.SelectSephiriteReward, idx -1 takes
-/// nothing. A reopen from the player with the next queued Sephirite shows that one, null closes.
+/// nothing (Skip). A reopen from the player with the next queued Sephirite shows that one, null closes.
 /// Open shows a card (a copy of elementPrefab under content) a reward; a left click on a card takes
 /// that reward into the first free cell.
 /// </summary>
@@ -31,6 +31,12 @@ public class UI_SephiriteRewardPanel : UIBase
     public void Select(int idx, ItemPosition inventory)
     {
         if (Sephirite && player) player.SelectSephiriteReward(Sephirite, idx, inventory);
+    }
+
+    /// <summary>Takes none of the rewards (the panel's skip button), as a full bag may have to.</summary>
+    public void Skip()
+    {
+        Select(-1, new ItemPosition(-1, -1));
     }
 
     void Reopen(Sephirite next)

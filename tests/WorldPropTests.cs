@@ -101,11 +101,15 @@ public class WorldPropTests : EngineTest
     [Fact]
     public void ALevelGainedOffersASephiritesRewards()
     {
-        level.AddExp(100);
+        // two levels: the first's card is taken, the second's skipped (as a full bag must), and the panel shuts
+        level.AddExp(LevelController.ExpTableByLevel[2]);
         EngineLoop.RunFrame(Frame);
         Click("Reward0");
         EngineLoop.RunFrame(Frame);
-        Assert.Equal((2, 1), (level.currentLevel, avatar.Inventory.inventoryMatrix.Count));
+        Click("Skip");
+        EngineLoop.RunFrame(Frame);
+        Assert.Equal((3, 1), (level.currentLevel, avatar.Inventory.inventoryMatrix.Count));
+        Assert.False(UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().IsOpened);
     }
 
     [Fact]
