@@ -513,6 +513,26 @@ public partial class BossTests : EngineTest
     }
 
     [Fact]
+    public void AskardKeepsItsTargetAcrossItsWholeArena()
+    {
+        Arena("Askard_Chapter1_Boss");
+        UnitAI_Askard ai = (UnitAI_Askard)spawner.bossAI;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 20 && !ai.enabled; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        // In the arena's far corner, 20 units from its farthest teleport point.
+        for (int i = 0; i < 40; i++)
+        {
+            avatar.Revive(100);
+            avatar.ReqSetPosition(spawner.transform.position + new Vector3(-10, 5.5f), true);
+            EngineLoop.RunFrames(30, Frame);
+            Assert.Equal(avatar, ai.CurrentTarget);
+        }
+    }
+
+    [Fact]
     public void AskardsLastingTentacleStrikesNearShootsFartherAndBreaksOnlyUnderThePlayersBlows()
     {
         Unit_Askard boss = (Unit_Askard)Arena("Askard_Chapter1_Boss").bossObject;
