@@ -322,6 +322,21 @@ public partial class BossTests : EngineTest
     }
 
     [Fact]
+    public void TheArmadilloGolemKeepsAttackingUnderStaggeringHits()
+    {
+        Unit_ArmadilloGolem boss = (Unit_ArmadilloGolem)Arena("ArmadilloGolem_Boss").bossObject;
+        Challenge();
+        avatar.SetHp(avatar.MaxHp);
+        // A crossbow's bolts, three a second, each staggering.
+        for (int i = 0; i < 60 && avatar.hp == avatar.MaxHp; i++)
+        {
+            EngineLoop.RunFrames(20, Frame);
+            Hit(boss, 1, 1);
+        }
+        Assert.True(avatar.hp < avatar.MaxHp);
+    }
+
+    [Fact]
     public void AGolemTotemLevelsUpWithTheGolemsPatternsThenFiresItsRingsAndBreaksItself()
     {
         Unit_ArmadilloGolem boss = (Unit_ArmadilloGolem)Arena("ArmadilloGolem_Boss").bossObject;
