@@ -211,6 +211,15 @@ public partial class CharmTests : EngineTest
         Assert.Equal(52, avatar.MaxMp);
     }
 
+    [Fact]
+    public void AGuardRaisesTheBasicAttackDamageItsTextGives()
+    {
+        Give("Charm_AddBuffFromBlocking");
+        GuardTheDummysBlow();
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal((10, 0), (Stat("BasicAttackDamageBonus"), Stat("AttackSpeed")));
+    }
+
     void SwingAtTheDummy(float distance, int swings)
     {
         avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 0);
