@@ -78,6 +78,10 @@ public class PlayerLocalDataStorage : NetworkBehaviour
         {
             passives.Add(new PlayerAvatar.PassiveStatSaveData { id = passive.id, point = SaveManager.Current.GetInt("PassivePoint_" + passive.id, 0) });
         }
+        foreach (string reward in SaveManager.Current.GetString("HardModeReceivedReward", "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+        {
+            GetComponent<PlayerAvatar>().CmdReceiveHardModeReward(reward);
+        }
         CmdLoad(SaveManager.Current.GetInt("Sapphire", 0), SaveManager.Current.GetInt("StartingWeaponID", -1), CalculateMainQuestProgress(SaveManager.Current), passives.ToArray());
     }
 

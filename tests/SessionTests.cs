@@ -60,6 +60,19 @@ public class SessionTests : EngineTest
     }
 
     [Fact]
+    public void AStartKeepsTheTalentPointsAHardModeRewardAdded()
+    {
+        Program.Boot();
+        Assert.True(SaveManager.Load("SLOT1"));
+        // a hard-mode clear received the reward of one more point, and six points were saved
+        SaveManager.Current.SetString("HardModeReceivedReward", "b1e6b4a2-6d2f-4c1e-9a5e-1f0a1c2d3e41");
+        SaveManager.Current.SetInt("PassivePoint_1", 6);
+        NetworkManager.singleton.StartHost();
+        PlayerAvatar avatar = PlayerSpawner.MultiplayerList[0].GetComponent<PlayerAvatar>();
+        Assert.Equal((6, 6), (avatar.maxPassivePoint, avatar.GetPassiveStat(1)));
+    }
+
+    [Fact]
     public void GoingToTheTitleShutsThePauseMenuAndTheProfileChosenAgainHasItsChaptersLobby()
     {
         Program.Boot();
