@@ -28,7 +28,7 @@ public class LevelController : NetworkBehaviour
         }
     }
 
-    void QueueLevelUpReward()
+    public void QueueLevelUpReward()
     {
         if (!levelUpSephiritePrefab) return;
         GameObject instance = Instantiate(levelUpSephiritePrefab, transform.position, Quaternion.identity);

@@ -97,7 +97,7 @@ public class PlayerSpawner : NetworkBehaviour
     }
 
     /// <summary>
-    /// The mid-save of this player's state in the run: HP, MP, money, level, dice, sapphires earned and spent, floor, the
+    /// The mid-save of this player's state in the run: HP, MP, money, level (and its rewards not yet taken), dice, sapphires earned and spent, floor, the
     /// equipped weapon and the inventory's items (instance id, entity, quantity and place, and what
     /// each charm keeps of itself), under Player{idx}_.
     /// </summary>
@@ -116,6 +116,7 @@ public class PlayerSpawner : NetworkBehaviour
         {
             SaveManager.CurrentRun.SetInt(key + "Level", level.currentLevel);
             SaveManager.CurrentRun.SetInt(key + "Exp", level.exp);
+            SaveManager.CurrentRun.SetInt(key + "LevelUpRewards", level.levelUpQueue.Count);
         }
         WeaponSimple weapon = GetComponent<WeaponControllerSimple>().currentWeapon;
         SaveManager.CurrentRun.SetInt(key + "Weapon", weapon ? weapon.entityId : -1);
@@ -149,6 +150,7 @@ public class PlayerSpawner : NetworkBehaviour
         {
             level.currentLevel = SaveManager.CurrentRun.GetInt(key + "Level", level.currentLevel);
             level.exp = SaveManager.CurrentRun.GetInt(key + "Exp", level.exp);
+            for (int i = SaveManager.CurrentRun.GetInt(key + "LevelUpRewards", 0); i > 0; i--) level.QueueLevelUpReward();
         }
         int weaponId = SaveManager.CurrentRun.GetInt(key + "Weapon", -1);
         if (weaponId >= 0)

@@ -93,6 +93,22 @@ public class RunTests : EngineTest
     }
 
     [Fact]
+    public void AResumeOffersTheLevelUpRewardNotYetTaken()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        avatar.RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(300, Frame);
+        avatar.GetComponent<LevelController>().AddExp(100);
+        // its reward panel left open, the shop's portal mid-saves the run
+        Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("ShopPortal"));
+
+        avatar = Resume();
+        Answer("Reward0");
+        Assert.Single(avatar.Inventory.inventoryMatrix);
+    }
+
+    [Fact]
     public void TheShopAndBackKeepTheEntrancesTreeSpent()
     {
         Program.Boot();
