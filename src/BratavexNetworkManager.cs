@@ -98,7 +98,7 @@ public class BratavexNetworkManager : NetworkManager
         if (connectingScreen) connectingScreen.SetActive(true);
     }
 
-    /// <summary>Leaves the session if one still runs, shuts the pause menu left open and opens the title's profile selection.</summary>
+    /// <summary>Leaves the session if one still runs, shuts the panels left open and opens the title's profile selection.</summary>
     public void GoToTitleScene()
     {
         if (NetworkServer.active || NetworkClient.active)
@@ -110,7 +110,10 @@ public class BratavexNetworkManager : NetworkManager
         UI_SaveProfilePanel title = UIManager.Instance ? UIManager.Instance.GetElement<UI_SaveProfilePanel>() : null;
         if (title)
         {
-            UIManager.Instance.GetElement<UI_PausePanel>().Close();
+            foreach (UIBase panel in UIManager.Instance.GetComponentsInChildren<UIBase>())
+            {
+                if (panel.IsOpened) panel.Close();
+            }
             title.Open();
         }
     }

@@ -88,4 +88,18 @@ public class SessionTests : EngineTest
         Assert.Equal(1, DungeonManager.Instance.dungeonEnvironment["ChapterNum"]);
         Assert.NotNull(GameObject.Find("Chapter1Banner"));
     }
+
+    [Fact]
+    public void GoingToTheTitleShutsTheLevelUpRewardLeftOpen()
+    {
+        Program.Boot();
+        Program.ChooseProfile(1);
+        EngineLoop.RunFrames(90, Frame);
+        GameCamera.Instance.Observer.GetComponent<LevelController>().AddExp(100);
+        UI_SephiriteRewardPanel reward = UIManager.Instance.GetElement<UI_SephiriteRewardPanel>();
+        Assert.True(reward.IsOpened);
+        UIManager.Instance.GetElement<UI_PausePanel>().GoToTitle();
+        UIManager.Instance.GetElement<UI_MessageBoxHolder>().Yes();
+        Assert.False(reward.IsOpened);
+    }
 }
