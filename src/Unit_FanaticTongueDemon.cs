@@ -67,6 +67,7 @@ public class Unit_FanaticTongueDemon : UnitAvatar
         {
             return isAttackEnd;
         }), false));
+        toReturn.Add(new FSMTransitionMetadata("ATTACK_MOVE", "DEADAIRBORNE", new FSMTransitionCriteria(() => IsDead)));
         toReturn.Add(new FSMTransitionMetadata("ATTACK_END", "IDLE", new FSMTransitionCriteria(() =>
         {
             return true;

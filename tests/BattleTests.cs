@@ -255,6 +255,21 @@ public class BattleTests : EngineTest
         Assert.DoesNotContain(Attacks(unit), p => !before.Contains(p));
     }
 
+    [Fact]
+    public void TheTongueDemonKilledMidSpinStopsStriking()
+    {
+        Unit_FanaticTongueDemon demon = (Unit_FanaticTongueDemon)UnitDatabase.GetSpawnEntity("FanaticTongueDemon").Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
+        NetworkServer.Spawn(demon.gameObject);
+        for (int frame = 0; frame < 1800 && !demon.IsTurnOnAttackMove; frame++)
+        {
+            EngineLoop.RunFrame(Frame);
+        }
+        Kill(demon);
+        float hp = avatar.hp;
+        Run(3f);
+        Assert.Equal(hp, avatar.hp);
+    }
+
     [Theory]
     [InlineData("Slime")]
     [InlineData("Rogue")]

@@ -50,6 +50,7 @@ namespace UnityEngine
             playedState = StringToHash(stateName);
             AnimatorState state = states.Find(s => s.name == stateName);
             if (state != null) Enter(state);
+            else playing.Remove(0);
         }
 
         /// <summary>The state that layer plays, null for its default state.</summary>
