@@ -178,6 +178,18 @@ public class BattleTests : EngineTest
         Assert.Equal("Traveler_Cat", floor.GetComponentInChildren<SocialAvatarSpawer>().SpawnedCharacter.socialID);
     }
 
+    [Theory]
+    [InlineData("Library_Battle1")]
+    [InlineData("Library_HardBattle1")]
+    [InlineData("DeepCave_HardBattle1")]
+    public void TheSideStagesBattleFloorsPlaceTheirEventsReward(string name)
+    {
+        FloorGenerator floor = Floor(name, EFloorMainEventType.EXP);
+        Run(0.1f);
+        Vector3 room = floor.GetComponentInChildren<NodeBasedRewardSpawner>().transform.position;
+        Assert.Contains(floor.floorRelatedNetworkObjects, o => o.name == "EXPChest(Clone)" && o.transform.position == room);
+    }
+
     [Fact]
     public void DiceSpawnerGivesEachPlayerTheirDiceOnceAndTheHiveBreaks()
     {
