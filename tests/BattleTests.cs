@@ -191,6 +191,14 @@ public class BattleTests : EngineTest
     }
 
     [Fact]
+    public void TheLibrarysMiracleNodeOffersItsMiracles()
+    {
+        FloorGenerator floor = Floor("Library_Battle1", EFloorMainEventType.Miracle);
+        Run(0.1f);
+        Assert.Equal(3, floor.GetComponentsInChildren<MiracleOrb>().Length);
+    }
+
+    [Fact]
     public void DiceSpawnerGivesEachPlayerTheirDiceOnceAndTheHiveBreaks()
     {
         GameObject dispenser = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prop/DiceSpawner"), avatar.transform.position, Quaternion.identity);
