@@ -220,5 +220,7 @@ public class TravelTests : EngineTest
         EngineLoop.RunFrames(300, Frame);
         Assert.False(panel.IsOpened);
         Assert.Equal("Library_Entrance", DungeonManager.Instance.generatedFloors[avatar.currentFloorGuid].name);
+        // the party moved once: the exit it still stood on asked no more
+        Assert.Equal(6, DungeonManager.Instance.dungeonEnvironment["PocketDimensionPercent"]);
     }
 }
