@@ -178,6 +178,26 @@ public class BattleTests : EngineTest
         Assert.Equal("Traveler_Cat", floor.GetComponentInChildren<SocialAvatarSpawer>().SpawnedCharacter.socialID);
     }
 
+    [Theory]
+    [InlineData("Library_Battle1")]
+    [InlineData("Library_HardBattle1")]
+    [InlineData("DeepCave_HardBattle1")]
+    public void TheSideStagesBattleFloorsPlaceTheirEventsReward(string name)
+    {
+        FloorGenerator floor = Floor(name, EFloorMainEventType.EXP);
+        Run(0.1f);
+        Vector3 room = floor.GetComponentInChildren<NodeBasedRewardSpawner>().transform.position;
+        Assert.Contains(floor.floorRelatedNetworkObjects, o => o.name == "EXPChest(Clone)" && o.transform.position == room);
+    }
+
+    [Fact]
+    public void TheLibrarysMiracleNodeOffersItsMiracles()
+    {
+        FloorGenerator floor = Floor("Library_Battle1", EFloorMainEventType.Miracle);
+        Run(0.1f);
+        Assert.Equal(3, floor.GetComponentsInChildren<MiracleOrb>().Length);
+    }
+
     [Fact]
     public void DiceSpawnerGivesEachPlayerTheirDiceOnceAndTheHiveBreaks()
     {
@@ -253,6 +273,21 @@ public class BattleTests : EngineTest
         Run(4f);
         Assert.True(unit.IsDead);
         Assert.DoesNotContain(Attacks(unit), p => !before.Contains(p));
+    }
+
+    [Fact]
+    public void TheTongueDemonKilledMidSpinStopsStriking()
+    {
+        Unit_FanaticTongueDemon demon = (Unit_FanaticTongueDemon)UnitDatabase.GetSpawnEntity("FanaticTongueDemon").Spawn(0, avatar.transform.position + new Vector3(4, 0), null);
+        NetworkServer.Spawn(demon.gameObject);
+        for (int frame = 0; frame < 1800 && !demon.IsTurnOnAttackMove; frame++)
+        {
+            EngineLoop.RunFrame(Frame);
+        }
+        Kill(demon);
+        float hp = avatar.hp;
+        Run(3f);
+        Assert.Equal(hp, avatar.hp);
     }
 
     [Theory]
