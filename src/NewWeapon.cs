@@ -18,7 +18,7 @@ public class NewWeapon : MonoBehaviour
         {
             UnitAvatar avatar = Owner.unitAvatar;
             Vector3 position = Owner.shoulder.swingPoint.position;
-            fireData[fireId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * (100f + avatar.GetCustomStat(ECustomStat.WeaponDamageBonus)) / 100f, "BasicAttack", true, avatar,
+            fireData[fireId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestWeaponDamage(), "BasicAttack", true, avatar,
                 position, position + Owner.attackDirection);
         }
         onFire?.Invoke(fireId);

@@ -740,6 +740,12 @@ public class UnitAvatar : CombatBehaviour
         return attack * (100f + GetCustomStat(ECustomStat.AllDamageBonus)) / 100f;
     }
 
+    /// <summary>The damage of a weapon's own hit: the standard damage raised by WeaponDamageBonus.</summary>
+    public float RequestWeaponDamage()
+    {
+        return RequestStandardDamage() * (100f + GetCustomStat(ECustomStat.WeaponDamageBonus)) / 100f;
+    }
+
     public float GetBonusAttackSpeed()
     {
         return GetCustomStat(ECustomStat.AttackSpeed);

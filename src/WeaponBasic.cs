@@ -105,7 +105,7 @@ public class WeaponBasic : MonoBehaviour
         }
 
         UnitAvatar avatar = Owner.UnitAvatar;
-        fireData[swingId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * (100f + avatar.GetCustomStat(ECustomStat.WeaponDamageBonus)) / 100f, "BasicAttack", true, avatar,
+        fireData[swingId].CreateAttack(EDamageFromType.DirectAttack, avatar.RequestWeaponDamage(), "BasicAttack", true, avatar,
             position, Owner.aimedPosition, avatar.TopdownActor ? avatar.TopdownActor.CenterYPos : 0f,
             (i, projectile) => projectile.AddAttackEvent((target, damage, p) => Owner.OnBasicAttack?.Invoke(target, damage, p)), sharedTargets, scale);
     }

@@ -384,7 +384,7 @@ public class WeaponSimple : NetworkBehaviour
         }
 
         UnitAvatar avatar = Networkowner.unitAvatar;
-        data.CreateAttack(EDamageFromType.DirectAttack, avatar.RequestStandardDamage() * damageScale * (100f + avatar.GetCustomStat(ECustomStat.WeaponDamageBonus)) / 100f, damageId, true, avatar,
+        data.CreateAttack(EDamageFromType.DirectAttack, avatar.RequestWeaponDamage() * damageScale, damageId, true, avatar,
             position, position + direction, avatar.TopdownActor.CenterYPos, (i, projectile) =>
             {
                 projectile.additionalDamage += bonusDamage;
