@@ -47,9 +47,7 @@ public class RunTests : EngineTest
     [Fact]
     public void AResumedStartedRunIsInTheDungeonAgainSoThePauseMenuOffersGiveup()
     {
-        Program.Boot();
-        Program.ChooseProfile(1).RequestMoveStage("Tower1");
-        EngineLoop.RunFrames(240, Frame);
+        ToTower1();
 
         PlayerAvatar avatar = Resume();
         UI_PausePanel pause = UIManager.Instance.GetElement<UI_PausePanel>();
@@ -60,10 +58,7 @@ public class RunTests : EngineTest
     [Fact]
     public void AResumeKeepsTheSavedHpExactlyThoughTheHpCharmPutBackHeals()
     {
-        Program.Boot();
-        PlayerAvatar avatar = Program.ChooseProfile(1);
-        avatar.RequestMoveStage("Tower1");
-        EngineLoop.RunFrames(240, Frame);
+        PlayerAvatar avatar = ToTower1();
         avatar.Inventory.AddItemsWithGenerateInstanceID(1117, new[] { new ItemMetadata(-1, 1117, 1) });
         EngineLoop.RunFrames(2, Frame);
         avatar.SetHp(60);
@@ -77,10 +72,7 @@ public class RunTests : EngineTest
     [Fact]
     public void AResumeKeepsTheSapphiresTheSapphireDoorTook()
     {
-        Program.Boot();
-        PlayerAvatar avatar = Program.ChooseProfile(1);
-        avatar.RequestMoveStage("Tower1");
-        EngineLoop.RunFrames(300, Frame);
+        PlayerAvatar avatar = ToTower1();
         avatar.spawner.NetworksapphireInRun += 5;
         Transform entrance = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform;
         Interact(avatar, entrance.Find("Gate").Find("SapphireDoor"));
@@ -95,10 +87,7 @@ public class RunTests : EngineTest
     [Fact]
     public void AResumeOffersTheLevelUpRewardNotYetTaken()
     {
-        Program.Boot();
-        PlayerAvatar avatar = Program.ChooseProfile(1);
-        avatar.RequestMoveStage("Tower1");
-        EngineLoop.RunFrames(300, Frame);
+        PlayerAvatar avatar = ToTower1();
         avatar.GetComponent<LevelController>().AddExp(100);
         // its reward panel left open, the shop's portal mid-saves the run
         Interact(avatar, FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform.Find("ShopPortal"));
@@ -111,10 +100,7 @@ public class RunTests : EngineTest
     [Fact]
     public void TheShopAndBackKeepTheEntrancesTreeSpent()
     {
-        Program.Boot();
-        PlayerAvatar avatar = Program.ChooseProfile(1);
-        avatar.RequestMoveStage("Tower1");
-        EngineLoop.RunFrames(300, Frame);
+        PlayerAvatar avatar = ToTower1();
         Transform entrance = FloorGenerator.FloorGenerators.Find(f => f.guid == avatar.currentFloorGuid).transform;
         Interact(avatar, entrance.Find("MiracleTree"));
         Answer("Star");
@@ -173,6 +159,16 @@ public class RunTests : EngineTest
     }
 
     /// <summary>A profile past chapter 1 starts and takes the ferry: the second race's run begins at its gate.</summary>
+    /// <summary>A new profile's party walks off the lobby onto Tower1's entrance.</summary>
+    static PlayerAvatar ToTower1()
+    {
+        Program.Boot();
+        PlayerAvatar avatar = Program.ChooseProfile(1);
+        avatar.RequestMoveStage("Tower1");
+        EngineLoop.RunFrames(300, Frame);
+        return avatar;
+    }
+
     static PlayerAvatar ToSecondRace()
     {
         Program.Boot();

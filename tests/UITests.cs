@@ -231,14 +231,20 @@ public class InventoryScreenTests : EngineTest
         }
     }
 
+    /// <summary>A Sephirite on the ground holding one reward is used: its card shows.</summary>
+    UI_SephiriteRewardElement ShowCard(int entityID, int instanceID)
+    {
+        GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
+        crystal.GetComponent<Sephirite>().Rewards.Add(new SephiriteRewardMetadata(entityID, instanceID));
+        Mirror.NetworkServer.Spawn(crystal);
+        crystal.GetComponent<Interactable>().Interactive(avatar.gameObject);
+        return UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().content.GetComponentInChildren<UI_SephiriteRewardElement>();
+    }
+
     [Fact]
     public void ALegendCardSparklesWhileItIsShown()
     {
-        GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
-        crystal.GetComponent<Sephirite>().Rewards.Add(new SephiriteRewardMetadata(1003, 901));
-        Mirror.NetworkServer.Spawn(crystal);
-        crystal.GetComponent<Interactable>().Interactive(avatar.gameObject);
-        UI_SephiriteRewardElement card = UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().content.GetComponentInChildren<UI_SephiriteRewardElement>();
+        UI_SephiriteRewardElement card = ShowCard(1003, 901);
         Run(0.5f);
         Assert.Equal(2, card.pooled.Count(fx => fx.gameObject.activeSelf));
     }
@@ -246,11 +252,7 @@ public class InventoryScreenTests : EngineTest
     [Fact]
     public void AWeaponSkillCardShowsItsSkillsIconBesideTheCharm()
     {
-        GameObject crystal = Object.Instantiate(Resources.Load<GameObject>("Sephirite/Sephirite"), avatar.transform.position + Vector3.right, Quaternion.identity);
-        crystal.GetComponent<Sephirite>().Rewards.Add(new SephiriteRewardMetadata(1234, 902));
-        Mirror.NetworkServer.Spawn(crystal);
-        crystal.GetComponent<Interactable>().Interactive(avatar.gameObject);
-        UI_SephiriteRewardElement card = UIManager.Instance.GetElement<UI_SephiriteRewardPanel>().content.GetComponentInChildren<UI_SephiriteRewardElement>();
+        UI_SephiriteRewardElement card = ShowCard(1234, 902);
         Assert.Equal("SwordDashIcon", card.subIconImages[0].sprite.name);
     }
 
