@@ -46,41 +46,7 @@ public static class Program
         PlayerInputController input = PlayerInputController.Instance;
         if (Console.IsInputRedirected)
         {
-            string floor = avatar.currentFloorGuid;
-            foreach (UnitAvatar unit in UnitAvatar.AllUnits) unitHps[unit] = unit.hp;
-            List<UIBase> shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
-            Dictionary<UI_SpeechBubble, string> said = new Dictionary<UI_SpeechBubble, string>();
-            UI_NewChapterNoti notice = UIManager.Instance.GetComponentInChildren<UI_NewChapterNoti>(true);
-            bool noticed = false;
-            for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
-            {
-                Command(line.Trim(), input);
-                if (notice.IsOpened && !noticed) Console.WriteLine($"Chapter notice: {notice.chapterNameText.text}");
-                noticed = notice.IsOpened;
-                foreach (UIBase panel in UIManager.Instance.GetComponentsInChildren<UIBase>())
-                {
-                    if (panel.IsOpened && !shown.Contains(panel))
-                    {
-                        Console.WriteLine($"UI opens {panel.GetType().Name}: buttons [{string.Join(", ", panel.GetComponentsInChildren<Button>().Where(b => b.interactable).Select(b => b.name))}]{(Time.timeScale == 0f ? ", the game paused" : "")}");
-                    }
-                }
-                shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
-                foreach (UI_SpeechBubble bubble in UIManager.Instance.GetComponentsInChildren<UI_SpeechBubble>())
-                {
-                    string text = (bubble.nameText.text.Length > 0 ? bubble.nameText.text + ": " : "") + bubble.contextText.text;
-                    if (bubble.IsEOS && said.GetValueOrDefault(bubble) != text)
-                    {
-                        said[bubble] = text;
-                        Console.WriteLine($"Speech bubble over {(bubble.speaker ? bubble.speaker.name : "?")}: {text}");
-                    }
-                }
-                avatar = GameCamera.Instance.Observer;
-                if (avatar && avatar.currentFloorGuid != floor)
-                {
-                    floor = avatar.currentFloorGuid;
-                    Console.WriteLine($"Avatar enters floor {FloorName(floor)} at {avatar.transform.position}");
-                }
-            }
+            ReadCommands(Console.In, avatar);
         }
         else
         {
@@ -97,6 +63,52 @@ public static class Program
         EngineLoop.RunFrame(Frame);
         Console.WriteLine($"Host stopped: {!NetworkServer.active}; loader destroyed, pools torn down: {SpriteFx.Pool == null && Bullet.Pool == null}, items left: {ItemDatabase.Count}");
         return 0;
+    }
+
+    /// <summary>Reads controller commands, one a line, printing what happens, until the input ends or the player quits (Application.Quit).</summary>
+    public static void ReadCommands(TextReader reader, PlayerAvatar avatar)
+    {
+        PlayerInputController input = PlayerInputController.Instance;
+        string floor = avatar.currentFloorGuid;
+        foreach (UnitAvatar unit in UnitAvatar.AllUnits) unitHps[unit] = unit.hp;
+        List<UIBase> shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
+        Dictionary<UI_SpeechBubble, string> said = new Dictionary<UI_SpeechBubble, string>();
+        UI_NewChapterNoti notice = UIManager.Instance.GetComponentInChildren<UI_NewChapterNoti>(true);
+        bool noticed = false;
+        bool quit = false;
+        Action onQuit = () => quit = true;
+        Application.quitting += onQuit;
+        for (string line = reader.ReadLine(); line != null; line = quit ? null : reader.ReadLine())
+        {
+            Command(line.Trim(), input);
+            if (notice.IsOpened && !noticed) Console.WriteLine($"Chapter notice: {notice.chapterNameText.text}");
+            noticed = notice.IsOpened;
+            foreach (UIBase panel in UIManager.Instance.GetComponentsInChildren<UIBase>())
+            {
+                if (panel.IsOpened && !shown.Contains(panel))
+                {
+                    Console.WriteLine($"UI opens {panel.GetType().Name}: buttons [{string.Join(", ", panel.GetComponentsInChildren<Button>().Where(b => b.interactable).Select(b => b.name))}]{(Time.timeScale == 0f ? ", the game paused" : "")}");
+                }
+            }
+            shown = UIManager.Instance.GetComponentsInChildren<UIBase>().Where(panel => panel.IsOpened).ToList();
+            foreach (UI_SpeechBubble bubble in UIManager.Instance.GetComponentsInChildren<UI_SpeechBubble>())
+            {
+                string text = (bubble.nameText.text.Length > 0 ? bubble.nameText.text + ": " : "") + bubble.contextText.text;
+                if (bubble.IsEOS && said.GetValueOrDefault(bubble) != text)
+                {
+                    said[bubble] = text;
+                    Console.WriteLine($"Speech bubble over {(bubble.speaker ? bubble.speaker.name : "?")}: {text}");
+                }
+            }
+            avatar = GameCamera.Instance.Observer;
+            if (avatar && avatar.currentFloorGuid != floor)
+            {
+                floor = avatar.currentFloorGuid;
+                Console.WriteLine($"Avatar enters floor {FloorName(floor)} at {avatar.transform.position}");
+            }
+        }
+        Application.quitting -= onQuit;
+        if (quit) Console.WriteLine("The player quits: the program closes");
     }
 
     /// <summary>The engine's part: the asset table's prefabs and the first scene, which wakes (the loader first).</summary>

@@ -483,7 +483,7 @@ public class UnitAvatar : CombatBehaviour
     /// <summary>
     /// Takes a hit on the server. It fails on a dead, untargetable or invulnerable unit, on one
     /// whose faction the hit does not target, when evaded or guarded (a fall is not); otherwise the attacker's
-    /// and this unit's events may change it, a critical roll multiplies it, DamageReduction
+    /// and this unit's events may change it (it fails where the attacker's before-operation events mark it failed), a critical roll multiplies it, DamageReduction
     /// lowers it, and the rounded result (at least 1) comes off the shields, then HP. A stagger
     /// above staggerResist, with no super armor left, stuns the unit; HP at 0 kills it.
     /// </summary>
@@ -521,6 +521,10 @@ public class UnitAvatar : CombatBehaviour
         if (leader)
         {
             leader.OnAttackUnitBeforeOperation_AsLeader?.Invoke(attacker, this, instance);
+        }
+        if (instance.failed != EDamageFailType.None)
+        {
+            return EApplyDamageResult.Fail;
         }
         OnCalculateDamage?.Invoke(instance);
 

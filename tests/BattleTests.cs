@@ -35,7 +35,7 @@ public class BattleTests : EngineTest
 
     static UnitAvatar[] Enemies() => CombatManager.Instance.AllCreatures.Where(u => u.faction == "Monster" && u.GetComponent<UnitAI_NewBasic>()).ToArray();
 
-    void Kill(UnitAvatar unit) => unit.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", unit.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+    void Kill(UnitAvatar unit) => Strike(avatar, unit, 9999);
 
     /// <summary>Kills every enemy there is, again as new ones come, until done says the battle is over.</summary>
     void FightUntil(Func<bool> done)
@@ -78,14 +78,24 @@ public class BattleTests : EngineTest
     }
 
     [Fact]
-    public void TheThirdShieldOfReasonStruckOpensItsTutorialPage()
+    public void AMonsterTakesNoBlowWhileItsShieldOfReasonHoldsAndTheThirdOpensItsTutorialPage()
     {
         avatar.SetSafeMode(false);
         avatar.transform.position = Floor("Tower1_Battle1").GetComponentInChildren<BattleZone>().transform.position;
         Run(1f);
+        UnitAvatar unit = Enemies().First();
+        float hp = unit.hp;
         UI_MessageBoxHolder box = UIManager.Instance.GetElement<UI_MessageBoxHolder>();
-        FightUntil(() => box.IsOpened);
-        Assert.Equal("Reason shields a unit from your first blows; the fourth breaks the shield.", box.content.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        EApplyDamageResult Blow() => unit.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", unit.transform.position, avatar.GetHostileFactionLayers(), 5, EDamageType.Normal, EDamageFromType.DirectAttack));
+        for (int i = 1; i <= 4; i++)
+        {
+            Assert.Equal(EApplyDamageResult.Fail, Blow());
+            Assert.Equal(i >= 3, box.IsOpened);
+            if (i == 3) Assert.Equal("Reason shields a unit from your first blows; the fourth breaks the shield.", box.content.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        }
+        Assert.Equal(hp, unit.hp);
+        Assert.Equal(EApplyDamageResult.Success, Blow());
+        Assert.Equal(hp - 5, unit.hp);
     }
 
     [Fact]

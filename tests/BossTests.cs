@@ -62,7 +62,7 @@ public partial class BossTests : EngineTest
 
     void Hit(CombatBehaviour target, float damage, int staggerLevel = 0)
     {
-        target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack, Vector2.right, staggerLevel));
+        Strike(avatar, target, damage, staggerLevel);
     }
 
     static UI_BossHPBar HpBar() => UIManager.Instance.GetRootFromType(EUIObjectPoolingParent.HUD).GetComponentInChildren<UI_BossHPBar>();
@@ -304,6 +304,7 @@ public partial class BossTests : EngineTest
         // A hit on a hand strikes the golem: emptied, its HP fills again for a life, and it says an error.
         avatar.Revive(100);
         Unit_ArmadilloGolem_Hand hand = NetworkServer.spawned.Values.Select(i => i.GetComponent<Unit_ArmadilloGolem_Hand>()).First(h => h);
+        DungeonManager.Instance.protectionOfRationalTable[boss] = 4;
         Hit(hand, 99999);
         Assert.Equal(boss.MaxHp, boss.hp);
         Assert.Equal(1, boss.curLife);

@@ -134,7 +134,7 @@ public class EnemyTests : EngineTest
         {
             EngineLoop.RunFrame(Frame);
         }
-        demon.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", demon.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+        Strike(avatar, demon, 9999);
 
         Assert.Equal(25, level);
         Assert.True(avatar.hitStuck);

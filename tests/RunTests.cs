@@ -203,7 +203,7 @@ public class RunTests : EngineTest
                 {
                     foreach (UnitAvatar enemy in Enemies())
                     {
-                        enemy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", enemy.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+                        Strike(avatar, enemy, 9999);
                     }
                     EngineLoop.RunFrames(60, Frame);
                     // the first fight's tutorial box, a level's reward
@@ -290,7 +290,7 @@ public class RunTests : EngineTest
             {
                 foreach (UnitAvatar enemy in Enemies())
                 {
-                    enemy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", enemy.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.Normal, EDamageFromType.DirectAttack));
+                    Strike(avatar, enemy, 9999);
                 }
                 EngineLoop.RunFrames(60, Frame);
                 Answer("Yes");

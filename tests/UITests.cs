@@ -44,6 +44,14 @@ public class UITests : EngineTest
     }
 
     [Fact]
+    public void QuitInThePauseMenuEndsTheStartsCommands()
+    {
+        System.IO.StringReader commands = new System.IO.StringReader("press Pause\nclick Quit\nstatus\n");
+        Program.ReadCommands(commands, avatar);
+        Assert.Equal("status", commands.ReadToEnd().Trim());
+    }
+
+    [Fact]
     public void PassivePointRaisesTheStatIsSavedOnCloseAndIsRefusedInsideADungeon()
     {
         UI_PassivePanel panel = Element<UI_PassivePanel>();

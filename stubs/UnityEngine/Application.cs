@@ -22,9 +22,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A player would close; the host decides when to stop, so nothing happens here.</summary>
+        /// <summary>Raised by Quit: the host stops as the player would close the program.</summary>
+        public static event Action quitting;
+
         public static void Quit()
         {
+            quitting?.Invoke();
         }
     }
 }
