@@ -375,17 +375,18 @@ public class RunTests : EngineTest
         string.Join("|", floors.Select(f => string.Join(",", f.connectionToOtherFloors.Select(guid => System.Array.FindIndex(floors, g => g.guid == guid)))));
 
     [Fact]
-    public void TheTowersAndTheLibrarysWaysAllEndAtTheirBossFloorAndEachOfTheSecondTownsBossesClosesChapter2()
+    public void EachSideOfTheTowersTheLibrarysAndTheDeepCavesWaysEndsAtABossFloorWhoseChapterEndClosesTheRunAsDoTheSecondTownsBosses()
     {
         Program.Boot();
         SaveManager.Load("SLOT1");
         for (int seed = 0; seed < 20; seed++)
         {
-            foreach (StageEntity stage in new[] { RaceDatabase.FindById(0).stages[0], RaceDatabase.FindById(0).sideStages[0] })
+            foreach ((RaceEntity race, StageEntity stage) in new[] { (RaceDatabase.FindById(0), RaceDatabase.FindById(0).stages[0]), (RaceDatabase.FindById(0), RaceDatabase.FindById(0).sideStages[0]), (RaceDatabase.FindById(1), RaceDatabase.FindById(1).sideStages[0]) })
             {
-                FloorData[] floors = stage.GenerateStage(DungeonManager.Instance, seed, 1, true, true, false, "", 0);
+                FloorData[] floors = stage.GenerateStage(DungeonManager.Instance, seed, 1, true, true, race.enhancedDisturbance, "", 0);
                 FloorData boss = floors.Single(f => f.threatType == EFloorThreatType.MiniBoss);
                 Assert.NotNull(Resources.Load<GameObject>("Floors/" + boss.name).GetComponentInChildren<BossSpawner>(true));
+                Assert.NotNull(Resources.Load<GameObject>("Floors/" + boss.name).GetComponentInChildren<KillPlayer>(true));
                 Assert.Empty(boss.connectionToOtherFloors);
                 // every floor of the step before it leads there, and no other way ends
                 Assert.All(floors.Where(f => f != boss && f.nodeProgress >= 0), f => Assert.NotEmpty(f.connectionToOtherFloors));
