@@ -109,6 +109,14 @@ public partial class CharmTests : EngineTest
         Assert.Equal((105, 55, true), (avatar.MaxHp, avatar.MaxMp, heart.activeSelf));
         Take(carrot);
         Assert.Equal((100, 50, false), (avatar.MaxHp, avatar.MaxMp, heart.activeSelf));
+
+        // a cell raised past the top of a charm's table (the Chintamani's +3) gives the table's top entry
+        NewItemOwnInstance ap = Give("Charm_IncreaseAP");
+        avatar.Inventory.AddDungeonTempLevel(ap.Position, 3);
+        avatar.Inventory.Enchant(ap.Position);
+        Assert.Equal(20, Stat("AP"));
+        Take(ap);
+        Assert.Equal(0, Stat("AP"));
     }
 
     int Stat(string keyword) => avatar.GetCustomStatUnsafe(keyword);
