@@ -2109,13 +2109,13 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 		Vector2 areaRT = inAndOutAreaBoundTopRight;
 		float safeAreaRadius = randomInAndOutSecondAttackSafeAreaRadius;
 
-		int errorCount = 0;
 		while (isInAndOutSecondAttackFxRunningClientside)
 		{
 			for (int i = 0; i < inAndOutSecondAttackFxCountPerTick; i++)
 			{
 				Vector2 vfxPosition = Vector2.zero;
 				bool found = false;
+				int errorCount = 0;
 
 				do
 				{
