@@ -182,9 +182,11 @@ public class BattleTests : EngineTest
         Run(0.1f);
         Vector3 room = floor.GetComponentInChildren<NodeBasedRewardSpawner>().transform.position;
         Assert.Contains(floor.floorRelatedNetworkObjects, o => o.name == "EXPChest(Clone)" && o.transform.position == room);
-        Vector3 door = floor.GetComponentInChildren<DoorChoiceRoomRewardSpawner>().transform.position;
-        string[] props = { "AltarOfEnchant_Dual(Clone)", "SephiriteSpawner-StoneTablet(Clone)", "MaxHPDispenser(Clone)", "EXPChest(Clone)" };
-        Assert.Single(NetworkServer.spawned.Values, i => i.transform.position == door && props.Contains(i.name));
+        // the door room's prop is drawn from the floor's seed
+        DoorChoiceRoomRewardSpawner doorRoom = floor.GetComponentInChildren<DoorChoiceRoomRewardSpawner>();
+        string[] props = { "EXPChest(Clone)", "AltarOfEnchant_Dual(Clone)", "SephiriteSpawner-StoneTablet(Clone)", "MaxHPDispenser(Clone)" };
+        string drawn = props[new System.Random(doorRoom.RandomID).Next(0, 4)];
+        Assert.Single(NetworkServer.spawned.Values, i => i.transform.position == doorRoom.transform.position && i.name == drawn);
         Assert.Equal("Traveler_Cat", floor.GetComponentInChildren<SocialAvatarSpawer>().SpawnedCharacter.socialID);
     }
 
