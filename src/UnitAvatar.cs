@@ -207,7 +207,7 @@ public class UnitAvatar : CombatBehaviour
     public virtual string Name => GetComponents<UnitAI_NewBasic>().FirstOrDefault(ai => ai.socialName.key != "") is UnitAI_NewBasic ai ? ai.socialName.ToString() : name;
     public virtual Sprite MiniFaceChipSprite => miniFaceChipSprite;
     public bool IsDead => isDead;
-    public float MaxHp => (maxHp + addedMaxHp) * (1f + addedMaxHpPercent / 100f);
+    public float MaxHp => (maxHp + addedMaxHp) * (100f + addedMaxHpPercent) / 100f;
     public float HpRatio => MaxHp > 0f ? hp / MaxHp : 0f;
     public int MP => mp;
     public int MaxMp => maxMp;

@@ -43,6 +43,11 @@ public class UnitRulesTests : EngineTest
         player.Revive(player.MaxHp / 2);
         Assert.False(player.IsDead);
         Assert.Equal(50f, player.hp);
+
+        // a stage's +20 % HP leaves no fraction for the blows to miss
+        monster.AddMaxHpPercent(20);
+        monster.ApplyDamage(Hit(player, 120));
+        Assert.True(monster.IsDead);
         DamageInstance.Destroy();
     }
 }
