@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// A charm that holds a magic (ContainedMagic); the skill controller casts it through the weapon
-/// controller. CreateMagic spawns the magic's skill and hands it to OnCreateMagic before it acts.
+/// controller. CreateMagic spawns the magic's skill, raises the avatar's OnBeginCastMagicServerside
+/// (a magic cast begins) and hands the skill to OnCreateMagic before it acts.
 /// </summary>
 public class Charm_Magic : Charm_Basic, IMagicCharm
 {
@@ -19,6 +20,10 @@ public class Charm_Magic : Charm_Basic, IMagicCharm
     public ActiveSkill CreateMagic(Vector3 position)
     {
         ActiveSkill skill = ActiveSkill.Pool.Spawn(ContainedMagic.magicPrefab, position);
+        if (NetworkAvatar && NetworkAvatar.TryGetComponent(out SkillController skillController))
+        {
+            skillController.OnBeginCastMagicServerside?.Invoke();
+        }
         OnCreateMagic?.Invoke(this, skill);
         return skill;
     }

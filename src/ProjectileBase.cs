@@ -105,7 +105,8 @@ public abstract class ProjectileBase : NetworkBehaviour
         instance.elementalType = elementalType;
         instance.damageObject = this;
         UnitAvatar avatar = owner as UnitAvatar;
-        instance.criticalChancePercent = (avatar ? avatar.GetCustomStat(ECustomStat.Critical) : 0) + additionalCriticalChancePercent;
+        // The Critical stat counts hundredths of a percent (a flame-ground kill adds 100 for 1 %).
+        instance.criticalChancePercent = (avatar ? avatar.GetCustomStat(ECustomStat.Critical) / 100f : 0f) + additionalCriticalChancePercent;
         instance.criticalDamageRate = (avatar ? avatar.GetCustomStat(ECustomStat.CriticalDamageBonus) : 0) + additionalCriticalDamageRate;
 
         EApplyDamageResult result = target.ApplyDamage(instance);

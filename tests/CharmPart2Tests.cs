@@ -296,6 +296,38 @@ public partial class CharmTests
     }
 
     [Fact]
+    public void TheTuningForksChargeOnTheAutoCastersBoltAndTheNextSwingBlasts()
+    {
+        Give("Charm_AutoMagic");
+        Give("Charm_MagicBolt");
+        avatar.Inventory.Swap(1, 0, 0, 1);
+        Give("Charm_TuningForks");
+        avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
+        EngineLoop.RunFrames(5 * 60 + 30, Frame);
+        Assert.Equal(180f, dummy.hp);
+
+        SwingAtTheDummy(1.2f, 1);
+        Assert.True(dummy.hp < 180f - 10f, $"HP {dummy.hp}");
+    }
+
+    [Fact]
+    public void AFlameKillRaisesTheCriticalChanceOfTheNextHitsByOnePercent()
+    {
+        Give("Charm_FlameGroundKillCrit");
+        UnitAvatar slime = UnitDatabase.GetSpawnEntity("Slime").Spawn(0, dummy.transform.position + new Vector3(0f, 4f), null);
+        Mirror.NetworkServer.Spawn(slime.gameObject);
+        avatar.SetSafeMode(false);
+        DungeonManager.Instance.protectionOfRationalTable[slime] = 4;
+        slime.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", slime.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.ElementalEffectDamage));
+        Assert.True(slime.IsDead);
+
+        float chance = -1f;
+        dummy.OnDamagedServerside += hit => chance = hit.criticalChancePercent;
+        SwingAtTheDummy(1.2f, 1);
+        Assert.Equal(1f, chance);
+    }
+
+    [Fact]
     public void TheSweepWhetstoneWidensTheSweepAndTurnsIntoItsRewardAfterTheKills()
     {
         NewItemOwnInstance stone = Give("Charm_SweepRange");
