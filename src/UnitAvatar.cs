@@ -68,6 +68,7 @@ public class UnitAvatar : CombatBehaviour
     [SyncVar] public int money;
     private float addedMaxHp;
     private float addedMaxHpPercent;
+    private float mpRegenProgress;
 
     [Header("Combat")]
     [SyncVar] public string faction = "Monster";
@@ -269,6 +270,13 @@ public class UnitAvatar : CombatBehaviour
             hitStuck = false;
             currentHitStuckLevel = 0;
             OnStopHitFeedback();
+        }
+
+        // MPRegen is the MP regained each second (the regen charms raise it).
+        if (isServer && !IsDead && mp < maxMp && (mpRegenProgress += GetCustomStat(ECustomStat.MPRegen) * deltaTime) >= 1f)
+        {
+            HealMp((int)mpRegenProgress);
+            mpRegenProgress -= (int)mpRegenProgress;
         }
 
         if (!transformAuthority || !TopdownRigidbody)

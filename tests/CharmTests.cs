@@ -119,6 +119,15 @@ public partial class CharmTests : EngineTest
         Assert.Equal(0, Stat("AP"));
     }
 
+    [Fact]
+    public void TheMPRegenCharmGivesBackItsMPEachSecond()
+    {
+        Give("Charm_IncreaseMPRegen");
+        avatar.UseMp(20);
+        Run(5.1f);
+        Assert.Equal(35, avatar.MP);
+    }
+
     int Stat(string keyword) => avatar.GetCustomStatUnsafe(keyword);
 
     void Hurt(float damage)
