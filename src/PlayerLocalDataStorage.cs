@@ -82,7 +82,10 @@ public class PlayerLocalDataStorage : NetworkBehaviour
         {
             GetComponent<PlayerAvatar>().CmdReceiveHardModeReward(reward);
         }
-        CmdLoad(SaveManager.Current.GetInt("Sapphire", 0), SaveManager.Current.GetInt("StartingWeaponID", -1), CalculateMainQuestProgress(SaveManager.Current), passives.ToArray());
+        // The first race's players get their first weapon in town; past it, an unsaved starting weapon
+        // is weapon 0, as the saved-weapon cut-scene and node read it.
+        int defaultWeapon = SaveManager.CurrentRun.GetInt("CurrentGame", 0) > 0 ? 0 : -1;
+        CmdLoad(SaveManager.Current.GetInt("Sapphire", 0), SaveManager.Current.GetInt("StartingWeaponID", defaultWeapon), CalculateMainQuestProgress(SaveManager.Current), passives.ToArray());
     }
 
     /// <summary>

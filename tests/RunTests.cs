@@ -255,8 +255,9 @@ public class RunTests : EngineTest
     [Fact]
     public void TheSecondRacesTownLeadsToItsEventsNotYetClearedAndToTheBossOnceEnoughAreCleared()
     {
-        // a profile past chapter 1 takes the ferry (the race changes) and walks off the gate
+        // a profile past chapter 1 takes the ferry (the race changes) and walks off the gate, armed with the starting sword
         PlayerAvatar avatar = ToSecondRace();
+        Assert.Equal(0, avatar.GetComponent<WeaponControllerSimple>().currentWeapon.entityId);
         avatar.transform.position = new Vector3(3, 4);
         PlayerInputController.Instance.moveAction.Set(new Vector2(1, 0));
         EngineLoop.RunFrames(150, Frame);
