@@ -254,14 +254,22 @@ public partial class CharmTests
         Assert.Equal((0, 30), (magic.AdditionalCost, magic.AdditionalcooldownRecoverySpeed));
     }
 
-    [Fact]
-    public void TheAutoCasterCastsTheBoltBelowItAndTheBoltCharmsChangeItsShots()
+    /// <summary>The auto caster above the magic bolt, then the given charms; the avatar stands 2 units from the dummy until the first bolt has struck it.</summary>
+    Charm_Magic AutoCastBoltsAtTheDummy(params string[] charms)
     {
         Give("Charm_AutoMagic");
         Charm_Magic magic = (Charm_Magic)Give("Charm_MagicBolt").Charm;
         avatar.Inventory.Swap(1, 0, 0, 1);
+        foreach (string charm in charms) Give(charm);
         avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
         EngineLoop.RunFrames(5 * 60 + 30, Frame);
+        return magic;
+    }
+
+    [Fact]
+    public void TheAutoCasterCastsTheBoltBelowItAndTheBoltCharmsChangeItsShots()
+    {
+        Charm_Magic magic = AutoCastBoltsAtTheDummy();
         Assert.Equal(180f, dummy.hp);
 
         Give("Charm_BoltMagicMultiShot");
@@ -282,12 +290,7 @@ public partial class CharmTests
     [Fact]
     public void TheChangeCharmMovesTenPercentFromTheSwordsHitToTheBolts()
     {
-        Give("Charm_AutoMagic");
-        Give("Charm_MagicBolt");
-        avatar.Inventory.Swap(1, 0, 0, 1);
-        Give("Charm_ChangeATKDMGToAPDMG");
-        avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
-        EngineLoop.RunFrames(5 * 60 + 30, Frame);
+        AutoCastBoltsAtTheDummy("Charm_ChangeATKDMGToAPDMG");
         // Its first level takes 10% from the weapon's 10 and gives 10% to the bolt's 20.
         Assert.Equal(200f - 22f, dummy.hp);
 
@@ -298,12 +301,7 @@ public partial class CharmTests
     [Fact]
     public void TheTuningForksChargeOnTheAutoCastersBoltAndTheNextSwingBlasts()
     {
-        Give("Charm_AutoMagic");
-        Give("Charm_MagicBolt");
-        avatar.Inventory.Swap(1, 0, 0, 1);
-        Give("Charm_TuningForks");
-        avatar.SetPosition(dummy.transform.position + new Vector3(-2f, 0f), true);
-        EngineLoop.RunFrames(5 * 60 + 30, Frame);
+        AutoCastBoltsAtTheDummy("Charm_TuningForks");
         Assert.Equal(180f, dummy.hp);
 
         SwingAtTheDummy(1.2f, 1);
@@ -316,9 +314,7 @@ public partial class CharmTests
         Give("Charm_FlameGroundKillCrit");
         UnitAvatar slime = UnitDatabase.GetSpawnEntity("Slime").Spawn(0, dummy.transform.position + new Vector3(0f, 4f), null);
         Mirror.NetworkServer.Spawn(slime.gameObject);
-        avatar.SetSafeMode(false);
-        DungeonManager.Instance.protectionOfRationalTable[slime] = 4;
-        slime.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", slime.transform.position, avatar.GetHostileFactionLayers(), 9999, EDamageType.ElementalEffectDamage));
+        Strike(avatar, slime, 9999, damageType: EDamageType.ElementalEffectDamage);
         Assert.True(slime.IsDead);
 
         float chance = -1f;

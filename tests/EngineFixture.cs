@@ -26,11 +26,11 @@ public abstract class EngineTest : IDisposable
     protected static void Run(float seconds) => EngineLoop.RunFrames(Mathf.RoundToInt(seconds / Frame), Frame);
 
     /// <summary>The avatar's blow on the target in a fight: out of safe mode, the target's shield of reason broken before, as the first four blows break it.</summary>
-    protected static EApplyDamageResult Strike(PlayerAvatar avatar, CombatBehaviour target, float damage, int staggerLevel = 0)
+    protected static EApplyDamageResult Strike(PlayerAvatar avatar, CombatBehaviour target, float damage, int staggerLevel = 0, EDamageType damageType = EDamageType.Normal)
     {
         avatar.SetSafeMode(false);
         if (target is UnitAvatar unit) DungeonManager.Instance.protectionOfRationalTable[unit] = 4;
-        return target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, EDamageType.Normal, EDamageFromType.DirectAttack, Vector2.right, staggerLevel));
+        return target.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", target.transform.position, avatar.GetHostileFactionLayers(), damage, damageType, EDamageFromType.DirectAttack, Vector2.right, staggerLevel));
     }
 
     /// <summary>The player presses interact for one frame.</summary>
