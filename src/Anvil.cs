@@ -212,6 +212,10 @@ public class Anvil : NetworkBehaviour, IRandomID {
         }
 
         var list = WeaponDatabase.GetWeaponEnhancements(entity.id);
+        // Leftovers of another weapon's pool are dropped; the held weapon's unseen entries stay.
+        if(list != null && candidates.Exists(c => !list.Exists(e => e.enhanced == c.enhanced))) {
+            candidates.Clear();
+        }
 
         if(list != null) {
             for(int count = Mathf.Min(max, list.Count), i = 0; i < count; i++) {
