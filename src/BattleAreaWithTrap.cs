@@ -128,6 +128,20 @@ public class BattleAreaWithTrap : NetworkBehaviour
             }
         }
         warningList.Clear();
+        RpcClearWarnings();
+    }
+
+    [ClientRpc]
+    private void RpcClearWarnings()
+    {
+        foreach (var warning in warningList)
+        {
+            if (warning != null && warning.IsSpawned)
+            {
+                warning.Despawn();
+            }
+        }
+        warningList.Clear();
     }
 
     void Update()
