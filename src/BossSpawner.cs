@@ -325,7 +325,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
                 int deads = 0;
                 // With zero connections the count is 0 == 0, so the battle also ends.
                 foreach(var con in NetworkServer.connections)
-                    if (con.Value.identity.GetComponent<PlayerAvatar>().IsDead)
+                    if (con.Value.identity && con.Value.identity.GetComponent<PlayerAvatar>().IsDead)
                         deads++;
                 
                 // Ending here sets EndBattle without the death cutscene, so no rewards are given.
@@ -831,6 +831,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
     [Server]
     void ServerEndBossDramaticDie()
     {
+        isCheckingSkipOnBossDie = false;
         // EndBattle also makes Update release all challengers from the next frame on.
         battlePhase = EBattlePhase.EndBattle;
 
@@ -858,7 +859,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
             foreach (var con in NetworkServer.connections)
             {
                 GameObject playerObject = null;
-                if (con.Value != null)
+                if (con.Value != null && con.Value.identity)
                 {
                     playerObject = con.Value.identity.gameObject;
                 }
@@ -915,7 +916,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
             foreach (var con in NetworkServer.connections)
             {
                 GameObject playerObject = null;
-                if (con.Value != null)
+                if (con.Value != null && con.Value.identity)
                 {
                     playerObject = con.Value.identity.gameObject;
                 }
@@ -984,7 +985,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
             foreach (var con in NetworkServer.connections)
             {
                 GameObject playerObject = null;
-                if (con.Value != null)
+                if (con.Value != null && con.Value.identity)
                 {
                     playerObject = con.Value.identity.gameObject;
                 }
@@ -1330,6 +1331,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
     [Server]
     void ServerEndPhaseChange()
     {
+        isCheckingSkipOnBossPhaseChange = false;
         RpcPhaseChangeEnd();
     }
 
