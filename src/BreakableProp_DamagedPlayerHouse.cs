@@ -98,6 +98,8 @@ public class BreakableProp_DamagedPlayerHouse : BreakableProp
 		base.OnStopServer();
 		this.OnDamaged	-= BreakableProp_DamagedPlayerHouse_OnDamaged;
 		this.OnBreak	-= BreakableProp_DamagedPlayerHouse_OnBreak;
+
+		this.loreObj.CheckInteractable	-= LoreObj_CheckInteractable;
 	}
 
 	protected override void Start()
