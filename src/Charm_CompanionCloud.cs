@@ -77,7 +77,7 @@ public class Charm_CompanionCloud : Charm_StatusInstance
             timerByUnitId.Remove(key);  
         }
 
-        if (keysToRemove.Count < timerByUnitId.Count)
+        if (timerByUnitId.Count > 0)
         {
             // The keys are copied first because writing an entry while enumerating the Keys
             // collection would invalidate the enumerator.
