@@ -106,9 +106,9 @@ public class Charm_FinalComboCritical : Charm_Basic
         if(!isFinalCombo)
             return;
 
-        // Read directly, so criticalBonusPercentByLevel needs an entry for every level index; the
+        // Clamped to the last entry of criticalBonusPercentByLevel for higher level indices; the
         // bonus is added in percent points.
-        float bonus = criticalBonusPercentByLevel[CurrentLevelToIdx()];
+        float bonus = criticalBonusPercentByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp);
         projectile.additionalCriticalChancePercent += bonus;
     }
 }
