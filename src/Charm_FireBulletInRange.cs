@@ -110,6 +110,7 @@ public class Charm_FireBulletInRange : Charm_Active
             return;
 
         chance = false;
+        estimatedFireChanceTime = (float)NetworkTime.time + coolDownTimer.time;
         List<int> allElementalDamages = new List<int>();
         int physicalDamage = NetworkAvatar.GetCustomStat(ECustomStat.PhysicalDamage);
         int fireDamage = NetworkAvatar.GetCustomStat(ECustomStat.FireDamage);
