@@ -11,7 +11,7 @@ public class Charm_FlameDash : Charm_Basic
 	public override Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
 	{
 		Loc.KeywordValue[] array = new Loc.KeywordValue[1];
-		float num = ArrayExtensions.SafeRandomAccess(radiusByLevel, level);
+		float num = ArrayExtensions.SafeRandomAccess(radiusByLevel, LevelToIdx(level));
 		array[0] = new Loc.KeywordValue("CELL", num.ToString("0.#"), GetPositiveColor(virtualLevelOffset));
 		return array;
 	}
