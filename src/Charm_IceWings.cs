@@ -115,7 +115,7 @@ public class Charm_IceWings : Charm_StatusInstance
 
             // Closes 50 times the gap per second; at 60 frames per second that is about 83% of the
             // remaining distance each frame.
-            wingsObject.transform.position += delta * 50f * Time.deltaTime;
+            wingsObject.transform.position += delta * Mathf.Min(50f * Time.deltaTime, 1f);
 
             // The child body follows the actor's height separately from the ground-level position.
             wingsBody.localPosition = new Vector3(0f, attached.TopdownActor.YPos);
