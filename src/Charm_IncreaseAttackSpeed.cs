@@ -12,6 +12,8 @@ public class Charm_IncreaseAttackSpeed : Charm_Basic
 	/// </summary>
 	public int[] atkSpeedByLevel = new int[0];
 
+	private int appliedAtkSpeed;
+
 	public override Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
 	{
 		string value = string.Empty;
@@ -34,26 +36,30 @@ public class Charm_IncreaseAttackSpeed : Charm_Basic
 	protected override void OnEnabledEffect()
 	{
 		base.OnEnabledEffect();
-		NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, atkSpeedByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp));
+		appliedAtkSpeed = atkSpeedByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp);
+		NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, appliedAtkSpeed);
 	}
 
 	protected override void OnDisabledEffect()
 	{
 		base.OnDisabledEffect();
-		NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, -atkSpeedByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp));
+		NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, -appliedAtkSpeed);
+		appliedAtkSpeed = 0;
 	}
 
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
 		// Without a WeaponController, the stat keeps the amount added when the charm was enabled.
-		// Disabling later subtracts the amount for whatever level is current at that time.
+		// Disabling later subtracts the amount that was actually added.
 		if ((bool)WeaponController)
 		{
 			int idx = LevelToIdx(oldLevel);
 			NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, -atkSpeedByLevel.SafeRandomAccess(idx, ArrayExtensions.ERandomAccessType.Clamp));
+			appliedAtkSpeed -= atkSpeedByLevel.SafeRandomAccess(idx, ArrayExtensions.ERandomAccessType.Clamp);
 			int idx2 = LevelToIdx(newLevel);
 			NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, atkSpeedByLevel.SafeRandomAccess(idx2, ArrayExtensions.ERandomAccessType.Clamp));
+			appliedAtkSpeed += atkSpeedByLevel.SafeRandomAccess(idx2, ArrayExtensions.ERandomAccessType.Clamp);
 		}
 	}
 }
