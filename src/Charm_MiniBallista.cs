@@ -123,7 +123,7 @@ public class Charm_MiniBallista : Charm_Basic, ICompanionCharm
 
             if(ballista)
             {
-                ballista.bulletCount = ArrayExtensions.SafeRandomAccess(bulletCountByLevel, newLevel, ArrayExtensions.ERandomAccessType.Clamp);
+                ballista.bulletCount = ArrayExtensions.SafeRandomAccess(bulletCountByLevel, LevelToIdx(newLevel), ArrayExtensions.ERandomAccessType.Clamp);
             }
         }
     }
