@@ -277,6 +277,7 @@ public class Charm_SummonUnit : Charm_Basic, ICompanionCharm
         return true;
     }
 
+    [ClientRpc]
     void RpcSummon(Vector3 pos)
     {
         if (summonSound)
