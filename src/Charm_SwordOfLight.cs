@@ -118,7 +118,7 @@ public class Charm_SwordOfLight : Charm_StatusInstance
         {
             if (wingsObjects[i] && attached)
             {
-                targetPoss[i] = attached.transform.position + Vector3.up * localPosition;
+                targetPoss[i] = attached.transform.position + Vector3.up * localPosition + Vector3.up * 0.0625f * i;
 
                 Vector3 delta = targetPoss[i] - wingsObjects[i].transform.position;
                 // Moves a fraction of the remaining distance each frame (18 × deltaTime), so the
