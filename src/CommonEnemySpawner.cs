@@ -296,7 +296,7 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
                                         // Slot 1 is the same slot the release paths reset; the
                                         // 1.125 inset keeps the follower that far inside each
                                         // edge.
-                                        follower.TopdownRigidbody.PreventPosition(1, detectArea_lb + new Vector2(1.125f, 1.125f), detectArea_rt - new Vector2(1.125f, 1.125f));
+                                        follower.TopdownRigidbody.PreventPosition(1, (Vector2) transform.position + detectArea_lb + new Vector2(1.125f, 1.125f), (Vector2) transform.position + detectArea_rt - new Vector2(1.125f, 1.125f));
                                     }
                                 }
 
@@ -484,8 +484,9 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
                 Vector3 pos;
                 if (j.isRandomPosition)
                 {
-                    // Seeded points are drawn inside the normalised rectangle and drawn again
-                    // while a 0.5-radius circle at the point hits a blocking collider.
+                    // Seeded points are drawn inside the normalised rectangle and drawn again, up to
+                    // 100 tries, while a 0.5-radius circle at the point hits a blocking collider.
+                    int loopCount = 100;
                     do
                     {
                         var lb = new Vector3(Mathf.Min(j.position.x, j.position2.x),
@@ -495,7 +496,7 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
 
                         pos = transform.position + new Vector3(spawnSeed.GetFloat(lb.x, rt.x),
                             spawnSeed.GetFloat(lb.y, rt.y));
-                    } while (Physics2D.CircleCast(pos, 0.5f, Vector2.zero, 0, CombatManager.BlockCharacterLayerMask)); // deocrator에 spawn 막기
+                    } while (Physics2D.CircleCast(pos, 0.5f, Vector2.zero, 0, CombatManager.BlockCharacterLayerMask) && --loopCount > 0); // deocrator에 spawn 막기
 
                 }
                 else
