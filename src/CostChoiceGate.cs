@@ -130,8 +130,9 @@ public class CostChoiceGate : NetworkBehaviour
     }
 
     [Command (requiresAuthority = false)]
-    private void CmdHandleGoldDoorInteraction(PlayerAvatar player)
+    private void CmdHandleGoldDoorInteraction(PlayerAvatar player, NetworkConnectionToClient sender = null)
     {
+        if (player == null || player.connectionToClient != sender) return;
         ServerHandleGoldDoorInteraction(player);
     }
 
