@@ -28,7 +28,7 @@ public class CutSceneCreateFxTransformNode : CutSceneNode
             Transform position = GetInputValue<Transform>("fxPosition", null);
             // Passing the parent to Instantiate makes the effect follow the target's later
             // movement.
-            GameObject instance = Object.Instantiate(fxPrefab, position.transform.position, Quaternion.identity, position.transform);
+            GameObject instance = position ? Object.Instantiate(fxPrefab, position.transform.position, Quaternion.identity, position.transform) : null;
             if (instance)
             {
                 fxInstance = instance.transform;
