@@ -78,9 +78,9 @@ public class CutSceneCustomScript : CutSceneNode
             case "ChangeChapter":
                 {
                     var db = CombatManager.Instance.CurrentPlayer.GetComponent<PlayerLocalDataStorage>();
-                    if (db)
+                    if (db && param.Length > 1 && int.TryParse(param[1], out var chapter))
                     {
-                        db.ChangeChapter(int.Parse(param[1]));
+                        db.ChangeChapter(chapter);
                     }
                 }
                 break;
