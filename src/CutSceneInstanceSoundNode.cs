@@ -51,7 +51,14 @@ public class CutSceneInstanceSoundNode : CutSceneNode
                 break;
 
             case SoundAction.ChangeVolume:
-                yield return ChangeVolume();
+                if (waitForCompletion)
+                {
+                    yield return ChangeVolume();
+                }
+                else
+                {
+                    GetFadeRunner().StartCoroutine(ChangeVolume());
+                }
                 break;
 
             case SoundAction.Stop:
@@ -59,6 +66,20 @@ public class CutSceneInstanceSoundNode : CutSceneNode
                 yield return null;
                 break;
         }
+    }
+
+    private class FadeRunner : MonoBehaviour { }
+    private static FadeRunner fadeRunner;
+
+    private static FadeRunner GetFadeRunner()
+    {
+        if (fadeRunner == null)
+        {
+            GameObject runnerObject = new GameObject("CutSceneSoundFadeRunner");
+            UnityEngine.Object.DontDestroyOnLoad(runnerObject);
+            fadeRunner = runnerObject.AddComponent<FadeRunner>();
+        }
+        return fadeRunner;
     }
 
     private IEnumerator PlaySoundWithVolume()
