@@ -33,7 +33,7 @@ public class DamageDummySpawner : NetworkBehaviour, IRandomID, IPower
         }
         else
         {
-            if (!spawned)
+            if (!spawned && isServer && turnOn)
                 Spawn();
         }
     }
@@ -54,7 +54,7 @@ public class DamageDummySpawner : NetworkBehaviour, IRandomID, IPower
 
         if (Selection.activeObject != gameObject)
         {
-            if (spawned)
+            if (!spawned && isServer && turnOn)
                 Spawn();
         }
     }
