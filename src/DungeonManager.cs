@@ -501,6 +501,12 @@ public partial class DungeonManager : NetworkBehaviour
                                     var yPosition = unit.GetComponent<TopdownActorRenderingMetadata>();
                                     if (!yPosition || yPosition.YPos <= .75f)
                                     {
+                                        if (count == requests.Length)
+                                        {
+                                            Array.Resize(ref requests, requests.Length * 2);
+                                            for (int r = count; r < requests.Length; r++)
+                                                requests[r] = new FlameAreaDamageRequest();
+                                        }
                                         requests[count].owner = currentFlameAreas[i].owner;
                                         requests[count].hitTarget = unit;
                                         count++;
@@ -1176,8 +1182,10 @@ public partial class DungeonManager : NetworkBehaviour
     #region client->server
 
     [Command(requiresAuthority = false)]
-    void CmdMoveFloor(PlayerAvatar avatar, string floorGuid, string spawnPoint, int loadingScreen, bool recordHistory, bool allowSave, bool keepPrevFloor, bool randomPosition)
+    void CmdMoveFloor(PlayerAvatar avatar, string floorGuid, string spawnPoint, int loadingScreen, bool recordHistory, bool allowSave, bool keepPrevFloor, bool randomPosition, NetworkConnectionToClient sender = null)
     {
+        if (!avatar || avatar.connectionToClient != sender)
+            return;
         LocalMoveFloor(avatar, floorGuid, spawnPoint, loadingScreen, recordHistory, allowSave, keepPrevFloor, randomPosition);
     }
     #endregion
@@ -2050,14 +2058,17 @@ public partial class DungeonManager : NetworkBehaviour
     #endregion
 
     [Command(requiresAuthority = false)]
-    public void GiveItem(UnitAvatar give, UnitAvatar receive, int entityID, sbyte quantity)
+    public void GiveItem(UnitAvatar give, UnitAvatar receive, int entityID, sbyte quantity, NetworkConnectionToClient sender = null)
     {
         ItemEntity entity = ItemDatabase.FindItemById(entityID);
         if (!give || !receive || !entity)
             return;
+        if (quantity <= 0 || (sender != null && give.connectionToClient != sender))
+            return;
 
-        if (give.Inventory.HasItem(entity, out sbyte category, out sbyte index, out _))
+        if (give.Inventory.HasItem(entity, out sbyte category, out sbyte index, out sbyte held))
         {
+            quantity = (sbyte)Mathf.Min(quantity, held);
             var item = give.Inventory.FindItem(category, index);
             give.Inventory.DecreaseItemQuantity(category, index, quantity);
             receive.Inventory.AddItem(new ItemMetadata(item.InstanceID, item.EntityID, quantity));
