@@ -343,6 +343,7 @@ public class EnemySpawner : NetworkAreaProp, IXml, IRandomID
                                 // observers on the same floor are moved to that spot before the
                                 // doors close.
                                 RpcBattleBegin(ava.currentFloorGuid, ava.transform.position);
+                                break;
                             }
                         }
                     }
@@ -467,7 +468,10 @@ public class EnemySpawner : NetworkAreaProp, IXml, IRandomID
     void RpcEndSpawner ()
     {
         if (cameraLocked)
+        {
             GameCamera.Instance.targetTracker.UnlockPosition();
+            cameraLocked = false;
+        }
     }
     #endregion
 
