@@ -119,8 +119,12 @@ public partial class ExpShop : NetworkBehaviour, IRandomID
 	}
 
     [Command(requiresAuthority = false)]
-    private void CmdCreateExp(PlayerAvatar player)
+    private void CmdCreateExp(PlayerAvatar player, NetworkConnectionToClient sender = null)
     {
+        if (player == null || player.connectionToClient != sender)
+        {
+            return;
+        }
         ServerCreateExp(player);
     }
 
