@@ -21,7 +21,7 @@ public class FunctionNode_InnHeal : ConversationNode
     public override void OnCreateConnection(NodePort from, NodePort to)
     {
         base.OnCreateConnection(from, to);
-        if (!(to.node is EndRoleNode))
+        if (from.node == this && !(to.node is EndRoleNode))
         {
             Debug.LogError(Parent + ", 거래 노드 에러 : 커넥션은 End Role Node 이어져야 합니다.");
         }
