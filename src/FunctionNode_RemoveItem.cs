@@ -28,6 +28,11 @@ public class FunctionNode_RemoveItem : ConversationNode {
         yield return base.DoSomething();
 
         UnitAvatar rece = GetInputValue("receive", receive);
+        if (rece == null)
+        {
+            removed = false;
+            yield break;
+        }
 
         // HasItem returns the x/y cell of the item (and its quantity), which ForceRemoveItem then
         // uses. The whole check runs inside a GridInventory.Permission scope that is disposed when
