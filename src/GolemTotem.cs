@@ -20,22 +20,25 @@ public class GolemTotem : BreakableProp
     protected override void Update()
     {
         base.Update();
-        // Entered in the frame fireWaitingTimer comes due; isFiringEnd is set first, so this block
-        // is not entered again.
-        if (this.isFiring && !this.isFiringEnd && this.fireWaitingTimer.Update(Time.deltaTime))
+        if (this.isFiring)
         {
-            this.isFiringEnd = true;
-            // Runs on every peer, so the totem body, spark and shadow vanish everywhere, while
-            // bullets and damage stay with the server.
-            this.TopdownActor.bodyRenderer.color = Color.clear;
-            this.sparkRenderer.color = Color.clear;
-            // Forcing Ratio to 1 makes the delay timer due below, so the first volley goes out
-            // this same frame without the 0.3 s wait.
-            this.bulletFireDelayTimer.Ratio = 1f;
-            this.TopdownActor.InactiveShadow();
-            if (base.isServer)
+            // Entered in the frame fireWaitingTimer comes due; isFiringEnd is set first, so this block
+            // is not entered again.
+            if (!this.isFiringEnd && this.fireWaitingTimer.Update(Time.deltaTime))
             {
-                this.RpcCreateBreakFx();
+                this.isFiringEnd = true;
+                // Runs on every peer, so the totem body, spark and shadow vanish everywhere, while
+                // bullets and damage stay with the server.
+                this.TopdownActor.bodyRenderer.color = Color.clear;
+                this.sparkRenderer.color = Color.clear;
+                // Forcing Ratio to 1 makes the delay timer due below, so the first volley goes out
+                // this same frame without the 0.3 s wait.
+                this.bulletFireDelayTimer.Ratio = 1f;
+                this.TopdownActor.InactiveShadow();
+                if (base.isServer)
+                {
+                    this.RpcCreateBreakFx();
+                }
             }
             this.overlaySprite.ratio = (this.fireWaitingTimer.Check() ? 0f : this.fireWaitingTimer.Ratio);
         }
