@@ -118,6 +118,9 @@ public class HPDispenser : NetworkBehaviour
     [ClientRpc]
     void RpcHeal(UnitAvatar avatar)
     {
+        used = true;
+        hpDispenserGem.gameObject.SetActive(false);
+
         if (healFxPrefab)
         {
             SpriteFx.Pool.Spawn(healFxPrefab, avatar.transform.position, null);
