@@ -121,6 +121,7 @@ public class HPOrb : NetworkBehaviour
                 }
 
                 RpcHide(target.transform.position);
+                topdownActor.bodyRenderer.enabled = false;
             }
             else
             {
@@ -177,6 +178,12 @@ public class HPOrb : NetworkBehaviour
     {
         base.OnStartServer();
         managedHpInstances.Add(gameObject);
+    }
+
+    public override void OnStopServer()
+    {
+        managedHpInstances.Remove(gameObject);
+        base.OnStopServer();
     }
 
     public override void OnStartClient()
