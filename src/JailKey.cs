@@ -14,6 +14,7 @@ public class JailKey : NetworkBehaviour
 
     public TopdownActorRenderingMetadata topdownActor;
     private float gravityVelocity = 12.0f;
+    private bool acquired;
 
     public StudioEventEmitter acquireSoundEvent;
     public Interactable interactable;
@@ -58,6 +59,10 @@ public class JailKey : NetworkBehaviour
     [Command(requiresAuthority = false)]
     private void CmdAcquireKey(GameObject actor) // 획득
     {
+        if (acquired)
+            return;
+        acquired = true;
+
         RpcAcquireKey(actor.transform.position);
 
 
