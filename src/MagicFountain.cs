@@ -310,7 +310,7 @@ public class MagicFountain : NetworkBehaviour
 
     private void OnRewardTypeChanged(int oldValue, int newValue)
     {
-        if (newValue == 3)
+        if (rewardWaitPhase == 3)
         {
             if (fountainSound != null)
             {
