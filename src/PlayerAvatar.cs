@@ -1211,6 +1211,7 @@ public class PlayerAvatar : UnitAvatar
 
         if (currentCastGroundFx)
             currentCastGroundFx.Despawn();
+        currentCastGroundFx = null;
 
         if (active)
         {
@@ -1499,6 +1500,8 @@ public class PlayerAvatar : UnitAvatar
 
         foreach (var conn in NetworkServer.connections)
         {
+            if (conn.Value == null || conn.Value.identity == null)
+                continue;
             playersGot++;
             PlayerAvatar player = conn.Value.identity.GetComponent<PlayerAvatar>();
 
@@ -1655,6 +1658,8 @@ public class PlayerAvatar : UnitAvatar
 
             foreach (var conn in iter)
             {
+                if (conn.Value == null || conn.Value.identity == null)
+                    continue;
                 PlayerAvatar player = conn.Value.identity.GetComponent<PlayerAvatar>();
 
                 if (!player.IsDead)
@@ -1773,6 +1778,8 @@ public class PlayerAvatar : UnitAvatar
 
         foreach (var conn in iter)
         {
+            if (conn.Value == null || conn.Value.identity == null)
+                continue;
             PlayerAvatar player = conn.Value.identity.GetComponent<PlayerAvatar>();
 
             if (!player.IsDead)
@@ -1780,7 +1787,7 @@ public class PlayerAvatar : UnitAvatar
 
             var diff = requestPosition - player.transform.position;
 
-            if (diff.magnitude <= 10)
+            if (diff.magnitude <= (isQuestBoard ? 3 : 10))
             {
                 playerSameStage++;
             }
@@ -2110,6 +2117,7 @@ public class PlayerAvatar : UnitAvatar
     {
         if (currentCastGroundFx)
             currentCastGroundFx.Despawn();
+        currentCastGroundFx = null;
     }
     #endregion
 
@@ -2306,6 +2314,8 @@ public class PlayerAvatar : UnitAvatar
             return;
 
         PassiveEntity entity = PassiveDatabase.Find(id);
+        if (!entity)
+            return;
 
         int pNext = passiveStats[id] + amount;
         pNext = Mathf.Min(pNext, entity.maxLevel);
