@@ -106,5 +106,9 @@ public class PortalToAnotherFloor_FirstDeath : PortalToAnotherFloor
                 }
             }, true, 0.5f, 1.5f, 1.5f);
         }
+        else
+        {
+            locked = false;
+        }
     }
 }
