@@ -171,6 +171,8 @@ public class PropSpawner : MonoBehaviour, IPower
                 {
                     SpriteFx.Pool.Spawn(spawnFxPrefab2, transform.position + point);
                 }
+
+                NetworkServer.Spawn(instance);
             }
         }
     }
