@@ -323,6 +323,7 @@ public class RandomEnemyPhaseSpawner : NetworkAreaProp, IRandomID
 								// alert.
 								TargetAmbush(player.connectionToClient);
 								StartSpawn();
+								break;
 							}
 						}
 					}
