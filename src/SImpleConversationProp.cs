@@ -201,6 +201,9 @@ public class SImpleConversationProp : MonoBehaviour
     /// </summary>
     public void SkipCurrentSpeechBubble(bool despawn = false)
     {
+        if (currentSpeechBubble != null && currentSpeechBubble.IsSpawned == false)
+            currentSpeechBubble = null;
+
         if (currentSpeechBubble != null)
         {
             if (currentSpeechBubble.IsEOS == false)
