@@ -527,9 +527,16 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
 
         CombatManager.Instance.PeaceMode = true;
         GameCamera.Instance.Observer.GetComponent<UnitAvatar>().ReqSetPosition(position);
-        GameCamera.Instance.targetTracker.SetTempTarget(bossObject.transform);
+        StartCoroutine(ClientSetBossTempTargetWhenSynced());
         UIManager.Instance.GetElement<UI_BossPanel>().Open(true);
         ClientOpenLetterbox();
+    }
+
+    private IEnumerator ClientSetBossTempTargetWhenSynced()
+    {
+        // The bossObject SyncVar can arrive after this RPC, so wait for it before aiming the camera.
+        yield return new WaitUntil(() => bossObject != null);
+        GameCamera.Instance.targetTracker.SetTempTarget(bossObject.transform);
     }
 
     [ClientRpc]
