@@ -74,10 +74,11 @@ public class SimpleAnimator2D_FX : MonoBehaviour
                 renderer.sharedMaterial = defaultMaterial;
                 renderer.color = new Color(1, 1, 1, 1);
             }
+
+            return;
         }
         
-        // Without options the renderers keep their current look, which after a false isTransparent
-        // is the default material at full alpha.
+        // Without options the renderers keep their current look.
         if(OptionsBinding.Instance == null)
         {
             return;
