@@ -682,6 +682,8 @@ public class StageEntity_Infinity : StageEntity
         {
             int idx = randHidden.Next(0, explorationFloors.Count);
             FloorData explorationNode = explorationFloors[idx];
+            explorationFloors.RemoveAt(idx);
+            nodesAppearAfterMiniBoss.Remove(explorationNode);
             explorationNode.hiddenRoomCount = 1;
             Debug.Log($"비밀방 생성 : {explorationNode.nodeProgress}, {explorationNode.mainEventType}");
         }
