@@ -160,8 +160,7 @@ public class SteamInvitation : MonoBehaviour
             if (param != 0)
             {
                 backgroundInvited = param;
-                backgroundInvited.RequestData();
-                invitePhase = 1;
+                invitePhase = backgroundInvited.RequestData() ? 1 : 0;
             }
             firstCommandlineInviteCheck = true;
             enabled = false;
@@ -535,12 +534,12 @@ public class SteamInvitation : MonoBehaviour
     }
 
     /// <summary>
-    /// Refuses while another invite is pending, otherwise requests data and enters phase 1; the
-    /// next step happens in HandleDataUpdated, not here.
+    /// Refuses once another invite's data has arrived, otherwise requests data and enters phase 1
+    /// if the request went out; the next step happens in HandleDataUpdated, not here.
     /// </summary>
     public void HandleBackgroundInviteJoined(LobbyData lobby)
     {
-        if (invitePhase != 0)
+        if (invitePhase == 2)
         {
             Debug.LogError("HandleLobbyInviteAccepted : 이미 초대 수락 함");
             return;
@@ -550,7 +549,7 @@ public class SteamInvitation : MonoBehaviour
         bool result = lobby.RequestData();
 
         // 처리 단계(1단계 : 초안 -> 1.5단계 : 요청 -> 2단계 : 적합성 검토 -> 3단계 : 호스트에 가입)
-        invitePhase = 1;
+        invitePhase = result ? 1 : 0;
         // 백그라운드 가입 중인 로비 데이터
         backgroundInvited = lobby;
 
@@ -559,11 +558,12 @@ public class SteamInvitation : MonoBehaviour
 
     /// <summary>
     /// Entry point for an accepted friend invite, with the same steps as
-    /// HandleBackgroundInviteJoined; a second invite while one is pending is rejected and logged.
+    /// HandleBackgroundInviteJoined; a second invite is rejected and logged once the pending one's
+    /// data has arrived, and replaces the pending one before that.
     /// </summary>
     public void HandleLobbyInviteAccepted(LobbyData lobby, UserData data)
     {
-        if (invitePhase != 0)
+        if (invitePhase == 2)
         {
             Debug.LogError("HandleLobbyInviteAccepted : 이미 초대 수락 함");
             return;
@@ -573,7 +573,7 @@ public class SteamInvitation : MonoBehaviour
         bool result = lobby.RequestData();
 
         // 처리 단계(1단계 : 초안 -> 1.5단계 : 요청 -> 2단계 : 적합성 검토 -> 3단계 : 호스트에 가입)
-        invitePhase = 1;
+        invitePhase = result ? 1 : 0;
         // 백그라운드 가입 중인 로비 데이터
         backgroundInvited = lobby;
 
