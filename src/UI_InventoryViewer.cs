@@ -143,9 +143,9 @@ public class UI_InventoryViewer : UIBase
 
 		// The source fields must still be set here, because `Inventory` reads them. They are
 		// cleared only after every handler is removed.
-		for (int x = 0; x < Inventory.Width; ++x)
+		for (int x = 0; slot != null && x < slot.GetLength(0); ++x)
 		{
-			for (int y = 0; y < Inventory.Height; ++y)
+			for (int y = 0; y < slot.GetLength(1); ++y)
 			{
                 if (opened != null)
                 {
