@@ -116,9 +116,9 @@ public class UI_ItemCategoryViewer : MonoBehaviour
 
             // Passes the last applied effect when one exists; with null the element falls back to
             // the category prefab.
-            ComboEffectBase comboEffect = (inventory.lastAppliedComboEffects.TryGetValue(categories[i], out var effect) ? effect : null);
+            ComboEffectBase comboEffect = ((inventory && inventory.lastAppliedComboEffects.TryGetValue(categories[i], out var effect)) ? effect : null);
             pool[i].gameObject.SetActive(true);
-            pool[i].Initialize(categories[i], inventory.UnitAvatar, comboEffect, currentCount, expectAddition, containedDetailKeywords);
+            pool[i].Initialize(categories[i], inventory ? inventory.UnitAvatar : default, comboEffect, currentCount, expectAddition, containedDetailKeywords);
         }
     }
 
