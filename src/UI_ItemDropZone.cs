@@ -213,7 +213,7 @@ public class UI_ItemDropZone : MonoBehaviour, IDropHandler, IPointerDownHandler
                 if (draggable.Inventory.uniquePairCount <= 0 && draggable.Inventory.HasItem(entity, out var x, out var y, out var bagIndex))
                 {
                     UIManager.Instance.GetElement<UI_SystemMessage>().Open(Loc.Convert(dropUniqueItemMessage.ToString(), "ITEMNAME", entity.Name, true), 2f);
-                    UIManager.Instance.GetElement<UI_NewItemPicker_Controller>().PickDraggable(null, true);
+                    UIManager.Instance.GetElement<UI_NewItemPicker>().PickDraggable(null, true);
                     return;
                 }
                 else if(charm.connectedUniqueItems.Count > 0)
@@ -231,7 +231,7 @@ public class UI_ItemDropZone : MonoBehaviour, IDropHandler, IPointerDownHandler
 
                     if (hasConnected)
                     {
-                        UIManager.Instance.GetElement<UI_NewItemPicker_Controller>().PickDraggable(null, true);
+                        UIManager.Instance.GetElement<UI_NewItemPicker>().PickDraggable(null, true);
                         return;
                     }
                 }
