@@ -128,7 +128,8 @@ public class UI_NewChapterNoti : MonoBehaviour, IUIBase, IUIPlayerSettable
 
     public void Close()
     {
-        openedPhase = 4;
+        if (openedPhase > 0)
+            openedPhase = 3;
     }
 
     public void Connect(GameObject playerObject)
