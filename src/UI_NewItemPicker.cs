@@ -117,6 +117,7 @@ public class UI_NewItemPicker : UIBase
 		CurrentDraggable = instance;
 		CurrentSephiriteReward = null;
 		CurrentReplenishment = null;
+		CurrentSubBag = null;
 		if (CurrentDraggable == null)
 		{
 			iconImage.sprite = null;
@@ -252,16 +253,16 @@ public class UI_NewItemPicker : UIBase
 		{
 			if (CurrentPickedUp.Item != null)
 			{
-				if (pickSound)
-				{
-					pickSound.Play();
-				}
 				var item = CurrentPickedUp.Item.Entity;
 				iconImage.sprite = item.Icon;
 				if (CurrentPickedUp.Item.StoneTablet)
 				{
 					// Rotation counts quarter turns, e.g. 3 gives 270 degrees about Z.
 					iconImage.rectTransform.eulerAngles = new Vector3(0,0,CurrentPickedUp.Item.StoneTablet.rotation * 90);
+				}
+				else
+				{
+					iconImage.rectTransform.eulerAngles = new Vector3(0,0,0);
 				}
 				if (iconImage.sprite == null)
 				{
