@@ -218,6 +218,7 @@ public class UI_SephiriteRewardElement : MonoBehaviour, ISelectHandler , IDesele
         }
         else if(itemEntity.type == EItemType.Charm)
         {
+            iconImage.rectTransform.rotation = Quaternion.identity;
             if (itemEntity.resourcePrefab)
             {
               Charm_Basic c = itemEntity.resourcePrefab.GetComponent<Charm_Basic>();
