@@ -172,6 +172,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 		{
 			StopCoroutine(attackCoroutine);
 			attackCoroutine = null;
+			Avatar.steeringSpeed = 1f;
 		}
 	}
 
@@ -302,8 +303,8 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 		// Samples 10 angle offsets from -60 to 48 degrees in 12-degree steps, shuffled, and probes
 		// each with a 2-unit raycast against blocking layers. The first clear direction is dashed
 		// along for 2 units. The first pass (i = -1) aims away from the target and the second
-		// toward it, and the second pass runs only if the first found a clear direction.
-		if (currentMovementType == EApproachMovementType.Farther && canDash && Avatar.CurrentDashModule != null && Avatar.CurrentDashModule.CanDash && (bool)Avatar.CurrentDashModule && Avatar.CurrentDashModule.CanDash && tryDashCheckTimer.Update(0f))
+		// toward it, and the second pass runs only if the first found no clear direction.
+		if (currentMovementType == EApproachMovementType.Farther && CanDash && Avatar.CurrentDashModule != null && Avatar.CurrentDashModule.CanDash && (bool)Avatar.CurrentDashModule && Avatar.CurrentDashModule.CanDash && tryDashCheckTimer.Update(0f))
 		{
 			List<float> list = new List<float>();
 			float num = 120f;
@@ -328,7 +329,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 					}
 					list.RemoveAt(0);
 				}
-				if (!flag)
+				if (flag)
 				{
 					break;
 				}
@@ -357,7 +358,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 		{
 			// While approaching, it tries a dash toward the target within ±45 degrees. Offsets run
 			// from -45 to 36 degrees in 9-degree steps, and the first clear 2-unit raycast wins.
-			if (canDash && Avatar.CurrentDashModule != null && Avatar.CurrentDashModule.CanDash && (bool)Avatar.CurrentDashModule && Avatar.CurrentDashModule.CanDash && tryDashCheckTimer.Update(0f))
+			if (CanDash && Avatar.CurrentDashModule != null && Avatar.CurrentDashModule.CanDash && (bool)Avatar.CurrentDashModule && Avatar.CurrentDashModule.CanDash && tryDashCheckTimer.Update(0f))
 			{
 				List<float> list = new List<float>();
 				float num = 90f;
