@@ -100,7 +100,8 @@ public class UnitAI_LibraryGhost_Melee : UnitAI_NewBasic
             Avatar.Stop();
         }
 
-        if ((canAttack == true) &&
+        if ((randomPatrol == false) &&
+            (canAttack == true) &&
             (distance.magnitude <= tryAttackRange))
         {
             EndRandomPatrol();
