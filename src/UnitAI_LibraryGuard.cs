@@ -188,9 +188,9 @@ public class UnitAI_LibraryGuard : UnitAI_BossBasic
     protected override void BeginDramaticDie()
     {
         base.BeginDramaticDie();
-        // The coroutine runs on the environment's MonoBehaviour, so SkipDramaticDie must stop it
-        // through that same object.
-        dramaticDieCoroutine = Environment.StartCoroutine(DramaticDieCoroutine());
+        // The coroutine runs on the environment's MonoBehaviour, or on this one when there is no
+        // environment, so SkipDramaticDie must stop it through that same object.
+        dramaticDieCoroutine = Environment ? Environment.StartCoroutine(DramaticDieCoroutine()) : StartCoroutine(DramaticDieCoroutine());
     }
 
     public override void SkipDramaticDie()
@@ -198,7 +198,10 @@ public class UnitAI_LibraryGuard : UnitAI_BossBasic
         base.SkipDramaticDie();
         if (dramaticDieCoroutine != null)
         {
-            Environment.StopCoroutine(dramaticDieCoroutine);
+            if (Environment)
+                Environment.StopCoroutine(dramaticDieCoroutine);
+            else
+                StopCoroutine(dramaticDieCoroutine);
         }
         dramaticDieCoroutine = null;
         // Skipping sets the final phase at once and calls DramaticDieCompleted before DieTruly,
