@@ -90,6 +90,7 @@ public class UnitAI_MoleElite : UnitAI_BossBasic
         // movement.
         Vector2 diff = CurrentTarget.transform.position - transform.position;
         var distance = diff.magnitude;
+        var rangeAttackDue = tryMissileAttackTimer.Check() || tryRobotBombAttackTimer.Check();
         
         // 목표 판단
         if (currentMovementType == EApproachMovementType.None)
@@ -117,7 +118,7 @@ public class UnitAI_MoleElite : UnitAI_BossBasic
                     // Between attacks the boss keeps a band of 0.66 to 6 units and moves only when
                     // it leaves that band.
                     currentMovementType = EApproachMovementType.Farther;
-                } else if (distance > distanceNoneToCloserForIdle)
+                } else if (distance > distanceNoneToCloserForIdle || (rangeAttackDue && distance >= tryRangeAttackRange))
                 {
                     currentMovementType = EApproachMovementType.Closer;
                 }
@@ -137,7 +138,7 @@ public class UnitAI_MoleElite : UnitAI_BossBasic
             }
             else
             {
-                if (distance <= distanceCloserToNoneForIdle)
+                if (distance <= distanceCloserToNoneForIdle && !(rangeAttackDue && distance >= tryRangeAttackRange))
                 {
                     currentMovementType = EApproachMovementType.None;
                 }
