@@ -69,7 +69,7 @@ public class UnitAI_RootDemon : UnitAI_BossBasic
             }
             int pattern = partRootPatternList[0];
             // do not repeat the previous pattern
-            while (prevPatternIndex == pattern)
+            while (prevPatternIndex == pattern && partRootPatternList.Count > 1)
             {
                 partRootPatternList.Shuffle();
                 pattern = partRootPatternList[0];
