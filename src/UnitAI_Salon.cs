@@ -48,6 +48,7 @@ public class UnitAI_Salon : UnitAI_Soldier
             {
                 if (useQuestPosition == false)
                 {
+                    if (GameCamera.Instance.Observer == null) return;
                     useQuestPosition = true;
                     // Setting the ratio to 1 lets the next timer update fire, so the position is
                     // set at once rather than after 0.1 s.
