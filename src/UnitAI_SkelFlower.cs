@@ -237,9 +237,8 @@ public class UnitAI_SkelFlower : UnitAI_NewBasic
                     // with the default of 6.
                     float dist = Random.Range(4f, tryAttackRange * 0.75f);
                     RaycastHit2D hit = Physics2D.Raycast(targetPos, dir, dist, CombatManager.TileLayerMask | CombatManager.PitLayerMask);
-                    // A spot is accepted when the ray from the target hits no tile or pit, or when
-                    // the first one it hits is at least 3 units out.
-                    if (!hit || hit.distance >= 3f)
+                    // A spot is accepted only when the ray from the target hits no tile or pit.
+                    if (!hit)
                     {
                         nextMovePos = targetPos + dir * dist;
                         break;
