@@ -1037,10 +1037,11 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
 
             yield return new WaitForSeconds(0.4f);
 
-            hands[firstIdx].StompDown(() =>
+            var landingHand = hands[firstIdx];
+            landingHand.StompDown(() =>
             {                
                 // Totems within 1.5 units of where the hand lands are counted as hit.
-                CheckTotemDistnace(hands[firstIdx].transform.position);
+                CheckTotemDistnace(landingHand.transform.position);
             }, false);
 
             ++firstIdx;
@@ -1198,9 +1199,11 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
         List<Transform> candiatePoints = new List<Transform>(totemPoints);
 
         // Places at most two totems per call, each at a different totem point. A random spot
-        // within 1.5 units of an existing totem is rejected and redrawn without counting.
+        // within 1.5 units of an existing totem is rejected and redrawn without counting, at most
+        // 20 draws per call.
         int counter = 0;
-        while (counter < 2)
+        int draws = 0;
+        while (counter < 2 && candiatePoints.Count > 0 && draws++ < 20)
         {
             var tPos = candiatePoints.GetRandom();
             var createPos = tPos.position + (Vector3)Random.insideUnitCircle * 2f;
