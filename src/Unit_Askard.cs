@@ -699,6 +699,17 @@ public class Unit_Askard : UnitAvatar
             homingWarningInstances.Clear();
         }
 
+        foreach (var warningList in laserWarnings.Values)
+        {
+            foreach (var w in warningList)
+            {
+                if (w != null)
+                    Destroy(w.gameObject);
+            }
+
+            warningList.Clear();
+        }
+
         if (laserWarningInstance != null)
         {
             laserWarningInstance.Despawn();
@@ -2725,9 +2736,6 @@ public class Unit_Askard : UnitAvatar
     [ClientRpc]
     public void RpcOnCameraEffect()
     {
-        if (!isServer)
-            return;
-
         GameCamera.Instance.targetTracker.CreateCameraShaking(transform.position, EShakeCameraType.Impact,
             Vector2.one * 0.075f, 0.2f, 1f);
         UIManager.Instance.GetElement<UI_FlashScreen>().Flash(new Color(1f, 1f, 1f, 0.25f), 0.25f,
