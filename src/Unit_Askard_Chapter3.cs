@@ -294,6 +294,7 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
     public Vector3 NetworkdarknessTeleportPoint { get => darknessTeleportPoint; set => darknessTeleportPoint = value; }
     Trigger darknessAnimationTrigger = new Trigger();
     Coroutine curDarknessCoroutine;
+    bool darknessTargetReduced = false;
 
     /// <summary>
     /// Server queue of tentacle points waiting out their delays; Update fires and removes each one
@@ -810,6 +811,16 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
         {
             StopCoroutine(curDarknessCoroutine);
             curDarknessCoroutine = null;
+            if (darknessTargetReduced)
+            {
+                darknessTargetReduced = false;
+                StopInvulnerable();
+                canBeTarget++;
+                RpcSetShadow(true);
+                isRuningDarknessAnimation = false;
+                isHovering = true;
+                RpcOnEndDarkness();
+            }
         }
 
         if (bloodyRainCoroutine != null)
@@ -1095,8 +1106,9 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
             yield return null;
         }
 
-        // Paired with canBeTarget++ at the end; a cancel mid-sequence skips the increment.
+        // Paired with canBeTarget++ at the end; a cancel mid-sequence restores it instead.
         canBeTarget--;
+        darknessTargetReduced = true;
 
         Vector2 delta = CurrentLookingPosition - (Vector2)transform.position;
         RpcSetDir(Mathf.Sign(delta.x));
@@ -1323,6 +1335,7 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
         yield return new WaitForSeconds(2f);
 
         StopInvulnerable();
+        darknessTargetReduced = false;
         canBeTarget++;
         RpcSetShadow(true);
         isRuningDarknessAnimation = false;
@@ -3075,9 +3088,8 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
     [ClientRpc]
     public void RpcOnCameraEffect()
     {
-        // Returns on any client that is not also the server, so the shake and flash run only on
-        // the host.
-        if (!isServer)
+        // Runs on every client, the host included, so every player gets the shake and flash.
+        if (!isClient)
         {
             return;
         }
