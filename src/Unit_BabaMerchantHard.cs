@@ -310,6 +310,7 @@ public class Unit_BabaMerchantHard : UnitAvatar
         state = EState.Idle;
         rotateLaserTimer.SetTimer(0);
         laserAngle = 0;
+        NetworklaserPhase = 0;
     }
 
     protected override void OnRpcCancelCurrentAction()
