@@ -123,6 +123,7 @@ public class Unit_BoneDemon : UnitAvatar
         base.CancelCurrentAction();
 
         state = EState.Idle;
+        attackNextBulletCounter = 0;
         sharedTargets.Clear();
     }
 
@@ -260,6 +261,7 @@ public class Unit_BoneDemon : UnitAvatar
     public IEnumerator RemoteFireBulletCoroutineOnServer(Vector3 targetPosition)
     {
         float randomAngle = Random.Range(45f, 135f) * Mathf.Sign(Random.Range(-1f, 1f));
+        RpcCreateRemoteFireWarning(targetPosition, randomAngle);
         yield return new WaitForSeconds(0.2f);
 
         Vector3 endPoint = BratavexUtility.GetVector3FromAngle(randomAngle) * 20f;
