@@ -94,7 +94,8 @@ public class Unit_CatThief : UnitAvatar
         {
             fireData.DrawGizmos(attackPoint.position);
         }
-        GizmosExtensions.DrawArrowLine(attackPoint.position, attackPoint.position + attackDir);
+        if (attackPoint)
+            GizmosExtensions.DrawArrowLine(attackPoint.position, attackPoint.position + attackDir);
     }
 
 
