@@ -120,6 +120,11 @@ public class Unit_FanaticTongueDemon : UnitAvatar
         attackEndTrigger.SetValue(false);
         attackTimer.Ratio = 0.0f;
 
+        if (IsAttacking && IsTurnOnAttackMove && !isAttackEnd)
+        {
+            staggerResist -= 999;
+        }
+
         EndAttackAnimation();
     }
 
