@@ -322,8 +322,8 @@ public class Unit_GoatSkeleton : UnitAvatar
         // y starts as the dash distance. Example: dash 2 and projectile size (1.5, 2) give an area
         // of (1.5, 3), the width plus the dash and half the length.
         var attackArea = new Vector2(0, basicAttackFireData.CalculateAttackDashDistance());
-        // Only the direction matters here; the angle does not depend on the scaling.
-        var toDirection = (CurrentLookingPosition - (Vector2)transform.position).normalized * attackArea.y;
+        // Only the direction matters here, so the vector is left unscaled.
+        var toDirection = (CurrentLookingPosition - (Vector2)transform.position).normalized;
         attackAngle = (short)BratavexUtility.GetAngleFromVector(toDirection);
         var projectileSize = basicAttackFireData.GetProjectileSize(attackAngle);
         attackArea.x += projectileSize.x;
