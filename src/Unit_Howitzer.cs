@@ -203,7 +203,7 @@ public class Unit_Howitzer : UnitAvatar {
     [ClientRpc]
     private void RpcFireBullet(Vector3 FirePosition, Vector3 targetPosition, float moveTime, float startHeight, bool isMiniBullet, int randomSeed) {
         // 발사 전 대략적인 착탄 거리 경고 표시
-        var aoe = AOEWarningFactory.CreateAoe_Ellipse(transform.position + FirePosition, targetPosition, AOEWarningFactory.HostileWarningColor,
+        var aoe = AOEWarningFactory.CreateAoe_Ellipse(FirePosition, targetPosition, AOEWarningFactory.HostileWarningColor,
             isMiniBullet ? miniExplosionRadius : explosionRadius, moveTime - 0.2f);
         aoeWarnings.Add(aoe);
 
