@@ -170,7 +170,7 @@ public class Unit_KnightDemon : UnitAvatar
 
 	public void EndAtkAni()
 	{
-		if (base.isServer)
+		if (base.isServer && state == EState.Attack)
 		{
 			state = EState.Idle;
 			blockMoveByInput--;
