@@ -578,6 +578,7 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
                             if (chakramColliders[j].TryGetComponent(out Hitbox hitbox))
                             {
                                 var combat = hitbox.GetCombatBehaviour(0);
+                                if (!combat) continue;
 
                                 var exists = false;
                                 foreach (var col in attackedList)
