@@ -160,7 +160,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 	public GameObject sunkenAttackWidePrefab;
 	public Trigger sunkenAnimationTrigger = new Trigger();
 	/// <summary>
-	/// Set on each peer by RpcCreateSunkenWarning from the sunken type; on the server they make
+	/// Set from the sunken type by Anim_Sunken_CreateWarning and RpcCreateSunkenWarning; on the server they make
 	/// Update and Anim_Sunken_StopAim track the target along that axis until Anim_Sunken_Fire
 	/// clears them.
 	/// </summary>
@@ -1527,11 +1527,15 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 					case 0:
 						sunkenTargetPosition.x = ((sunkenAreaBoundTopRight.x + sunkenAreaBoundBottomLeft.x) / 2f);
 						sunkenTargetPosition.y = sunkenTarget != null ? sunkenTarget.transform.position.y : 0f;
+						followSunkenTargetXAxis = false;
+						followSunkenTargetYAxis = true;
 						break;
 
 					case 1:
 						sunkenTargetPosition.x = sunkenTarget != null ? sunkenTarget.transform.position.x : 0f;
 						sunkenTargetPosition.y = ((sunkenAreaBoundTopRight.y + sunkenAreaBoundBottomLeft.y) / 2f);
+						followSunkenTargetXAxis = true;
+						followSunkenTargetYAxis = false;
 						break;
 				}
 			}
@@ -1542,8 +1546,8 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 	/// <summary>
 	/// Client side: clears earlier sunken warnings, draws a 0.9-second rectangle per fixed box
 	/// (positions and sizes are indexed together, so they need equal lengths), and for types 0 and
-	/// 1 a band rectangle whose position Update keeps moving. It also sets the follow flags the
-	/// server then uses for tracking.
+	/// 1 a band rectangle whose position Update keeps moving. It also sets the follow flags on this
+	/// peer.
 	/// </summary>
 	[ClientRpc]
 	private void RpcCreateSunkenWarning(Vector3[] positions, Vector2[] sizes, int type, Vector2 areaBoundBottomLeft, Vector2 areaBoundTopRight, Vector2 followWarningPosition)
@@ -1573,6 +1577,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 					Vector2 size = sizes[i];
 
 					var warning = AOEWarningFactory.CreateAoe_Rectangle(position, position, AOEWarningFactory.HostileWarningColor, size, 0.9f);
+					sunkenWarningList.Add(warning);
 				}
 
 				Vector2 areaSize = new Vector2(0.0f, 0.0f);
@@ -2133,6 +2138,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 				if (!found)
 				{
 					Debug.LogError("InAndOutSecondAttackFxCoroutine Error");
+					continue;
 				}
 
 				SpriteFx.Pool.Spawn(inAndOutAttackFxPrefab, vfxPosition);
