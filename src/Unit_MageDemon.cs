@@ -93,6 +93,8 @@ public class Unit_MageDemon : UnitAvatar
     [ClientRpc]
     public void RpcCreateFxAndSound(Vector3 prevPos)
     {
+        TopdownActor.bodyRenderer.enabled = true;
+        TopdownActor.Shadow.SpriteRenderer.enabled = true;
         if (blinkEndSoundEvent)
             blinkEndSoundEvent.Play();
         SpriteFx.Pool.Spawn(blinkFxPrefab, transform.position).SetBodyYPos(TopdownActor.CenterYPos);
@@ -215,6 +217,8 @@ public class Unit_MageDemon : UnitAvatar
     [ClientRpc]
     public void RpcCreateBlinkBeginFxAndSound()
     {
+        TopdownActor.bodyRenderer.enabled = false;
+        TopdownActor.Shadow.SpriteRenderer.enabled = false;
         SpriteFx.Pool.Spawn(blinkFxPrefab, transform.position).SetBodyYPos(TopdownActor.CenterYPos);
         if (blinkBeginSoundEvent)
             blinkBeginSoundEvent.Play();
