@@ -45,6 +45,7 @@ public class Unit_OinkTotem : UnitAvatar
 
     private void OnUnitDie(DamageInstance diedFrom)
     {
+        IsAttacking = false;
         DespawnAllBullet();
     }
 
@@ -64,6 +65,7 @@ public class Unit_OinkTotem : UnitAvatar
     public override void CancelCurrentAction()
     {
         base.CancelCurrentAction();
+        IsAttacking = false;
         DespawnAllBullet();
     }
 
