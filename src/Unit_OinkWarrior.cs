@@ -47,8 +47,7 @@ public class Unit_OinkWarrior : UnitAvatar
     private UI_AOEWarning_MeleeAttackLine attackWarningObject;
     private NewWeaponFireData attackWarningConnection;
     /// <summary>
-    /// Set to a 3-unit vector toward the target when aiming, but Update rewrites it as a unit
-    /// vector while a warning is showing.
+    /// Set to a 3-unit vector toward the target when aiming, and kept until the next aim.
     /// </summary>
     private Vector3          attackDir                     = Vector3.zero;
 
@@ -64,8 +63,8 @@ public class Unit_OinkWarrior : UnitAvatar
                 // length is the dash distance plus half the projectile length. A dash of 2 with
                 // projectile size (1, 2) gives 1 by 3.
                 Vector2 lineSize = new(0, attackWarningConnection.CalculateAttackDashDistance());
-                attackDir = ((Vector3)(CurrentLookingPosition) - transform.position).normalized;
-                var angle = BratavexUtility.GetAngleFromVector(attackDir);
+                Vector3 lookDir = ((Vector3)(CurrentLookingPosition) - transform.position).normalized;
+                var angle = BratavexUtility.GetAngleFromVector(lookDir);
                 var attackAreaSize = attackWarningConnection.GetProjectileSize(angle);
                 lineSize.x += attackAreaSize.x;
                 lineSize.y += attackAreaSize.y * 0.5f;
