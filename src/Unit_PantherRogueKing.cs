@@ -389,6 +389,7 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
         {
             // Four arcs at 0°, 90°, 180° and 270°, one per quadrant fired by
             // DaggerSpreadCoroutine.
+            daggerSpreadWarnings.Clear();
             for (float ang = 0; ang < 360f; ang += 360f / 4f)
             {
                 var arc = UIManager.Pool.Spawn<UI_AOEWarning_PantherArc>(transform.position);
@@ -453,6 +454,7 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
             NetworkpatternState = EPatternState.Idle;
             steeringSpeed = 1;
         }
+        daggerSpreadWarnings.Clear();
     }
 
     public void ShowDaggerSpreadFxAnimation()
@@ -623,6 +625,7 @@ public class Unit_PantherRogueKing : UnitAvatar, IHardPatternUnit
     [ClientRpc]
     private void RpcFuryTrigger(Vector2 direction)
     {
+        furyDirection = direction;
         furyAnimationTriggerClientside.SetValue(true);
         // A warning left from an earlier fury is removed before the new one starts.
         if (attackWarningObject != null)
