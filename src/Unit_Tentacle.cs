@@ -217,9 +217,6 @@ public class Unit_Tentacle : UnitAvatar
 
     public void CreateAttack()
     {
-        if (!isServer)
-            return;
-
         // The hit is centred on the tentacle itself, not on the looking position.
         Vector3 targetPosition = transform.position + new Vector3(0, 0);
         GameCamera.Instance.targetTracker.CreateCameraShaking(targetPosition, EShakeCameraType.Impact, Vector2.up * 0.1875f, 0.2f, 1);
