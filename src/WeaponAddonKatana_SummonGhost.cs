@@ -65,7 +65,7 @@ public class WeaponAddonKatana_SummonGhost : WeaponAddonCommon_Status
     void Update()
     {
         // Runs on the server only.
-        if (isServer && isEnabled && parent && parent.Networkowner)
+        if (isServer && isEnabled && parent && parent.Networkowner && summonedGhost)
         {
             bool canDashAttack = summonedGhost.CanDashAttack;
             // Flashes and empties the HUD only on the change to ready, not on every frame.
