@@ -22,6 +22,7 @@ public class WeaponAddon_OppositeAttackGuard : WeaponAddon
         parent.Networkowner.unitAvatar.AddCustomStat(ECustomStat.AttackSpeed, -additionalAttackSpeed);
         parent.Networkowner.OnBeginAttackAnimation -= StartOppositeGuard;
         parent.Networkowner.OnEndAttackAnimation -= StopOppositeGuard;
+        StopOppositeGuard();
     }
 
     void StartOppositeGuard(int obj)
