@@ -223,7 +223,9 @@ public class WeaponController : NetworkBehaviour, IAimable, IAvatarStuckModule
         
         if(equipped != null)
         {
+            int newWeaponID = currentEquippedWeaponID;
             UnequipWeapon();
+            currentEquippedWeaponID = newWeaponID;
         }
 
         var prefab = Instantiate(entity.mainWeaponPrefab);
@@ -570,6 +572,11 @@ public class WeaponController : NetworkBehaviour, IAimable, IAvatarStuckModule
             animator.ResetTrigger(AnimHashContainer.Instance.WeaponMagic_ChannelingFailedHash);
         }
         
+        if (nonAnimationCastPhase >= 0)
+        {
+            MagicEvent_StopFire?.Invoke();
+            MagicEvent_EndCast?.Invoke();
+        }
         isCastAnimationRunning = false;
         nonAnimationCastPhase = -1;
         UnitAvatar.ResetAttackDash();
