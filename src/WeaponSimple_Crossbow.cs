@@ -461,7 +461,6 @@ public class WeaponSimple_Crossbow : WeaponSimple
                             Networkowner.EndAttackAnimationFullyManual();
 
                             RpcCreateBasicAttackFx_Ice();
-                            RpcCreateBasicAttackFx(Networkowner.shoulder.swingPoint.position, attackDirection);
                         }
                         else
                         {
@@ -599,6 +598,8 @@ public class WeaponSimple_Crossbow : WeaponSimple
         // completion would give.
         if (isReloading)
         {
+            NetworkreloadTimer = 0;
+            isFastReloading = false;
             NetworkisReloading = false;
         }
     }
@@ -876,7 +877,8 @@ public class WeaponSimple_Crossbow : WeaponSimple
                 return;
             }
             //어차피 탄창이 다찼으면 리로드 취소
-            if (ammoInCurrentMagazine >= currentMagazineCapacity && remainingMagazineCount >= defaultMagazineCount)
+            int additionalMagazine = Networkowner.unitAvatar.GetCustomStatUnsafe("CROSSBOWADDITIONALMAGAZINE");
+            if (ammoInCurrentMagazine >= currentMagazineCapacity && remainingMagazineCount >= defaultMagazineCount + additionalMagazine)
             {
                 return;
             }
