@@ -175,9 +175,10 @@ public class WeaponSimple_QuartterStaff : WeaponSimple
   public override void StartSpecialAttackAnimation(int idx)
   {
     base.StartSpecialAttackAnimation(idx);
-    // Every special phase clears the enhancement, so only a parry landing after the latest phase
-    // start strengthens the idx 10 strike.
-    this.isSecondParryEnhanced = false;
+    // Phase 0 clears the enhancement, so only a parry landing during the current sweep
+    // strengthens the idx 10 strike.
+    if (idx == 0)
+      this.isSecondParryEnhanced = false;
     if (!this.specialAttackCostPaid)
     {
       int specialAttackCost = this.SpecialAttackCost;
