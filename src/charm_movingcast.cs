@@ -7,6 +7,7 @@ public class Charm_MovingCast : Charm_Basic
     public int[]                    speedByLevel = new int[] { 33, 66, 100 };
 
     SkillController                 skillController;
+    bool                            effectApplied;
 
 
     public override Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
@@ -14,11 +15,11 @@ public class Charm_MovingCast : Charm_Basic
         string speed;
         if (showAllLevel == false)
         {
-            speed = ((ArrayExtensions.SafeRandomAccess(speedByLevel, LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp)) * 100).ToString("+0.#;-#.#");
+            speed = (ArrayExtensions.SafeRandomAccess(speedByLevel, LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp)).ToString("+0.#;-#.#");
         }
         else
         {
-            speed = ((ArrayExtensions.SafeRandomAccess(speedByLevel, 0, ArrayExtensions.ERandomAccessType.Clamp)) * 100).ToString("+0.#;-#.#") + "→" + ((ArrayExtensions.SafeRandomAccess(speedByLevel, maxLevel, ArrayExtensions.ERandomAccessType.Clamp)) * 100).ToString();
+            speed = (ArrayExtensions.SafeRandomAccess(speedByLevel, 0, ArrayExtensions.ERandomAccessType.Clamp)).ToString("+0.#;-#.#") + "→" + (ArrayExtensions.SafeRandomAccess(speedByLevel, maxLevel, ArrayExtensions.ERandomAccessType.Clamp)).ToString();
         }
 
         return new Loc.KeywordValue[]
@@ -54,6 +55,7 @@ public class Charm_MovingCast : Charm_Basic
             // The level index must stay within speedByLevel's three entries, because this access
             // is not clamped.
             NetworkAvatar.AddCustomStat(ECustomStat.MovingCastSpeed, speedByLevel[lv]);
+            effectApplied = true;
         }
     }
 
@@ -68,11 +70,15 @@ public class Charm_MovingCast : Charm_Basic
             // OnUpdatedLevel first.
             NetworkAvatar.AddCustomStat(ECustomStat.MovingCastSpeed, -speedByLevel[lv]);
         }
+        effectApplied = false;
     }
 
     protected override void OnUpdatedLevel(int oldLevel, int newLevel)
     {
         base.OnUpdatedLevel(oldLevel, newLevel);
+
+        if (!effectApplied)
+            return;
 
         // Swaps the old level's value for the new one. For example, index 0 to 1 takes 33 off and
         // adds 66, a net gain of 33.
