@@ -108,8 +108,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
                 int noneOfPlayersAreAlive = 0;
                 foreach (KeyValuePair<int, NetworkConnectionToClient> connectionPair in NetworkServer.connections)
                 {
-                    PlayerAvatar player = connectionPair.Value.identity.GetComponent<PlayerAvatar>();
-                    if (player.IsDead)
+                    if (connectionPair.Value.identity && connectionPair.Value.identity.GetComponent<PlayerAvatar>().IsDead)
                     {
                         noneOfPlayersAreAlive += 1;
                     }
@@ -368,7 +367,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
                 GameObject playerObject = null;
                 // A null connection or missing player leaves playerRandomValue at 0. The reward is
                 // then seeded by RandomID alone and spawned without a player object.
-                if(connectionPair.Value != null)
+                if(connectionPair.Value != null && connectionPair.Value.identity)
                 {
                     playerObject = connectionPair.Value.identity.gameObject;
                 }
@@ -422,7 +421,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
             foreach (KeyValuePair<int, NetworkConnectionToClient> connectionPair in NetworkServer.connections)
             {
                 GameObject playerObject = null;
-                if (connectionPair.Value != null)
+                if (connectionPair.Value != null && connectionPair.Value.identity)
                 {
                     playerObject = connectionPair.Value.identity.gameObject;
                 }
@@ -460,7 +459,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
             foreach (KeyValuePair<int, NetworkConnectionToClient> connectionPair in NetworkServer.connections)
             {
                 GameObject playerObject = null;
-                if (connectionPair.Value != null)
+                if (connectionPair.Value != null && connectionPair.Value.identity)
                 {
                     playerObject = connectionPair.Value.identity.gameObject;
                 }
