@@ -123,7 +123,7 @@ public class Charm_SwordOfLight : Charm_StatusInstance
                 Vector3 delta = targetPoss[i] - wingsObjects[i].transform.position;
                 // Moves a fraction of the remaining distance each frame (18 × deltaTime), so the
                 // wings trail the player and then settle.
-                wingsObjects[i].transform.position += delta * 18 * Time.deltaTime;
+                wingsObjects[i].transform.position += delta * Mathf.Min(18 * Time.deltaTime, 1f);
                 // Raises the body by the actor's YPos, so the wings follow height separately from
                 // ground position.
                 wingsObjectBodys[i].localPosition = new Vector3(0, attached.TopdownActor.YPos);
