@@ -686,17 +686,18 @@ public class EnemySpawner : NetworkAreaProp, IXml, IRandomID
             {
                 Vector3 position;
 
-                // Random-box entries draw points from the seeded generator inside the box until a
-                // 0.5 radius circle there touches no blocking collider.
+                // Random-box entries draw points from the seeded generator inside the box, up to 100
+                // tries, until a 0.5 radius circle there touches no blocking collider.
                 if (monsterData.isRandomPosition)
                 {
                     Vector3 min = new Vector3(Mathf.Min(monsterData.position.x, monsterData.position2.x), Mathf.Min(monsterData.position.y, monsterData.position2.y));
                     Vector3 max = new Vector3(Mathf.Max(monsterData.position.x, monsterData.position2.x), Mathf.Max(monsterData.position.y, monsterData.position2.y));
+                    int loopCount = 100;
                     do
                     {
                         position = transform.position + new Vector3(spawnSeed.GetFloat(min.x, max.x), spawnSeed.GetFloat(min.y, max.y));
 
-                    } while (Physics2D.CircleCast(position, 0.5f, Vector2.zero, 0f, CombatManager.BlockCharacterLayerMask));
+                    } while (Physics2D.CircleCast(position, 0.5f, Vector2.zero, 0f, CombatManager.BlockCharacterLayerMask) && --loopCount > 0);
                 }
                 else
                 {
