@@ -144,6 +144,12 @@ public class Dice : NetworkBehaviour
         managedDiceInstances.Add(gameObject);
     }
 
+    public override void OnStopServer()
+    {
+        managedDiceInstances.Remove(gameObject);
+        base.OnStopServer();
+    }
+
     public override void OnStartClient()
     {
         base.OnStartClient();

@@ -104,6 +104,7 @@ public class Exp : NetworkBehaviour
                         TargetAcquire(target.connectionToClient);
                     }
                     RpcHide();
+                    topdownActor.bodyRenderer.enabled = false;
                 }
                 else
                 {
@@ -162,6 +163,12 @@ public class Exp : NetworkBehaviour
 	{
         base.OnStartServer();
         managedExpInstances.Add(this.gameObject);
+    }
+
+    public override void OnStopServer()
+    {
+        managedExpInstances.Remove(gameObject);
+        base.OnStopServer();
     }
 
 	public override void OnStartClient()
