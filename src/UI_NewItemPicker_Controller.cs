@@ -310,6 +310,10 @@ public class UI_NewItemPicker_Controller : UIBase
                     // 270 degrees.
                     iconImage.rectTransform.eulerAngles = new Vector3(0f, 0f, CurrentPickedUp.Item.StoneTablet.rotation * 90);
                 }
+                else
+                {
+                    iconImage.rectTransform.eulerAngles = new Vector3(0f, 0f, 0f);
+                }
                 if (iconImage.sprite == null)
                 {
                     iconImage.sprite = defaultItemSprite;
