@@ -78,7 +78,7 @@ public class UnitAI_LibraryGhost_Laser : UnitAI_NewBasic
             Avatar.Stop();
         }
 
-        if (distance.magnitude <= tryAttackRange)
+        if ((randomPatrol == false) && (distance.magnitude <= tryAttackRange))
         {
             EndRandomPatrol();
             Avatar.Stop();
