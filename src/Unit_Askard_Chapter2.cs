@@ -845,6 +845,17 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
             homingWarningInstances.Clear();
         }
 
+        foreach (var warningList in laserWarnings.Values)
+        {
+            foreach (var w in warningList)
+            {
+                if (w != null)
+                    Destroy(w.gameObject);
+            }
+
+            warningList.Clear();
+        }
+
         if (laserWarningInstance != null)
         {
             laserWarningInstance.Despawn();
@@ -3463,9 +3474,6 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
     [ClientRpc]
     public void RpcOnCameraEffect()
     {
-        if (!isServer)
-            return;
-
         GameCamera.Instance.targetTracker.CreateCameraShaking(transform.position,
             EShakeCameraType.Impact, Vector2.one * 0.075f, 0.2f, 1f);
         UIManager.Instance.GetElement<UI_FlashScreen>().Flash(new Color(1, 1, 1, .25f), 0.25f, EFlashScreenTImeType.SCALED);

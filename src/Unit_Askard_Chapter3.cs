@@ -879,6 +879,17 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
             }
             homingWarningInstances.Clear();
         }
+        foreach (var warningList in laserWarnings.Values)
+        {
+            foreach (var w in warningList)
+            {
+                if (w != null)
+                    Destroy(w.gameObject);
+            }
+
+            warningList.Clear();
+        }
+
         if (laserWarningInstance != null)
         {
             laserWarningInstance.Despawn();
