@@ -142,7 +142,8 @@ public class Unit_CatAssassin : UnitAvatar
         {
             fireData.DrawGizmos(attackPoint.position);
         }
-        GizmosExtensions.DrawArrowLine(attackPoint.position, attackPoint.position + attackDir);
+        if (attackPoint)
+            GizmosExtensions.DrawArrowLine(attackPoint.position, attackPoint.position + attackDir);
     }
     public override List<FSMTransitionMetadata> SetAnimationTransition()
     {
