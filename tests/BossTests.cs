@@ -94,6 +94,30 @@ public partial class BossTests : EngineTest
     }
 
     [Fact]
+    public void TheMoleEliteClosesInOnAPlayerStandingJustBeyondItsRangedReachAndFires()
+    {
+        Unit_MoleElite boss = (Unit_MoleElite)Arena("Tower1_MiniBoss").bossObject;
+        UnitAI_MoleElite ai = (UnitAI_MoleElite)spawner.bossAI;
+        Challenge();
+        // Once a ranged attack is due (and no swing), the player steps back to 5.5 units and stands still.
+        for (int i = 0; i < 1200 && (boss.IsAttacking || ai.tryAttackTimer.Check() || !(ai.tryMissileAttackTimer.Check() || ai.tryRobotBombAttackTimer.Check())); i++)
+        {
+            EngineLoop.RunFrame(Frame);
+        }
+        Vector3 away = (avatar.transform.position - boss.transform.position).normalized;
+        avatar.Revive(100);
+        avatar.ReqSetPosition(boss.transform.position + away * 5.5f, true);
+        Vector3 stand = avatar.transform.position;
+        for (int i = 0; i < 8 && avatar.hp == avatar.MaxHp; i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+            Assert.Equal(stand, avatar.transform.position);
+        }
+        Assert.True(Vector2.Distance(boss.transform.position, stand) < ai.tryRangeAttackRange);
+        Assert.True(avatar.hp < avatar.MaxHp);
+    }
+
+    [Fact]
     public void TheMoleEliteSpeaksUnderItsSocialNameInItsBubbleAndTheLog()
     {
         Arena("Tower1_MiniBoss").bossAI.CreateSpeechBubble("BossSpeech_MoleElite_Enter_1");
@@ -465,6 +489,30 @@ public partial class BossTests : EngineTest
     }
 
     [Fact]
+    public void AClearedBossDeathWatchedToItsEndGivesItsRewardsOnceThoughALaterIntroIsSkipped()
+    {
+        // The player has cleared the QBoss before, so its death could be skipped; it is watched to its end.
+        SaveManager.Current.SetInt("BossCleared_Boss_QBoss", 1);
+        UnitAvatar boss = Arena("Grassland_Boss2").bossObject;
+        Challenge();
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        EngineLoop.RunFrames(900, Frame);
+        Assert.True(boss.IsDead);
+        int Rewards() => NetworkServer.spawned.Values.Count(i => i.GetComponent<Sephirite>() && Vector2.Distance(i.transform.position, spawner.transform.position) < 4);
+        Assert.Equal(1, Rewards());
+
+        // Then the seed's boss comes and the player votes to skip its intro.
+        SeedBossSpawner seed = spawner.transform.parent.GetComponentInChildren<SeedBossSpawner>();
+        InteractAt(avatar, seed.transform.position + new Vector3(0, -0.5f));
+        EngineLoop.RunFrames(60, Frame);
+        PressInteract();
+        EngineLoop.RunFrames(2, Frame);
+        Assert.True(seed.bossAI.enabled);
+        Assert.Equal(1, Rewards());
+    }
+
+    [Fact]
     public void TheSeedBossIntroEndsOnceEveryPlayerVotesToSkipIt()
     {
         Arena("Grassland_Boss2");
@@ -526,6 +574,36 @@ public partial class BossTests : EngineTest
         }
         Assert.True(barrier == null);
         AssertClearedWithReward("Boss_Askard_Chapter1");
+    }
+
+    [Fact]
+    public void AVoteToSkipAskardsDeathAfterItsPhaseChangePlayedOutLeavesItsPhaseAndHpAlone()
+    {
+        Unit_Askard boss = (Unit_Askard)Arena("Askard_Chapter1_Boss").bossObject;
+        UnitAI_Askard ai = (UnitAI_Askard)spawner.bossAI;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 20 && !ai.enabled; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        // Its phase change is watched to its end, unskipped.
+        Hit(boss, 99999);
+        for (int i = 0; i < 30 && ai.IsLifeDecreased; i++)
+        {
+            EngineLoop.RunFrames(60, Frame);
+        }
+        Assert.Equal(1, boss.currentPhase);
+
+        // In its dramatic death the player presses interact under the skip guide.
+        avatar.Revive(100);
+        Hit(boss, 99999);
+        Assert.True(ai.IsDramaticDying);
+        EngineLoop.RunFrames(30, Frame);
+        PressInteract();
+        EngineLoop.RunFrames(2, Frame);
+        Assert.Equal(1, boss.currentPhase);
+        Assert.Equal(1, boss.hp);
+        Assert.True(UIManager.Instance.GetElement<UI_BossPanel>().IsOpened);
     }
 
     [Fact]
