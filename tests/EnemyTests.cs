@@ -113,6 +113,32 @@ public class EnemyTests : EngineTest
     }
 
     [Fact]
+    public void GoatSkeletonsStrikeHitsTheAvatarStandingBelowIt()
+    {
+        Unit_GoatSkeleton goat = (Unit_GoatSkeleton)Spawn("GoatSkeleton", new Vector3(0, 2.5f));
+        EngineLoop.RunFrame(Frame);
+        goat.BasicAttack();
+        Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(goat.attackAngle, 270)), 0f, 10f);
+        Assert.Equal(1, HitsStandingAt(goat, avatar.transform.position, 1f));
+    }
+
+    [Fact]
+    public void OinkTotemKilledDuringItsWarningFiresNoBullets()
+    {
+        UnitAvatar totem = Spawn("OinkTotem", new Vector3(3, 0));
+        AwaitWarning<UI_AOEWarning_RangeAttackLine>();
+        Strike(avatar, totem, 9999);
+        int bullets = 0;
+        for (int i = 0; i < 60; i++)
+        {
+            EngineLoop.RunFrame(Frame);
+            bullets += NetworkServer.spawned.Values.Select(id => id.GetComponent<Bullet>()).Count(b => b && b.owner == totem);
+        }
+        Assert.Equal(0, bullets);
+        Assert.Equal(0, HitsStandingAt(totem, avatar.transform.position, 1f));
+    }
+
+    [Fact]
     public void BabaMerchantsRotatingLaserHurtsTheAvatarThroughItsHitbox()
     {
         Unit_BabaMerchantHard baba = (Unit_BabaMerchantHard)Spawn("BabaMerchantHard", new Vector3(6, 0));
