@@ -210,6 +210,19 @@ public class WeaponTests : EngineTest
     }
 
     [Fact]
+    public void AParryDuringTheSweepMakesItsSecondStrikeReachFarther()
+    {
+        Equip(6);
+        // Out of the plain second strike's reach, within the heavy first one's.
+        avatar.SetPosition(dummy.transform.position + new Vector3(-2.3f, 0f), true);
+        Press(input.subAttackAction, 1);
+        Assert.Equal(EApplyDamageResult.Fail, avatar.ApplyDamage(HitFrom(Vector2.right)));
+        EngineLoop.RunFrames(60, Frame);
+        // The parried sweep's second strike is the heavy one and reaches the dummy as well.
+        Assert.Equal(180f, dummy.hp);
+    }
+
+    [Fact]
     public void StaffSlowsWhileFiringReloadsAfter24ShotsAndGivesTheSpeedBackOnce()
     {
         Equip(7);
