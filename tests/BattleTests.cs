@@ -320,4 +320,22 @@ public class BattleTests : EngineTest
 
     static IEnumerable<ProjectileBase> Attacks(UnitAvatar unit) =>
         NetworkServer.spawned.Values.Select(i => i.GetComponent<ProjectileBase>()).Where(p => p && p.owner == unit);
+
+    [Fact]
+    public void TwoPlayersWalkingIntoTheAmbushTogetherMeetItsFirstPhaseOnlyOnce()
+    {
+        // A second client joins the host's session and asks for its player, as Mirror's add-player does.
+        NetworkConnectionToClient guest = new NetworkConnectionToClient(1);
+        NetworkServer.connections[guest.connectionId] = guest;
+        NetworkManager.singleton.OnServerAddPlayer(guest);
+        Run(4f);
+        BattleZone zone = Floor("Tower1_Battle1").GetComponentInChildren<BattleZone>();
+        Run(1f);
+
+        avatar.transform.position = zone.transform.position;
+        guest.identity.transform.position = zone.transform.position + Vector3.right;
+        Run(3f);
+        Assert.True(avatar.IsInBattle && guest.identity.GetComponent<PlayerAvatar>().IsInBattle);
+        Assert.Equal(zone.spawner.spawnPhases.phases[0].spawnDatas.Sum(d => d.count), Enemies().Length);
+    }
 }

@@ -74,4 +74,25 @@ public class TownNpcAndDoppelgangerTests : SquareTest
         Run(1f);
         Assert.Equal(EMonsterAttackPhase.None, doppelganger.attackPhase);
     }
+
+    [Fact]
+    public void TheDoppelgangerLeftMidComboTurnsToThePlayerWhoComesBack()
+    {
+        UnitAvatar doppelganger = UnitDatabase.GetSpawnEntity("Doppelganger").Spawn(0, avatar.transform.position + new Vector3(5, 0), null);
+        NetworkServer.Spawn(doppelganger.gameObject);
+        WeaponControllerSimple hands = doppelganger.GetComponent<WeaponControllerSimple>();
+        bool swung = false;
+        hands.OnBeginAttackAnimation += _ => swung = true;
+        for (int i = 0; i < 1800 && !swung; i++)
+        {
+            EngineLoop.RunFrame(Frame);
+        }
+
+        // The player runs out of sight mid-combo, then comes back on its other side.
+        avatar.transform.position += new Vector3(60, 0);
+        Run(1f);
+        avatar.transform.position = doppelganger.transform.position + new Vector3(-3, 0);
+        Run(1f);
+        Assert.True(Vector2.Distance(doppelganger.AimedPosition, avatar.transform.position) < 0.5f, $"aims at {doppelganger.AimedPosition}, player at {avatar.transform.position}");
+    }
 }
