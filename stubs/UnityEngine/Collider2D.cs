@@ -35,7 +35,7 @@ namespace UnityEngine
                 if (count >= results.Length)
                     break;
                 if (other != this && (contactFilter.useTriggers || !other.isTrigger)
-                    && other.WorldShape().MinusShape(self).Contains(Vector2.zero))
+                    && other.WorldShape().MinkowskiDifference(self).Contains(Vector2.zero))
                     results[count++] = other;
             }
             return count;

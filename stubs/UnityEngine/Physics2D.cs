@@ -27,7 +27,7 @@ namespace UnityEngine
             List<RaycastHit2D> hits = new List<RaycastHit2D>();
             foreach (Collider2D c in Colliders(layerMask))
             {
-                Shape2D shape = c.WorldShape(), swept = shape.MinusShape(query);
+                Shape2D shape = c.WorldShape(), swept = shape.MinkowskiDifference(query);
                 if (!swept.Cast(origin, d, distance, out float t))
                     continue;
                 Vector2 normal, point;
@@ -48,7 +48,7 @@ namespace UnityEngine
         }
 
         static Collider2D[] Overlap(Shape2D query, Vector2 origin, int layerMask) =>
-            Colliders(layerMask).Where(c => c.WorldShape().MinusShape(query).Contains(origin)).ToArray();
+            Colliders(layerMask).Where(c => c.WorldShape().MinkowskiDifference(query).Contains(origin)).ToArray();
 
         static int Fill<T>(T[] found, T[] results)
         {

@@ -7,13 +7,13 @@ namespace UnityEngine
     /// <summary>A convex polygon (corners counter-clockwise; one corner for a circle) grown by a radius.</summary>
     internal readonly struct Shape2D
     {
-        public readonly Vector2[] v;
-        public readonly float r;
+        public readonly Vector2[] corners;
+        public readonly float radius;
 
         public Shape2D(Vector2[] corners, float radius)
         {
-            v = corners;
-            r = radius;
+            this.corners = corners;
+            this.radius = radius;
         }
 
         public static Shape2D Box(Vector2 center, Vector2 size, float angleDegrees)
@@ -52,30 +52,30 @@ namespace UnityEngine
         }
 
         /// <summary>The set of places where a shape <paramref name="query"/> (given around the origin) touches this one.</summary>
-        public Shape2D MinusShape(Shape2D query)
+        public Shape2D MinkowskiDifference(Shape2D query)
         {
-            List<Vector2> sums = new List<Vector2>();
-            foreach (Vector2 b in v)
-                foreach (Vector2 a in query.v)
-                    sums.Add(b - a);
-            return new Shape2D(Hull(sums), r + query.r);
+            List<Vector2> differences = new List<Vector2>();
+            foreach (Vector2 b in corners)
+                foreach (Vector2 a in query.corners)
+                    differences.Add(b - a);
+            return new Shape2D(Hull(differences), radius + query.radius);
         }
 
         /// <summary>Closest point of the polygon core to p (p itself when inside).</summary>
         Vector2 CoreClosest(Vector2 p)
         {
-            if (v.Length == 1)
-                return v[0];
-            bool inside = v.Length >= 3;
-            for (int i = 0; i < v.Length && inside; i++)
-                inside = Cross(v[(i + 1) % v.Length] - v[i], p - v[i]) >= 0f;
+            if (corners.Length == 1)
+                return corners[0];
+            bool inside = corners.Length >= 3;
+            for (int i = 0; i < corners.Length && inside; i++)
+                inside = Cross(corners[(i + 1) % corners.Length] - corners[i], p - corners[i]) >= 0f;
             if (inside)
                 return p;
-            Vector2 best = v[0];
+            Vector2 best = corners[0];
             float bestSq = float.PositiveInfinity;
-            for (int i = 0; i < v.Length; i++)
+            for (int i = 0; i < corners.Length; i++)
             {
-                Vector2 a = v[i], e = v[(i + 1) % v.Length] - a;
+                Vector2 a = corners[i], e = corners[(i + 1) % corners.Length] - a;
                 float len = e.sqrMagnitude;
                 Vector2 c = len > 0f ? a + e * Mathf.Clamp01(Dot(p - a, e) / len) : a;
                 float sq = (p - c).sqrMagnitude;
@@ -88,14 +88,14 @@ namespace UnityEngine
             return best;
         }
 
-        public bool Contains(Vector2 p) => (p - CoreClosest(p)).sqrMagnitude <= r * r;
+        public bool Contains(Vector2 p) => (p - CoreClosest(p)).sqrMagnitude <= radius * radius;
 
         /// <summary>Closest point of the shape to p, p itself when inside.</summary>
         public Vector2 Closest(Vector2 p)
         {
             Vector2 c = CoreClosest(p), d = p - c;
             float m = d.magnitude;
-            return m <= r ? p : c + d / m * r;
+            return m <= radius ? p : c + d / m * radius;
         }
 
         /// <summary>Outward normal at a point on the boundary.</summary>
@@ -106,10 +106,10 @@ namespace UnityEngine
                 return d.normalized;
             Vector2 best = Vector2.zero;
             float bestDist = float.NegativeInfinity;
-            for (int i = 0; i < v.Length; i++)
+            for (int i = 0; i < corners.Length; i++)
             {
-                Vector2 e = v[(i + 1) % v.Length] - v[i], n = new Vector2(e.y, -e.x).normalized;
-                float dist = Dot(p - v[i], n);
+                Vector2 e = corners[(i + 1) % corners.Length] - corners[i], n = new Vector2(e.y, -e.x).normalized;
+                float dist = Dot(p - corners[i], n);
                 if (dist > bestDist)
                 {
                     bestDist = dist;
@@ -122,11 +122,11 @@ namespace UnityEngine
         /// <summary>The point of the shape farthest along a unit direction.</summary>
         public Vector2 Support(Vector2 dir)
         {
-            Vector2 best = v[0];
-            foreach (Vector2 c in v)
+            Vector2 best = corners[0];
+            foreach (Vector2 c in corners)
                 if (Dot(c, dir) > Dot(best, dir))
                     best = c;
-            return best + dir * r;
+            return best + dir * radius;
         }
 
         /// <summary>First distance along the unit direction d at which a ray from o meets the shape (0 when o is inside).</summary>
@@ -138,12 +138,12 @@ namespace UnityEngine
             if (d.sqrMagnitude == 0f)
                 return false;
             float best = float.PositiveInfinity;
-            if (r > 0f)
+            if (radius > 0f)
             {
-                foreach (Vector2 c in v)
+                foreach (Vector2 c in corners)
                 {
                     Vector2 f = o - c;
-                    float b = Dot(f, d), disc = b * b - (Dot(f, f) - r * r);
+                    float b = Dot(f, d), disc = b * b - (Dot(f, f) - radius * radius);
                     if (disc >= 0f)
                     {
                         float hit = -b - (float)Math.Sqrt(disc);
@@ -152,10 +152,10 @@ namespace UnityEngine
                     }
                 }
             }
-            for (int i = 0; i < v.Length && v.Length >= 2; i++)
+            for (int i = 0; i < corners.Length && corners.Length >= 2; i++)
             {
-                Vector2 e = v[(i + 1) % v.Length] - v[i], n = new Vector2(e.y, -e.x).normalized * r;
-                Vector2 s0 = v[i] + n;
+                Vector2 e = corners[(i + 1) % corners.Length] - corners[i], n = new Vector2(e.y, -e.x).normalized * radius;
+                Vector2 s0 = corners[i] + n;
                 float denom = Cross(d, e);
                 if (Math.Abs(denom) < 1e-12f)
                     continue;
@@ -171,13 +171,13 @@ namespace UnityEngine
 
         public Bounds Bounds(float z)
         {
-            Vector2 min = v[0], max = v[0];
-            foreach (Vector2 c in v)
+            Vector2 min = corners[0], max = corners[0];
+            foreach (Vector2 c in corners)
             {
                 min = new Vector2(Math.Min(min.x, c.x), Math.Min(min.y, c.y));
                 max = new Vector2(Math.Max(max.x, c.x), Math.Max(max.y, c.y));
             }
-            Vector2 size = max - min + new Vector2(2f * r, 2f * r);
+            Vector2 size = max - min + new Vector2(2f * radius, 2f * radius);
             return new Bounds(new Vector3((min.x + max.x) * 0.5f, (min.y + max.y) * 0.5f, z), new Vector3(size.x, size.y, 0f));
         }
     }
