@@ -2,7 +2,7 @@ using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>G41 (hash cache and FSM transitions) and G60 (prop id in level XML).</summary>
+/// <summary>The animation hash cache and FSM transitions, and a prop's id in level XML.</summary>
 public class AnimationAndPropTests : EngineTest
 {
     [Fact]

@@ -6,8 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// U01-U04, U07-U09, U11, U13 the spawners, arenas and battle props on the floors of the table;
-/// U15, U21 the enemies of Units/ finding, warning and hurting the avatar through their own
+/// The spawners, arenas and battle props on the floors of the table; the enemies of Units/ finding, warning and hurting the avatar through their own
 /// attacks (their clips' events included), and dying. A kill is a hit applied as a weapon's would.
 /// </summary>
 public class BattleTests : EngineTest

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>G01: the first scene's GameDataLoader loads the databases and pools once.</summary>
+/// <summary>The first scene's GameDataLoader loads the databases and pools once.</summary>
 public class BootTests : EngineTest
 {
     [Fact]

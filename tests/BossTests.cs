@@ -3,7 +3,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>U05 and the bosses: the boss arena on Tower1's mini-boss floor the start builds, from the boss's spawn to its death.</summary>
+/// <summary>The bosses: the boss arena on Tower1's mini-boss floor the start builds, from the boss's spawn to its death.</summary>
 public partial class BossTests : EngineTest
 {
     readonly PlayerAvatar avatar;

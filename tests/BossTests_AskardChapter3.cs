@@ -3,7 +3,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>U24: Askard's third chapter on its boss floor the start builds, and its darkness lasers.</summary>
+/// <summary>Askard's third chapter on its boss floor the start builds, and its darkness lasers.</summary>
 public partial class BossTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>C18, C19 and U14's last charms: the mini ballista and the blazing stormcloud.</summary>
+/// <summary>The last charms: the mini ballista and the blazing stormcloud.</summary>
 public partial class CharmTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>C01-C13: the charms of Items.xml put into the player's inventory, as the charm keeper gives them, and taken out.</summary>
+/// <summary>The charms of Items.xml put into the player's inventory, as the charm keeper gives them, and taken out.</summary>
 public partial class CharmTests : EngineTest
 {
     readonly PlayerAvatar avatar;

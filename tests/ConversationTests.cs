@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// G10-G19: the lobby's NPCs run their conversations, the graphs of the asset table, when the
+/// The lobby's NPCs run their conversations, the graphs of the asset table, when the
 /// player walks up to one and presses interact; each conversation node type runs in one of them.
 /// </summary>
 public class ConversationTests : SquareTest
@@ -19,7 +19,7 @@ public class ConversationTests : SquareTest
     static Item[] Loot() => NetworkServer.spawned.Values.Select(i => i.GetComponent<Item>()).Where(i => i).ToArray();
 
     [Fact]
-    public void G10_TheVillagersCharmAndThePortersBoxEndOnTheGround()
+    public void TheVillagersCharmAndThePortersBoxEndOnTheGround()
     {
         TalkTo("Villager");
         Click("Yes");
@@ -34,7 +34,7 @@ public class ConversationTests : SquareTest
     }
 
     [Fact]
-    public void G11_TheQuartermasterKeepsTheWeaponAndGivesItBack()
+    public void TheQuartermasterKeepsTheWeaponAndGivesItBack()
     {
         TalkTo("Blacksmith");
         Assert.Null(GameObject.Find("No"));
@@ -57,7 +57,7 @@ public class ConversationTests : SquareTest
     }
 
     [Fact]
-    public void G12_TheCrierAndTheScholarSetSwitchesTheSaveFlagAndTheDungeonVariable()
+    public void TheCrierAndTheScholarSetSwitchesTheSaveFlagAndTheDungeonVariable()
     {
         TalkTo("Crier");
         Click("Yes");
@@ -73,7 +73,7 @@ public class ConversationTests : SquareTest
     }
 
     [Fact]
-    public void G13_G14_G18_TheCollectorAsksThenTakesTheCharmAndPaysSapphires()
+    public void TheCollectorAsksThenTakesTheCharmAndPaysSapphires()
     {
         TalkTo("Villager");
         Click("Yes");
@@ -105,7 +105,7 @@ public class ConversationTests : SquareTest
     }
 
     [Fact]
-    public void G15_G19_TheScholarShowsTheSignAndTheGhostTakesItsCharmTellsItsLoreAndFades()
+    public void TheScholarShowsTheSignAndTheGhostTakesItsCharmTellsItsLoreAndFades()
     {
         Transform scholar = TalkTo("Scholar");
         Assert.Equal(scholar.position + new Vector3(-3, 2), GameCamera.Instance.targetTracker.Target.position);
@@ -130,7 +130,7 @@ public class ConversationTests : SquareTest
     }
 
     [Fact]
-    public void G16_TheMotherSendsForHerBoyWhoFollowsAndTheWoundedKnightDies()
+    public void TheMotherSendsForHerBoyWhoFollowsAndTheWoundedKnightDies()
     {
         UnitAI_NewBasic boy = square.Find("LostBoy").GetComponent<UnitAI_NewBasic>();
         TalkTo("Mother");
@@ -150,7 +150,7 @@ public class ConversationTests : SquareTest
     }
 
     [Fact]
-    public void G17_InnRestHealsTheListenerAndPassesTime()
+    public void InnRestHealsTheListenerAndPassesTime()
     {
         avatar.hp = 10;
         float time = GameCamera.Instance.sunAndMoon.dayCycle.currentTime;

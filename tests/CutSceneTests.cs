@@ -8,7 +8,7 @@ using XNode;
 using Xunit;
 
 /// <summary>
-/// G02-G09, G45: cut-scene graphs built as the editor saves them, played through a CutScenePlayer
+/// Cut-scene graphs built as the editor saves them, played through a CutScenePlayer
 /// as a trigger starts it, with the player on the lobby's square; and the two triggers on the floors
 /// the start builds.
 /// </summary>
@@ -81,7 +81,7 @@ public class CutSceneTests : EngineTest
     static int Glitch => GameCamera.Instance.glitch.CurrentType;
 
     [Fact]
-    public void G02_StepsRunInOrderHoldingInputAndIfBranchesOnASwitch()
+    public void StepsRunInOrderHoldingInputAndIfBranchesOnASwitch()
     {
         CutSceneIF branch = null;
         foreach (bool on in new[] { true, false })
@@ -115,7 +115,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G03_ChoiceMenuWaitsForThePickAndGoesOnFromIt()
+    public void ChoiceMenuWaitsForThePickAndGoesOnFromIt()
     {
         var ask = Add<CutSceneChoicePhaseNode>();
         Chain(ask);
@@ -151,7 +151,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G04_GetNodesFindThePlayerAPropAnNpcAndTheScenesActors()
+    public void GetNodesFindThePlayerAPropAnNpcAndTheScenesActors()
     {
         GameObject prop = new GameObject("Marked");
         prop.transform.position = new Vector3(20, 20);
@@ -187,7 +187,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G05_ScreenCameraAndLightEffects()
+    public void ScreenCameraAndLightEffects()
     {
         Light2D light = new GameObject("Lamp").AddComponent<Light2D>();
         player.actors.lights.Add(new CutSceneLight { lightID = "Lamp", light = light });
@@ -219,7 +219,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G06_MusicAmbienceAndANamedSoundInstance()
+    public void MusicAmbienceAndANamedSoundInstance()
     {
         FMODUnity.EventReference campfire = new FMODUnity.EventReference { Path = "event:/Campfire" };
         var bgm = Add<CutScenePlayBGMNode>(n => n.eventReference = new FMODUnity.EventReference { Path = "event:/Town" });
@@ -257,7 +257,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G07_EffectsPropsAndEmojisAppearAndPropsGo()
+    public void EffectsPropsAndEmojisAppearAndPropsGo()
     {
         GameObject barrel = new GameObject("BarrelPrefab");
         UnitAvatar duck = Merchant().Avatar;
@@ -283,7 +283,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G08_TextCommandsReachTheSaveThePlayerAndTheUi()
+    public void TextCommandsReachTheSaveThePlayerAndTheUi()
     {
         string[] commands = { "ChangeChapter 2", "EarlyAccessEnd 3", "SteamAchievement FIRST_KEY", "NoSuchCommand", "Save" };
         Chain(commands.Select(c => Add<CutSceneCustomScript>(n => n.function = c)).ToArray());
@@ -305,7 +305,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G09_SavedWeaponBuffAndLoreChangeThePlayer()
+    public void SavedWeaponBuffAndLoreChangeThePlayer()
     {
         CharacterBuff ice = UnitDatabase.GetBuff("IceCrossbow");
         avatar.ApplyBuff(ice);
@@ -325,7 +325,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G45_FirstVisitOfTheChapter2TownPlaysOnceWithItsChoice()
+    public void FirstVisitOfTheChapter2TownPlaysOnceWithItsChoice()
     {
         // The ferryman stands on the square once chapter 1 is completed in town; he marks the town's first visit and changes the race.
         Assert.Null(GameObject.Find("Ferryman"));
@@ -358,7 +358,7 @@ public class CutSceneTests : EngineTest
     }
 
     [Fact]
-    public void G45_PickingUpTheJailKeyHidesItAndPlaysItsCutScene()
+    public void PickingUpTheJailKeyHidesItAndPlaysItsCutScene()
     {
         JailKey key = Floor("Tower1_Entrance").GetComponentInChildren<JailKey>();
         InteractAt(avatar, key.transform.position + new Vector3(0.5f, 0));

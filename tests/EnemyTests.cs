@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// U16-U20 through the start's scene and the enemies' prefabs: the rules the ranged, support and
+/// Through the start's scene and the enemies' prefabs: the rules the ranged, support and
 /// elite kinds rest on (a blast hurting by faction, shots landing where they warned, a laser
 /// hurting through the avatar's hitbox, a healer healing only its allies, a summoner's withering
 /// minions).

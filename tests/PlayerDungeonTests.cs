@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>G22, G20 and G21: the player spawns as host and stands on the generated lobby floor.</summary>
+/// <summary>The player spawns as host and stands on the generated lobby floor.</summary>
 public class PlayerDungeonTests : EngineTest
 {
     readonly PlayerInputController input;

@@ -4,7 +4,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>G42 and U12: the network pool and the active-skill spawner.</summary>
+/// <summary>The network pool and the active-skill spawner.</summary>
 public class PoolingTests : EngineTest
 {
     class PooledThing : NetworkObjectPoolable

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>G20, G21 and G37: leaving the lobby starts the run on the race's first stage, whose floors lead to its mini-boss and the chapter's end; a seed always lays out the same map.</summary>
+/// <summary>Leaving the lobby starts the run on the race's first stage, whose floors lead to its mini-boss and the chapter's end; a seed always lays out the same map.</summary>
 public class RunTests : EngineTest
 {
     [Fact]

@@ -2,7 +2,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The session (G20): the game's network manager starts as host, spawns the player prefab and restarts in another race's lobby, the next run taking what the save keeps.</summary>
+/// <summary>The session: the game's network manager starts as host, spawns the player prefab and restarts in another race's lobby, the next run taking what the save keeps.</summary>
 public class SessionTests : EngineTest
 {
     [Fact]

@@ -3,7 +3,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>G43, G44, G46 and G47: talk props, the merchant's stall, the town services and the quest chest.</summary>
+/// <summary>Talk props, the merchant's stall, the town services and the quest chest.</summary>
 public class TalkAndServicePropTests : EngineTest
 {
     readonly PlayerAvatar avatar;

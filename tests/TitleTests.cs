@@ -2,7 +2,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>G55: the title's save-profile panel lists, selects and deletes slots.</summary>
+/// <summary>The title's save-profile panel lists, selects and deletes slots.</summary>
 public class TitleTests : EngineTest
 {
     UI_SaveProfilePanel panel;

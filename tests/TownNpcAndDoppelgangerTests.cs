@@ -6,13 +6,13 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// U19-U20, from the back of the enemies' issue: the town NPCs of the lobby as the player meets
+/// The town NPCs of the lobby as the player meets
 /// them, and the doppelganger as a battle spawns it.
 /// </summary>
 public class TownNpcAndDoppelgangerTests : SquareTest
 {
     [Fact]
-    public void U20_TheVillagerWandersArmedTheGuardGoesDownOnceTheDoorOpensAndValterActs()
+    public void TheVillagerWandersArmedTheGuardGoesDownOnceTheDoorOpensAndValterActs()
     {
         Unit_Villager villager = square.Find("Villager").GetComponent<Unit_Villager>();
         foreach (ECustomStat stat in new[] { ECustomStat.PhysicalDamage, ECustomStat.FireDamage, ECustomStat.IceDamage, ECustomStat.LightningDamage })
@@ -49,7 +49,7 @@ public class TownNpcAndDoppelgangerTests : SquareTest
     }
 
     [Fact]
-    public void U19_TheDoppelgangerSweepsFirstThenSwingsThePlayersQuarterstaffAndDropsItOutOfCombat()
+    public void TheDoppelgangerSweepsFirstThenSwingsThePlayersQuarterstaffAndDropsItOutOfCombat()
     {
         UnitAvatar doppelganger = UnitDatabase.GetSpawnEntity("Doppelganger").Spawn(0, avatar.transform.position + new Vector3(5, 0), null);
         NetworkServer.Spawn(doppelganger.gameObject);

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>G23 portals and rifts, G30 miracle choice, G37 the chapter-1 ending, on the floors the start builds.</summary>
+/// <summary>Portals and rifts, the miracle choice, the chapter-1 ending, on the floors the start builds.</summary>
 public class TravelTests : EngineTest
 {
     readonly PlayerAvatar avatar;

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>G52, G54, G56: the pause menu, the talent panel and the option widgets of the UI root the start builds.</summary>
+/// <summary>The pause menu, the talent panel and the option widgets of the UI root the start builds.</summary>
 public class UITests : EngineTest
 {
     PlayerAvatar avatar;
@@ -109,7 +109,7 @@ public class UITests : EngineTest
     }
 }
 
-/// <summary>G49, G44: the inventory screen moves and drops items; the merchant stall's safe is viewed and taken from.</summary>
+/// <summary>The inventory screen moves and drops items; the merchant stall's safe is viewed and taken from.</summary>
 public class InventoryScreenTests : EngineTest
 {
     PlayerAvatar avatar;
@@ -321,7 +321,7 @@ public class InventoryScreenTests : EngineTest
     }
 }
 
-/// <summary>G53: the sample build's countdown shows only in a sample build.</summary>
+/// <summary>The sample build's countdown shows only in a sample build.</summary>
 public class SampleBuildTimerTests : EngineTest
 {
     [Theory]
@@ -339,7 +339,7 @@ public class SampleBuildTimerTests : EngineTest
     }
 }
 
-/// <summary>G58: the host's Steam lobby, a second user joining it and the owner's leaving to the title.</summary>
+/// <summary>The host's Steam lobby, a second user joining it and the owner's leaving to the title.</summary>
 public class SteamPartyTests : EngineTest
 {
     [Fact]

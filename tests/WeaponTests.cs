@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>W01, W03-W06, the guard and the add-ons (A01-A06): the weapons of Weapons.xml, taken up from the lobby's NPCs or the anvil, in the player's hands, on the training dummy of the lobby.</summary>
+/// <summary>The weapons of Weapons.xml, the guard and the add-ons, taken up from the lobby's NPCs or the anvil, in the player's hands, on the training dummy of the lobby.</summary>
 public class WeaponTests : EngineTest
 {
     readonly PlayerAvatar avatar;
@@ -328,7 +328,7 @@ public class WeaponTests : EngineTest
         Assert.Equal("IDLE", blade.CurrentStateName);
     }
 
-    // A01-A06: the anvil's add-on forms of Weapons.xml (21-28)
+    // The anvil's add-on forms of Weapons.xml (21-28)
     /// <summary>The weapon becomes an enhancement as the anvil's panel makes it.</summary>
     void Enhance(int weaponId)
     {

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// G24-G29, G31-G36: pickups, EXP sources, healing stations, inventory growth, breakables, the
+/// Pickups, EXP sources, healing stations, inventory growth, breakables, the
 /// town's repair, the anvil, the paid gate, the iron maiden, the magic fountain, the mystic pot and
 /// the traps, on the floors the start builds. Hits come as a weapon's would: a DamageInstance from the avatar.
 /// </summary>

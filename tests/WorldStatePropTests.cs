@@ -3,7 +3,7 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>G38-G41: story and world state props, sound zones, cosmetics and animation helpers on the table's floors.</summary>
+/// <summary>Story and world state props, sound zones, cosmetics and animation helpers on the table's floors.</summary>
 public class WorldStatePropTests : EngineTest
 {
     readonly PlayerAvatar avatar;
