@@ -3,10 +3,10 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>C14-C27, U14: the charms of Items.xml from 1201, given as the second charm keeper gives them.</summary>
+/// <summary>The charms of Items.xml from 1201, given as the second charm keeper gives them.</summary>
 public partial class CharmTests
 {
-    T Prefab<T>(string path) where T : Component => Resources.Load<GameObject>(path).GetComponent<T>();
+    T Loaded<T>(string path) where T : Component => Resources.Load<GameObject>(path).GetComponent<T>();
 
     [Fact]
     public void DebuffsPutOnFoesFeedTheFrostAndIgniteCharms()
@@ -14,13 +14,13 @@ public partial class CharmTests
         Give("Charm_FrozenMemory");
         Give("Charm_MagmaBead");
         EngineLoop.RunFrames(40, Frame);
-        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Frostbite"), avatar);
+        dummy.ApplyDebuff(Loaded<CharacterDebuff>("Debuff/Frostbite"), avatar);
         EngineLoop.RunFrames(2, Frame);
         Assert.Equal(21, Stat("IceDamage"));
 
-        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Burn"), avatar);
+        dummy.ApplyDebuff(Loaded<CharacterDebuff>("Debuff/Burn"), avatar);
         Assert.Equal(195f, dummy.hp);
-        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Burn"), avatar);
+        dummy.ApplyDebuff(Loaded<CharacterDebuff>("Debuff/Burn"), avatar);
         Assert.Equal(195f, dummy.hp);
     }
 
@@ -31,7 +31,7 @@ public partial class CharmTests
         GameObject other = Object.Instantiate(Resources.Load<GameObject>("Unit/TrainingDummy"), dummy.transform.position + new Vector3(0.5f, 0f), Quaternion.identity);
         NetworkServer.Spawn(other);
         EngineLoop.RunFrames(2, Frame);
-        dummy.ApplyDebuff(Prefab<CharacterDebuff>("Debuff/Burn"), avatar);
+        dummy.ApplyDebuff(Loaded<CharacterDebuff>("Debuff/Burn"), avatar);
         dummy.ApplyDamage(DamageInstance.GetDamage(avatar, "Test", dummy.transform.position, uint.MaxValue, 500f, EDamageType.Normal));
         EngineLoop.RunFrames(2, Frame);
         Assert.Equal(190f, other.GetComponent<UnitAvatar>().hp);
@@ -132,7 +132,7 @@ public partial class CharmTests
         NewItemOwnInstance bell = Give("Charm_SummonUnit");
         UnitAvatar soldier = UnitAvatar.AllUnits.Single(unit => unit.Leader == avatar);
         Assert.Equal(avatar.faction, soldier.faction);
-        // A01: the tuned staff's jellyfish add-on strengthens the summoned friend while the staff is held.
+        // The tuned staff's jellyfish add-on strengthens the summoned friend while the staff is held.
         int attack = soldier.attack;
         WeaponControllerSimple controller = avatar.GetComponent<WeaponControllerSimple>();
         controller.EquipWeapon(false, 28, true);
@@ -218,8 +218,7 @@ public partial class CharmTests
         Give("Charm_BasicLightning");
         Give("Charm_CompanionCloud");
         ComboEffect_DarkCloud cloud = (ComboEffect_DarkCloud)avatar.Inventory.FindComboEffect("DARKCLOUD");
-        WeaponControllerSimple controller = avatar.GetComponent<WeaponControllerSimple>();
-        controller.EquipWeapon(false, 31, true);
+        avatar.GetComponent<WeaponControllerSimple>().EquipWeapon(false, 31, true);
         EngineLoop.RunFrames(10, Frame);
         avatar.SetPosition(dummy.transform.position + new Vector3(-1.2f, 0f), true);
         input.aimAction.Set((Vector2)dummy.transform.position);
