@@ -322,15 +322,15 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
             if (battlePhase == EBattlePhase.BeginBattle)
             {
                 // 죽었으면 싹 다 해제시킨다
-                int deads = 0;
+                int deadCount = 0;
                 // With zero connections the count is 0 == 0, so the battle also ends.
                 foreach(var con in NetworkServer.connections)
                     if (con.Value.identity && con.Value.identity.GetComponent<PlayerAvatar>().IsDead)
-                        deads++;
+                        deadCount++;
                 
                 // Ending here sets EndBattle without the death cutscene, so no rewards are given.
                 // The release branch above frees everyone on the next frame.
-                if(NetworkServer.connections.Count == deads)
+                if(NetworkServer.connections.Count == deadCount)
                 {
                     Debug.Log("GameOver");
                     battlePhase = EBattlePhase.EndBattle;
@@ -978,7 +978,7 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
         if (PlayerSpawner.MultiplayerList.Count > 1)
         {
             // 살아남은 자가 있으면 죽은 자를 부활
-            List<PlayerAvatar> deadPeoples = new List<PlayerAvatar>();
+            List<PlayerAvatar> deadPlayers = new List<PlayerAvatar>();
             // Revival happens only in multiplayer and only if at least one player survived; if
             // everyone is dead, nobody is revived.
             bool allDead = true;
@@ -990,25 +990,25 @@ public class BossSpawner : NetworkAreaProp, IXml, IRandomID
                     playerObject = con.Value.identity.gameObject;
                 }
 
-                var deadman = playerObject ? playerObject.GetComponent<PlayerAvatar>() : null;
-                if (deadman)
+                var playerAvatar = playerObject ? playerObject.GetComponent<PlayerAvatar>() : null;
+                if (playerAvatar)
                 {
-                    if (!deadman.IsDead)
+                    if (!playerAvatar.IsDead)
                     {
                         allDead = false;
                     }
                     else
                     {
-                        deadPeoples.Add(deadman);
+                        deadPlayers.Add(playerAvatar);
                     }
                 }
             }
 
-            if (!allDead && deadPeoples.Count > 0)
+            if (!allDead && deadPlayers.Count > 0)
             {
-                foreach (var people in deadPeoples)
+                foreach (var deadPlayer in deadPlayers)
                 {
-                    people.Revive(1.0f);
+                    deadPlayer.Revive(1.0f);
                 }
             }
         }
