@@ -224,9 +224,9 @@ public class BattleZone : NetworkBehaviour, IXml
                     foreach (int itemID in itemList)
                     {
                         var itemEntity = ItemDatabase.FindItemById(itemID);
-                        if (itemEntity && playerSpawner.PlayerAvatar.Inventory.HasItem(itemEntity, out sbyte iRow, out sbyte iCol, out sbyte iDir))
+                        if (itemEntity && playerSpawner.PlayerAvatar.Inventory.HasItem(itemEntity, out sbyte x, out sbyte y, out sbyte quantity))
                         {
-                            playerSpawner.PlayerAvatar.Inventory.ForceRemoveItem(iRow, iCol);
+                            playerSpawner.PlayerAvatar.Inventory.ForceRemoveItem(x, y);
                         }
                     }
                 }

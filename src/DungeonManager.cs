@@ -2066,11 +2066,11 @@ public partial class DungeonManager : NetworkBehaviour
         if (quantity <= 0 || (sender != null && give.connectionToClient != sender))
             return;
 
-        if (give.Inventory.HasItem(entity, out sbyte category, out sbyte index, out sbyte held))
+        if (give.Inventory.HasItem(entity, out sbyte x, out sbyte y, out sbyte held))
         {
             quantity = (sbyte)Mathf.Min(quantity, held);
-            var item = give.Inventory.FindItem(category, index);
-            give.Inventory.DecreaseItemQuantity(category, index, quantity);
+            var item = give.Inventory.FindItem(x, y);
+            give.Inventory.DecreaseItemQuantity(x, y, quantity);
             receive.Inventory.AddItem(new ItemMetadata(item.InstanceID, item.EntityID, quantity));
         }
     }
