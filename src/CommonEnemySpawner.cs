@@ -525,11 +525,11 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
                 
                 if (data.apperance)
                 {
-                    var apper = DungeonManager.Instance.FindApperanceData(data.apperance.name);
-                    if (apper)
+                    var apperance = DungeonManager.Instance.FindApperanceData(data.apperance.name);
+                    if (apperance)
                     {
-                        apper.ApperanceInitialize(ai);
-                        StartCoroutine(apper.Appear(ai));
+                        apperance.ApperanceInitialize(ai);
+                        StartCoroutine(apperance.Appear(ai));
                     }
                 }
                 // The object is network-spawned before its stats change, and the changes below are
@@ -767,11 +767,11 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
                 var id = spawn.Element("id").Value;
                 var count = int.Parse(spawn.Element("count").Value, CultureInfo.InvariantCulture);
                 var pos = BratavexUtility.ParseToVector2(spawn.Element("position").Value);
-                float delaypos = 0;
-                var delayposxml = spawn.Element("delayAfterSpawn");
-                if (delayposxml != null)
+                float delayBeforeSpawn = 0;
+                var delayElement = spawn.Element("delayAfterSpawn");
+                if (delayElement != null)
                 {
-                    delaypos = float.Parse(delayposxml.Value, CultureInfo.InvariantCulture);
+                    delayBeforeSpawn = float.Parse(delayElement.Value, CultureInfo.InvariantCulture);
                 }
 
                 bool israndomposition = false;
@@ -800,7 +800,7 @@ public class CommonEnemySpawner : NetworkAreaProp, IXml, IRandomID
 
                 // position2 is read even when the flag is off but is stored only for random
                 // spawns.
-                var data = new MonsterSpawnData(UnitDatabase.GetSpawnEntity(id), count, pos, delaypos, monsterType);
+                var data = new MonsterSpawnData(UnitDatabase.GetSpawnEntity(id), count, pos, delayBeforeSpawn, monsterType);
                 if (israndomposition)
                 {
                     data.SetRandomPosition(pos2);

@@ -562,11 +562,11 @@ public partial class DungeonManager : NetworkBehaviour
         var list = Resources.LoadAll<GameObject>("AvatarApperance");
         foreach (GameObject prefab in list)
         {
-            var appe_comp = prefab.GetComponent<AvatarSpawn_Apperance>();
-            var spawned = Instantiate(appe_comp);
+            var apperance = prefab.GetComponent<AvatarSpawn_Apperance>();
+            var spawned = Instantiate(apperance);
             NetworkServer.Spawn(spawned.gameObject);
 
-            spawnApperances.Add(appe_comp.name, spawned);
+            spawnApperances.Add(apperance.name, spawned);
         }
     }
 
