@@ -29,10 +29,10 @@ public class Charm_IncreaseLastAttackDamage_SwordAndShield : Charm_Basic
 			WeaponController.OnSwingCreated += AddDamageSwing;
 			WeaponController.OnBeginAttackAnimation += OnBeginAttackAnimation;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(crownPrefab, NetworkAvatar.transform.position, Quaternion.identity);
-		crownObject = gameObject.GetComponent<CrownOfPride>();
+		GameObject crownInstance = UnityEngine.Object.Instantiate(crownPrefab, NetworkAvatar.transform.position, Quaternion.identity);
+		crownObject = crownInstance.GetComponent<CrownOfPride>();
 		crownObject.SetOwner(NetworkAvatar);
-		NetworkServer.Spawn(gameObject);
+		NetworkServer.Spawn(crownInstance);
 	}
 
 	protected override void OnDisabledEffect()

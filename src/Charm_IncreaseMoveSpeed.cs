@@ -86,10 +86,10 @@ public class Charm_IncreaseMoveSpeed : Charm_Basic
 		// prefab is assigned.
 		if ((bool)bucketPrefab && NetworkAvatar is PlayerAvatar)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(bucketPrefab, NetworkAvatar.transform.position, Quaternion.identity);
-			bucketObject = gameObject.GetComponent<WaterBucket>();
+			GameObject bucketInstance = UnityEngine.Object.Instantiate(bucketPrefab, NetworkAvatar.transform.position, Quaternion.identity);
+			bucketObject = bucketInstance.GetComponent<WaterBucket>();
 			bucketObject.SetOwner(NetworkAvatar);
-			NetworkServer.Spawn(gameObject);
+			NetworkServer.Spawn(bucketInstance);
 		}
 	}
 

@@ -114,9 +114,9 @@ public class Charm_TheFlagOfCheer : Charm_Active
 			estimatedRestoreChanceTime = (float)(NetworkTime.time + (double)coolDownTimer.time);
 			// Parented to the avatar's parent rather than to the avatar, so the flag stays where
 			// it was planted instead of following its owner.
-			GameObject gameObject = UnityEngine.Object.Instantiate(flagPrefab, pos, Quaternion.identity, NetworkAvatar.transform.parent);
-			NetworkServer.Spawn(gameObject);
-			if (gameObject.TryGetComponent<FlagOfCheer>(out var component))
+			GameObject flagObject = UnityEngine.Object.Instantiate(flagPrefab, pos, Quaternion.identity, NetworkAvatar.transform.parent);
+			NetworkServer.Spawn(flagObject);
+			if (flagObject.TryGetComponent<FlagOfCheer>(out var component))
 			{
 				// Initialized after `NetworkServer.Spawn`, using the owner, duration, radius and
 				// the speed for the current level.

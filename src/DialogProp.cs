@@ -239,14 +239,14 @@ public class DialogProp : MonoBehaviour
     }
 
     /// <summary>
-    /// The transform parameter hides the component's own, so a Monologue bubble's speaker is the
-    /// actor unless dialogSpeakerOverride is set.
+    /// The bubble is placed at speakerTransform, which is also its speaker (for a Monologue, the
+    /// actor) unless dialogSpeakerOverride is set.
     /// </summary>
-    public UI_SpeechBubble CreateSpeechBubble(Transform transform, float height, string name, string context, bool showName = true)
+    public UI_SpeechBubble CreateSpeechBubble(Transform speakerTransform, float height, string name, string context, bool showName = true)
     {
         autoDespawn = false;
         autoDespawnTimer.Ratio = 0f;
-        var showBubble = UIManager.Pool.Spawn<UI_SpeechBubble>(transform.position);
+        var showBubble = UIManager.Pool.Spawn<UI_SpeechBubble>(speakerTransform.position);
 
         var speakerName = showName ? name : "";
         bool isMonologue = loreEntity != null && loreEntity.type == ELoreType.Monologue;
@@ -254,7 +254,7 @@ public class DialogProp : MonoBehaviour
 
         var speaker = dialogSpeakerOverride;
         if (speaker == null)
-            speaker = transform;
+            speaker = speakerTransform;
 
         showBubble.speaker = speaker;
         showBubble.EnableDespawnGuideOnEOS();

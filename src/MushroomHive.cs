@@ -37,9 +37,9 @@ public class MushroomHive : MonoBehaviour
 
     private void OnBreak_ClientSide()
     {
-        foreach (GameObject gameObject in shadows)
+        foreach (GameObject shadow in shadows)
         {
-            gameObject.SetActive(false);
+            shadow.SetActive(false);
         }
     }
 
