@@ -100,8 +100,8 @@ public class Charm_BrokenSapphire : Charm_StatusInstance
         }
         if (newValue)
         {
-            evasionBarrierFx = SpriteFx.Pool.Spawn(evasionBarrierFxPrefab, ((Component)NetworkAvatar).transform.position + new Vector3(0f, -0.001f, 0f), ((Component)NetworkAvatar).gameObject);
-            evasionBarrierFx.SetParent(((Component)NetworkAvatar).transform);
+            evasionBarrierFx = SpriteFx.Pool.Spawn(evasionBarrierFxPrefab, NetworkAvatar.transform.position + new Vector3(0f, -0.001f, 0f), NetworkAvatar.gameObject);
+            evasionBarrierFx.SetParent(NetworkAvatar.transform);
             evasionBarrierFx.SetBodyYPos(NetworkAvatar.TopdownActor.size.y * 0.5f);
         }
     }

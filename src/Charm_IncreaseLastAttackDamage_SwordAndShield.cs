@@ -45,7 +45,7 @@ public class Charm_IncreaseLastAttackDamage_SwordAndShield : Charm_Basic
 		}
 		if ((bool)crownObject)
 		{
-			NetworkServer.Destroy(((Component)crownObject).gameObject);
+			NetworkServer.Destroy(crownObject.gameObject);
 			crownObject = null;
 		}
 	}
@@ -89,7 +89,7 @@ public class Charm_IncreaseLastAttackDamage_SwordAndShield : Charm_Basic
 		// position.
 		if (teleport && (bool)crownObject)
 		{
-			((Component)crownObject).transform.position = position;
+			crownObject.transform.position = position;
 		}
 	}
 

@@ -108,7 +108,7 @@ public class Charm_IncreaseMoveSpeed : Charm_Basic
 		}
 		if ((bool)bucketObject)
 		{
-			NetworkServer.Destroy(((Component)bucketObject).gameObject);
+			NetworkServer.Destroy(bucketObject.gameObject);
 			bucketObject = null;
 		}
 		// Removes the fraction for whatever level is current when the charm is disabled.

@@ -1134,7 +1134,7 @@ public class EnemySpawner : NetworkAreaProp, IXml, IRandomID
                 GameObject prefab = Resources.Load<GameObject>("Sephirite/" + sephiritePrefabResource);
                 if (prefab)
                 {
-                    GameObject obj = (GameObject)Instantiate(prefab, position, Quaternion.identity);
+                    GameObject obj = Instantiate(prefab, position, Quaternion.identity);
                     // With spawner ID 7 and player ID 3 the reward is initialised with 10, so each
                     // player's box gets its own seed.
                     obj.GetComponent<Sephirite>().Initialize(RandomID + randomId);

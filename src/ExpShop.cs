@@ -180,7 +180,7 @@ public partial class ExpShop : NetworkBehaviour, IRandomID
             
             GameObject prefab = amount < 100 ? expMiniPrefab : expPrefab;
 
-            Vector2 forceDirection = (Vector2)UnityEngine.Random.insideUnitCircle.normalized;
+            Vector2 forceDirection = UnityEngine.Random.insideUnitCircle.normalized;
 
             var obj = Instantiate(prefab, transform.position + new Vector3(0, 0.125f) + (Vector3)forceDirection * 1f, Quaternion.identity);
             var exp = obj.GetComponent<Exp>();
