@@ -48,8 +48,7 @@ public class Charm_FollowerAttackSpeed : Charm_StatusInstance
 		}
 		else
 		{
-			int[] array = attackSpeedPercentByLevel;
-			text = array.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("+0.#;-#.#") + "→" + attackSpeedPercentByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#");
+			text = attackSpeedPercentByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("+0.#;-#.#") + "→" + attackSpeedPercentByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#");
 		}
 		return new Loc.KeywordValue[1]
 		{

@@ -20,8 +20,7 @@ public class Charm_Freeze : Charm_StatusInstance
 		}
 		else
 		{
-			int[] array = freezePercents;
-			text = array.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString() + "→" + freezePercents.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
+			text = freezePercents.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString() + "→" + freezePercents.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
 		}
 		return new Loc.KeywordValue[1]
 		{

@@ -53,8 +53,7 @@ public class Charm_FreezeNormalSlash : Charm_Basic
 		}
 		else
 		{
-			float[] array = slashChanceByLevel;
-			text = (array.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) * num).ToString("0.#") + "→" + (slashChanceByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp) * num).ToString("0.#") + "%";
+			text = (slashChanceByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) * num).ToString("0.#") + "→" + (slashChanceByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp) * num).ToString("0.#") + "%";
 		}
 		string text2;
 		if (!showAllLevel)
@@ -63,8 +62,7 @@ public class Charm_FreezeNormalSlash : Charm_Basic
 		}
 		else
 		{
-			float[] array = slashDamageMultiplierByLevel;
-			text2 = array.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "→" + slashDamageMultiplierByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "%";
+			text2 = slashDamageMultiplierByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "→" + slashDamageMultiplierByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "%";
 		}
 		return new Loc.KeywordValue[2]
 		{

@@ -39,8 +39,7 @@ public class Charm_FrostiumRing : Charm_Basic
 		}
 		else
 		{
-			int[] array = damageByLevel;
-			text = array.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) + "→" + damageByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
+			text = damageByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) + "→" + damageByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
 		}
 		// TIME shows the cooldown in seconds, for example 0.33.
 		return new Loc.KeywordValue[3]

@@ -20,8 +20,7 @@ public class Charm_FrozenEgg : Charm_StatusInstance
 		}
 		else
 		{
-			int[] array = criticalChanceByLevel;
-			text = array.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("+0;-#") + "→" + criticalChanceByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
+			text = criticalChanceByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("+0;-#") + "→" + criticalChanceByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
 		}
 		return new Loc.KeywordValue[1]
 		{

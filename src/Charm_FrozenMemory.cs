@@ -28,8 +28,7 @@ public class Charm_FrozenMemory : Charm_Basic
 		}
 		else
 		{
-			int[] array = stackByLevel;
-			text = array.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) + "→" + stackByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
+			text = stackByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) + "→" + stackByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp);
 		}
 		// TIME shows the buff's default duration.
 		return new Loc.KeywordValue[2]

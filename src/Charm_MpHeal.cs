@@ -35,9 +35,7 @@ public class Charm_MpHeal : Charm_Active
 		else
 		{
 			string text2 = mpHealAmountByLevel.SafeRandomAccess(0).ToString();
-			string text3 = "→";
-			int num = maxLevel;
-			text = text2 + text3 + mpHealAmountByLevel.SafeRandomAccess(num).ToString();
+			text = text2 + "→" + mpHealAmountByLevel.SafeRandomAccess(maxLevel).ToString();
 		}
 		return new Loc.KeywordValue[1]
 		{

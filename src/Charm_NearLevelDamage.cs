@@ -97,9 +97,7 @@ public class Charm_NearLevelDamage : Charm_StatusInstance
 		else
 		{
 			string text2 = allDamageBonusByLevel.SafeRandomAccess(0).ToString("+0.#;-0.#");
-			string text3 = "→";
-			int num = maxLevel;
-			text = text2 + text3 + allDamageBonusByLevel.SafeRandomAccess(num).ToString("0.#");
+			text = text2 + "→" + allDamageBonusByLevel.SafeRandomAccess(maxLevel).ToString("0.#");
 		}
 		return new Loc.KeywordValue[1]
 		{

@@ -51,9 +51,7 @@ public class Charm_NearMagicBullet : Charm_Basic
 		else
 		{
 			string text2 = damagePercentByLevel.SafeRandomAccess(0).ToString("+0;-#");
-			string text3 = "→";
-			int num = maxLevel;
-			text = text2 + text3 + damagePercentByLevel.SafeRandomAccess(num).ToString();
+			text = text2 + "→" + damagePercentByLevel.SafeRandomAccess(maxLevel).ToString();
 		}
 		return new Loc.KeywordValue[1]
 		{

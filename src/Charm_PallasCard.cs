@@ -48,9 +48,8 @@ public class Charm_PallasCard : Charm_Basic
 		else
 		{
 			string text2 = (throwChanceByLevel.SafeRandomAccess(0) * num).ToString("0.#");
-			string text3 = "→";
 			float num2 = throwChanceByLevel.SafeRandomAccess(maxLevel);
-			text = text2 + text3 + (num2 * num).ToString("0.#") + "%";
+			text = text2 + "→" + (num2 * num).ToString("0.#") + "%";
 		}
 		if ((bool)avatar && !ignoreAvatarStatus)
 		{
