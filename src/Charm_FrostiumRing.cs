@@ -72,11 +72,11 @@ public class Charm_FrostiumRing : Charm_Basic
 		}
 		// The cooldown starts before the damage is applied, so each window yields one proc.
 		isInCooldown = true;
-		float num = damageByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp);
+		float damage = damageByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp);
 		// Deals the level's flat value, such as 20 at index 1, as Slice damage at the target's
 		// position. The elemental type is set afterward.
-		DamageInstance damageInstance2 = DamageInstance.GetDamage(NetworkAvatar, damageId, target.transform.position, uint.MaxValue, num, EDamageType.Slice, EDamageFromType.None, Vector2.zero, 0, 0f);
-		damageInstance2.elementalType = elementalType;
-		target.ApplyDamage(damageInstance2);
+		DamageInstance ringDamage = DamageInstance.GetDamage(NetworkAvatar, damageId, target.transform.position, uint.MaxValue, damage, EDamageType.Slice, EDamageFromType.None, Vector2.zero, 0, 0f);
+		ringDamage.elementalType = elementalType;
+		target.ApplyDamage(ringDamage);
 	}
 }
