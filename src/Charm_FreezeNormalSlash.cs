@@ -39,35 +39,35 @@ public class Charm_FreezeNormalSlash : Charm_Basic
 
 	public override Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
 	{
-		float num = 1f;
+		float attackWeight = 1f;
 		// With no avatar or no equipped weapon, the tooltip uses a weight of 1.
-		if ((bool)avatar && avatar.TryGetComponent<WeaponControllerSimple>(out var result) && (bool)result.currentWeapon)
+		if ((bool)avatar && avatar.TryGetComponent<WeaponControllerSimple>(out var weaponController) && (bool)weaponController.currentWeapon)
 		{
-			num = result.currentWeapon.AttackWeightPerSwing;
+			attackWeight = weaponController.currentWeapon.AttackWeightPerSwing;
 		}
 		string text;
 		if (!showAllLevel)
 		{
 			// With a weight of 0.5 and a level value of 10, the tooltip reads "5%".
-			text = (slashChanceByLevel.SafeRandomAccess(LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp) * num).ToString("0.#") + "%";
+			text = (slashChanceByLevel.SafeRandomAccess(LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp) * attackWeight).ToString("0.#") + "%";
 		}
 		else
 		{
-			text = (slashChanceByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) * num).ToString("0.#") + "→" + (slashChanceByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp) * num).ToString("0.#") + "%";
+			text = (slashChanceByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp) * attackWeight).ToString("0.#") + "→" + (slashChanceByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp) * attackWeight).ToString("0.#") + "%";
 		}
-		string text2;
+		string damageText;
 		if (!showAllLevel)
 		{
-			text2 = slashDamageMultiplierByLevel.SafeRandomAccess(LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "%";
+			damageText = slashDamageMultiplierByLevel.SafeRandomAccess(LevelToIdx(level), ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "%";
 		}
 		else
 		{
-			text2 = slashDamageMultiplierByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "→" + slashDamageMultiplierByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "%";
+			damageText = slashDamageMultiplierByLevel.SafeRandomAccess(0, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "→" + slashDamageMultiplierByLevel.SafeRandomAccess(maxLevel, ArrayExtensions.ERandomAccessType.Clamp).ToString("0.#") + "%";
 		}
 		return new Loc.KeywordValue[2]
 		{
 			new Loc.KeywordValue("CHANCE", text, Charm_Basic.GetPositiveColor(virtualLevelOffset)),
-			new Loc.KeywordValue("DAMAGE", text2, Charm_Basic.GetPositiveColor(virtualLevelOffset))
+			new Loc.KeywordValue("DAMAGE", damageText, Charm_Basic.GetPositiveColor(virtualLevelOffset))
 		};
 	}
 
@@ -113,36 +113,36 @@ public class Charm_FreezeNormalSlash : Charm_Basic
 		}
 		// Example: a value of 10 with a weight of 1.0 gives 10, so a uniform roll up to 0.1 spawns
 		// a slash.
-		float num = slashChanceByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) * WeaponController.currentWeapon.AttackWeightPerSwing;
-		if (Random.Range(0f, 1f) <= num / 100f)
+		float slashChance = slashChanceByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) * WeaponController.currentWeapon.AttackWeightPerSwing;
+		if (Random.Range(0f, 1f) <= slashChance / 100f)
 		{
 			// Each stat is scaled by the multiplier read as a percent. With physical 100, ice 50
 			// and a multiplier of 100, the base is 100 + 50 = 150.
-			float num2 = NetworkAvatar.GetCustomStat(ECustomStat.PhysicalDamage) * slashDamageMultiplierByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f;
-			float num3 = NetworkAvatar.GetCustomStat(ECustomStat.IceDamage) * slashDamageMultiplierByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f;
-			float num4 = num2 + num3;
+			float physicalDamage = NetworkAvatar.GetCustomStat(ECustomStat.PhysicalDamage) * slashDamageMultiplierByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f;
+			float iceDamage = NetworkAvatar.GetCustomStat(ECustomStat.IceDamage) * slashDamageMultiplierByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f;
+			float slashDamage = physicalDamage + iceDamage;
 			// The three bonuses compound in order. A base of 150 with +10%, +20% and +0% becomes
 			// 165, then 198, then stays 198.
-			num4 += num4 * NetworkAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
-			num4 += num4 * NetworkAvatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus) / 100f;
-			num4 += num4 * NetworkAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
+			slashDamage += slashDamage * NetworkAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
+			slashDamage += slashDamage * NetworkAvatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus) / 100f;
+			slashDamage += slashDamage * NetworkAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
 			// The direction points from the avatar to the victim, turned by up to 20 degrees
 			// either way.
-			Vector2 vector = BratavexUtility.GetVector2FromAngle(BratavexUtility.GetAngle(victim.transform.position - NetworkAvatar.transform.position) + Random.Range(-20f, 20f));
-			float num5 = NetworkAvatar.GetCustomStat(ECustomStat.WeaponRange) / 100f;
+			Vector2 slashDirection = BratavexUtility.GetVector2FromAngle(BratavexUtility.GetAngle(victim.transform.position - NetworkAvatar.transform.position) + Random.Range(-20f, 20f));
+			float rangeBonus = NetworkAvatar.GetCustomStat(ECustomStat.WeaponRange) / 100f;
 			// The start point jitters within 0.2 units of the victim, and the collision runs one
 			// unit along the direction from there.
-			Vector2 vector2 = (Vector2)victim.transform.position + Random.insideUnitCircle * 0.2f;
+			Vector2 slashStart = (Vector2)victim.transform.position + Random.insideUnitCircle * 0.2f;
 			// Spawned as physical, then switched to ice on the next line and given the avatar's
 			// weapon critical bonuses.
-			MeleeCollision meleeCollision = MeleeCollision.Pool.Spawn(collisionPrefab.gameObject, vector2, useGlobalScale: false, EDamageFromType.None, damageId, num4, staggeringLevel, externalForcePower, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0f, vector2, vector2 + vector, null, null, num5, EDamageElementalType.Physical, createAttackFx: true);
+			MeleeCollision meleeCollision = MeleeCollision.Pool.Spawn(collisionPrefab.gameObject, slashStart, useGlobalScale: false, EDamageFromType.None, damageId, slashDamage, staggeringLevel, externalForcePower, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0f, slashStart, slashStart + slashDirection, null, null, rangeBonus, EDamageElementalType.Physical, createAttackFx: true);
 			meleeCollision.elementalType = EDamageElementalType.Ice;
 			meleeCollision.additionalCriticalChancePercent += NetworkAvatar.GetCustomStatUnsafe("WEAPONCRITICAL");
 			meleeCollision.additionalCriticalDamageRate += NetworkAvatar.GetCustomStatUnsafe("WEAPONCRITICALDAMAGE");
 			slashCreated = true;
 			// The angle and range bonus go to clients so the visual matches the collision's
 			// direction and reach.
-			RpcCreateFx(vector2, BratavexUtility.GetAngle(vector), num5);
+			RpcCreateFx(slashStart, BratavexUtility.GetAngle(slashDirection), rangeBonus);
 		}
 	}
 
