@@ -52,17 +52,17 @@ public class Charm_MpHeal : Charm_Active
 		}
 		if (!chance)
 		{
-			int num = 0;
+			int mpRegen = 0;
 			if ((bool)NetworkAvatar)
 			{
-				num = NetworkAvatar.GetCustomStat(ECustomStat.MPRegen);
+				mpRegen = NetworkAvatar.GetCustomStat(ECustomStat.MPRegen);
 			}
 			// Each point of MPRegen adds the keyword constant as a percent speed-up. If the
 			// constant were 5 and MPRegen 4, the timer runs at 120% and a 30 s cooldown ends after
 			// 25 s. Negative totals are clamped, so the cooldown never runs slower than normal.
-			int num2 = KeywordDatabase.GetConstValue("mpHealCooldownBonusBy1Mp") * num;
-			num2 = Mathf.Max(0, num2);
-			if (coolDownTimer.Update(Time.deltaTime * ((100f + (float)num2) / 100f)))
+			int cooldownSpeedPercent = KeywordDatabase.GetConstValue("mpHealCooldownBonusBy1Mp") * mpRegen;
+			cooldownSpeedPercent = Mathf.Max(0, cooldownSpeedPercent);
+			if (coolDownTimer.Update(Time.deltaTime * ((100f + (float)cooldownSpeedPercent) / 100f)))
 			{
 				chance = true;
 			}
@@ -89,18 +89,18 @@ public class Charm_MpHeal : Charm_Active
 		{
 			return 0f;
 		}
-		int num = 0;
+		int mpRegen = 0;
 		if ((bool)NetworkAvatar)
 		{
-			num = NetworkAvatar.GetCustomStat(ECustomStat.MPRegen);
+			mpRegen = NetworkAvatar.GetCustomStat(ECustomStat.MPRegen);
 		}
-		int num2 = KeywordDatabase.GetConstValue("mpHealCooldownBonusBy1Mp") * num;
-		num2 = Mathf.Max(0, num2);
+		int cooldownSpeedPercent = KeywordDatabase.GetConstValue("mpHealCooldownBonusBy1Mp") * mpRegen;
+		cooldownSpeedPercent = Mathf.Max(0, cooldownSpeedPercent);
 		// Same scaling as the server (30 s at +20 gives 25 s), compared with network time since
 		// the heal, assuming today's bonus held throughout.
-		float num3 = coolDownTimer.time * 100f / (100f + (float)num2);
-		float num4 = (float)NetworkTime.time - estimatedRestoreChanceTime;
-		return 1f - Mathf.Clamp01(num4 / num3);
+		float scaledCooldown = coolDownTimer.time * 100f / (100f + (float)cooldownSpeedPercent);
+		float elapsed = (float)NetworkTime.time - estimatedRestoreChanceTime;
+		return 1f - Mathf.Clamp01(elapsed / scaledCooldown);
 	}
 
 	protected override void FireCastingServer(Vector3 aimedPosition, UnitAvatar aimedTarget)
