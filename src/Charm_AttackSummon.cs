@@ -159,32 +159,32 @@ public class Charm_AttackSummon : Charm_Basic
     {
         NetworkAvatar.SetEffectHUDFlash(GetCharmHUDID());
         // The skeleton and its raise effect appear at a random point within one unit of the owner.
-        Vector3 vector = NetworkAvatar.transform.position + (Vector3)Random.insideUnitCircle;
-        SpriteFx.Pool.Spawn(raiseFxPrefab, vector);
-        GameObject obj = Object.Instantiate(skeletonPrefab, vector, Quaternion.identity);
-        UnitAvatar component = obj.GetComponent<UnitAvatar>();
+        Vector3 spawnPosition = NetworkAvatar.transform.position + (Vector3)Random.insideUnitCircle;
+        SpriteFx.Pool.Spawn(raiseFxPrefab, spawnPosition);
+        GameObject skeletonObject = Object.Instantiate(skeletonPrefab, spawnPosition, Quaternion.identity);
+        UnitAvatar skeleton = skeletonObject.GetComponent<UnitAvatar>();
         // Faction and leader are set before NetworkServer.Spawn, so the skeleton is spawned
         // already allied to the owner.
-        component.ChangeFaction(NetworkAvatar.faction);
-        component.SetLeader(NetworkAvatar, isRecoverHealth: true);
-        obj.AddComponent<UnitAddon_CorpseRemover>();
-        NetworkServer.Spawn(obj);
-        component.OnDie += HandleUnitDie;
-        summoned.Add(component);
+        skeleton.ChangeFaction(NetworkAvatar.faction);
+        skeleton.SetLeader(NetworkAvatar, isRecoverHealth: true);
+        skeletonObject.AddComponent<UnitAddon_CorpseRemover>();
+        NetworkServer.Spawn(skeletonObject);
+        skeleton.OnDie += HandleUnitDie;
+        summoned.Add(skeleton);
     }
 
     /// <summary>
     /// Runs on any summon's death and sweeps the whole list, dropping every dead skeleton and
     /// clearing its leader. Walking backwards lets RemoveAt run without skipping entries.
     /// </summary>
-    private void HandleUnitDie(DamageInstance obj)
+    private void HandleUnitDie(DamageInstance damageInstance)
     {
-        for (int num = summoned.Count - 1; num >= 0; num--)
+        for (int i = summoned.Count - 1; i >= 0; i--)
         {
-            if (summoned[num].IsDead)
+            if (summoned[i].IsDead)
             {
-                summoned[num].SetLeader(null, isRecoverHealth: true);
-                summoned.RemoveAt(num);
+                summoned[i].SetLeader(null, isRecoverHealth: true);
+                summoned.RemoveAt(i);
             }
         }
     }
@@ -208,7 +208,7 @@ public class Charm_AttackSummon : Charm_Basic
         }
         else if (bones < boneObjects.Count)
         {
-            for (int num = boneObjects.Count; num > bones; num--)
+            for (int i = boneObjects.Count; i > bones; i--)
             {
                 NetworkServer.Destroy(boneObjects[0].gameObject);
                 boneObjects.RemoveAt(0);
