@@ -50,11 +50,11 @@ public class GolemTotem : BreakableProp
                 // The volleys are spread evenly. With 8 bullets they are 45° apart, and volley
                 // 0 starts at 0°. Volley 1 is offset by half a step, so it starts at 22.5°. A
                 // bulletCount of 0 makes the step infinite, but the loop then never runs.
-                float num = 360f / (float)this.bulletCount;
+                float angleStep = 360f / (float)this.bulletCount;
                 for (int i = 0; i < this.bulletCount; i++)
                 {
-                    Vector3 vector = BratavexUtility.GetVector3FromAngle(num * (float)i + num * 0.5f * (float)this.bulletFireCounter);
-                    Bullet bullet = Bullet.Pool.Spawn(this.bulletPrefab, base.transform.position, false, EDamageFromType.DirectAttack, null, this.damage, 0, 0f, this.owner, this.owner.GetHostileFactionLayers(EDamageFromType.DirectAttack), this.fireHeight, base.transform.position, base.transform.position + vector, null, null, 0f, EDamageElementalType.Physical, true);
+                    Vector3 direction = BratavexUtility.GetVector3FromAngle(angleStep * (float)i + angleStep * 0.5f * (float)this.bulletFireCounter);
+                    Bullet bullet = Bullet.Pool.Spawn(this.bulletPrefab, base.transform.position, false, EDamageFromType.DirectAttack, null, this.damage, 0, 0f, this.owner, this.owner.GetHostileFactionLayers(EDamageFromType.DirectAttack), this.fireHeight, base.transform.position, base.transform.position + direction, null, null, 0f, EDamageElementalType.Physical, true);
                     // Without this, the bullets could hit the totem they spawn inside.
                     bullet.ignored.Add(this);
                 }
@@ -198,13 +198,13 @@ public class GolemTotem : BreakableProp
         // Between the start of firing and the last volley, all damage is refused.
         if (!this.isFiring || this.bulletFireCounter >= this.bulletFireCount)
         {
-            EApplyDamageResult eapplyDamageResult = base.ApplyDamage(instance);
+            EApplyDamageResult result = base.ApplyDamage(instance);
             // Elemental-effect and Fall damage show no number, and neither do failed hits.
-            if (instance.damageType != EDamageType.ElementalEffectDamage && instance.damageType != EDamageType.Fall && eapplyDamageResult == EApplyDamageResult.Success && instance.origin != this.owner)
+            if (instance.damageType != EDamageType.ElementalEffectDamage && instance.damageType != EDamageType.Fall && result == EApplyDamageResult.Success && instance.origin != this.owner)
             {
                 this.RpcOnApplyDamage(instance.damageResult, instance.direction, instance.isCriticalAttack, instance.useCustomColor, instance.color);
             }
-            return eapplyDamageResult;
+            return result;
         }
         return EApplyDamageResult.Fail_Absolute;
     }
