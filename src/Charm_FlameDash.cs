@@ -11,8 +11,8 @@ public class Charm_FlameDash : Charm_Basic
 	public override Loc.KeywordValue[] BuildKeywords(UnitAvatar avatar, int level, int virtualLevelOffset, bool showAllLevel, bool ignoreAvatarStatus)
 	{
 		Loc.KeywordValue[] array = new Loc.KeywordValue[1];
-		float num = ArrayExtensions.SafeRandomAccess(radiusByLevel, LevelToIdx(level));
-		array[0] = new Loc.KeywordValue("CELL", num.ToString("0.#"), GetPositiveColor(virtualLevelOffset));
+		float radius = ArrayExtensions.SafeRandomAccess(radiusByLevel, LevelToIdx(level));
+		array[0] = new Loc.KeywordValue("CELL", radius.ToString("0.#"), GetPositiveColor(virtualLevelOffset));
 		return array;
 	}
 
@@ -44,18 +44,18 @@ public class Charm_FlameDash : Charm_Basic
 			// Splits the circle into equal sectors, shifted by half a sector so index 0 is centred
 			// on angle 0. With 8 prefabs, 100° gives 122.5/45 → 2, −10° gives 12.5/45 → 0, and
 			// 350° gives 8, which wraps to 0.
-			float num = 360f / (float)dashFxPrefabsByDirection.Length;
-			float num2 = BratavexUtility.GetAngleFromVector(dashDirection) + num * 0.5f;
-			if (num2 < 0f)
+			float sectorAngle = 360f / (float)dashFxPrefabsByDirection.Length;
+			float shiftedAngle = BratavexUtility.GetAngleFromVector(dashDirection) + sectorAngle * 0.5f;
+			if (shiftedAngle < 0f)
 			{
-				num2 += 360f;
+				shiftedAngle += 360f;
 			}
-			int num3 = Mathf.FloorToInt(num2 / num);
-			if (num3 >= dashFxPrefabsByDirection.Length)
+			int sectorIndex = Mathf.FloorToInt(shiftedAngle / sectorAngle);
+			if (sectorIndex >= dashFxPrefabsByDirection.Length)
 			{
-				num3 = 0;
+				sectorIndex = 0;
 			}
-			SpriteFx.Pool.Spawn(dashFxPrefabsByDirection[num3], NetworkAvatar.transform.position);
+			SpriteFx.Pool.Spawn(dashFxPrefabsByDirection[sectorIndex], NetworkAvatar.transform.position);
 		}
 	}
 
