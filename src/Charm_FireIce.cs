@@ -97,20 +97,20 @@ public class Charm_FireIce : Charm_Basic
 			return;
 		}
 		Debug.Log("아이템 위치 검사");
-		bool flag;
+		bool isLeft;
 		if (base.Item.XIdx <= 2)
 		{
-			flag = true;
+			isLeft = true;
 		}
 		else
 		{
-			flag = false;
+			isLeft = false;
 		}
 		added = true;
-		Debug.Log("스탯 지정 : 방향은 " + (flag ? "왼쪽" : "오른쪽"));
+		Debug.Log("스탯 지정 : 방향은 " + (isLeft ? "왼쪽" : "오른쪽"));
 		// At level index 2, left gives FireDamage +6 and IceDamage −6. Right gives FireDamage −6
 		// and IceDamage +6.
-		if (flag)
+		if (isLeft)
 		{
 			leftStatAdded = ArrayExtensions.SafeRandomAccess(mainStat, CurrentLevelToIdx());
 			rightStatAdded = ArrayExtensions.SafeRandomAccess(oppositeStat, CurrentLevelToIdx());
