@@ -138,8 +138,8 @@ public class Charm_FireFeather : Charm_StatusInstance
 			// featherObject.
 			Vector3 position = featherObject.transform.position;
 			NetworkisFeatherEnabled = false;
-			int num = ArrayExtensions.SafeRandomAccess(numberOfTargetByLevel, CurrentLevelToIdx());
-			for (int i = 0; i < num; i++)
+			int targetCount = ArrayExtensions.SafeRandomAccess(numberOfTargetByLevel, CurrentLevelToIdx());
+			for (int i = 0; i < targetCount; i++)
 			{
 				if (list.Count <= 0)
 				{
@@ -162,8 +162,8 @@ public class Charm_FireFeather : Charm_StatusInstance
 		{
 			// Each frame the feather moves 3·dt of its gap to the point 0.6 left of the avatar. At
 			// 60 fps that closes 5% of the remaining gap per frame.
-			Vector3 vector = (Vector3)((Vector2)NetworkAvatar.transform.position + new Vector2(-0.6f, 0f) - (Vector2)featherObject.transform.position);
-			featherObject.transform.position += 3f * Time.deltaTime * vector;
+			Vector3 toRestPoint = (Vector3)((Vector2)NetworkAvatar.transform.position + new Vector2(-0.6f, 0f) - (Vector2)featherObject.transform.position);
+			featherObject.transform.position += 3f * Time.deltaTime * toRestPoint;
 		}
 	}
 
@@ -192,16 +192,16 @@ public class Charm_FireFeather : Charm_StatusInstance
 		Vector2 size = new Vector2(18f, 18f);
 		// An 18×18 box with zero cast distance is only an overlap test. The 7-unit distance check
 		// below trims it to a circle.
-		int num = Physics2D.BoxCastNonAlloc(NetworkAvatar.transform.position, size, 0f, Vector2.zero, cachedSearchHits, 0f, CombatManager.Topdown1FLayerMask);
+		int hitCount = Physics2D.BoxCastNonAlloc(NetworkAvatar.transform.position, size, 0f, Vector2.zero, cachedSearchHits, 0f, CombatManager.Topdown1FLayerMask);
 		List<UnitAvatar> list = new List<UnitAvatar>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < hitCount; i++)
 		{
-			Hitbox component = cachedSearchHits[i].transform.GetComponent<Hitbox>();
-			if (component == null)
+			Hitbox hitbox = cachedSearchHits[i].transform.GetComponent<Hitbox>();
+			if (hitbox == null)
 			{
 				continue;
 			}
-			CombatBehaviour combatBehaviour = component.GetCombatBehaviour();
+			CombatBehaviour combatBehaviour = hitbox.GetCombatBehaviour();
 			if (!combatBehaviour)
 			{
 				continue;
