@@ -156,17 +156,17 @@ public class Charm_ThunderousSteps : Charm_Active
 					float forward = (float)(-(attacksThisRow - 1)) * perpendicularOffset / 2f + (float)j * perpendicularOffset;
 					Vector3 offset = perpendicular * forward + direction * forwardOffset;
 					// Adds up to 0.5 units of random jitter to each strike position.
-					Vector3 vector = position + offset + (Vector3)UnityEngine.Random.insideUnitCircle * 0.5f;
-					SpriteFx.Pool.Spawn(attackFxPrefab, vector);
-					int num = Physics2D.OverlapCircleNonAlloc((Vector2)vector, 0.5f, cachedHits, CombatManager.Topdown1FLayerMask);
-					for (int k = 0; k < num; k++)
+					Vector3 strikePoint = position + offset + (Vector3)UnityEngine.Random.insideUnitCircle * 0.5f;
+					SpriteFx.Pool.Spawn(attackFxPrefab, strikePoint);
+					int hitCount = Physics2D.OverlapCircleNonAlloc((Vector2)strikePoint, 0.5f, cachedHits, CombatManager.Topdown1FLayerMask);
+					for (int k = 0; k < hitCount; k++)
 					{
-						Hitbox component = cachedHits[k].transform.GetComponent<Hitbox>();
-						if ((bool)component)
+						Hitbox hitbox = cachedHits[k].transform.GetComponent<Hitbox>();
+						if ((bool)hitbox)
 						{
 							// The target must be alive, not invulnerable, targetable, not already
 							// hit during this cast, and hostile to the owner's faction.
-							if (component.GetCombatBehaviour(0) is UnitAvatar unitAvatar && (bool)unitAvatar && !unitAvatar.IsDead && !unitAvatar.IsInvulnerable && unitAvatar.canBeTarget.IsTrue() && !sharedDebuffTargets.Contains(unitAvatar) && CombatManager.ContainsAttackableFaction(unitAvatar.GetHostileFactionLayers(EDamageFromType.None), NetworkAvatar.faction))
+							if (hitbox.GetCombatBehaviour(0) is UnitAvatar unitAvatar && (bool)unitAvatar && !unitAvatar.IsDead && !unitAvatar.IsInvulnerable && unitAvatar.canBeTarget.IsTrue() && !sharedDebuffTargets.Contains(unitAvatar) && CombatManager.ContainsAttackableFaction(unitAvatar.GetHostileFactionLayers(EDamageFromType.None), NetworkAvatar.faction))
 							{
 								Debug.Log("ApplyDebuff: " + unitAvatar.name);
 								unitAvatar.ApplyDebuff(debuffPrefab, NetworkAvatar);
