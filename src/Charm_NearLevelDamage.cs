@@ -148,27 +148,27 @@ public class Charm_NearLevelDamage : Charm_StatusInstance
 
 	private void UpdateDamageBonus()
 	{
-		float num = 0f;
+		float damageBonus = 0f;
 		ItemPosition myPos = new ItemPosition(base.Item.XIdx, base.Item.YIdx);
 		ItemPosition[] array = directions;
 		for (int i = 0; i < array.Length; i++)
 		{
-			ItemPosition item = array[i];
-			ItemPosition pos = myPos + item;
+			ItemPosition offset = array[i];
+			ItemPosition pos = myPos + offset;
 			NewItemOwnInstance newItemOwnInstance = NetworkAvatar.Inventory.FindItem(pos);
 			if (newItemOwnInstance != null && (bool)newItemOwnInstance.Charm)
 			{
 				Charm_Basic charm = newItemOwnInstance.Charm;
-				int num2 = Mathf.Min(charm.DisplayedLevel, charm.maxLevel);
+				int neighbourLevel = Mathf.Min(charm.DisplayedLevel, charm.maxLevel);
 				// The factor comes from this charm's level, not the neighbour's. With factor 1,
 				// neighbours at levels 2 and 3 add 5, and levels above a neighbour's maxLevel are
 				// ignored.
-				num += allDamageBonusByLevel.SafeRandomAccess(CurrentLevelToIdx()) * (float)num2;
+				damageBonus += allDamageBonusByLevel.SafeRandomAccess(CurrentLevelToIdx()) * (float)neighbourLevel;
 			}
 		}
 		// The float sum is floored, so a factor of 1.5 with one level-1 neighbour gives 1. The
 		// stat is touched only when this whole-number bonus changes.
-		int num3 = Mathf.FloorToInt(num);
+		int num3 = Mathf.FloorToInt(damageBonus);
 		if (num3 != currentDamageBonus)
 		{
 			if (currentDamageBonus != 0)
