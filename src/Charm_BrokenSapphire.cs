@@ -55,12 +55,12 @@ public class Charm_BrokenSapphire : Charm_StatusInstance
     protected override void OnUpdatedLevel(int oldLevel, int newLevel)
     {
         base.OnUpdatedLevel(oldLevel, newLevel);
-        int num = timeByLevel.SafeRandomAccess(LevelToIdx(newLevel), ArrayExtensions.ERandomAccessType.Clamp);
+        int newTime = timeByLevel.SafeRandomAccess(LevelToIdx(newLevel), ArrayExtensions.ERandomAccessType.Clamp);
         // A level change can only shorten the wait: with 12 s left and a new time of 8, the wait
         // becomes 8; with 5 s left it stays 5.
-        if (currentTime >= (float)num)
+        if (currentTime >= (float)newTime)
         {
-            currentTime = num;
+            currentTime = newTime;
         }
     }
 

@@ -76,17 +76,17 @@ public class Charm_IncreaseMpRegenOnGuard : Charm_Basic
 			return;
 		}
 		angle += angleSpeed * Time.deltaTime;
-		Vector3 vector = BratavexUtility.GetVector3FromAngle(angle);
+		Vector3 orbitOffset = BratavexUtility.GetVector3FromAngle(angle);
 		// Halving the vertical component flattens the circle, so the orbit is squashed vertically.
-		vector.y *= 0.5f;
+		orbitOffset.y *= 0.5f;
 		if (spiritCreateFx != null && spiritCreateFx.IsSpawned)
 		{
 			// Effects chase the orbit point at up to 5 units per second instead of snapping to it.
-			spiritCreateFx.transform.position = Vector3.MoveTowards(spiritCreateFx.transform.position, NetworkAvatar.transform.position + vector * radius, 5f * Time.deltaTime);
+			spiritCreateFx.transform.position = Vector3.MoveTowards(spiritCreateFx.transform.position, NetworkAvatar.transform.position + orbitOffset * radius, 5f * Time.deltaTime);
 		}
 		if (spirit != null && spirit.IsSpawned)
 		{
-			spirit.transform.position = Vector3.MoveTowards(spirit.transform.position, NetworkAvatar.transform.position + vector * radius, 5f * Time.deltaTime);
+			spirit.transform.position = Vector3.MoveTowards(spirit.transform.position, NetworkAvatar.transform.position + orbitOffset * radius, 5f * Time.deltaTime);
 			if (particleFxTimer.Update(Time.deltaTime))
 			{
 				SpriteFx spriteFx = SpriteFx.Pool.Spawn(spiritParticleFxPrefab, spirit.transform.position, null);

@@ -125,7 +125,7 @@ public class Charm_NearMagicBullet : Charm_Basic
 				continue;
 			}
 			EDamageElementalType dmgElemType;
-			float num;
+			float magicDamage;
 			if ((bool)connectedCharm.ContainedMagic)
 			{
 				switch (connectedCharm.ContainedMagic.GetMajorClass())
@@ -135,19 +135,19 @@ public class Charm_NearMagicBullet : Charm_Basic
 					// Damage is the avatar's matching element damage stat scaled by the level
 					// percentage, so FireDamage 50 at 30% gives 15. Water maps to Ice and Air to
 					// Lightning.
-					num = (float)(NetworkAvatar.GetCustomStat(ECustomStat.FireDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
+					magicDamage = (float)(NetworkAvatar.GetCustomStat(ECustomStat.FireDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
 					break;
 				case EMagicClass.Water:
 					dmgElemType = EDamageElementalType.Ice;
-					num = (float)(NetworkAvatar.GetCustomStat(ECustomStat.IceDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
+					magicDamage = (float)(NetworkAvatar.GetCustomStat(ECustomStat.IceDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
 					break;
 				case EMagicClass.Air:
 					dmgElemType = EDamageElementalType.Lightning;
-					num = (float)(NetworkAvatar.GetCustomStat(ECustomStat.LightningDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
+					magicDamage = (float)(NetworkAvatar.GetCustomStat(ECustomStat.LightningDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
 					break;
 				default:
 					dmgElemType = EDamageElementalType.Physical;
-					num = (float)(NetworkAvatar.GetCustomStat(ECustomStat.PhysicalDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
+					magicDamage = (float)(NetworkAvatar.GetCustomStat(ECustomStat.PhysicalDamage) * damagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx())) / 100f;
 					break;
 				}
 			}
@@ -156,12 +156,12 @@ public class Charm_NearMagicBullet : Charm_Basic
 				// A linked charm holding no magic still fires a physical shot with a fixed damage
 				// of 1.
 				dmgElemType = EDamageElementalType.Physical;
-				num = 1f;
+				magicDamage = 1f;
 			}
 			// Each shot leaves the avatar aimed at the struck object. A firework-homing bullet
 			// also gets a fake target at a random point within 3 units of the avatar.
 			Vector3 vector = NetworkAvatar.transform.position + (Vector3)(UnityEngine.Random.insideUnitCircle * 3f);
-			if (Bullet.Pool.Spawn(bulletPrefab, NetworkAvatar.transform.position, useGlobalScale: true, EDamageFromType.None, damageId, num, 0, 0f, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0.45f, NetworkAvatar.transform.position, behaviour.transform.position, null, null, 0f, dmgElemType).MoveModule is BulletMoveModule_FireworkHoming bulletMoveModule_FireworkHoming)
+			if (Bullet.Pool.Spawn(bulletPrefab, NetworkAvatar.transform.position, useGlobalScale: true, EDamageFromType.None, damageId, magicDamage, 0, 0f, NetworkAvatar, NetworkAvatar.GetHostileFactionLayers(EDamageFromType.None), 0.45f, NetworkAvatar.transform.position, behaviour.transform.position, null, null, 0f, dmgElemType).MoveModule is BulletMoveModule_FireworkHoming bulletMoveModule_FireworkHoming)
 			{
 				bulletMoveModule_FireworkHoming.TurnOnFakeTarget(vector);
 			}

@@ -64,10 +64,10 @@ public class Charm_TooCloseDamage : Charm_Basic
 		}
 		if (IsEffectEnabled)
 		{
-			Vector3 vector = playerAvatar.NetworkaimObject.transform.position - playerAvatar.transform.position;
+			Vector3 aimOffset = playerAvatar.NetworkaimObject.transform.position - playerAvatar.transform.position;
 			// Points the marker at the distance where the bonus stops applying, along the aim
 			// direction.
-			rangeUIInstance.position = playerAvatar.transform.position + vector.normalized * range;
+			rangeUIInstance.position = playerAvatar.transform.position + aimOffset.normalized * range;
 		}
 		else
 		{
@@ -118,8 +118,8 @@ public class Charm_TooCloseDamage : Charm_Basic
 		if (magnitude <= range)
 		{
 			// For example, a 40-damage hit at index 1 (25%) gains 10, for 50 in total.
-			float num = damage.damage * additionalDamagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f;
-			damage.damage += num;
+			float bonusDamage = damage.damage * additionalDamagePercentByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp) / 100f;
+			damage.damage += bonusDamage;
 		}
 	}
 }

@@ -56,17 +56,17 @@ public class Charm_TradeMoney : Charm_StatusInstance
 			}
 			playerAvatar.savableParameters.Add("HaveTraded/" + socialID);
 		}
-		int num = addMoneyByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp);
+		int money = addMoneyByLevel.SafeRandomAccess(CurrentLevelToIdx(), ArrayExtensions.ERandomAccessType.Clamp);
 		// For example, 100 base with MoneyDrop 50 gives 100 + 50 = 150. The float-to-int cast
 		// truncates the fraction.
-		num += (int)((float)num * (NetworkAvatar.GetCustomStat(ECustomStat.MoneyDrop) / 100f));
-		NetworkAvatar.AddMoney(num);
+		money += (int)((float)money * (NetworkAvatar.GetCustomStat(ECustomStat.MoneyDrop) / 100f));
+		NetworkAvatar.AddMoney(money);
 		if (NetworkAvatar is PlayerAvatar)
 		{
 			// A failed message to the client is logged, and the money already added stays added.
 			try
 			{
-				NetworkAvatar.TargetSendCustomMessage(NetworkAvatar.connectionToClient, "TradeMoneyAdded/" + num);
+				NetworkAvatar.TargetSendCustomMessage(NetworkAvatar.connectionToClient, "TradeMoneyAdded/" + money);
 			}
 			catch (System.Exception exception)
 			{
