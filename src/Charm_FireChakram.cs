@@ -244,10 +244,10 @@ public class Charm_FireChakram : Charm_Basic
                 float v = avatar.GetCustomStat(ECustomStat.LightningDamage) * (damagePercentByLevel.SafeRandomAccess(LevelToIdx(level)) / 100f);
                 // The "#" format rounds, so 10.4 becomes "10". A value of 0 gives an empty string.
                 damageStep = $"{v:#}";
-                int count2 = bulletCountByLevel.SafeRandomAccess(LevelToIdx(level));
-                if (count2 > 1)
+                int bulletCount = bulletCountByLevel.SafeRandomAccess(LevelToIdx(level));
+                if (bulletCount > 1)
                 {
-                    damageStep += "x" + count2.ToString();
+                    damageStep += "x" + bulletCount.ToString();
                 }
             }
             else
@@ -255,12 +255,12 @@ public class Charm_FireChakram : Charm_Basic
                 // Integer arithmetic truncates here. Example: 20 * 110 / 100 = 22.
                 int start = avatar.GetCustomStat(ECustomStat.LightningDamage) * damagePercentByLevel.SafeRandomAccess(0) / 100;
                 int end = avatar.GetCustomStat(ECustomStat.LightningDamage) * damagePercentByLevel.SafeRandomAccess(maxLevel) / 100;
-                int count2 = bulletCountByLevel.SafeRandomAccess(maxLevel);
+                int bulletCount = bulletCountByLevel.SafeRandomAccess(maxLevel);
 
                 damageStep = $"{start}→{end}";
-                if (count2 > 1)
+                if (bulletCount > 1)
                 {
-                    damageStep += "x" + count2.ToString();
+                    damageStep += "x" + bulletCount.ToString();
                 }
             }
         }
@@ -271,22 +271,22 @@ public class Charm_FireChakram : Charm_Basic
             {
                 float v = 20.0f * (damagePercentByLevel.SafeRandomAccess(LevelToIdx(level)) / 100f);
                 damageStep = $"{v:#}";
-                int count2 = bulletCountByLevel.SafeRandomAccess(LevelToIdx(level));
-                if (count2 > 1)
+                int bulletCount = bulletCountByLevel.SafeRandomAccess(LevelToIdx(level));
+                if (bulletCount > 1)
                 {
-                    damageStep += "x" + count2.ToString();
+                    damageStep += "x" + bulletCount.ToString();
                 }
             }
             else
             {
                 int start = 20 * damagePercentByLevel.SafeRandomAccess(0) / 100;
                 int end = 20 * damagePercentByLevel.SafeRandomAccess(maxLevel) / 100;
-                int count2 = bulletCountByLevel.SafeRandomAccess(maxLevel);
+                int bulletCount = bulletCountByLevel.SafeRandomAccess(maxLevel);
 
                 damageStep = $"{start}→{end}";
-                if (count2 > 1)
+                if (bulletCount > 1)
                 {
-                    damageStep += "x" + count2.ToString();
+                    damageStep += "x" + bulletCount.ToString();
                 }
             }
         }
