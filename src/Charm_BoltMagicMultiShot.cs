@@ -91,10 +91,10 @@ public class Charm_BoltMagicMultiShot : Charm_Basic
         {
             // Example: moving from index 0 to 1 removes 50 and adds 60, so the charm's cost stays
             // raised by 60.
-            int idx = LevelToIdx(oldLevel);
-            appliedMagicCharm.AdditionalCost -= additionalCostPercent.SafeRandomAccess(idx, ArrayExtensions.ERandomAccessType.Clamp);
-            int idx2 = LevelToIdx(newLevel);
-            appliedMagicCharm.AdditionalCost += additionalCostPercent.SafeRandomAccess(idx2, ArrayExtensions.ERandomAccessType.Clamp);
+            int oldIdx = LevelToIdx(oldLevel);
+            appliedMagicCharm.AdditionalCost -= additionalCostPercent.SafeRandomAccess(oldIdx, ArrayExtensions.ERandomAccessType.Clamp);
+            int newIdx = LevelToIdx(newLevel);
+            appliedMagicCharm.AdditionalCost += additionalCostPercent.SafeRandomAccess(newIdx, ArrayExtensions.ERandomAccessType.Clamp);
         }
     }
 

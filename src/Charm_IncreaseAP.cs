@@ -50,9 +50,9 @@ public class Charm_IncreaseAP : Charm_Basic
 		base.OnUpdatedLevel(oldLevel, newLevel);
 		// The old level's amount is removed before the new one is added. Going from index 0 to
 		// index 1 applies -5 and then +14, which leaves 14 from this charm.
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.AP, -apBonusByLevel[idx]);
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.AP, apBonusByLevel[idx2]);
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.AP, -apBonusByLevel[oldIdx]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.AP, apBonusByLevel[newIdx]);
 	}
 }

@@ -54,12 +54,12 @@ public class Charm_IncreaseAttackSpeed : Charm_Basic
 		// Disabling later subtracts the amount that was actually added.
 		if ((bool)WeaponController)
 		{
-			int idx = LevelToIdx(oldLevel);
-			NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, -atkSpeedByLevel.SafeRandomAccess(idx, ArrayExtensions.ERandomAccessType.Clamp));
-			appliedAtkSpeed -= atkSpeedByLevel.SafeRandomAccess(idx, ArrayExtensions.ERandomAccessType.Clamp);
-			int idx2 = LevelToIdx(newLevel);
-			NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, atkSpeedByLevel.SafeRandomAccess(idx2, ArrayExtensions.ERandomAccessType.Clamp));
-			appliedAtkSpeed += atkSpeedByLevel.SafeRandomAccess(idx2, ArrayExtensions.ERandomAccessType.Clamp);
+			int oldIdx = LevelToIdx(oldLevel);
+			NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, -atkSpeedByLevel.SafeRandomAccess(oldIdx, ArrayExtensions.ERandomAccessType.Clamp));
+			appliedAtkSpeed -= atkSpeedByLevel.SafeRandomAccess(oldIdx, ArrayExtensions.ERandomAccessType.Clamp);
+			int newIdx = LevelToIdx(newLevel);
+			NetworkAvatar.AddCustomStat(ECustomStat.AttackSpeed, atkSpeedByLevel.SafeRandomAccess(newIdx, ArrayExtensions.ERandomAccessType.Clamp));
+			appliedAtkSpeed += atkSpeedByLevel.SafeRandomAccess(newIdx, ArrayExtensions.ERandomAccessType.Clamp);
 		}
 	}
 }

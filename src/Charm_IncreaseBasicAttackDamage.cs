@@ -46,9 +46,9 @@ public class Charm_IncreaseBasicAttackDamage : Charm_Basic
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.BasicAttackDamageBonus, -incrementByLevel[idx]);
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.BasicAttackDamageBonus, incrementByLevel[idx2]);
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.BasicAttackDamageBonus, -incrementByLevel[oldIdx]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.BasicAttackDamageBonus, incrementByLevel[newIdx]);
 	}
 }

@@ -45,9 +45,9 @@ public class Charm_IncreaseMP : Charm_Basic
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.AddMaxMp(-addMPByLevel[idx]);
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddMaxMp(addMPByLevel[idx2]);
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.AddMaxMp(-addMPByLevel[oldIdx]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddMaxMp(addMPByLevel[newIdx]);
 	}
 }

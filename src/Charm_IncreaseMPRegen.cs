@@ -46,10 +46,10 @@ public class Charm_IncreaseMPRegen : Charm_Basic
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, -addMPRegenByLevel[idx]);
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, addMPRegenByLevel[idx2]);
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, -addMPRegenByLevel[oldIdx]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, addMPRegenByLevel[newIdx]);
 	}
 
 	public override bool Weaved()

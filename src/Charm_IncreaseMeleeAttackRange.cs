@@ -49,9 +49,9 @@ public class Charm_IncreaseMeleeAttackRange : Charm_Basic
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.WeaponRange, -rangeByLevel[idx]);
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.WeaponRange, rangeByLevel[idx2]);
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.WeaponRange, -rangeByLevel[oldIdx]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.WeaponRange, rangeByLevel[newIdx]);
 	}
 }

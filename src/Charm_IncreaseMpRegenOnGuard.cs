@@ -139,10 +139,10 @@ public class Charm_IncreaseMpRegenOnGuard : Charm_Basic
 		}
 		// The swap only happens while the bonus is applied: the old level's entry is removed and
 		// the new one added, so entries 2 then 5 net +3.
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, -addMapRegenByLevel[idx]);
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, addMapRegenByLevel[idx2]);
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, -addMapRegenByLevel[oldIdx]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.MPRegen, addMapRegenByLevel[newIdx]);
 	}
 
 	[ClientRpc]

@@ -45,10 +45,10 @@ public class Charm_IncreasePerfectGuardTime : Charm_Basic
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.additionalPerfectGuardTime -= addTimeByLevel[idx];
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.additionalPerfectGuardTime += addTimeByLevel[idx2];
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.additionalPerfectGuardTime -= addTimeByLevel[oldIdx];
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.additionalPerfectGuardTime += addTimeByLevel[newIdx];
 	}
 
 	public override bool Weaved()

@@ -61,17 +61,17 @@ public class Charm_IncreaseShieldDefenseRange : Charm_Basic
 		base.OnUpdatedLevel(oldLevel, newLevel);
 		// Both loops walk the same subShieldList, so each shield ends with exactly the new level's
 		// share; entries 10 then 25 net +15 on the stat and +0.15 per shield.
-		int idx = LevelToIdx(oldLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.GuardAngleBonus, -addRangeByLevel[idx]);
+		int oldIdx = LevelToIdx(oldLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.GuardAngleBonus, -addRangeByLevel[oldIdx]);
 		foreach (UnitSubShield subShield in NetworkAvatar.subShieldList)
 		{
-			subShield.defenseRangeAngleMultiplier -= (float)addRangeByLevel[idx] / 100f;
+			subShield.defenseRangeAngleMultiplier -= (float)addRangeByLevel[oldIdx] / 100f;
 		}
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddCustomStat(ECustomStat.GuardAngleBonus, addRangeByLevel[idx2]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddCustomStat(ECustomStat.GuardAngleBonus, addRangeByLevel[newIdx]);
 		foreach (UnitSubShield subShield2 in NetworkAvatar.subShieldList)
 		{
-			subShield2.defenseRangeAngleMultiplier += (float)addRangeByLevel[idx2] / 100f;
+			subShield2.defenseRangeAngleMultiplier += (float)addRangeByLevel[newIdx] / 100f;
 		}
 	}
 

@@ -55,17 +55,17 @@ public class Charm_IncreaseShieldDurability : Charm_Basic
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
-		int idx = LevelToIdx(oldLevel);
+		int oldIdx = LevelToIdx(oldLevel);
 		// Every shield loses the old entry before gaining the new one, so entries 10 then 30 leave
 		// each shield 20 higher.
 		foreach (UnitSubShield subShield in NetworkAvatar.subShieldList)
 		{
-			subShield.maxGuardPower -= addShieldByLevel[idx];
+			subShield.maxGuardPower -= addShieldByLevel[oldIdx];
 		}
-		int idx2 = LevelToIdx(newLevel);
+		int newIdx = LevelToIdx(newLevel);
 		foreach (UnitSubShield subShield2 in NetworkAvatar.subShieldList)
 		{
-			subShield2.maxGuardPower += addShieldByLevel[idx2];
+			subShield2.maxGuardPower += addShieldByLevel[newIdx];
 		}
 	}
 

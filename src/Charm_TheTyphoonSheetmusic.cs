@@ -87,12 +87,12 @@ public class Charm_TheTyphoonSheetmusic : Charm_StatusInstance
 	protected override void OnUpdatedLevel(int oldLevel, int newLevel)
 	{
 		base.OnUpdatedLevel(oldLevel, newLevel);
-		int idx = LevelToIdx(oldLevel);
+		int oldIdx = LevelToIdx(oldLevel);
 		// Removes the old level's bonus before adding the new one. For example, going from index 0
 		// to 1 means -25 then +50, a net change of +25.
-		NetworkAvatar.AddCustomStatUnsafe("DARKCLOUDATKSPEEDBONUS", -cloudAttackSpeedByLevel[idx]);
-		int idx2 = LevelToIdx(newLevel);
-		NetworkAvatar.AddCustomStatUnsafe("DARKCLOUDATKSPEEDBONUS", cloudAttackSpeedByLevel[idx2]);
+		NetworkAvatar.AddCustomStatUnsafe("DARKCLOUDATKSPEEDBONUS", -cloudAttackSpeedByLevel[oldIdx]);
+		int newIdx = LevelToIdx(newLevel);
+		NetworkAvatar.AddCustomStatUnsafe("DARKCLOUDATKSPEEDBONUS", cloudAttackSpeedByLevel[newIdx]);
 	}
 
 	private void HandleAttackUnit(UnitAvatar target, DamageInstance damageInstance)
