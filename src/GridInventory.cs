@@ -707,7 +707,7 @@ public partial class GridInventory : NetworkBehaviour
         if (numberOfPotionStorage == 0)
             return ItemAdditionCheckResult.Full;
 
-        bool flag = false;
+        bool foundSameItem = false;
         sbyte index = 0;
         int maxStack = ItemDatabase.MaxStackCount(entity.type);
 
@@ -715,13 +715,13 @@ public partial class GridInventory : NetworkBehaviour
         {
             if (inventoryMatrix.TryGetValue(new ItemPosition(i, 100), out var currentLoot1) && currentLoot1.Entity == entity)
             {
-                flag = true;
+                foundSameItem = true;
                 index = i;
                 break;
             }
         }
 
-        if (flag)
+        if (foundSameItem)
         {
             int calculatedQuantity = inventoryMatrix[new ItemPosition(index, 100)].Quantity + quantity;
             if (UnlimitedStackCount || calculatedQuantity <= maxStack)
@@ -776,7 +776,7 @@ public partial class GridInventory : NetworkBehaviour
         sbyte maxStack = ItemDatabase.MaxStackCount(item.type);
         if (maxStack > 1)
         {
-            bool flag = false;
+            bool foundSameItem = false;
             ItemPosition targetPos = default;
             bool foundPotionStorage = false;
             
@@ -787,7 +787,7 @@ public partial class GridInventory : NetworkBehaviour
                     if (inventoryMatrix.TryGetValue(new ItemPosition(x, 100), out NewItemOwnInstance currentLoot1) &&
                         currentLoot1.EntityID == entityID)
                     {
-                        flag = true;
+                        foundSameItem = true;
                         targetPos = new ItemPosition(x, 100);
                         foundPotionStorage = true;
                         break;
@@ -805,16 +805,16 @@ public partial class GridInventory : NetworkBehaviour
 
                         if (inventoryMatrix.TryGetValue(new ItemPosition(x, y), out var currentLoot) && currentLoot.EntityID == entityID)
                         {
-                            flag = true;
+                            foundSameItem = true;
                             targetPos = new ItemPosition(x, y);
                             break;
                         }
                     }
-                    if (flag) break;
+                    if (foundSameItem) break;
                 }
             }
 
-            if (flag)
+            if (foundSameItem)
             {
                 sbyte q = (sbyte)(inventoryMatrix[targetPos].Quantity + quantity);
                 if (UnlimitedStackCount || q <= maxStack)
@@ -867,20 +867,20 @@ public partial class GridInventory : NetworkBehaviour
 
         if (maxStack > 1)
         {
-            bool flag = false;
+            bool foundSameItem = false;
             ItemPosition targetPos = default;
 
             foreach (var inst in inventoryMatrix.Values)
             {
                 if (inst.Entity == entity)
                 {
-                    flag = true;
+                    foundSameItem = true;
                     targetPos = new ItemPosition(inst.XIdx, inst.YIdx);
                     break;
                 }
             }
 
-            if (flag)
+            if (foundSameItem)
             {
                 int q = inventoryMatrix[targetPos].Quantity + quantity;
                 if (UnlimitedStackCount || q <= maxStack)
@@ -1248,7 +1248,7 @@ public partial class GridInventory : NetworkBehaviour
 
         if (maxStack > 1)
         {
-            bool flag = false;
+            bool foundSameItem = false;
             ItemPosition targetPos = default;
             bool foundPotionStorage = false;
             
@@ -1259,7 +1259,7 @@ public partial class GridInventory : NetworkBehaviour
                     if (inventoryMatrix.TryGetValue(new ItemPosition(x, 100), out NewItemOwnInstance currentLoot1) &&
                         currentLoot1.EntityID == entityID)
                     {
-                        flag = true;
+                        foundSameItem = true;
                         targetPos = new ItemPosition(x, 100);
                         foundPotionStorage = true;
                         break;
@@ -1277,14 +1277,14 @@ public partial class GridInventory : NetworkBehaviour
 
                         if (inventoryMatrix.TryGetValue(new ItemPosition(x, y), out var currentLoot) && currentLoot.EntityID == entityID)
                         {
-                            flag = true;
+                            foundSameItem = true;
                             targetPos = new ItemPosition(x, y);
                         }
                     }
                 }
             }
 
-            if (flag)
+            if (foundSameItem)
             {
                 sbyte q = (sbyte)(inventoryMatrix[targetPos].Quantity + quantity);
                 if (UnlimitedStackCount || q <= maxStack)
@@ -1547,7 +1547,7 @@ public partial class GridInventory : NetworkBehaviour
 
         if (maxStack > 1)
         {
-            bool flag = false;
+            bool foundSameItem = false;
             ItemPosition targetPos = default;
             bool foundPotionStorage = false;
             
@@ -1558,7 +1558,7 @@ public partial class GridInventory : NetworkBehaviour
                     if (inventoryMatrix.TryGetValue(new ItemPosition(x, 100), out NewItemOwnInstance currentLoot1) &&
                         currentLoot1.EntityID == entityID)
                     {
-                        flag = true;
+                        foundSameItem = true;
                         targetPos = new ItemPosition(x, 100);
                         foundPotionStorage = true;
                         break;
@@ -1576,14 +1576,14 @@ public partial class GridInventory : NetworkBehaviour
 
                         if (inventoryMatrix.TryGetValue(new ItemPosition(x, y), out var currentLoot) && currentLoot.EntityID == entityID)
                         {
-                            flag = true;
+                            foundSameItem = true;
                             targetPos = new ItemPosition(x, y);
                         }
                     }
                 }
             }
 
-            if (flag)
+            if (foundSameItem)
             {
                 sbyte q = (sbyte)(inventoryMatrix[targetPos].Quantity + quantity);
                 if (UnlimitedStackCount || q <= maxStack)
