@@ -114,7 +114,7 @@ public class AskardDarknessLaser : NetworkBehaviour
                                     }
                                 }
 
-                                DamageInstance damageInstance = DamageInstance.GetDamage(owner, "DarknessLaser", hitbox.transform.position, 4294967295L, damage, EDamageType.Projectile, EDamageFromType.DirectAttack, attackDirection);
+                                DamageInstance damageInstance = DamageInstance.GetDamage(owner, "DarknessLaser", hitbox.transform.position, uint.MaxValue, damage, EDamageType.Projectile, EDamageFromType.DirectAttack, attackDirection);
                                 combatBehaviour.ApplyDamage(damageInstance);
                             }
                         }

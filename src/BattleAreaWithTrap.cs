@@ -325,7 +325,7 @@ public class BattleAreaWithTrap : NetworkBehaviour
             wideAreaExplosion.Networkowner = null;
             wideAreaExplosion.canAttackEvenIfOwnerIsNull = true;
             // Every bit is set in attackFaction.
-            wideAreaExplosion.attackFaction = 0xFFFFFFFF;
+            wideAreaExplosion.attackFaction = uint.MaxValue;
             wideAreaExplosion.damage = damage;
             wideAreaExplosion.Networksize = size;
             wideAreaExplosion.nonPlayerAdditionalDamage = 300;

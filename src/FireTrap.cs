@@ -179,7 +179,7 @@ public class FireTrap : NetworkBehaviour, IXml
             Vector3 position = base.transform.position + firePoint;
             // The owner argument is null here, unlike in GolemTotem, where it receives the totem's
             // owner.
-            Bullet bullet = Bullet.Pool.Spawn(bulletPrefab, position, false, EDamageFromType.Trap, null, damage, staggeringLevel, 4f, null, 4294967295L, 0.1f, position, position + fireDirection, null, null, 0f, EDamageElementalType.Physical, true);
+            Bullet bullet = Bullet.Pool.Spawn(bulletPrefab, position, false, EDamageFromType.Trap, null, damage, staggeringLevel, 4f, null, uint.MaxValue, 0.1f, position, position + fireDirection, null, null, 0f, EDamageElementalType.Physical, true);
             // With no owner, this flag is what lets the trap bullet still hit.
             bullet.canAttackEvenIfOwnerIsNull = true;
         }

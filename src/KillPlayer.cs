@@ -55,7 +55,7 @@ public class KillPlayer : MonoBehaviour
                 if (conn.identity)
                 {
                     var avatar = conn.identity.GetComponent<PlayerAvatar>();
-                    avatar.ApplyDamage(DamageInstance.GetDamage(null, null, default, 4294967295L, 10000, EDamageType.Fall, EDamageFromType.None, default, 100, 0.5f));
+                    avatar.ApplyDamage(DamageInstance.GetDamage(null, null, default, uint.MaxValue, 10000, EDamageType.Fall, EDamageFromType.None, default, 100, 0.5f));
                 }
             }
         }, null , false);
