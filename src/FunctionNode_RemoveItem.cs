@@ -27,8 +27,8 @@ public class FunctionNode_RemoveItem : ConversationNode {
     public override IEnumerator DoSomething() {
         yield return base.DoSomething();
 
-        UnitAvatar rece = GetInputValue("receive", receive);
-        if (rece == null)
+        UnitAvatar receiver = GetInputValue("receive", receive);
+        if (receiver == null)
         {
             removed = false;
             yield break;
@@ -37,7 +37,7 @@ public class FunctionNode_RemoveItem : ConversationNode {
         // HasItem returns the x/y cell of the item (and its quantity), which ForceRemoveItem then
         // uses. The whole check runs inside a GridInventory.Permission scope that is disposed when
         // the statement ends. If the item is absent, nothing changes.
-        removed = rece.Inventory.HasItem(item, out sbyte x, out sbyte y, out sbyte _);
-        using (new GridInventory.Permission(rece.Inventory)) if (removed) rece.Inventory.ForceRemoveItem(x, y);
+        removed = receiver.Inventory.HasItem(item, out sbyte x, out sbyte y, out sbyte _);
+        using (new GridInventory.Permission(receiver.Inventory)) if (removed) receiver.Inventory.ForceRemoveItem(x, y);
     }
 }
