@@ -103,18 +103,18 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
         {
             if (spawnState == ESpawnState.Spawned)
             {
-                // Despite its name, this counts dead players. The battle ends when it equals the
-                // connection count, that is, when every connected player is dead.
-                int noneOfPlayersAreAlive = 0;
+                // The battle ends when the dead player count equals the connection count, that is,
+                // when every connected player is dead.
+                int deadPlayerCount = 0;
                 foreach (KeyValuePair<int, NetworkConnectionToClient> connectionPair in NetworkServer.connections)
                 {
                     if (connectionPair.Value.identity && connectionPair.Value.identity.GetComponent<PlayerAvatar>().IsDead)
                     {
-                        noneOfPlayersAreAlive += 1;
+                        deadPlayerCount += 1;
                     }
                 }
 
-                if (NetworkServer.connections.Count == noneOfPlayersAreAlive)
+                if (NetworkServer.connections.Count == deadPlayerCount)
                 {
                     Debug.Log("GameOver");
                     // Leaving Spawned here means the wipe is detected once, not again on every
