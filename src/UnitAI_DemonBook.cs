@@ -71,13 +71,13 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 		{
 			return;
 		}
-		Vector2 vector = (Vector2)(CurrentTarget.transform.position - base.transform.position);
+		Vector2 toTarget = (Vector2)(CurrentTarget.transform.position - base.transform.position);
 		if (actionCommand == -1)
 		{
 			// Attack-speed multiplier: a bonus of 50 gives 1.5, so the interval timer advances 1.5
 			// times faster than real time.
-			float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-			if (patternIntervalTimer.Update(Time.deltaTime * num))
+			float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+			if (patternIntervalTimer.Update(Time.deltaTime * attackSpeedMultiplier))
 			{
 				if (patterns.Count == 0)
 				{
@@ -112,14 +112,14 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 				// default 1.75) or the timer fires again.
 				if (currentMovementType == EApproachMovementType.None)
 				{
-					if (moveStopTimer.Update(Time.deltaTime) && vector.magnitude < fartherDistance)
+					if (moveStopTimer.Update(Time.deltaTime) && toTarget.magnitude < fartherDistance)
 					{
 						currentMovementType = EApproachMovementType.Farther;
 						moveStopTimer.SetTimer(0f);
 						moveStopTimer.time = Random.Range(0.75f, 1.25f);
 					}
 				}
-				else if (vector.magnitude >= fartherDistance * 1.5f || moveStopTimer.Update(Time.deltaTime))
+				else if (toTarget.magnitude >= fartherDistance * 1.5f || moveStopTimer.Update(Time.deltaTime))
 				{
 					currentMovementType = EApproachMovementType.None;
 					moveStopTimer.SetTimer(0f);
@@ -129,7 +129,7 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 			case 0:
 				// Out of range, the state becomes Closer and the movement switch below walks
 				// toward the target. In range, the pattern fires and the unit returns to idle.
-				if (vector.magnitude <= smashAttackDistance)
+				if (toTarget.magnitude <= smashAttackDistance)
 				{
 					demonBook.SmashPattern();
 					actionCommand = -1;
@@ -141,7 +141,7 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 				}
 				break;
 			case 1:
-				if (vector.magnitude <= pushAttackDistance)
+				if (toTarget.magnitude <= pushAttackDistance)
 				{
 					demonBook.PushPattern();
 					actionCommand = -1;
@@ -159,7 +159,7 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 				currentMovementType = EApproachMovementType.None;
 				break;
 			case 3:
-				if (vector.magnitude <= dashAttackDistance)
+				if (toTarget.magnitude <= dashAttackDistance)
 				{
 					demonBook.DashPattern();
 					actionCommand = -1;
@@ -171,7 +171,7 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 				}
 				break;
 			case 4:
-				if (vector.magnitude <= packmanAttackDistance)
+				if (toTarget.magnitude <= packmanAttackDistance)
 				{
 					demonBook.PackmanMovePattern();
 					actionCommand = -1;
@@ -191,7 +191,7 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 					Avatar.Stop();
 					break;
 				case EApproachMovementType.Farther:
-					Avatar.Move(-vector);
+					Avatar.Move(-toTarget);
 					break;
 				case EApproachMovementType.Closer:
 				{
@@ -200,19 +200,19 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 					// target.
 					if (IsPathAvailable)
 					{
-						Vector2 vector2 = (Vector2)(CurrentPathNode - base.transform.position);
-						if (vector2.magnitude < 0.5f)
+						Vector2 toPathNode = (Vector2)(CurrentPathNode - base.transform.position);
+						if (toPathNode.magnitude < 0.5f)
 						{
 							MoveNextPathNode();
 						}
 						else
 						{
-							Avatar.Move(vector2);
+							Avatar.Move(toPathNode);
 						}
 					}
 					else
 					{
-						Avatar.Move(vector);
+						Avatar.Move(toTarget);
 					}
 					break;
 				}
@@ -227,14 +227,14 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 			{
 				if (currentMovementType == EApproachMovementType.None)
 				{
-					if (moveStopTimer.Update(Time.deltaTime) && vector.magnitude < fartherDistance)
+					if (moveStopTimer.Update(Time.deltaTime) && toTarget.magnitude < fartherDistance)
 					{
 						currentMovementType = EApproachMovementType.Farther;
 						moveStopTimer.SetTimer(0f);
 						moveStopTimer.time = Random.Range(0.75f, 1.25f);
 					}
 				}
-				else if (vector.magnitude >= fartherDistance * 1.5f || moveStopTimer.Update(Time.deltaTime))
+				else if (toTarget.magnitude >= fartherDistance * 1.5f || moveStopTimer.Update(Time.deltaTime))
 				{
 					currentMovementType = EApproachMovementType.None;
 					moveStopTimer.SetTimer(0f);
@@ -246,7 +246,7 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 					Avatar.Stop();
 					break;
 				case EApproachMovementType.Farther:
-					Avatar.Move(-vector);
+					Avatar.Move(-toTarget);
 					break;
 				}
 			}
@@ -255,17 +255,17 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 				// Direction from the target toward the environment. Each destination lies on that
 				// side of the target at the pattern's distance: with the environment at (0,0), the
 				// target at (4,0) and a smash distance of 2, the destination is (2,0).
-				Vector3 vector3 = demonBook.bossEnvironmentOnServer.transform.position - CurrentTarget.transform.position;
+				Vector3 targetToArena = demonBook.bossEnvironmentOnServer.transform.position - CurrentTarget.transform.position;
 				switch (actionCommand)
 				{
 				case 0:
-					demonBook.StartFastMove(CurrentTarget.transform.position + vector3.normalized * smashAttackDistance, delegate
+					demonBook.StartFastMove(CurrentTarget.transform.position + targetToArena.normalized * smashAttackDistance, delegate
 					{
 						demonBook.SmashPattern();
 					});
 					break;
 				case 1:
-					demonBook.StartFastMove(CurrentTarget.transform.position + vector3.normalized * pushAttackDistance, delegate
+					demonBook.StartFastMove(CurrentTarget.transform.position + targetToArena.normalized * pushAttackDistance, delegate
 					{
 						demonBook.PushPattern();
 					});
@@ -278,13 +278,13 @@ public class UnitAI_DemonBook : UnitAI_NewBasic
 					});
 					break;
 				case 3:
-					demonBook.StartFastMove(CurrentTarget.transform.position + vector3.normalized * dashAttackDistance, delegate
+					demonBook.StartFastMove(CurrentTarget.transform.position + targetToArena.normalized * dashAttackDistance, delegate
 					{
 						demonBook.DashPattern();
 					});
 					break;
 				case 4:
-					demonBook.StartFastMove(CurrentTarget.transform.position + vector3.normalized * packmanAttackDistance, delegate
+					demonBook.StartFastMove(CurrentTarget.transform.position + targetToArena.normalized * packmanAttackDistance, delegate
 					{
 						demonBook.PackmanMovePattern();
 					});

@@ -50,8 +50,8 @@ public class UnitAI_Doctor : UnitAI_NewBasic
 	protected override void OnAIUpdate_FoundEnemy()
 	{
 		base.OnAIUpdate_FoundEnemy();
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		tryAttackTimer.AddTimer(Time.deltaTime * num);
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
 		// With no healing target the search timer runs at double speed, so a fresh ally is looked
 		// for sooner.
 		if (healingTargetUpdateTimer.Update(Time.deltaTime * ((currentHealing == null) ? 2f : 1f)))
@@ -76,11 +76,11 @@ public class UnitAI_Doctor : UnitAI_NewBasic
 					select i).ToArray()[0];
 			}
 		}
-		Vector3 vector;
+		Vector3 offset;
 		if ((bool)currentHealing)
 		{
-			vector = (Vector2)(currentHealing.transform.position - base.transform.position);
-			float magnitude = vector.magnitude;
+			offset = (Vector2)(currentHealing.transform.position - base.transform.position);
+			float distanceToAlly = offset.magnitude;
 			if (currentMovementType == EApproachMovementType.None)
 			{
 				// While a heal is not ready, the doctor holds a 2–6 band: it retreats under 2
@@ -88,20 +88,20 @@ public class UnitAI_Doctor : UnitAI_NewBasic
 				// past 1.33 and stops at 0.9, backing off only under 0.1 until 1.5 away.
 				if (!tryAttackTimer.Check())
 				{
-					if (magnitude < 2f)
+					if (distanceToAlly < 2f)
 					{
 						currentMovementType = EApproachMovementType.Farther;
 					}
-					else if (magnitude > 6f)
+					else if (distanceToAlly > 6f)
 					{
 						currentMovementType = EApproachMovementType.Closer;
 					}
 				}
-				else if (magnitude < 0.1f)
+				else if (distanceToAlly < 0.1f)
 				{
 					currentMovementType = EApproachMovementType.Farther;
 				}
-				else if (magnitude > 1.33f)
+				else if (distanceToAlly > 1.33f)
 				{
 					currentMovementType = EApproachMovementType.Closer;
 				}
@@ -110,12 +110,12 @@ public class UnitAI_Doctor : UnitAI_NewBasic
 			{
 				if (!tryAttackTimer.Check())
 				{
-					if (magnitude <= 2f)
+					if (distanceToAlly <= 2f)
 					{
 						currentMovementType = EApproachMovementType.None;
 					}
 				}
-				else if (magnitude <= 0.9f)
+				else if (distanceToAlly <= 0.9f)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
@@ -124,19 +124,19 @@ public class UnitAI_Doctor : UnitAI_NewBasic
 			{
 				if (!tryAttackTimer.Check())
 				{
-					if (magnitude >= 3f)
+					if (distanceToAlly >= 3f)
 					{
 						currentMovementType = EApproachMovementType.None;
 					}
 				}
-				else if (magnitude >= 1.5f)
+				else if (distanceToAlly >= 1.5f)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
 			}
 			// A heal starts only within 1.33 of the ally. The timer's Ratio is then re-rolled to
 			// 0–0.3.
-			if (magnitude < 1.33f && tryAttackTimer.Update(0f))
+			if (distanceToAlly < 1.33f && tryAttackTimer.Update(0f))
 			{
 				tryAttackTimer.Ratio = Random.Range(0f, 0.3f);
 				doctor.StartHeal();
@@ -144,29 +144,29 @@ public class UnitAI_Doctor : UnitAI_NewBasic
 		}
 		else
 		{
-			vector = (Vector2)(CurrentTarget.transform.position - base.transform.position);
-			float magnitude2 = vector.magnitude;
+			offset = (Vector2)(CurrentTarget.transform.position - base.transform.position);
+			float distanceToEnemy = offset.magnitude;
 			// Kites the enemy: it retreats under 3 until 6 away, approaches from 8 until within 4,
 			// and idles in between.
 			if (currentMovementType == EApproachMovementType.None)
 			{
-				if (magnitude2 < 3f)
+				if (distanceToEnemy < 3f)
 				{
 					currentMovementType = EApproachMovementType.Farther;
 				}
-				else if (magnitude2 >= 8f)
+				else if (distanceToEnemy >= 8f)
 				{
 					currentMovementType = EApproachMovementType.Closer;
 				}
 			}
 			else if (currentMovementType == EApproachMovementType.Closer)
 			{
-				if (magnitude2 <= 4f)
+				if (distanceToEnemy <= 4f)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
 			}
-			else if (currentMovementType == EApproachMovementType.Farther && magnitude2 >= 6f)
+			else if (currentMovementType == EApproachMovementType.Farther && distanceToEnemy >= 6f)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
@@ -177,30 +177,30 @@ public class UnitAI_Doctor : UnitAI_NewBasic
 			Avatar.Stop();
 			break;
 		case EApproachMovementType.Farther:
-			Avatar.Move(-vector);
+			Avatar.Move(-offset);
 			if (currentHealing == null)
 			{
 				// Faces a point 5 units away on the side opposite the enemy, the direction it is
 				// fleeing.
-				Avatar.Aim(base.transform.position - vector.normalized * 5f);
+				Avatar.Aim(base.transform.position - offset.normalized * 5f);
 			}
 			break;
 		case EApproachMovementType.Closer:
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = (Vector2)(CurrentPathNode - base.transform.position);
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = (Vector2)(CurrentPathNode - base.transform.position);
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(offset);
 			}
 			break;
 		}

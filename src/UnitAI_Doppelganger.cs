@@ -179,8 +179,8 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 	protected override void OnAIUpdate_FoundEnemy()
 	{
 		base.OnAIUpdate_FoundEnemy();
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		Vector2 vector = (Vector2)(CurrentTarget.transform.position - base.transform.position);
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		Vector2 toTarget = (Vector2)(CurrentTarget.transform.position - base.transform.position);
 		// Dash timers advance in real time, unscaled by attack speed.
 		tryDashCheckTimer.AddTimer(Time.deltaTime);
 		dashLockAfterAttackTimer.AddTimer(Time.deltaTime);
@@ -188,19 +188,19 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 		{
 			if (attackDelayTimer.Check())
 			{
-				trySpecialAttackTimer.AddTimer(Time.deltaTime * num);
+				trySpecialAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
 				// The basic timer charges only while the special one is not ready, so a ready
 				// special attack always goes first.
 				if (!trySpecialAttackTimer.Check())
 				{
-					tryAttackTimer.AddTimer(Time.deltaTime * num);
+					tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
 				}
 				if ((trySpecialAttackTimer.Check() || tryAttackTimer.Check()) && IsAttackAvailable())
 				{
 					// Range follows the ready timer, with special taking priority: 6 for special
 					// and 4 for basic by default.
-					float num2 = (trySpecialAttackTimer.Check() ? trySpecialAttackDistance : tryBasicAttackDistance);
-					if (vector.magnitude > num2)
+					float attackDistance = (trySpecialAttackTimer.Check() ? trySpecialAttackDistance : tryBasicAttackDistance);
+					if (toTarget.magnitude > attackDistance)
 					{
 						AttackMovement();
 					}
@@ -226,7 +226,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 			}
 			else
 			{
-				attackDelayTimer.AddTimer(Time.deltaTime * num);
+				attackDelayTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
 				// Stands still while the post-animation delay runs.
 				currentMovementType = EApproachMovementType.None;
 			}
@@ -237,7 +237,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 			Avatar.Stop();
 			break;
 		case EApproachMovementType.Farther:
-			Avatar.Move(-vector);
+			Avatar.Move(-toTarget);
 			break;
 		case EApproachMovementType.Closer:
 		{
@@ -245,19 +245,19 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 			// straight at the target.
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = (Vector2)(CurrentPathNode - base.transform.position);
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = (Vector2)(CurrentPathNode - base.transform.position);
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(toTarget);
 			}
 			break;
 		}
@@ -276,27 +276,27 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 
 	protected virtual void WaitMovement()
 	{
-		Vector3 vector = CurrentTarget.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
+		Vector3 toTarget = CurrentTarget.transform.position - base.transform.position;
+		float distance = toTarget.magnitude;
 		if (currentMovementType == EApproachMovementType.None)
 		{
-			if (magnitude < distanceNoneToFartherForIdle)
+			if (distance < distanceNoneToFartherForIdle)
 			{
 				currentMovementType = EApproachMovementType.Farther;
 			}
-			else if (magnitude > distanceNoneToCloserForIdle)
+			else if (distance > distanceNoneToCloserForIdle)
 			{
 				currentMovementType = EApproachMovementType.Closer;
 			}
 		}
 		else if (currentMovementType == EApproachMovementType.Closer)
 		{
-			if (magnitude <= distanceCloserToNoneForIdle)
+			if (distance <= distanceCloserToNoneForIdle)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
 		}
-		else if (currentMovementType == EApproachMovementType.Farther && magnitude >= distanceFartherToNoneForIdle)
+		else if (currentMovementType == EApproachMovementType.Farther && distance >= distanceFartherToNoneForIdle)
 		{
 			currentMovementType = EApproachMovementType.None;
 		}
@@ -319,7 +319,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 				bool flag = false;
 				while (list.Count > 0)
 				{
-					Vector3 vector2 = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(vector.normalized * i) + list[0]);
+					Vector3 vector2 = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(toTarget.normalized * i) + list[0]);
 					if (!Physics2D.Raycast(base.transform.position, vector2, 2f, CombatManager.BlockCharacterLayerMask))
 					{
 						Avatar.Stop();
@@ -339,13 +339,13 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 
 	protected virtual void AttackMovement()
 	{
-		Vector3 vector = CurrentTarget.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
+		Vector3 toTarget = CurrentTarget.transform.position - base.transform.position;
+		float distance = toTarget.magnitude;
 		// This runs only when the target is beyond attack range, so from None the unit always
 		// starts moving. It moves Farther if under 0.1 away, otherwise Closer.
 		if (currentMovementType == EApproachMovementType.None)
 		{
-			if (magnitude < distanceNoneToFartherForAttack)
+			if (distance < distanceNoneToFartherForAttack)
 			{
 				currentMovementType = EApproachMovementType.Farther;
 			}
@@ -370,7 +370,7 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 				list.Shuffle();
 				while (list.Count > 0)
 				{
-					Vector3 vector2 = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(vector.normalized) + list[0]);
+					Vector3 vector2 = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(toTarget.normalized) + list[0]);
 					if (!Physics2D.Raycast(base.transform.position, vector2, 2f, CombatManager.BlockCharacterLayerMask))
 					{
 						Avatar.Stop();
@@ -380,12 +380,12 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 					list.RemoveAt(0);
 				}
 			}
-			if (magnitude <= distanceCloserToNoneForAttack)
+			if (distance <= distanceCloserToNoneForAttack)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
 		}
-		else if (currentMovementType == EApproachMovementType.Farther && magnitude >= distanceFartherToNoneForAttack)
+		else if (currentMovementType == EApproachMovementType.Farther && distance >= distanceFartherToNoneForAttack)
 		{
 			currentMovementType = EApproachMovementType.None;
 		}

@@ -47,13 +47,13 @@ public class UnitAI_DuckMerchant : UnitAI_NewBasic
 		base.OnAIUpdate_FoundEnemy();
 		if (!duckMerchant.IsAttacking)
 		{
-			float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-			tryAttackTimer.AddTimer(Time.deltaTime * num);
-			Vector2 vector = (Vector2)(CurrentTarget.transform.position - base.transform.position);
+			float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+			tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+			Vector2 toTarget = (Vector2)(CurrentTarget.transform.position - base.transform.position);
 			if (raycastTimer.Update(Time.deltaTime))
 			{
 				// A tile hit anywhere between the unit and the target blocks the attack.
-				if ((bool)Physics2D.Raycast(base.transform.position, vector.normalized, vector.magnitude, CombatManager.TileLayerMask))
+				if ((bool)Physics2D.Raycast(base.transform.position, toTarget.normalized, toTarget.magnitude, CombatManager.TileLayerMask))
 				{
 					canAttack = false;
 				}
@@ -64,7 +64,7 @@ public class UnitAI_DuckMerchant : UnitAI_NewBasic
 			}
 			if (tryAttackTimer.Check())
 			{
-				if (!canAttack || vector.magnitude > tryAttackRange)
+				if (!canAttack || toTarget.magnitude > tryAttackRange)
 				{
 					if (randomPatrol)
 					{
@@ -72,19 +72,19 @@ public class UnitAI_DuckMerchant : UnitAI_NewBasic
 					}
 					if (IsPathAvailable)
 					{
-						Vector2 vector2 = (Vector2)(CurrentPathNode - base.transform.position);
-						if (vector2.magnitude < 0.5f)
+						Vector2 toPathNode = (Vector2)(CurrentPathNode - base.transform.position);
+						if (toPathNode.magnitude < 0.5f)
 						{
 							MoveNextPathNode();
 						}
 						else
 						{
-							Avatar.Move(vector2);
+							Avatar.Move(toPathNode);
 						}
 					}
 					else
 					{
-						Avatar.Move(vector);
+						Avatar.Move(toTarget);
 					}
 				}
 				else if (tryAttackTimer.Update(0f))

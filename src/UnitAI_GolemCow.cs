@@ -32,12 +32,12 @@ public class UnitAI_GolemCow : UnitAI_NewBasic
 			return;
 		}
 		// A bonus attack speed of 50 gives 1.5, so the timer fills 1.5 times faster.
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		tryAttackTimer.AddTimer(Time.deltaTime * num);
-		Vector2 vector = CurrentTarget.transform.position - base.transform.position;
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+		Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
 		if (raycastTimer.Update(Time.deltaTime))
 		{
-			if (Physics2D.Raycast(base.transform.position, vector.normalized, vector.magnitude, CombatManager.TileLayerMask))
+			if (Physics2D.Raycast(base.transform.position, toTarget.normalized, toTarget.magnitude, CombatManager.TileLayerMask))
 			{
 				canAttack = false;
 			}
@@ -50,19 +50,19 @@ public class UnitAI_GolemCow : UnitAI_NewBasic
 		{
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = CurrentPathNode - base.transform.position;
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = CurrentPathNode - base.transform.position;
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(toTarget);
 			}
 		}
 		else if (canAttack)

@@ -45,12 +45,12 @@ public class UnitAI_Grenadier : UnitAI_NewBasic
 		{
 			return;
 		}
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		tryAttackTimer.AddTimer(Time.deltaTime * num);
-		Vector2 vector = CurrentTarget.transform.position - base.transform.position;
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+		Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
 		if (raycastTimer.Update(Time.deltaTime))
 		{
-			if (Physics2D.Raycast(base.transform.position, vector.normalized, vector.magnitude, CombatManager.TileLayerMask))
+			if (Physics2D.Raycast(base.transform.position, toTarget.normalized, toTarget.magnitude, CombatManager.TileLayerMask))
 			{
 				canAttack = false;
 			}
@@ -64,23 +64,23 @@ public class UnitAI_Grenadier : UnitAI_NewBasic
 			// When the target is out of sight or beyond range, it follows the path, moving to the
 			// next node once within 0.5 units. It walks straight at the target when no path
 			// exists.
-			if (!canAttack || vector.magnitude > tryAttackRange)
+			if (!canAttack || toTarget.magnitude > tryAttackRange)
 			{
 				if (IsPathAvailable)
 				{
-					Vector2 vector2 = CurrentPathNode - base.transform.position;
-					if (vector2.magnitude < 0.5f)
+					Vector2 toPathNode = CurrentPathNode - base.transform.position;
+					if (toPathNode.magnitude < 0.5f)
 					{
 						MoveNextPathNode();
 					}
 					else
 					{
-						Avatar.Move(vector2);
+						Avatar.Move(toPathNode);
 					}
 				}
 				else
 				{
-					Avatar.Move(vector);
+					Avatar.Move(toTarget);
 				}
 			}
 			else if (canAttack)
@@ -101,7 +101,7 @@ public class UnitAI_Grenadier : UnitAI_NewBasic
 			{
 				// With canMoveWhileAttack off, a visible target is attacked from any distance, and
 				// only lost sight makes it approach.
-				if (!canAttack || (canMoveWhileAttack && vector.magnitude > tryAttackRange))
+				if (!canAttack || (canMoveWhileAttack && toTarget.magnitude > tryAttackRange))
 				{
 					if (randomPatrol)
 					{
@@ -109,19 +109,19 @@ public class UnitAI_Grenadier : UnitAI_NewBasic
 					}
 					if (IsPathAvailable)
 					{
-						Vector2 vector3 = CurrentPathNode - base.transform.position;
-						if (vector3.magnitude < 0.5f)
+						Vector2 toPathNode = CurrentPathNode - base.transform.position;
+						if (toPathNode.magnitude < 0.5f)
 						{
 							MoveNextPathNode();
 						}
 						else
 						{
-							Avatar.Move(vector3);
+							Avatar.Move(toPathNode);
 						}
 					}
 					else
 					{
-						Avatar.Move(vector);
+						Avatar.Move(toTarget);
 					}
 				}
 				else if (tryAttackTimer.Update())

@@ -26,33 +26,33 @@ public class UnitAI_HandBomber : UnitAI_NewBasic
 	protected override void OnAIUpdate_FoundEnemy()
 	{
 		base.OnAIUpdate_FoundEnemy();
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		tryAttackTimer.AddTimer(Time.deltaTime * num);
-		Vector2 vector = CurrentTarget.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+		Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
+		float distance = toTarget.magnitude;
 		// This is hysteresis. From standing, it retreats under 1 unit and advances beyond 6;
 		// advancing stops at 4 and retreating stops at 5.5. At 5 units it stays put, and at 7 it
 		// advances until 4.
 		switch (currentMovementType)
 		{
 		case EApproachMovementType.None:
-			if (magnitude < 1f)
+			if (distance < 1f)
 			{
 				currentMovementType = EApproachMovementType.Farther;
 			}
-			else if (magnitude > 6f)
+			else if (distance > 6f)
 			{
 				currentMovementType = EApproachMovementType.Closer;
 			}
 			break;
 		case EApproachMovementType.Closer:
-			if (magnitude <= 4f)
+			if (distance <= 4f)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
 			break;
 		case EApproachMovementType.Farther:
-			if (magnitude >= 5.5f)
+			if (distance >= 5.5f)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
@@ -69,24 +69,24 @@ public class UnitAI_HandBomber : UnitAI_NewBasic
 			Avatar.Stop();
 			break;
 		case EApproachMovementType.Farther:
-			Avatar.Move(-vector);
+			Avatar.Move(-toTarget);
 			break;
 		case EApproachMovementType.Closer:
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = CurrentPathNode - base.transform.position;
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = CurrentPathNode - base.transform.position;
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(toTarget);
 			}
 			break;
 		}

@@ -27,29 +27,29 @@ public class UnitAI_Hedgehog_Mercenary : UnitAI_NewBasic
 		{
 			return;
 		}
-		Vector2 vector = CurrentTarget.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
+		Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
+		float distance = toTarget.magnitude;
 		// It advances once the target is beyond 9 units and stops at 6.5, which is the same
 		// distance below which attacks are allowed, so it halts just inside range. Between 6.5 and
 		// 9 it keeps whatever mode it was in.
 		switch (currentMovementType)
 		{
 		case EApproachMovementType.None:
-			if (magnitude > 9f)
+			if (distance > 9f)
 			{
 				currentMovementType = EApproachMovementType.Closer;
 			}
 			break;
 		case EApproachMovementType.Closer:
-			if (magnitude <= 6.5f)
+			if (distance <= 6.5f)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
 			break;
 		}
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		tryAttackTimer.AddTimer(Time.deltaTime * num);
-		if (magnitude < 6.5f && tryAttackTimer.Update())
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+		if (distance < 6.5f && tryAttackTimer.Update())
 		{
 			avatar.Attack();
 		}
@@ -59,24 +59,24 @@ public class UnitAI_Hedgehog_Mercenary : UnitAI_NewBasic
 			Avatar.Stop();
 			break;
 		case EApproachMovementType.Farther:
-			Avatar.Move(-vector);
+			Avatar.Move(-toTarget);
 			break;
 		case EApproachMovementType.Closer:
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = CurrentPathNode - base.transform.position;
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = CurrentPathNode - base.transform.position;
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(toTarget);
 			}
 			break;
 		}

@@ -32,10 +32,10 @@ public class UnitAI_Howitzer : UnitAI_NewBasic
 		{
 			return;
 		}
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		tryAttackTimer.AddTimer(Time.deltaTime * num);
-		Vector2 vector = CurrentTarget.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+		Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
+		float distance = toTarget.magnitude;
 		switch (currentMovementType)
 		{
 		// When not ready, it retreats below 3 and advances at 8 or more; advancing stops at 4 and
@@ -44,20 +44,20 @@ public class UnitAI_Howitzer : UnitAI_NewBasic
 		case EApproachMovementType.None:
 			if (!tryAttackTimer.Check())
 			{
-				if (magnitude < 3f)
+				if (distance < 3f)
 				{
 					currentMovementType = EApproachMovementType.Farther;
 				}
-				else if (magnitude >= 8f)
+				else if (distance >= 8f)
 				{
 					currentMovementType = EApproachMovementType.Closer;
 				}
 			}
-			else if (magnitude < 0.1f)
+			else if (distance < 0.1f)
 			{
 				currentMovementType = EApproachMovementType.Farther;
 			}
-			else if (magnitude > tryAttackRange)
+			else if (distance > tryAttackRange)
 			{
 				currentMovementType = EApproachMovementType.Closer;
 			}
@@ -65,12 +65,12 @@ public class UnitAI_Howitzer : UnitAI_NewBasic
 		case EApproachMovementType.Closer:
 			if (!tryAttackTimer.Check())
 			{
-				if (magnitude <= 4f)
+				if (distance <= 4f)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
 			}
-			else if (magnitude <= tryAttackRange)
+			else if (distance <= tryAttackRange)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
@@ -78,12 +78,12 @@ public class UnitAI_Howitzer : UnitAI_NewBasic
 		case EApproachMovementType.Farther:
 			if (!tryAttackTimer.Check())
 			{
-				if (magnitude >= 6f)
+				if (distance >= 6f)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
 			}
-			else if (magnitude >= 2f)
+			else if (distance >= 2f)
 			{
 				currentMovementType = EApproachMovementType.None;
 			}
@@ -95,34 +95,34 @@ public class UnitAI_Howitzer : UnitAI_NewBasic
 			Avatar.Stop();
 			break;
 		case EApproachMovementType.Farther:
-			Avatar.Move(-vector);
+			Avatar.Move(-toTarget);
 			// While reloading, it aims at a point 5 units behind itself, away from the target, so
 			// it faces the way it retreats.
 			if (!tryAttackTimer.Check())
 			{
-				Avatar.Aim((Vector2)base.transform.position - vector.normalized * 5f);
+				Avatar.Aim((Vector2)base.transform.position - toTarget.normalized * 5f);
 			}
 			break;
 		case EApproachMovementType.Closer:
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = CurrentPathNode - base.transform.position;
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = CurrentPathNode - base.transform.position;
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(toTarget);
 			}
 			break;
 		}
-		if (magnitude < tryAttackRange && tryAttackTimer.Update())
+		if (distance < tryAttackRange && tryAttackTimer.Update())
 		{
 			Avatar.ForceAimToPosition(CurrentTarget.transform.position);
 			tryAttackTimer.Ratio = Random.Range(0f, 0.3f);

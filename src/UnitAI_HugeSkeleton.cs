@@ -39,13 +39,13 @@ public class UnitAI_HugeSkeleton : UnitAI_NewBasic
 		{
 			return;
 		}
-		float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-		tryAttackTimer.AddTimer(Time.deltaTime * num);
-		Vector2 vector = CurrentTarget.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
+		float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+		tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+		Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
+		float distance = toTarget.magnitude;
 		if (raycastTimer.Update(Time.deltaTime))
 		{
-			if (Physics2D.Raycast(base.transform.position, vector.normalized, vector.magnitude, CombatManager.TileLayerMask))
+			if (Physics2D.Raycast(base.transform.position, toTarget.normalized, toTarget.magnitude, CombatManager.TileLayerMask))
 			{
 				canAttack = false;
 			}
@@ -54,13 +54,13 @@ public class UnitAI_HugeSkeleton : UnitAI_NewBasic
 				canAttack = true;
 			}
 		}
-		if (magnitude > attackLimitDistance)
+		if (distance > attackLimitDistance)
 		{
 			canAttack = false;
 		}
 		if (tryAttackTimer.Check())
 		{
-			if (magnitude < attackTryDistance)
+			if (distance < attackTryDistance)
 			{
 				hugeSkeleton.MeleeAttack();
 				tryAttackTimer.Ratio = 0f;

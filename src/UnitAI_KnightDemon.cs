@@ -91,8 +91,8 @@ public class UnitAI_KnightDemon : UnitAI_NewBasic
 		{
 			return;
 		}
-		Vector2 vector = CurrentTarget.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
+		Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
+		float distance = toTarget.magnitude;
 		if (isWatingAfterAttack)
 		{
 			currentMovementType = EApproachMovementType.None;
@@ -103,8 +103,8 @@ public class UnitAI_KnightDemon : UnitAI_NewBasic
 		}
 		else
 		{
-			float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-			tryAttackTimer.AddTimer(Time.deltaTime * num);
+			float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+			tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
 			switch (currentMovementType)
 			{
 			// With the idle set, it retreats under 0.66 until 2.2 and approaches over 6 until 4,
@@ -113,16 +113,16 @@ public class UnitAI_KnightDemon : UnitAI_NewBasic
 			case EApproachMovementType.None:
 				if (!tryAttackTimer.Check())
 				{
-					if (magnitude < distanceNoneToFartherForIdle)
+					if (distance < distanceNoneToFartherForIdle)
 					{
 						currentMovementType = EApproachMovementType.Farther;
 					}
-					else if (magnitude > distanceNoneToCloserForIdle)
+					else if (distance > distanceNoneToCloserForIdle)
 					{
 						currentMovementType = EApproachMovementType.Closer;
 					}
 				}
-				else if (magnitude < distanceNoneToFartherForAttack)
+				else if (distance < distanceNoneToFartherForAttack)
 				{
 					currentMovementType = EApproachMovementType.Farther;
 				}
@@ -134,12 +134,12 @@ public class UnitAI_KnightDemon : UnitAI_NewBasic
 			case EApproachMovementType.Closer:
 				if (!tryAttackTimer.Check())
 				{
-					if (magnitude <= distanceCloserToNoneForIdle)
+					if (distance <= distanceCloserToNoneForIdle)
 					{
 						currentMovementType = EApproachMovementType.None;
 					}
 				}
-				else if (magnitude <= distanceCloserToNoneForAttack)
+				else if (distance <= distanceCloserToNoneForAttack)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
@@ -147,12 +147,12 @@ public class UnitAI_KnightDemon : UnitAI_NewBasic
 			case EApproachMovementType.Farther:
 				if (!tryAttackTimer.Check())
 				{
-					if (magnitude >= distanceFartherToNoneForIdle)
+					if (distance >= distanceFartherToNoneForIdle)
 					{
 						currentMovementType = EApproachMovementType.None;
 					}
 				}
-				else if (magnitude >= distanceFartherToNoneForAttack)
+				else if (distance >= distanceFartherToNoneForAttack)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
@@ -161,7 +161,7 @@ public class UnitAI_KnightDemon : UnitAI_NewBasic
 		}
 		// This check runs even during the pause, but the timer was not fed then. Starting an
 		// attack opens a new pause of 0.25 to 0.4 s.
-		if (magnitude < distanceCloserToNoneForAttack && tryAttackTimer.Update())
+		if (distance < distanceCloserToNoneForAttack && tryAttackTimer.Update())
 		{
 			isWatingAfterAttack = true;
 			waitingTimer.time = Random.Range(0.25f, 0.4f);
@@ -174,24 +174,24 @@ public class UnitAI_KnightDemon : UnitAI_NewBasic
 			Avatar.Stop();
 			break;
 		case EApproachMovementType.Farther:
-			Avatar.Move(-vector);
+			Avatar.Move(-toTarget);
 			break;
 		case EApproachMovementType.Closer:
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = CurrentPathNode - base.transform.position;
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = CurrentPathNode - base.transform.position;
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(toTarget);
 			}
 			break;
 		}

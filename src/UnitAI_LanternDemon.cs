@@ -43,7 +43,7 @@ public class UnitAI_LanternDemon : UnitAI_NewBasic
 	protected override void OnAIUpdate_FoundEnemy()
 	{
 		base.OnAIUpdate_FoundEnemy();
-		Vector3 vector;
+		Vector3 offset;
 		// Time runs at double speed while no ally is followed. With the 1 s period, it searches
 		// every 0.5 s when alone and re-picks every 1 s while following.
 		if (followAllyTargetUpdateTimer.Update(Time.deltaTime * ((currentFollowAlly == null) ? 2f : 1f)))
@@ -72,30 +72,30 @@ public class UnitAI_LanternDemon : UnitAI_NewBasic
 		}
 		if ((bool)currentFollowAlly)
 		{
-			vector = (Vector2)(currentFollowAlly.transform.position - base.transform.position);
-			float magnitude = vector.magnitude;
+			offset = (Vector2)(currentFollowAlly.transform.position - base.transform.position);
+			float distanceToAlly = offset.magnitude;
 			// With the default 3, it retreats under 1.5 until 3 and approaches beyond 3 until 2.5.
 			// It settles between 1.5 and 3 units from the ally.
 			switch (currentMovementType)
 			{
 			case EApproachMovementType.None:
-				if (magnitude < followAllyDistance - 1.5f)
+				if (distanceToAlly < followAllyDistance - 1.5f)
 				{
 					currentMovementType = EApproachMovementType.Farther;
 				}
-				else if (magnitude > followAllyDistance)
+				else if (distanceToAlly > followAllyDistance)
 				{
 					currentMovementType = EApproachMovementType.Closer;
 				}
 				break;
 			case EApproachMovementType.Closer:
-				if (magnitude <= followAllyDistance - 0.5f)
+				if (distanceToAlly <= followAllyDistance - 0.5f)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
 				break;
 			case EApproachMovementType.Farther:
-				if (magnitude >= followAllyDistance)
+				if (distanceToAlly >= followAllyDistance)
 				{
 					currentMovementType = EApproachMovementType.None;
 				}
@@ -105,7 +105,7 @@ public class UnitAI_LanternDemon : UnitAI_NewBasic
 		else
 		{
 			currentMovementType = EApproachMovementType.None;
-			vector = (Vector2)(CurrentTarget.transform.position - base.transform.position);
+			offset = (Vector2)(CurrentTarget.transform.position - base.transform.position);
 		}
 		switch (currentMovementType)
 		{
@@ -113,28 +113,28 @@ public class UnitAI_LanternDemon : UnitAI_NewBasic
 			Avatar.Stop();
 			break;
 		case EApproachMovementType.Farther:
-			Avatar.Move(-vector);
+			Avatar.Move(-offset);
 			if (currentFollowAlly == null)
 			{
-				Avatar.Aim((Vector2)(base.transform.position - vector.normalized * 5f));
+				Avatar.Aim((Vector2)(base.transform.position - offset.normalized * 5f));
 			}
 			break;
 		case EApproachMovementType.Closer:
 			if (IsPathAvailable)
 			{
-				Vector2 vector2 = CurrentPathNode - base.transform.position;
-				if (vector2.magnitude < 0.5f)
+				Vector2 toPathNode = CurrentPathNode - base.transform.position;
+				if (toPathNode.magnitude < 0.5f)
 				{
 					MoveNextPathNode();
 				}
 				else
 				{
-					Avatar.Move(vector2);
+					Avatar.Move(toPathNode);
 				}
 			}
 			else
 			{
-				Avatar.Move(vector);
+				Avatar.Move(offset);
 			}
 			break;
 		}

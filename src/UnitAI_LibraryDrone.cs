@@ -76,13 +76,13 @@ public class UnitAI_LibraryDrone : UnitAI_NewBasic
 			{
 				EndRandomPatrol();
 			}
-			float num = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
-			tryAttackTimer.AddTimer(Time.deltaTime * num);
-			Vector2 vector = CurrentTarget.transform.position - base.transform.position;
+			float attackSpeedMultiplier = (float)(100 + Avatar.GetBonusAttackSpeed()) / 100f;
+			tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
+			Vector2 toTarget = CurrentTarget.transform.position - base.transform.position;
 			if (raycastTimer.Update(Time.deltaTime))
 			{
 				// Only the hit count matters here, so a two-slot buffer is reused for each sample.
-				if (Physics2D.RaycastNonAlloc(base.transform.position, vector.normalized, hits, vector.magnitude, CombatManager.TileLayerMask) > 0)
+				if (Physics2D.RaycastNonAlloc(base.transform.position, toTarget.normalized, hits, toTarget.magnitude, CombatManager.TileLayerMask) > 0)
 				{
 					canAttack = false;
 				}
@@ -105,23 +105,23 @@ public class UnitAI_LibraryDrone : UnitAI_NewBasic
 					isOnPit = false;
 				}
 			}
-			if (!canAttack || vector.magnitude > tryAttackRange || isOnPit)
+			if (!canAttack || toTarget.magnitude > tryAttackRange || isOnPit)
 			{
 				if (IsPathAvailable)
 				{
-					Vector2 vector2 = CurrentPathNode - base.transform.position;
-					if (vector2.magnitude < 0.5f)
+					Vector2 toPathNode = CurrentPathNode - base.transform.position;
+					if (toPathNode.magnitude < 0.5f)
 					{
 						MoveNextPathNode();
 					}
 					else
 					{
-						Avatar.Move(vector2);
+						Avatar.Move(toPathNode);
 					}
 				}
 				else
 				{
-					Avatar.Move(vector);
+					Avatar.Move(toTarget);
 				}
 			}
 			else if (canAttack)
