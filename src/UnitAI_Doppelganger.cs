@@ -306,30 +306,30 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 		// toward it, and the second pass runs only if the first found no clear direction.
 		if (currentMovementType == EApproachMovementType.Farther && CanDash && Avatar.CurrentDashModule != null && Avatar.CurrentDashModule.CanDash && (bool)Avatar.CurrentDashModule && Avatar.CurrentDashModule.CanDash && tryDashCheckTimer.Update(0f))
 		{
-			List<float> list = new List<float>();
-			float num = 120f;
-			float num2 = num / 10f;
+			List<float> angleOffsets = new List<float>();
+			float spreadAngle = 120f;
+			float angleStep = spreadAngle / 10f;
 			for (int i = -1; i <= 1; i += 2)
 			{
-				for (float num3 = (0f - num) * 0.5f; num3 < num * 0.5f; num3 += num2)
+				for (float offset = (0f - spreadAngle) * 0.5f; offset < spreadAngle * 0.5f; offset += angleStep)
 				{
-					list.Add(num3);
+					angleOffsets.Add(offset);
 				}
-				list.Shuffle();
-				bool flag = false;
-				while (list.Count > 0)
+				angleOffsets.Shuffle();
+				bool dashed = false;
+				while (angleOffsets.Count > 0)
 				{
-					Vector3 vector2 = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(toTarget.normalized * i) + list[0]);
-					if (!Physics2D.Raycast(base.transform.position, vector2, 2f, CombatManager.BlockCharacterLayerMask))
+					Vector3 dashDirection = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(toTarget.normalized * i) + angleOffsets[0]);
+					if (!Physics2D.Raycast(base.transform.position, dashDirection, 2f, CombatManager.BlockCharacterLayerMask))
 					{
 						Avatar.Stop();
-						Avatar.Dash(base.transform.position + vector2 * 2f);
-						flag = true;
+						Avatar.Dash(base.transform.position + dashDirection * 2f);
+						dashed = true;
 						break;
 					}
-					list.RemoveAt(0);
+					angleOffsets.RemoveAt(0);
 				}
-				if (flag)
+				if (dashed)
 				{
 					break;
 				}
@@ -360,24 +360,24 @@ public class UnitAI_Doppelganger : UnitAI_NewBasic
 			// from -45 to 36 degrees in 9-degree steps, and the first clear 2-unit raycast wins.
 			if (CanDash && Avatar.CurrentDashModule != null && Avatar.CurrentDashModule.CanDash && (bool)Avatar.CurrentDashModule && Avatar.CurrentDashModule.CanDash && tryDashCheckTimer.Update(0f))
 			{
-				List<float> list = new List<float>();
-				float num = 90f;
-				float num2 = num / 10f;
-				for (float num3 = (0f - num) * 0.5f; num3 < num * 0.5f; num3 += num2)
+				List<float> angleOffsets = new List<float>();
+				float spreadAngle = 90f;
+				float angleStep = spreadAngle / 10f;
+				for (float offset = (0f - spreadAngle) * 0.5f; offset < spreadAngle * 0.5f; offset += angleStep)
 				{
-					list.Add(num3);
+					angleOffsets.Add(offset);
 				}
-				list.Shuffle();
-				while (list.Count > 0)
+				angleOffsets.Shuffle();
+				while (angleOffsets.Count > 0)
 				{
-					Vector3 vector2 = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(toTarget.normalized) + list[0]);
-					if (!Physics2D.Raycast(base.transform.position, vector2, 2f, CombatManager.BlockCharacterLayerMask))
+					Vector3 dashDirection = BratavexUtility.GetVector3FromAngle(BratavexUtility.GetAngle(toTarget.normalized) + angleOffsets[0]);
+					if (!Physics2D.Raycast(base.transform.position, dashDirection, 2f, CombatManager.BlockCharacterLayerMask))
 					{
 						Avatar.Stop();
-						Avatar.Dash(base.transform.position + vector2 * 2f);
+						Avatar.Dash(base.transform.position + dashDirection * 2f);
 						break;
 					}
-					list.RemoveAt(0);
+					angleOffsets.RemoveAt(0);
 				}
 			}
 			if (distance <= distanceCloserToNoneForAttack)
