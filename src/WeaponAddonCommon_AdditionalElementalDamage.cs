@@ -50,20 +50,20 @@ public class WeaponAddonCommon_AdditionalElementalDamage : WeaponAddonCommon_Sta
 			int customStatUnsafe = unitAvatar.GetCustomStatUnsafe("ADDITIONALELEMENTALDAMAGEBONUS");
 			// Only basic attacks add ADDITIONALELEMENTALDAMAGEBONUS to the percent. Dash and
 			// special attacks use additionalDamagePercent alone.
-			int num = additionalDamagePercent + customStatUnsafe;
+			int damagePercent = additionalDamagePercent + customStatUnsafe;
             // For example, a stat of 50 with a percent of 20 plus a bonus of 10 gives 50 * 30 /
             // 100 = 15.
-            float num2 = (float)customStat * (float)num / 100f;
+            float bonusDamage = (float)customStat * (float)damagePercent / 100f;
 			if (projectile)
-				num2 *= projectile.swingMultiplier;
+				bonusDamage *= projectile.swingMultiplier;
 			// Each bonus compounds on the running total: 15 with +20% weapon bonus gives 18, then
 			// +10% basic bonus gives 19.8.
-			num2 += num2 * (float)unitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
-			num2 += num2 * (float)unitAvatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus) / 100f;
-			num2 += num2 * (float)unitAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.BasicAttackDamageBonus) / 100f;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
 			// Hit point, target factions and damage type come from the source hit. Only the id,
 			// amount and element differ.
-			DamageInstance damage = DamageInstance.GetDamage(unitAvatar, damageId, instance.damagePoint, instance.targetFactionLayers, num2, instance.damageType);
+			DamageInstance damage = DamageInstance.GetDamage(unitAvatar, damageId, instance.damagePoint, instance.targetFactionLayers, bonusDamage, instance.damageType);
 			damage.elementalType = elementalType;
 			avatar.ApplyDamage(damage);
 		}
@@ -75,13 +75,13 @@ public class WeaponAddonCommon_AdditionalElementalDamage : WeaponAddonCommon_Sta
 			UnitAvatar unitAvatar = parent.Networkowner.unitAvatar;
 			// Same as the basic attack, but without the string-keyed bonus and with
 			// DashAttackDamageBonus.
-			float num = (float)unitAvatar.GetCustomStat(statId) * (float)additionalDamagePercent / 100f;
+			float bonusDamage = (float)unitAvatar.GetCustomStat(statId) * (float)additionalDamagePercent / 100f;
 			if (projectile)
-				num *= projectile.swingMultiplier;
-			num += num * (float)unitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
-			num += num * (float)unitAvatar.GetCustomStat(ECustomStat.DashAttackDamageBonus) / 100f;
-			num += num * (float)unitAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
-			DamageInstance damage = DamageInstance.GetDamage(unitAvatar, damageId, instance.damagePoint, instance.targetFactionLayers, num, instance.damageType);
+				bonusDamage *= projectile.swingMultiplier;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.DashAttackDamageBonus) / 100f;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
+			DamageInstance damage = DamageInstance.GetDamage(unitAvatar, damageId, instance.damagePoint, instance.targetFactionLayers, bonusDamage, instance.damageType);
 			damage.elementalType = elementalType;
 			avatar.ApplyDamage(damage);
 		}
@@ -93,13 +93,13 @@ public class WeaponAddonCommon_AdditionalElementalDamage : WeaponAddonCommon_Sta
 		{
 			UnitAvatar unitAvatar = parent.Networkowner.unitAvatar;
 			// Same as the dash attack, but with SpecialAttackDamageBonus.
-			float num = (float)unitAvatar.GetCustomStat(statId) * (float)additionalDamagePercent / 100f;
+			float bonusDamage = (float)unitAvatar.GetCustomStat(statId) * (float)additionalDamagePercent / 100f;
 			if (projectile)
-				num *= projectile.swingMultiplier;
-			num += num * (float)unitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
-			num += num * (float)unitAvatar.GetCustomStat(ECustomStat.SpecialAttackDamageBonus) / 100f;
-			num += num * (float)unitAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
-			DamageInstance damage = DamageInstance.GetDamage(unitAvatar, damageId, instance.damagePoint, instance.targetFactionLayers, num, instance.damageType);
+				bonusDamage *= projectile.swingMultiplier;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.WeaponDamageBonus) / 100f;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.SpecialAttackDamageBonus) / 100f;
+			bonusDamage += bonusDamage * (float)unitAvatar.GetCustomStat(ECustomStat.FinalWeaponDamage) / 100f;
+			DamageInstance damage = DamageInstance.GetDamage(unitAvatar, damageId, instance.damagePoint, instance.targetFactionLayers, bonusDamage, instance.damageType);
 			damage.elementalType = elementalType;
 			avatar.ApplyDamage(damage);
 		}
