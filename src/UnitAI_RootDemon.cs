@@ -156,19 +156,19 @@ public class UnitAI_RootDemon : UnitAI_BossBasic
             }
 
             // Stat delta calculations
-            var hpbonusratio = spawner.hpBonusPercent;
-            var grabonusratio = spawner.damageBonusPercent;
+            var hpBonusPercent = spawner.hpBonusPercent;
+            var damageBonusPercent = spawner.damageBonusPercent;
             var defense = spawner.additionalDefense;
             // Apply stat bonus
             foreach (var root in unit.CreateRoot())
             {
                 // hpBonusPercent scales the root's base maxHp rather than adding to it: 150 gives
                 // 1.5 times maxHp, 100 keeps it, and 0 gives zero.
-                root.NetworkmaxHp = root.maxHp * (hpbonusratio / 100f);
+                root.NetworkmaxHp = root.maxHp * (hpBonusPercent / 100f);
                 // Heals to full so each root starts at its new maximum.
                 root.HealPercent(100f, true);
                 root.AddCustomStat(ECustomStat.DamageReduction, defense);
-                root.AddCustomStat(ECustomStat.AllDamageBonus, (int)grabonusratio);
+                root.AddCustomStat(ECustomStat.AllDamageBonus, (int)damageBonusPercent);
 
                 // Apply boss effects (hard mode only)
                 if (spawner.parentBossHard != null)
