@@ -264,26 +264,26 @@ public class Unit_RootDemonPart : UnitAvatar
         {
             if (eyeLight.scaleMultiplier < 1f)
             {
-                var erosionRatio = eyeLight.scaleMultiplier;
+                var lightScale = eyeLight.scaleMultiplier;
                 // With the default speeds the light grows from 0 to 1 in 0.25 s and shrinks back
                 // in 0.5 s.
-                erosionRatio += (Time.deltaTime * eyeLightScaleSpeedUp);
-                if (erosionRatio > 1f)
-                    erosionRatio = 1f;
-                eyeLight.scaleMultiplier = erosionRatio;
+                lightScale += (Time.deltaTime * eyeLightScaleSpeedUp);
+                if (lightScale > 1f)
+                    lightScale = 1f;
+                eyeLight.scaleMultiplier = lightScale;
             }
         }
         else
         {
             if(eyeLight.scaleMultiplier >= 0f)
             {
-                var opacity = eyeLight.scaleMultiplier;
+                var lightScale = eyeLight.scaleMultiplier;
 
-                opacity -= (Time.deltaTime * eyeLightScaleSpeedDown);
+                lightScale -= (Time.deltaTime * eyeLightScaleSpeedDown);
 
-                if (opacity < 0)
-                    opacity = 0;
-                eyeLight.scaleMultiplier = opacity;
+                if (lightScale < 0)
+                    lightScale = 0;
+                eyeLight.scaleMultiplier = lightScale;
             }
         }
 
