@@ -1011,8 +1011,8 @@ public class WeaponControllerSimple : NetworkBehaviour, IAvatarStuckModule, ICas
         float time = BratavexUtility.ParseToFloat(parsedData[1]);
         
         // Input 방향이 아닌 AimedPos로 설정
-        Vector3 dormant = (aimedPositionClientside - unitAvatar.transform.position).normalized;
-        Vector3 dashVector = dormant * speed;
+        Vector3 aimDirection = (aimedPositionClientside - unitAvatar.transform.position).normalized;
+        Vector3 dashVector = aimDirection * speed;
         unitAvatar.SetAttackDash(dashVector, EAttackDashCurveType.Deceleration, time);
 
         if (parsedData.Length >= 3 && parsedData[2] == "dash")
@@ -1093,14 +1093,13 @@ public class WeaponControllerSimple : NetworkBehaviour, IAvatarStuckModule, ICas
             return;
         }
         
-        // 역시 Dormant = Aimed
         float speed = BratavexUtility.ParseToFloat(parsedData[0]);
         float time = BratavexUtility.ParseToFloat(parsedData[1]);
 
-        Vector2 dormant = (aimedPositionClientside - unitAvatar.transform.position).normalized;
-        Vector2 normalized = unitAvatar.Input.magnitude <= 0f ? dormant : unitAvatar.Input;
+        Vector2 aimDirection = (aimedPositionClientside - unitAvatar.transform.position).normalized;
+        Vector2 dashDirection = unitAvatar.Input.magnitude <= 0f ? aimDirection : unitAvatar.Input;
 
-        Vector2 dashVector = normalized * speed;
+        Vector2 dashVector = dashDirection * speed;
         unitAvatar.SetAttackDash(dashVector, EAttackDashCurveType.Deceleration, time);
 
         if (parsedData.Length >= 3 && parsedData[2] == "dash")
