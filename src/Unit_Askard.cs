@@ -1621,9 +1621,9 @@ public class Unit_Askard : UnitAvatar
             var lineTentacleList = new List<TentaclePointData>();
             // In phase 2 the spacing grows by 35%: 0.75 becomes about 1.01. The center point sits
             // at half the spacing.
-            var diameter = tentacleLineDistance;
+            var offsetDistance = tentacleLineDistance;
             if (currentPhase == 2)
-                diameter *= 1.35f;
+                offsetDistance *= 1.35f;
 
             var lastPoint = transform.position;
             foreach (var t in lastPosList)
@@ -1638,7 +1638,7 @@ public class Unit_Askard : UnitAvatar
                     if (currentPhase == 1 && i == 0)
                         continue;
 
-                    var newPos = t + BratavexUtility.GetVector3FromAngle(angle + i) * (i != 0 ? diameter : diameter * 0.5f);
+                    var newPos = t + BratavexUtility.GetVector3FromAngle(angle + i) * (i != 0 ? offsetDistance : offsetDistance * 0.5f);
 
                     var isValid = true;
                     var cnt =

@@ -1793,23 +1793,23 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
             List<TentaclePointData> checkedList = new List<TentaclePointData>();
 
             // Lane half-width: 0.75 × 1.35 = 1.0125.
-            float distantFrom = tentacleLineDistance;
-            distantFrom *= 1.35f;
+            float offsetDistance = tentacleLineDistance;
+            offsetDistance *= 1.35f;
 
-            Vector3 fowardDot = transform.position;
+            Vector3 latestPos = transform.position;
             int index = 0;
 
             foreach (Vector3 wpos in linePoints)
             {
                 index++;
-                float angle = BratavexUtility.GetAngle(wpos - fowardDot);
+                float angle = BratavexUtility.GetAngle(wpos - latestPos);
 
                 // Three points per path step. The side points at ±90° lie 1.0125 + 0.1 × step out,
                 // so the lane widens (1.1125 at step 1). The middle point sits half a width, about
                 // 0.51, ahead along the path.
                 for (int i = -90; i <= 90; i += 90)
                 {
-                    Vector3 summonPoint = wpos + BratavexUtility.GetVector3FromAngle(angle + i) * (i != 0 ? distantFrom + ((0.1f) * index) : distantFrom * 0.5f);
+                    Vector3 summonPoint = wpos + BratavexUtility.GetVector3FromAngle(angle + i) * (i != 0 ? offsetDistance + ((0.1f) * index) : offsetDistance * 0.5f);
 
                     bool isValidSummon = true;
 
@@ -1834,7 +1834,7 @@ public class Unit_Askard_Chapter3 : UnitAvatar, IHardPatternUnit
                     checkedList.Add(data);
                 }
 
-                fowardDot = wpos;
+                latestPos = wpos;
             }
 
             if (checkedList.Count > 0)
