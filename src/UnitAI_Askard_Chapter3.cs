@@ -254,9 +254,9 @@ public class UnitAI_Askard_Chapter3 : UnitAI_BossBasic
     [ClientRpc]
     public void RpcHpBarPhaseUp()
     {
-        if ((bool)curHpBar && curHpBar is UI_AskardBossHPBar uI_AskardBossHPBar)
+        if ((bool)curHpBar && curHpBar is UI_AskardBossHPBar askardHpBar)
         {
-            uI_AskardBossHPBar.PhaseUp();
+            askardHpBar.PhaseUp();
         }
     }
 
@@ -288,11 +288,11 @@ public class UnitAI_Askard_Chapter3 : UnitAI_BossBasic
 
         Avatar.Aim(challenger.transform.position);
 
-        Vector3 vector3 = challenger.transform.position - base.transform.position;
+        Vector3 toChallenger = challenger.transform.position - base.transform.position;
 
         SaveManager saveManager = SaveManager.Current;
 
-        int @int = saveManager.GetInt("Askard_Chapter3_met_Count");
+        int metCount = saveManager.GetInt("Askard_Chapter3_met_Count");
         foreach (LocalizedString localizedString in firstEnterSpeechs)
         {
             CreateSpeechBubble(localizedString.key);
