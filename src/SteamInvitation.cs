@@ -428,20 +428,20 @@ public class SteamInvitation : MonoBehaviour
     /// stores the updated LobbyData before switching to phase 2; enabling the component is what
     /// makes Update run the check.
     /// </summary>
-    private void HandleDataUpdated(LobbyDataUpdateEventData arg0)
+    private void HandleDataUpdated(LobbyDataUpdateEventData update)
     {
         // 1단계 데이터 요청이 진행중이거나 대기중일 때, 요청한 데이터라면
-        if (invitePhase == 1 && backgroundInvited == arg0.lobby)
+        if (invitePhase == 1 && backgroundInvited == update.lobby)
         {
-            Debug.Log("evtDataUpdated : " + arg0.lobby.Name);
-            backgroundInvited = arg0.lobby;
+            Debug.Log("evtDataUpdated : " + update.lobby.Name);
+            backgroundInvited = update.lobby;
             invitePhase = 2;
             // Update 이벤트로 가입요청
             enabled = true;
         }
     }
 
-    private void HandleEnterSuccess(LobbyData arg0)
+    private void HandleEnterSuccess(LobbyData lobby)
     {
         Debug.Log("evtEnter");
     }
@@ -468,11 +468,11 @@ public class SteamInvitation : MonoBehaviour
     /// Join and leave lines are written to the game log only when a DungeonManager exists and its
     /// run has not started.
     /// </summary>
-    private void HandleUserJoined(UserData arg0)
+    private void HandleUserJoined(UserData user)
     {
         if (DungeonManager.Instance && !DungeonManager.Instance.isRunStarted)
         {
-            GameLogWriter.Instance.WriteLog(Loc.Convert(userJoinedLog.ToString(), "PLAYER", arg0.Nickname, true), Color.yellow);
+            GameLogWriter.Instance.WriteLog(Loc.Convert(userJoinedLog.ToString(), "PLAYER", user.Nickname, true), Color.yellow);
         }
     }
 
