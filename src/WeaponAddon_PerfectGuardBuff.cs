@@ -18,7 +18,7 @@ public class WeaponAddon_PerfectGuardBuff : WeaponAddon
         parent.Networkowner.unitAvatar.OnGuardSucceeded -= HandleGuard;
     }
 
-    void HandleGuard(DamageInstance arg1, bool isPerfectGuard)
+    void HandleGuard(DamageInstance damage, bool isPerfectGuard)
     {
         if (isPerfectGuard)
         {

@@ -18,17 +18,17 @@ public class WeaponAddon_Reflect : WeaponAddon
     /// Deals a multiple of the guarded damage back to a UnitAvatar attacker. With 200, a 40 damage
     /// hit reflects 80, or 120 on a perfect guard.
     /// </summary>
-    void HandleGuard(DamageInstance obj, bool isPerfectGuard)
+    void HandleGuard(DamageInstance damage, bool isPerfectGuard)
     {
-        if (obj.origin)
+        if (damage.origin)
         {
-            UnitAvatar origin = obj.origin as UnitAvatar;
+            UnitAvatar origin = damage.origin as UnitAvatar;
             if (origin != null)
             {
                 float multi = reflectAmpPer / 100f;
                 if (isPerfectGuard) multi += 1; //additional 100%
 
-                origin.ApplyDamage(DamageInstance.GetDamage(parent.Networkowner.unitAvatar, "Weapon_Reflect", obj.damagePoint, 4294967295L, obj.damage * multi, EDamageType.Slice, EDamageFromType.None));
+                origin.ApplyDamage(DamageInstance.GetDamage(parent.Networkowner.unitAvatar, "Weapon_Reflect", damage.damagePoint, 4294967295L, damage.damage * multi, EDamageType.Slice, EDamageFromType.None));
             }
         }
     }
