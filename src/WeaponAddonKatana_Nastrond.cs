@@ -49,16 +49,16 @@ public class WeaponAddonKatana_Nastrond : WeaponAddonCommon_StatusUnsafe
         parent.Networkowner.OnBeginAttackAnimation -= OnBeginAttackAnimation;
     }
 
-    private void OnBeginSpecialAttackAnimation(int obj)
+    private void OnBeginSpecialAttackAnimation(int fireId)
     {
-        if (obj == 9999)
+        if (fireId == 9999)
         {
             // Only special attack id 9999 opens the 0.8 second window. Other ids leave the timer
             // unchanged.
             bufferTimer = 0.8f;
         }
     }
-    private void OnBeginAttackAnimation(int obj)
+    private void OnBeginAttackAnimation(int fireId)
     {
         // A basic attack activates the charm only if it starts inside that window.
         if (bufferTimer > 0)

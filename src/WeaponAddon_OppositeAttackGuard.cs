@@ -25,7 +25,7 @@ public class WeaponAddon_OppositeAttackGuard : WeaponAddon
         StopOppositeGuard();
     }
 
-    void StartOppositeGuard(int obj)
+    void StartOppositeGuard(int fireId)
     {
         // guardStart stops repeated begin events from re-raising the guard and stops an end event
         // without a begin from dropping it.
