@@ -43,7 +43,7 @@ public class WeaponAddonCommon_TransformAttackBonus : WeaponAddon
 		parent.onBasicAttackCreated -= OnBasicAttackCreated;
 	}
 
-	void OnBasicAttackCreated(int arg1, ProjectileBase projectile)
+	void OnBasicAttackCreated(int idx, ProjectileBase projectile)
 	{
 		if (parent && greatSword)
 		{

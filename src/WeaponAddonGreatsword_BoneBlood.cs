@@ -47,7 +47,7 @@ public class WeaponAddonGreatsword_BoneBlood : WeaponAddon
         parent.Networkowner.unitAvatar.ApplyBuff(cravingbuffPrefab,cravingBuffAmount);
     }
 
-    private void OnBasicAttackCreated(int arg1, ProjectileBase projectile) {
+    private void OnBasicAttackCreated(int idx, ProjectileBase projectile) {
         if (parent && parent.GetWeaponParameter("IsTransformed") == 1&& parent.Networkowner && projectile) {
             
             var melee = projectile as MeleeCollision;
