@@ -160,18 +160,18 @@ public class Unit_HugeSkeleton : UnitAvatar
 			return;
 		}
 		// If the target is gone or dead, the chain keeps its last heading instead of steering.
-		bool flag = (bool)handStompTarget && !handStompTarget.IsDead;
+		bool hasLiveTarget = (bool)handStompTarget && !handStompTarget.IsDead;
 		if (handStompCounter < handStompCount)
 		{
 			Vector3 position = lastHandStompPosition;
 			Bullet.Pool.Spawn(handStompPrefab, position, false, EDamageFromType.DirectAttack, "BasicAttack", RequestStandardDamage(), 0, 0f, this, GetHostileFactionLayers(EDamageFromType.DirectAttack), 0f, position, position, null, null, 0f, EDamageElementalType.Physical, true);
-			if (flag)
+			if (hasLiveTarget)
 			{
-				float angle2 = BratavexUtility.GetAngle(handStompTarget.transform.position, lastHandStompPosition);
+				float angleToTarget = BratavexUtility.GetAngle(handStompTarget.transform.position, lastHandStompPosition);
 				// The heading turns at most 15 degrees per step toward the target. Each bullet is
 				// placed 1.5 units past the previous one, so 7 steps cover 9 units beyond the
 				// first spot.
-				lastHandStompAngle = Mathf.MoveTowardsAngle(lastHandStompAngle, angle2, 15f);
+				lastHandStompAngle = Mathf.MoveTowardsAngle(lastHandStompAngle, angleToTarget, 15f);
 			}
 			Vector2 vector2FromAngle = BratavexUtility.GetVector2FromAngle(lastHandStompAngle);
 			lastHandStompPosition += (Vector3)vector2FromAngle * 1.5f;
@@ -333,14 +333,14 @@ public class Unit_HugeSkeleton : UnitAvatar
 		RemoveAttackWarning();
 		if (!CombatManager.Instance || CombatManager.Instance.CheckAttackWarningVisible(this))
 		{
-			Vector2 vector = new Vector2(0f, 0f);
+			Vector2 warningSize = new Vector2(0f, 0f);
 			float angleFromVector = BratavexUtility.GetAngleFromVector(attackDir);
 			Vector2 projectileSize = meleeFireData.GetProjectileSize(angleFromVector);
-			vector.x += projectileSize.x;
-			vector.y += projectileSize.y;
+			warningSize.x += projectileSize.x;
+			warningSize.y += projectileSize.y;
 			// The warning lasts the full melee delay, which is 2.5 s by default, and the next
 			// argument is 20% of it, 0.5 s.
-			meleeWarningInstance = AOEWarningFactory.CreateAoe_MeleeAttackLine(base.transform.position, vector, angleFromVector, meleeAttackDelayTimer.time, meleeAttackDelayTimer.time * 0.2f, AOEWarningFactory.HostileWarningColor);
+			meleeWarningInstance = AOEWarningFactory.CreateAoe_MeleeAttackLine(base.transform.position, warningSize, angleFromVector, meleeAttackDelayTimer.time, meleeAttackDelayTimer.time * 0.2f, AOEWarningFactory.HostileWarningColor);
 		}
 	}
 
@@ -399,11 +399,11 @@ public class Unit_HugeSkeleton : UnitAvatar
 		// The explosion is given its owner, factions, damage and size on the server before
 		// NetworkServer.Spawn hands it to Mirror.
 		GameObject gameObject = Object.Instantiate(remoteStompExplosionPrefab, position, Quaternion.identity);
-		WideAreaExplosion component = gameObject.GetComponent<WideAreaExplosion>();
-		component.owner = this;
-		component.attackFaction = GetHostileFactionLayers(EDamageFromType.DirectAttack);
-		component.damage = RequestStandardDamage();
-		component.size = remoteStompSize;
+		WideAreaExplosion explosion = gameObject.GetComponent<WideAreaExplosion>();
+		explosion.owner = this;
+		explosion.attackFaction = GetHostileFactionLayers(EDamageFromType.DirectAttack);
+		explosion.damage = RequestStandardDamage();
+		explosion.size = remoteStompSize;
 		NetworkServer.Spawn(gameObject);
 	}
 }

@@ -125,7 +125,7 @@ public class Unit_KnightDemon : UnitAvatar
 	{
 		if (base.isClient)
 		{
-			Vector2 vector = CurrentLookingPosition - (Vector2)base.transform.position;
+			Vector2 lookDirection = CurrentLookingPosition - (Vector2)base.transform.position;
 			if ((bool)basicAttackWarning)
 			{
 				basicAttackWarning.Despawn();
@@ -137,7 +137,7 @@ public class Unit_KnightDemon : UnitAvatar
 			if (!CombatManager.Instance || CombatManager.Instance.CheckAttackWarningVisible(this))
 			{
 				Vector2 originalSize = new Vector2(0f, currentBasicAttackWarningConnection.CalculateAttackDashDistance());
-				float angleFromVector = BratavexUtility.GetAngleFromVector(vector);
+				float angleFromVector = BratavexUtility.GetAngleFromVector(lookDirection);
 				Vector2 projectileSize = currentBasicAttackWarningConnection.GetProjectileSize(angleFromVector);
 				originalSize.x += projectileSize.x;
 				originalSize.y += projectileSize.y * 0.5f;
@@ -154,17 +154,17 @@ public class Unit_KnightDemon : UnitAvatar
 	public void FireAni(int idx)
 	{
 		steeringSpeed = 0f;
-		Vector2 vector = CurrentLookingPosition - (Vector2)base.transform.position;
-		Vector2 vector2 = swingPoint.position;
+		Vector2 lookDirection = CurrentLookingPosition - (Vector2)base.transform.position;
+		Vector2 swingPosition = swingPoint.position;
 		// A host runs both branches, creating damage as the server and the swing effect as the
 		// client.
 		if (base.isServer)
 		{
-			attackFireData[idx].CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", false, this, vector2, vector2 + vector);
+			attackFireData[idx].CreateAttack(EDamageFromType.DirectAttack, RequestStandardDamage(), "BasicAttack", false, this, swingPosition, swingPosition + lookDirection);
 		}
 		if (base.isClient)
 		{
-			attackFireData[idx].CreateSwingFx(showDecal: false, swingPoint, vector2, new Vector3(0f, 0f, BratavexUtility.GetAngleFromVector(vector)));
+			attackFireData[idx].CreateSwingFx(showDecal: false, swingPoint, swingPosition, new Vector3(0f, 0f, BratavexUtility.GetAngleFromVector(lookDirection)));
 		}
 	}
 
