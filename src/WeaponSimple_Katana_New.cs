@@ -20,10 +20,10 @@ public class WeaponSimple_Katana_New : WeaponSimple_Katana
     {
       // Reduction is a percentage: cost 10 with 25 gives 7.5, truncated to 7; reductions of 100 or
       // more clamp to 0.
-      float num = (float) this.specialAttackCost - (float) this.specialAttackCost * (this.Networkowner.unitAvatar.GetCustomStatUnsafe("SPECIALATTACKCOSTREDUCTION") / 100f);
-      if (num < 0.0f)
-        num = 0.0f;
-      return (int) num;
+      float cost = (float) this.specialAttackCost - (float) this.specialAttackCost * (this.Networkowner.unitAvatar.GetCustomStatUnsafe("SPECIALATTACKCOSTREDUCTION") / 100f);
+      if (cost < 0.0f)
+        cost = 0.0f;
+      return (int) cost;
     }
   }
 

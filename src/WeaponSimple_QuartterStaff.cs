@@ -29,11 +29,11 @@ public class WeaponSimple_QuartterStaff : WeaponSimple
     get
     {
       // Fixed base cost of 20: a reduction of 25 gives 15, and 150 clamps to 0.
-      int num1 = 20;
-      float num2 = (float) num1 - (float) num1 * (this.Networkowner.unitAvatar.GetCustomStatUnsafe("SPECIALATTACKCOSTREDUCTION") / 100f);
-      if (num2 < 0.0f)
-        num2 = 0.0f;
-      return (int) num2;
+      int baseCost = 20;
+      float cost = (float) baseCost - (float) baseCost * (this.Networkowner.unitAvatar.GetCustomStatUnsafe("SPECIALATTACKCOSTREDUCTION") / 100f);
+      if (cost < 0.0f)
+        cost = 0.0f;
+      return (int) cost;
     }
   }
 
