@@ -54,9 +54,9 @@ public class WeaponSimple_QuartterStaff : WeaponSimple
     {
       // The tick runs on the server and on every client separately. With attackWeightPerSwing 0.5
       // and ATTACKSPEED 50, the counter drops 3 per second, so one hit lands about every 0.33 s.
-      float num = Time.deltaTime / this.attackWeightPerSwing;
-      num += num * this.Networkowner.unitAvatar.GetCustomStatUnsafe("ATTACKSPEED") / 100f;
-      this.normalAttackRollingTimeServerside -= num;
+      float rollingTick = Time.deltaTime / this.attackWeightPerSwing;
+      rollingTick += rollingTick * this.Networkowner.unitAvatar.GetCustomStatUnsafe("ATTACKSPEED") / 100f;
+      this.normalAttackRollingTimeServerside -= rollingTick;
       if (this.normalAttackRollingTimeServerside <= 0.0f)
       {
         // Resets to 1 rather than carrying the overshoot. The counter starts at 0, so the first
