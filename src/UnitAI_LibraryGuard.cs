@@ -110,9 +110,9 @@ public class UnitAI_LibraryGuard : UnitAI_BossBasic
                 case 1:
                     Vector2 pos;
                     // Picks one of four diagonal quadrants, each axis between 0.7 and 1 in size;
-                    // div 2, for instance, gives something like (-0.8, -0.9), pointing down-left.
-                    int div = Random.Range(0, 4);
-                    switch (div)
+                    // quadrant 2, for instance, gives something like (-0.8, -0.9), pointing down-left.
+                    int quadrant = Random.Range(0, 4);
+                    switch (quadrant)
                     {
                         case 0: pos = new Vector2(Random.Range(0.7f, 1f), Random.Range(0.7f, 1f)); break;
                         case 1: pos = new Vector2(Random.Range(-1f, -0.7f), Random.Range(0.7f, 1f)); break;
