@@ -11,11 +11,11 @@ public class WeaponAddonCommon_ElementalBased : WeaponAddonCommon_StatusUnsafe
 
 	public override Loc.KeywordValue[] BuildKeywords()
 	{
-		Loc.KeywordValue[] array = base.BuildKeywords();
+		Loc.KeywordValue[] baseKeywords = base.BuildKeywords();
 		List<Loc.KeywordValue> list = new List<Loc.KeywordValue>();
 		// Tolerates a null base array and then adds just its own two keywords.
-		if (array != null)
-			list.AddRange(array);
+		if (baseKeywords != null)
+			list.AddRange(baseKeywords);
 		list.Add(new Loc.KeywordValue("ELEMENTAL", $"<tag={elementalType}Damage>"));
 		list.Add(new Loc.KeywordValue("DECREASED_PERCENT", decreasedDamagePercent.ToString()));
 		return list.ToArray();
