@@ -44,7 +44,7 @@ public class UnitAI_LibraryGhost_Melee : UnitAI_NewBasic
         float attackSpeedMultiplier = ((100 + Avatar.GetBonusAttackSpeed()) / 100f);
         tryAttackTimer.AddTimer(Time.deltaTime * attackSpeedMultiplier);
 
-        Vector2 distance = (Vector2)Avatar.CurrentLookingPosition - (Vector2)transform.position;
+        Vector2 distance = Avatar.CurrentLookingPosition - (Vector2)transform.position;
 
         if (raycastTimer.Update(Time.deltaTime))
         {

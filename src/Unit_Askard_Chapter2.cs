@@ -1723,7 +1723,7 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
 
             Vector3 point = transform.position;
 
-            float angle = BratavexUtility.GetAngleFromVector(((Vector2)CurrentLookingPosition - (Vector2)point).normalized);
+            float angle = BratavexUtility.GetAngleFromVector((CurrentLookingPosition - (Vector2)point).normalized);
             List<Vector3> lineList = new List<Vector3>();
 
             float plusAngle = 0f;

@@ -1216,7 +1216,7 @@ public class Unit_LizardDemon : UnitAvatar, IHardPatternUnit
 				basicAttackWarning = null;
 			}
 
-			var vec = (Vector2)CurrentLookingPosition - (Vector2)transform.position;
+			var vec = CurrentLookingPosition - (Vector2)transform.position;
 
 			// Warnings show when there is no CombatManager or it allows warnings for this unit.
 			if (CombatManager.Instance == null || CombatManager.Instance.CheckAttackWarningVisible(this))

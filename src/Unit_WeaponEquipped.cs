@@ -373,7 +373,7 @@ public class Unit_WeaponEquipped : UnitAvatar
         attackPhase = EMonsterAttackPhase.Ready;
         // Passes the unnormalized 2D offset from the unit to the look position, with 0 as the
         // second argument.
-        weaponController.AttackButtonDown((Vector2)CurrentLookingPosition - (Vector2)transform.position, 0);
+        weaponController.AttackButtonDown(CurrentLookingPosition - (Vector2)transform.position, 0);
 
         if (showAttackWarning == true)
         {
@@ -438,7 +438,7 @@ public class Unit_WeaponEquipped : UnitAvatar
 
         isSubAttackButtonDown = true;
         attackPhase = EMonsterAttackPhase.Ready;
-        weaponController.SubAttackButtonDown((Vector2)CurrentLookingPosition - (Vector2)transform.position);
+        weaponController.SubAttackButtonDown(CurrentLookingPosition - (Vector2)transform.position);
     }
 
     public void StopSpecialAttack()
