@@ -2347,7 +2347,7 @@ public class PlayerAvatar : UnitAvatar
             passiveStatInstances[id] = new List<StatusInstance>();
             foreach (var stat in entity.addStats)
             {
-                StatusInstance status = StatusDatabase.CreateStatusEntity(stat) as StatusInstance;
+                StatusInstance status = StatusDatabase.CreateStatusEntity(stat);
                 status.SetTarget(this);
                 status.SetValue(status.Value * passiveStats[id]);
                 status.ApplyStatus(!fromSave);

@@ -270,7 +270,7 @@ public class SeedBossSpawner : NetworkBehaviour, IRandomID
         if (NetworkServer.connections.Count > 1) newUnitAvatar.AddCustomStat(ECustomStat.AllDamageBonus, 12 * (NetworkServer.connections.Count - 1));   // 다인던보스
 
         if (DungeonManager.Instance && DungeonManager.Instance.hardModeEnvironment.TryGetValue("FEROCIOUSCLAWS", out int ferociousClaws))
-            newUnitAvatar.AddCustomStat(ECustomStat.AllDamageBonus, (int)ferociousClaws);
+            newUnitAvatar.AddCustomStat(ECustomStat.AllDamageBonus, ferociousClaws);
 
         if (DungeonManager.Instance && DungeonManager.Instance.hardModeEnvironment.TryGetValue("TENACIOUSBODY", out int tenaciousBody))
             newUnitAvatar.NetworkmaxHp = newUnitAvatar.maxHp + newUnitAvatar.maxHp * ( tenaciousBody / 100f);

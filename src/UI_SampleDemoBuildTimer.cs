@@ -12,7 +12,7 @@ public class UI_SampleDemoBuildTimer : UIBase, IUIPlayerSettable
         if (playerAvatar && ScreenFader.Instance && ScreenFader.Instance.SampleBuild)
         {
             // Remaining seconds shown as mm:ss, so 125 shows 02:05.
-            int remainingTime = (int)Mathf.FloorToInt(ScreenFader.Instance.SampleDemoBuildTime - playerAvatar.sampleDemoBuildTimer);
+            int remainingTime = Mathf.FloorToInt(ScreenFader.Instance.SampleDemoBuildTime - playerAvatar.sampleDemoBuildTimer);
 
             int min = remainingTime / 60;
             int sec = remainingTime % 60;

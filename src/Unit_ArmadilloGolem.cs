@@ -396,7 +396,7 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
                         for (float i = 90f; i <= 270f; i += 12f)
                         {
                             var value = BratavexUtility.GetVector2FromAngle(i);
-                            var bullet = Bullet.Pool.Spawn(spreadBulletPrefab, spreadBulletFirePosition.position, false, EDamageFromType.DirectAttack, "BasicAttack", RequestStandardDamage() * 0.5f, 0, 0f, this, GetHostileFactionLayers(EDamageFromType.DirectAttack), 0.3f, transform.position, transform.position + new Vector3((float)value.x, (float)value.y) * 2f);
+                            var bullet = Bullet.Pool.Spawn(spreadBulletPrefab, spreadBulletFirePosition.position, false, EDamageFromType.DirectAttack, "BasicAttack", RequestStandardDamage() * 0.5f, 0, 0f, this, GetHostileFactionLayers(EDamageFromType.DirectAttack), 0.3f, transform.position, transform.position + new Vector3(value.x, value.y) * 2f);
                         }
 
                         // The loop ends after spreadBulletCount volleys. With the defaults that is

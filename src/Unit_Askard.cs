@@ -951,7 +951,7 @@ public class Unit_Askard : UnitAvatar
                         mag *= 1f / timeDelta;
 
                     point = targetAvatar.transform.position +
-                            (Vector3)targetAvatar.PrevVelocity.normalized *
+                            targetAvatar.PrevVelocity.normalized *
                             Mathf.Clamp(mag * (1f - timePercentage), 0f, 2f);
                 }
 

@@ -190,7 +190,7 @@ public class Unit_MageDemon : UnitAvatar
             Vector3 dirAttack = ((Vector3)CurrentLookingPosition - transform.position);
             // The line is 2 units long along the look direction and lasts attackWarningTime.
             warningInstance = AOEWarningFactory.CreateAoe_RangeAttackLine(transform.position, transform.position + dirAttack.normalized * 2f,
-                (Color)AOEWarningFactory.HostileWarningColor, attackWarningTime);
+                AOEWarningFactory.HostileWarningColor, attackWarningTime);
         }
     }
 

@@ -173,7 +173,7 @@ public class Unit_MiniBallista : UnitAvatar
                     degree -= 6;
             }
 
-            Vector3 velocity = ((Vector3)(BratavexUtility.GetVector3FromAngle(bulletFirePoint.eulerAngles.z + degree))) * 5f;
+            Vector3 velocity = BratavexUtility.GetVector3FromAngle(bulletFirePoint.eulerAngles.z + degree) * 5f;
             // spawnPos + velocity gives the target point handed to the bullet.
             Vector3 spawnPos = bulletFirePoint.position - origin;
             Bullet bullet = Bullet.Pool.Spawn(bulletPrefab,
