@@ -1654,9 +1654,7 @@ public class PlayerAvatar : UnitAvatar
 
             int playersInBattle = 0;
 
-            var iter = NetworkServer.connections;
-
-            foreach (var conn in iter)
+            foreach (var conn in NetworkServer.connections)
             {
                 if (conn.Value == null || conn.Value.identity == null)
                     continue;
@@ -1774,9 +1772,7 @@ public class PlayerAvatar : UnitAvatar
 
         int playersInBattle = 0;
 
-        var iter = NetworkServer.connections;
-
-        foreach (var conn in iter)
+        foreach (var conn in NetworkServer.connections)
         {
             if (conn.Value == null || conn.Value.identity == null)
                 continue;

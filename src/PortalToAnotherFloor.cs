@@ -124,8 +124,7 @@ public class PortalToAnotherFloor : MonoBehaviour, IXml
             XElement reverseSwitch = portalToAnotherFloor.Element("reverseSwitch");
             if (reverseSwitch != null)
             {
-                bool value = bool.Parse(reverseSwitch.Value);
-                this.reverseSwitch = value;
+                this.reverseSwitch = bool.Parse(reverseSwitch.Value);
             }
 
             XElement recordHistoryElement = portalToAnotherFloor.Element("recordHistory");

@@ -13,8 +13,7 @@ public class UI_ScreenModeBox : MonoBehaviour
         // Subscribing first lets the stored mode reach HandleValueChanged if ChangeValue raises
         // the event.
         box.OnValueChanged += HandleValueChanged;
-        int v = OptionsBinding.Instance.DeviceOptions.GetInt("ScreenMode", 0);
-        box.ChangeValue(v);
+        box.ChangeValue(OptionsBinding.Instance.DeviceOptions.GetInt("ScreenMode", 0));
     }
 
     private void OnDisable()

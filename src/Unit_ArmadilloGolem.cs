@@ -254,8 +254,7 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
     {
         base.Start();
 
-        List<FSMTransitionMetadata> list = SetAnimationTransition();
-        eyeAnimator.SetTransition(list);
+        eyeAnimator.SetTransition(SetAnimationTransition());
     }
 
     public override void OnStartServer()
@@ -1227,8 +1226,7 @@ public class Unit_ArmadilloGolem : UnitAvatar, IHardPatternUnit
                 // and the spacing test ignore broken ones.
                 totem.Initialize(this, RequestStandardDamage() * 0.5f, (prop) =>
                 {
-                    GolemTotem t = prop as GolemTotem;
-                    totemList.Remove(t);
+                    totemList.Remove(prop as GolemTotem);
                 });
                 RpcCreateTotemSpawnFx(createPos);
                 

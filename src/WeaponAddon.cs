@@ -49,8 +49,7 @@ public class WeaponAddon : NetworkBehaviour
     {
         // Keywords are expanded, then the add-on's values are substituted, then keywords are
         // expanded again so tags from BuildKeywords also resolve.
-        string result = KeywordDatabase.Convert(Loc.Convert(KeywordDatabase.Convert(effectText.ToString()), BuildKeywords()));
-        return result;
+        return KeywordDatabase.Convert(Loc.Convert(KeywordDatabase.Convert(effectText.ToString()), BuildKeywords()));
     }
 
     public virtual NewWeaponFireData GetFireData(int param)

@@ -90,8 +90,7 @@ public class WeaponSimple_QuartterStaff : WeaponSimple
         return;
       float z = this.mainWeaponRenderer.transform.localEulerAngles.z;
       // When rolling stops, the renderer eases back to zero roll at 720 degrees per second.
-      float num = Mathf.MoveTowards(z, 0.0f, Time.deltaTime * 720f);
-      this.mainWeaponRenderer.transform.localEulerAngles = new Vector3(0.0f, 0.0f, num);
+      this.mainWeaponRenderer.transform.localEulerAngles = new Vector3(0.0f, 0.0f, Mathf.MoveTowards(z, 0.0f, Time.deltaTime * 720f));
     }
   }
 
