@@ -31,7 +31,7 @@ public class UI_SaveProfilePanel : UIBase
         {
             if (SaveData.Exists(buttons[i].slotName))
             {
-                var data = new SaveData(true, ".sav", 20);
+                var data = new SaveData(true, SaveData.ProfileExtension, 20);
                 if (data.Load(buttons[i].slotName))
                 {
                     // The flag is set by any slot that loads and has cleared the prologue. A
