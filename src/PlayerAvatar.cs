@@ -782,7 +782,7 @@ public class PlayerAvatar : UnitAvatar
             return base.CalculateHostileFactionLayers(faction, fromType);
         }
 
-        return 4294967295 ^ RuntimeFactionManager.Instance.FindFactionLayer(faction);
+        return uint.MaxValue ^ RuntimeFactionManager.Instance.FindFactionLayer(faction);
     }
     #endregion
 

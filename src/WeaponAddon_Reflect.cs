@@ -28,7 +28,7 @@ public class WeaponAddon_Reflect : WeaponAddon
                 float multi = reflectAmpPer / 100f;
                 if (isPerfectGuard) multi += 1; //additional 100%
 
-                origin.ApplyDamage(DamageInstance.GetDamage(parent.Networkowner.unitAvatar, "Weapon_Reflect", damage.damagePoint, 4294967295L, damage.damage * multi, EDamageType.Slice, EDamageFromType.None));
+                origin.ApplyDamage(DamageInstance.GetDamage(parent.Networkowner.unitAvatar, "Weapon_Reflect", damage.damagePoint, uint.MaxValue, damage.damage * multi, EDamageType.Slice, EDamageFromType.None));
             }
         }
     }
