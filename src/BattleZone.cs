@@ -149,6 +149,7 @@ public class BattleZone : NetworkBehaviour, IXml
 
         spawner.InitializeDetectArea(lb, rt);
         spawner.InitializeSpawnArea(lbOffset, rtOffset);
+        spawner.OnClear -= OnClear;
         spawner.OnClear += OnClear;
     }
 

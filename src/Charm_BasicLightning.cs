@@ -99,8 +99,7 @@ public class Charm_BasicLightning : Charm_Basic
     }
 
     /// <summary>
-    /// Same counting as HandleBasicAttack, for dash attacks, with its own combo lookup and cloud
-    /// amount.
+    /// Same counting as HandleBasicAttack, for dash attacks, with its own cloud amount.
     /// </summary>
     private void HandleDashAttack(CombatBehaviour arg1, DamageInstance arg2, ProjectileBase arg3)
     {

@@ -1,5 +1,5 @@
 /*
- * Raises the owner's final weapon damage by a fixed amount for each debuff stack the owner has on
+ * Raises the owner's final weapon damage by a fixed amount for each burn stack the owner has on
  * any creature. Every 0.2 seconds OnUpdate sums those stacks, withdraws the old bonus and applies
  * the new one. The field added holds exactly what is currently applied, so the bonus can be undone
  * on disable. A separate countdown drops the bonus after defaultDuration seconds without a new
@@ -94,9 +94,8 @@ public class Charm_BurnWeaponDamage : Charm_Basic
                     {
                         foreach (var debuff in creature.Debuffs)
                         {
-                            // Every debuff from the owner counts, whatever its kind, weighted by
-                            // its current stack.
-                            if (debuff.NetworkAttacker == NetworkAvatar)
+                            // Every burn from the owner counts, weighted by its current stack.
+                            if (debuff is CharacterDebuff_Burn && debuff.NetworkAttacker == NetworkAvatar)
                             {
                                 count += debuff.CurrentStack;
                             }

@@ -115,9 +115,8 @@ public class Charm_SummonUnit : Charm_Basic, ICompanionCharm
         base.OnDisabledEffect();
         if(currentUnit)
         {
-            // Plays the desummon effect while currentUnit still points at the unit, before it is
-            // destroyed and cleared.
-            RpcDesummon();
+            // Plays the desummon effect at the unit's spot, before it is destroyed and cleared.
+            RpcDesummon(currentUnit.transform.position);
             currentUnit.Avatar.SetLeader(null, true);
             NetworkServer.Destroy(currentUnit.gameObject);
             currentUnit = null;
@@ -290,19 +289,16 @@ public class Charm_SummonUnit : Charm_Basic, ICompanionCharm
     }
 
     [ClientRpc]
-    void RpcDesummon()
+    void RpcDesummon(Vector3 pos)
     {
         // Play Sound effect and do something
-        if (currentUnit)
+        if (desummonSound)
         {
-            if (desummonSound)
-            {
-                desummonSound.transform.position = currentUnit.transform.position;
-                desummonSound.Play();
-            }
-
-            SpriteFx.Pool.Spawn(summonFxPrefab, currentUnit.transform.position, null);
+            desummonSound.transform.position = pos;
+            desummonSound.Play();
         }
+
+        SpriteFx.Pool.Spawn(summonFxPrefab, pos, null);
     }
 
     void HandleUnitDie(DamageInstance obj)

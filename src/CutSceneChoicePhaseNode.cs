@@ -40,8 +40,8 @@ public class CutSceneChoicePhaseNode : CutSceneNode
         openedChoices = new List<ConversationChoice>();
         foreach (var choice in choices)
         {
-            // An unconnected active port yields the fallback true, so the choice counts as active.
-            openedChoices.Add(new ConversationChoice(choice.choiceName, choice.GetInputValue("active", true), choice));
+            // An unconnected active port yields the choice's own active flag.
+            openedChoices.Add(new ConversationChoice(choice.choiceName, choice.GetInputValue("active", choice.active), choice));
         }
 
         UI_ConversationChoicePanel choicePanel = UIManager.Instance.GetElement<UI_ConversationChoicePanel>();

@@ -541,7 +541,7 @@ public partial class DungeonManager : NetworkBehaviour
                                 originDamage += owner.GetCustomStat(ECustomStat.FireDamage) * 0.5f;
                             }
 
-                            DamageInstance damageInstance = DamageInstance.GetDamage(owner, "FlameGround", (unit).transform.position, owner.GetHostileFactionLayers(), 
+                            DamageInstance damageInstance = DamageInstance.GetDamage(owner, "FlameGround", (unit).transform.position, owner ? owner.GetHostileFactionLayers() : uint.MaxValue, 
                                 originDamage, EDamageType.ElementalEffectDamage, damageFromType: EDamageFromType.None);
                             damageInstance.elementalType = EDamageElementalType.Fire;
                             if (unit.ApplyDamage(damageInstance) == EApplyDamageResult.Success && flameGround)

@@ -313,31 +313,31 @@ public partial class GridInventory : NetworkBehaviour
                 return;
             }
 
+            int oldStorage = CurrentInventoryStorage;
+            int oldHeight = Height;
+            // Lowered first, so an item moved out of the cut range only lands in a slot that stays.
+            CurrentInventoryStorage = (short)(CurrentInventoryStorage + add);
+
             if (add < 0)
             {
-                for (int i = CurrentInventoryStorage - 1; i >= CurrentInventoryStorage + add; i--)
+                for (int i = oldStorage - 1; i >= CurrentInventoryStorage; i--)
                 {
                     var pos = IdxToPos(i);
                     var itemInstance = FindItem(pos);
                     if (itemInstance != null)
                     {
                         ItemMetadata item = new ItemMetadata(itemInstance.InstanceID, itemInstance.EntityID, itemInstance.Quantity);
-                        if(GetEmptySlotCount(itemInstance.Entity.type) > 0)
+                        ForceRemoveItem(pos.x, pos.y);
+                        if (!LocalAddItem(item.instanceID, item.entityID, item.quantity, 0, false, false))
                         {
-                            ForceRemoveItem(pos.x, pos.y);
-                            LocalAddItem(item.instanceID, item.entityID, item.quantity, 0, false, false);
-                        }
-                        else
-                        {
+                            // No room left (or the stack is full): it is put back and thrown.
+                            SetItem(item.instanceID, itemInstance.Entity, item.quantity, pos.x, pos.y, 0);
                             LocalThrowItem(pos.x, pos.y, (Vector2)transform.position + UnityEngine.Random.insideUnitCircle);
                         }
                     }
                 }
             }
 
-            int oldStorage = CurrentInventoryStorage;
-            int oldHeight = Height;
-            CurrentInventoryStorage = (short)(CurrentInventoryStorage + add);
             int newHeight = Height;
             if (newHeight != oldHeight)
             {
@@ -1736,6 +1736,11 @@ public partial class GridInventory : NetworkBehaviour
 
         if (alreadyExist) return;
 
+        if (quantity > tileInstance.Quantity)
+        {
+            quantity = tileInstance.Quantity;
+        }
+
         using (Permission permission = new Permission(this))
         {
             if (quantity == 0)
@@ -1795,6 +1800,13 @@ public partial class GridInventory : NetworkBehaviour
         if (inventoryY >= 100 && actualItem.type != EItemType.Potion)
             return;
 
+        using (new Permission(this))
+        {
+            ItemAdditionCheckResult result = LocalAddItemAtPosition(item.instanceID, item.entityID, item.quantity, new ItemPosition(inventoryX, inventoryY), rotation, true, false);
+            if (result != ItemAdditionCheckResult.Success && result != ItemAdditionCheckResult.Success_Stack)
+                return;
+        }
+
         for (int i = temporaryInventory.Count - 1; i >= 0; i--)
         {
             if (temporaryInventory[i].instanceID == instanceId)
@@ -1803,8 +1815,6 @@ public partial class GridInventory : NetworkBehaviour
                 break;
             }
         }
-
-        AddItemAtPosition(item, new ItemPosition(inventoryX, inventoryY), rotation, true);
     }
 
     [Command]
@@ -3383,7 +3393,7 @@ public partial class GridInventory : NetworkBehaviour
         if (item.entityID == -1) return;
 
         ItemEntity actualItem = ItemDatabase.FindItemById(item.entityID);
-        if (!actualItem)
+        if (!actualItem || subBagMatrix.ContainsKey(subBagX))
             return;
 
         for (int i = temporaryInventory.Count - 1; i >= 0; i--)
@@ -3428,6 +3438,8 @@ public partial class GridInventory : NetworkBehaviour
             HasEmptySlot(out var pos);
             newPosX = pos.x;
             newPosY = pos.y;
+            // The rest of the stack keeps its instance ID; the identified one gets its own.
+            instanceID = ItemDatabase.GenerateInstanceID(new Random());
         }
         
         // 개수 하나 감소, 결과 아이템으로 대체
@@ -3533,7 +3545,7 @@ public partial class GridInventory : NetworkBehaviour
                 using Permission permission = new Permission(this);
                 List<ItemMetadata> itemMetaData = new List<ItemMetadata>();
                 
-                foreach (StoneTablet engraving in engravings)
+                foreach (StoneTablet engraving in new List<StoneTablet>(engravings))
                 {
                     itemMetaData.Add(new ItemMetadata(engraving.instanceID, engraving.entityID, 1));
                     RemoveEngravingOnServer(engraving);

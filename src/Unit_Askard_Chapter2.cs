@@ -252,6 +252,7 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
     public Vector3 NetworkdarknessTeleportPoint { get => darknessTeleportPoint; set => darknessTeleportPoint = value; }
 
     private Coroutine curDarknessCoroutine;
+    private bool darknessTargetReduced = false;
 
     private Trigger darknessAnimationTrigger = new();
 
@@ -790,6 +791,16 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
         {
             StopCoroutine(curDarknessCoroutine);
             curDarknessCoroutine = null;
+            if (darknessTargetReduced)
+            {
+                darknessTargetReduced = false;
+                StopInvulnerable();
+                canBeTarget++;
+                RpcSetShadow(true);
+                isRuningDarknessAnimation = false;
+                isHovering = true;
+                RpcOnEndDarkness();
+            }
         }
 
         if (bloodyRainCoroutine != null)
@@ -1078,8 +1089,9 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
             }
         }
 
-        // This is paired with canBeTarget++ at the end.
+        // This is paired with canBeTarget++ at the end; a cancel mid-sequence restores it instead.
         canBeTarget--;
+        darknessTargetReduced = true;
 
         Vector2 delta = CurrentLookingPosition - (Vector2)transform.position;
         RpcSetDir(Mathf.Sign(delta.x));
@@ -1325,6 +1337,7 @@ public class Unit_Askard_Chapter2 : UnitAvatar, IHardPatternUnit
         yield return new WaitForSeconds(2f);
 
         StopInvulnerable();
+        darknessTargetReduced = false;
 
         canBeTarget++;
 

@@ -103,7 +103,8 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
     private List<CombatBehaviour> laserAttackedList = new();
     public LibraryGuardCrosshair crosshairPrefab;
     private LibraryGuardCrosshair crosshairInstance;
-    private UnitAvatar laserTarget;
+    [SyncVar] private UnitAvatar laserTarget;
+    public UnitAvatar NetworklaserTarget { get => laserTarget; set => laserTarget = value; }
     public float laserAimRotateSpeed = 60;
     public float laserAimRotateSpeedEnd = 30;
     public float currentLaserAimTime = 1;
@@ -1106,7 +1107,7 @@ public class Unit_LibraryGuard : UnitAvatar, IHardPatternUnit
     {
         if (currentState != EState.Idle) return;
 
-        laserTarget = target;
+        NetworklaserTarget = target;
         laserMoveTargetPosition = moveTargetPosition;
         NetworkcurrentState = EState.Laser;
         laserAttackCount = 0;

@@ -16,7 +16,7 @@ public class WeaponAddonCommon_AdditionalElementalDamage : WeaponAddonCommon_Sta
 		return list.ToArray();
 	}
 
-	public ECustomStat statId = ECustomStat.IceDamage;
+	public ECustomStat statId = ECustomStat.FireDamage;
 	public EDamageElementalType elementalType = EDamageElementalType.Fire;
 	public int additionalDamagePercent = 20;
 	public string damageId = "Weapon_AdditionalElementalDamage_Fire";
