@@ -206,6 +206,30 @@ public class InventoryScreenTests : EngineTest
         box.Yes();
         Assert.Equal(1, avatar.Inventory.FindItem(potions.XIdx, potions.YIdx).Quantity);
         Assert.Equal(2, Assert.Single(avatar.Inventory.temporaryInventory).quantity);
+
+        // Put back while the held stack has filled up again, they don't fit: they stay dropped.
+        avatar.Inventory.AddItem(new ItemMetadata(702, 3001, 2));
+        EngineLoop.RunFrame(Frame);
+        GameObject.Find("Dropped0").GetComponent<UI_DraggableTempItemIcon>().OnPointerClick(new PointerEventData());
+        Click("Cell_3_3");
+        Assert.Equal(3, avatar.Inventory.FindItem(potions.XIdx, potions.YIdx).Quantity);
+        Assert.Equal(2, Assert.Single(avatar.Inventory.temporaryInventory).quantity);
+    }
+
+    [Fact]
+    public void ShrinkingTheBagThrowsACutItemThatNoKeptCellHolds()
+    {
+        GridInventory inventory = avatar.Inventory;
+        inventory.AddStorage((short)(4 - inventory.CurrentInventoryStorage));
+        foreach (int idx in new[] { 0, 1, 3 })
+        {
+            inventory.AddItemAtPosition(new ItemMetadata(500 + idx, 1001 + idx, 1), inventory.IdxToPos(idx), 0, false);
+        }
+
+        inventory.AddStorage(-2);
+        Assert.Null(inventory.FindItemByInstanceID(503));
+        Assert.Equal(1004, GameObject.Find("LootableItem(Clone)").GetComponent<Item>().entityID);
+        Assert.Equal(501, inventory.FindItem(inventory.IdxToPos(1)).InstanceID);
     }
 
     [Fact]
