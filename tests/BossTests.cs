@@ -294,6 +294,29 @@ public partial class BossTests : EngineTest
     }
 
     [Fact]
+    public void AskardCancelledInItsDarknessComesOutOfItTargetableAndVulnerable()
+    {
+        Unit_Askard_Chapter2 boss = (Unit_Askard_Chapter2)Arena("Askard_Chapter2_Boss").bossObject;
+        avatar.ReqSetPosition(spawner.transform.position + new Vector3(-3, 0), true);
+        for (int i = 0; i < 40 && (!boss.isBattlePhase || boss.CurrentAction != Unit_Askard.EAction.None || boss.IsMoving); i++)
+        {
+            EngineLoop.RunFrames(30, Frame);
+        }
+        spawner.bossAI.enabled = false;
+        sbyte targetable = boss.canBeTarget;
+        boss.StartDarkness(avatar.transform);
+        Run(1.5f);
+        Assert.True(boss.isRuningDarknessAnimation);
+        Assert.True(boss.IsInvulnerable);
+        Assert.True(boss.canBeTarget < targetable);
+
+        boss.CancelCurrentAction();
+        Assert.Equal(targetable, boss.canBeTarget);
+        Assert.False(boss.IsInvulnerable);
+        Assert.False(boss.isRuningDarknessAnimation);
+    }
+
+    [Fact]
     public void TheLizardDemonAppearsFightsAndShattersIntoItsRewards()
     {
         Unit_LizardDemon boss = (Unit_LizardDemon)Arena("LizardDemon_Boss").bossObject;

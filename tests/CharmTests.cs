@@ -411,4 +411,41 @@ public partial class CharmTests : EngineTest
         EngineLoop.RunFrames(5 * 60, Frame);
         Assert.Null(GameObject.Find("CharmIceSword(Clone)"));
     }
+
+    [Fact]
+    public void TheBurnCharmRaisesWeaponDamageByTheOwnersBurnStacksOnly()
+    {
+        Charm_BurnWeaponDamage charm = (Charm_BurnWeaponDamage)Give("Charm_BurnWeaponDamage").Charm;
+        dummy.ApplyDebuff(Loaded<CharacterDebuff>("Debuff/Frostbite"), avatar);
+        EngineLoop.RunFrames(15, Frame);
+        Assert.Equal(0, avatar.GetCustomStat(ECustomStat.FinalWeaponDamage));
+
+        dummy.ApplyDebuff(Loaded<CharacterDebuff>("Debuff/Burn"), avatar);
+        EngineLoop.RunFrames(15, Frame);
+        Assert.Equal(charm.addDamageByStackedBurn[charm.CurrentLevelToIdx()], avatar.GetCustomStat(ECustomStat.FinalWeaponDamage));
+    }
+
+    [Fact]
+    public void AFlameAreaWithNoOwnerStillTicksOnTheUnitInIt()
+    {
+        // The training dummy has no body for the flames to find; a slime stands in the area.
+        UnitAvatar slime = UnitDatabase.GetSpawnEntity("Slime").Spawn(0, dummy.transform.position + new Vector3(0f, 4f), null);
+        Mirror.NetworkServer.Spawn(slime.gameObject);
+        DungeonManager.Instance.CreateFlameGround(null, slime.transform.position, 2f, 3);
+        int ticks = 0;
+        slime.OnDamagedServerside += hit => { if (hit.id == "FlameGround") ticks++; };
+        System.IO.TextWriter log = System.Console.Error;
+        System.IO.StringWriter errors = new System.IO.StringWriter();
+        System.Console.SetError(errors);
+        try
+        {
+            Run(1.5f);
+        }
+        finally
+        {
+            System.Console.SetError(log);
+        }
+        Assert.DoesNotContain("Exception", errors.ToString());
+        Assert.Equal(3, ticks);
+    }
 }

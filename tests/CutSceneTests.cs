@@ -124,7 +124,7 @@ public class CutSceneTests : EngineTest
         for (int i = 0; i < 3; i++)
         {
             int index = i;
-            var choice = Add<CutSceneChoiceNode>(n => { n.choiceName = new LocalizedString(labels[index]); n.position = new Vector2(0, ys[index]); });
+            var choice = Add<CutSceneChoiceNode>(n => { n.choiceName = new LocalizedString(labels[index]); n.position = new Vector2(0, ys[index]); n.active = index != 1; });
             Wire(ask, "choices", choice, "fromSelector");
             var glitch = Add<CutSceneGlitchNode>(n => n.type = 10 + index);
             Wire(choice, "nextNode", glitch, "from");
@@ -140,7 +140,8 @@ public class CutSceneTests : EngineTest
         Assert.Equal(merchant.transform.position, panel.transform.position);
         Button[] buttons = panel.content.GetComponentsInChildren<Button>();
         Assert.Equal(new[] { "Look around the town", "Pick up the key", "Go on" }, buttons.Select(b => b.name));
-        Assert.False(buttons[1].interactable);
+        // Look around is switched off by its own flag, the key by its switch wired in.
+        Assert.Equal(new[] { false, false, true }, buttons.Select(b => b.interactable));
         Assert.Same(player, CutScenePlayer.Current);
 
         buttons[2].onClick.Invoke();
