@@ -541,7 +541,7 @@ public partial class DungeonManager : NetworkBehaviour
                                 originDamage += owner.GetCustomStat(ECustomStat.FireDamage) * 0.5f;
                             }
 
-                            DamageInstance damageInstance = DamageInstance.GetDamage(owner, "FlameGround", (unit).transform.position, owner ? owner.GetHostileFactionLayers() : uint.MaxValue, 
+                            DamageInstance damageInstance = DamageInstance.GetDamage(owner, "FlameGround", (unit).transform.position, owner is null ? uint.MaxValue : owner.GetHostileFactionLayers(), 
                                 originDamage, EDamageType.ElementalEffectDamage, damageFromType: EDamageFromType.None);
                             damageInstance.elementalType = EDamageElementalType.Fire;
                             if (unit.ApplyDamage(damageInstance) == EApplyDamageResult.Success && flameGround)
